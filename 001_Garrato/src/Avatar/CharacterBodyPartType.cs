@@ -1,0 +1,13 @@
+namespace Garrato.Avatar
+{
+    public enum CharacterBodyPartType
+    {
+        /// <summary>
+        /// Body region of a character.
+        /// </summary>
+        Head, 
+        Body,
+        Arm, 
+        Leg
+    }
+}

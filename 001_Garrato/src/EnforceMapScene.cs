@@ -1,0 +1,11 @@
+using UnityEngine;
+using Garrato;
+
+namespace Garrato
+{
+    /// <summary>
+    /// Holds no logic; only its presence on an object counts.
+    /// </summary>
+    [ExecuteInEditMode]
+    public class EnforceMapScene : MonoBehaviour { }
+}

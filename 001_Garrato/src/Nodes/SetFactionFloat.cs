@@ -1,0 +1,77 @@
+using FlowCanvas;
+using FlowCanvas.Nodes;
+using Garrato.Questing;
+using UnityEngine;
+using ParadoxNotion.Design;
+using Garrato.Questing.Variables;
+using ParadoxNotion;
+using NodeCanvas.Framework;
+
+namespace Garrato.Nodes
+{
+    [Name("Set Faction Float", order: 10)]
+    [Category("Character")]
+    [Description("Set a Faction float variable")]
+    public class SetFactionFloat : RaltadexFlowNode
+    {
+        public CharacterGraphRef character = new CharacterGraphRef();
+        public Faction faction;
+        public string variableID;
+        public OperationMethod operation;
+
+        public override string name
+        {
+            get { return "Set Faction Float"; }
+        }
+        protected override void RegisterPorts()
+        {
+            FlowOutput flowOutput = AddFlowOutput("Out");
+            ValueInput<float> input = AddValueInput<float>("Value");
+            ValueOutput<float> valueOutput = AddValueOutput<float>("Value", () => Value);
+            FlowInput flowInput = AddFlowInput("In", (Flow f) =>
+            {
+                DoSet(input.value);
+                flowOutput.Call(f);
+            });
+            StartPortRows();
+            PortRow row = new PortRow(flowInput, flowOutput, true, false);
+            AddPortRow(row);
+            AddPortRow(input, valueOutput);
+        }
+
+        void DoSet(float value)
+        {
+            CharacterBase character = this.character.GetCharacter(this);
+            if (faction == null || character == null)
+            {
+                return;
+            }
+            // The input is written before the read below, so any operation combines the input with
+            // itself.
+            faction.SetVariable(character, variableID, value);
+            if (operation != OperationMethod.Set)
+            {
+                object currentValue = faction.GetVariable(character, variableID);
+                // Because of the earlier write, Multiply with input 3 stores 3 × 3 = 9.
+                faction.SetVariable(character, variableID, (float)OperationTools.Operate((float)currentValue, (float)value, operation));
+            }
+            else
+            {
+                faction.SetVariable(character, variableID, value);
+            }
+        }
+        public float Value
+        {
+            get
+            {
+                CharacterBase character = this.character.GetCharacter(this);
+                // With no character the output is 0; the faction is used without a null check.
+                if (character != null)
+                {
+                    return faction.GetVariable<float>(character, variableID);
+                }
+                return 0f;
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Garrato
+{
+    /// <summary>
+    /// Pairs a puzzle object with a delay value.
+    /// </summary>
+    public class PuzzleObjectAffector
+    {
+        public PuzzleObject puzzleObject;
+        public float delay;
+    }
+}

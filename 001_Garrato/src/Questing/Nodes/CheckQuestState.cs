@@ -1,0 +1,42 @@
+using Garrato.Nodes;
+using NodeCanvas.Framework;
+using ParadoxNotion.Design;
+using UnityEngine;
+
+namespace Garrato.Questing.Nodes
+{
+    [Category("Quest")]
+    public class CheckQuestState : RaltadexConditionTask
+    {
+        public QuestGraphRef quest = new QuestGraphRef();
+        public QuestState stage;
+
+        protected override string info
+        {
+            get
+            {
+                if (quest.GetQuest(this) == null)
+                {
+                    return "QUEST NOT SET";
+                }
+
+                return "Quest State == " + stage.ToString();
+            }
+        }
+
+        protected override bool OnCheck()
+        {
+            // This holds the quest data, not its runtime instance. An unset quest fails the check.
+            var instance = quest.GetQuest(this);
+            if (instance == null)
+            {
+                return false;
+            }
+
+            return instance.GetInstance().GetQuestState() == stage;
+
+        }
+
+    }
+
+}

@@ -1,0 +1,23 @@
+using Garrato.Item;
+using UnityEngine;
+
+namespace Garrato
+{
+    [System.Serializable]
+    public class RangedAttackSpellEffect : SpellEffect, IRangedSpellEffect
+    {
+        bool IRangedSpellEffect.GetAimDirection(Vector3 startPosition, Vector3 targetPosition, CharacterBase caster,
+            float spellLevel, out Vector3 direction)
+        {
+            // Only the vertical component comes from the level; x and z are fixed at 1 before
+            // normalizing.
+            direction = new Vector3(1f, verticalHeight.GetValue(spellLevel), 1f).normalized;
+
+            // Succeeds only while the target is within the leveled distance.
+            return Vector3.Distance(startPosition, targetPosition) <= distance.GetValue(spellLevel);
+        }
+
+        [SerializeField] private LeveledFloat verticalHeight = new LeveledFloat();
+        [SerializeField] private LeveledFloat distance = new LeveledFloat();
+    }
+}

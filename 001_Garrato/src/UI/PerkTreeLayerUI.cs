@@ -1,0 +1,20 @@
+using Garrato;
+using Garrato.Databasing;
+using Garrato.UI;
+using Garrato.Item;
+using Garrato.Creature;
+using TMPro;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+
+namespace Garrato.UI
+{
+    /// <summary>
+    /// A layer for the perk tree with no members beyond those of LayerUI.
+    /// </summary>
+    public class PerkTreeLayerUI : LayerUI
+    {
+    }
+}

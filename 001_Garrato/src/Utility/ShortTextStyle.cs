@@ -1,0 +1,17 @@
+using System.Text.RegularExpressions;
+using TMPro;
+using UnityEngine;
+
+namespace Garrato.Utility
+{
+	public class ShortTextStyle : MonoBehaviour
+	{
+		TMP_Text text;
+
+		void Start()
+		{
+			// Turns closing tags into style closers and opening tags into style tags.
+			string convert = Regex.Replace(Regex.Replace(text.text, "<\\/(.*?)>", "<\\/style>"), "<(?!\\/)(.*?)>", "<style='$2'>");
+		}
+	}
+}
