@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Garrato.AI.Specifications;
 using Garrato.Item;
 using UnityEngine;
 

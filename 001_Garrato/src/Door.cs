@@ -9,7 +9,6 @@ using NodeCanvas.Tasks.Actions;
 using Garrato.UI;
 using UnityStandardAssets.Effects;
 using Pathfinding;
-using Garrato.Inventory;
 using Unity.Mathematics;
 
 namespace Garrato

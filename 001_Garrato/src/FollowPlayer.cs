@@ -1,4 +1,3 @@
-using Garrato.Dialogue;
 using UnityEngine;
 
 namespace Garrato

@@ -1,4 +1,3 @@
-using Garrato.DomainReload;
 using Garrato.Nodes;
 using NodeCanvas.BehaviourTrees;
 using NodeCanvas.Framework;

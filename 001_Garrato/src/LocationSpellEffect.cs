@@ -1,5 +1,3 @@
-using Garrato.Animancing;
-using Garrato.Search;
 using UnityEngine;
 
 namespace Garrato

@@ -1,6 +1,6 @@
 using Garrato.Audio;
 using UnityEngine;
-using ReflectionCache;
+using Garrato.Reflection;
 using System.Collections.Generic;
 
 namespace Garrato

@@ -1,7 +1,6 @@
 namespace Garrato
 {
     using System.Collections.Generic;
-    using Garrato.Bonuses;
     using Drawing;
     using UnityEngine;
 

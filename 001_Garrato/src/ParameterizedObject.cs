@@ -4,7 +4,6 @@ using System.Linq;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Garrato.Reflection;
-using Garrato.Serialization;
 
 namespace Garrato
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Garrato.Inventory;
 using Garrato.Item;
-using Garrato.Menus;
 using Garrato.UI;
 using UnityEngine;
 using UnityEngine.AI;

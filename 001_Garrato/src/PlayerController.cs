@@ -2,7 +2,6 @@ using UnityEngine;
 using Animancer;
 using Garrato.Utility;
 using Garrato.Animation;
-using Garrato.Dialogue;
 using Garrato.AI;
 
 namespace Garrato

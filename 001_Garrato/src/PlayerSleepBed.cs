@@ -1,7 +1,6 @@
 using System.Collections;
 using Garrato.AI;
 using Garrato.Item;
-using Garrato.Time;
 using Garrato.UI;
 using UnityEngine;
 

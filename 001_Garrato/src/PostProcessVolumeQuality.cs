@@ -4,7 +4,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using HorizonBasedAmbientOcclusion.Universal;
 
-using Garrato.Effects;
 using Garrato.Sky;
 
 using SCPE;

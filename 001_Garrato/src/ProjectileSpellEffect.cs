@@ -1,9 +1,6 @@
 using Garrato.AI;
 using Garrato.Item;
-using Garrato.settings;
-using Garrato.Tutorial;
 using System.Collections.Generic;
-using Garrato.Item.Statuses;
 using UnityEngine;
 using Garrato.Utility;
 

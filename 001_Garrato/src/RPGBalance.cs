@@ -1,5 +1,4 @@
 using UnityEngine;
-using Quest;
 using System;
 using Pathfinding;
 using Pathfinding.RVO;

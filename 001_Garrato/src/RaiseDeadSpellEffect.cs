@@ -1,9 +1,6 @@
 using System;
 using Garrato.AI;
-using Garrato.settings;
-using Garrato.Tutorial;
 using Garrato.Item;
-using Garrato.Item.Statuses;
 using UnityEngine;
 using Garrato.Utility;
 

@@ -1,7 +1,7 @@
 using Garrato.AI;
 using Garrato.Avatar;
 using Garrato.Item;
-using CharacterVoices;
+using static Garrato.CharacterVoices;
 using ImGuiNET;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using Garrato.RecordSystem;
 using Garrato.Questing;
+using Garrato;
 using UnityEngine;
 
 /// <summary>

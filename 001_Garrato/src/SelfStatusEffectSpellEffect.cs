@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Garrato.Item.Statuses;
 using UnityEngine;
 
 namespace Garrato

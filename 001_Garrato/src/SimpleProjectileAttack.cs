@@ -1,6 +1,5 @@
 using Garrato.AI;
 using Garrato.Avatar;
-using Garrato.Plugins.AdvAnimationEvents;
 using System;
 using System.Collections.Generic;
 using System.Linq;

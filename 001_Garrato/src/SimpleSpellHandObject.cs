@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Garrato.Item;
-using Garrato.Item.Statuses;
 using UnityEngine;
 
 namespace Garrato

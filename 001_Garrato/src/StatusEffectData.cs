@@ -1,4 +1,3 @@
-using Garrato.SaveLoadSystem;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using System.Collections.Generic;

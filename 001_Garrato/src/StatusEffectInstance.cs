@@ -1,5 +1,4 @@
 using Garrato.RecordSystem;
-using Garrato.SaveLoadSystem;
 using Sirenix.Serialization;
 using System;
 using System.Collections.Generic;

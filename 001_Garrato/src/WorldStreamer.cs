@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ReflectionCache;
+using Garrato.Reflection;
 using System;
 using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ReflectionCache;
+using Garrato.Reflection;
 
 namespace Garrato.AI
 {

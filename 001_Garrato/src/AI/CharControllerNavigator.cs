@@ -1,4 +1,4 @@
-using ReflectionCache;
+using Garrato.Reflection;
 using System;
 using UnityEngine;
 using Garrato.Utility;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Garrato.Avatar;
-using Garrato.StatusEffects;
-using Garrato.VFX;
 using UnityEngine;
 
 namespace Garrato.AI {

@@ -1,6 +1,6 @@
 using Garrato;
 using Garrato.AI;
-using ReflectionCache;
+using Garrato.Reflection;
 using UnityEngine;
 
 namespace Garrato.AI

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Garrato.Utility;
 using UnityEngine;
-using ReflectionCache;
+using Garrato.Reflection;
 
 namespace Garrato.AI
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Garrato.Avatar;
-using Garrato.Data;
 using Garrato.Item;
 using Animancer;
 using Sirenix.OdinInspector;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Garrato.Item.PathOfVagrancyLegacy;
-using Garrato.Map;
 
 namespace Garrato.Avatar
 {

@@ -1,4 +1,5 @@
 using Garrato.AI;
+using Garrato.RecordSystem;
 using RG.ImGui;
 using UnityEngine;
 using Drawing;

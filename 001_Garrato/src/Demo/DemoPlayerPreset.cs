@@ -1,4 +1,5 @@
 using UnityEngine;
+using Garrato.Avatar;
 
 namespace Garrato.Demo
 {

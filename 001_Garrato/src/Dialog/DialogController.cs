@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using UI.Journal;
 using UnityEngine;
 using Garrato.Dialog.Nodes;
 using FlowCanvas.Nodes;

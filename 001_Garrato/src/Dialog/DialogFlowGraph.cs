@@ -5,7 +5,6 @@ using NodeCanvas.Framework;
 using NodeCanvas.Framework.Internal;
 using System;
 using System.Linq;
-using UI.Journal;
 using Unity.Profiling;
 using UnityEngine;
 

@@ -1,11 +1,6 @@
 using Garrato.Animation;
 using Garrato.Audio;
 using Garrato.Avatar;
-using Garrato.GUI;
-using Garrato.Level;
-using Garrato.Persistence;
-using Garrato.Stats;
-using Garrato.Util;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using Garrato.Avatar;
-using Garrato.GUI;
-using Garrato.Persistence;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Garrato.UI;
-using Garrato.GameDatabase;
 using Garrato.Avatar;
 
 namespace Garrato.Item

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Garrato.UI;
-using Garrato.GameDatabase;
 using Garrato.Animation;
 using Sirenix.Serialization;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Sirenix.Serialization;
-using Garrato.Stats;
 
 namespace Garrato.Item
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Sirenix.OdinInspector;
 using Garrato.UI;
 using Cinemachine;
-using Garrato.GameDatabase;
 
 namespace Garrato.Item
 {

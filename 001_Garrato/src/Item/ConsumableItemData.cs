@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Garrato.Stats;
 using UnityEngine;
 
 namespace Garrato.Item

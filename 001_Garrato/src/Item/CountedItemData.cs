@@ -1,4 +1,3 @@
-using Garrato.RPG;
 using System.Collections.Generic;
 using TransformExtended;
 using UnityEngine;

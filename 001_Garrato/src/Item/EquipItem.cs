@@ -4,7 +4,6 @@ using UnityEngine;
 using static CharacterBase;
 using static Garrato.UI.InputPanelContext;
 using Garrato.UI;
-using Garrato.Util;
 
 namespace Garrato.Item
 {

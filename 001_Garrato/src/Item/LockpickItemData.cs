@@ -1,4 +1,3 @@
-using Garrato.Persistence;
 using System;
 using UnityEngine;
 

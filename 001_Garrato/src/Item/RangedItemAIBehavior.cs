@@ -1,4 +1,3 @@
-using Garrato.IK;
 using UnityEngine;
 
 namespace Garrato.Item

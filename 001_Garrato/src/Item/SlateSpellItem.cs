@@ -3,9 +3,6 @@ using UnityEngine;
 using System;
 using Garrato.Utility;
 using Garrato.UI;
-using Garrato.Relevance;
-using Garrato.AssetManagement;
-using Garrato.Combat;
 using Garrato.Animation;
 
 namespace Garrato.Item

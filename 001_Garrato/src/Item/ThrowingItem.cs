@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using Garrato.Animation;
 using Garrato.Utility;
-using Garrato.Combat;
 using Garrato.UI;
 
 namespace Garrato.Item

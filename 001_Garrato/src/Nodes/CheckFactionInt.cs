@@ -2,7 +2,6 @@ using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using ParadoxNotion;
 using UnityEngine;
-using Garrato.QuestSystem;
 
 namespace Garrato.Nodes
 {

@@ -2,7 +2,6 @@ using System;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using ParadoxNotion;
-using Garrato.QuestSystem;
 
 namespace Garrato.Nodes
 {

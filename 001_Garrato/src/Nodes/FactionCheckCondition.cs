@@ -2,6 +2,7 @@ using ParadoxNotion.Design;
 using NodeCanvas.Framework;
 using UnityEngine;
 using System.Collections.Generic;
+using Garrato.Dialog.Nodes;
 
 namespace Garrato.Nodes 
 { 

@@ -5,7 +5,6 @@ using ParadoxNotion;
 using ParadoxNotion.Design;
 using UnityEngine;
 using Garrato.RecordSystem;
-using Garrato.Invisibility;
 
 namespace Garrato.Nodes
 {

@@ -1,6 +1,5 @@
 using Garrato.Item;
 using Garrato.Questing;
-using Garrato.Testing;
 using FlowCanvas;
 using NodeCanvas.Framework;
 using ParadoxNotion;

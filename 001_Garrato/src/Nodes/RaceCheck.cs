@@ -3,6 +3,7 @@ using ParadoxNotion;
 using ParadoxNotion.Design;
 using FlowCanvas;
 using UnityEngine;
+using Garrato.Dialog.Nodes;
 
 namespace Garrato.Nodes{ 
     [Category("Race Group Check")]

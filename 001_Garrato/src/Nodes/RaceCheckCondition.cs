@@ -3,6 +3,7 @@ using NodeCanvas.Framework;
 using UnityEngine;
 using System.Collections.Generic;
 using ParadoxNotion;
+using Garrato.Dialog.Nodes;
 
 namespace Garrato.Nodes 
 { 

@@ -1,7 +1,6 @@
 using System;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
-using Garrato.QuestSystem;
 
 namespace Garrato.Nodes
 {

@@ -1,7 +1,6 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using ParadoxNotion;
-using Garrato.QuestSystem;
 
 namespace Garrato.Nodes
 {

@@ -3,7 +3,6 @@ using FlowCanvas.Nodes;
 using Garrato.Questing;
 using UnityEngine;
 using ParadoxNotion.Design;
-using Garrato.Questing.Variables;
 using ParadoxNotion;
 using NodeCanvas.Framework;
 

@@ -1,6 +1,5 @@
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
-using Garrato.QuestSystem;
 
 namespace Garrato.Nodes
 {

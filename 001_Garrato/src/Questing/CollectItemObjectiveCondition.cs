@@ -1,4 +1,4 @@
-using ReflectionCache;
+using Garrato.Reflection;
 using UnityEngine;
 using Garrato.Nodes;
 using System;

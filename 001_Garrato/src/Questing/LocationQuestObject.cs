@@ -4,7 +4,6 @@ using Garrato.RecordSystem;
 using Drawing;
 using Unity.Mathematics;
 using UnityEngine;
-using Garrato.GridSystem;
 using UnityEngine.Profiling;
 
 namespace Garrato.Questing

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Sirenix.OdinInspector;
-using ReflectionCache;
+using Garrato.Reflection;
 
 namespace Garrato.Questing
 {

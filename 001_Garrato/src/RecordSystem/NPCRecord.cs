@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Garrato.Utility;
 
-using Garrato.Setups.WorldSetup;
 
 namespace Garrato.RecordSystem
 {

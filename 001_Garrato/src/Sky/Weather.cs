@@ -1,4 +1,3 @@
-using Garrato.ChemistryEngine;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;

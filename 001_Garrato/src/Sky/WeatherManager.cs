@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
-using Garrato.ChemistryEngine;
 
 namespace Garrato.Sky
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Garrato.Databasing;
 using Garrato.Item;
 using Sirenix.Utilities;
 using TMPro;

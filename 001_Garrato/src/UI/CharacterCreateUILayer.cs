@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Garrato.Avatar;
-using Garrato.Field;
 using Garrato.Item;
 using TMPro;
 using UnityEngine;

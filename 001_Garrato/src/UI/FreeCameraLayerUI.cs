@@ -9,6 +9,7 @@ using UnityEngine.Rendering.Universal;
 using TMPro;
 using Garrato.Utility;
 using Garrato.Animation;
+using Garrato.Avatar;
 
 namespace Garrato.UI
 {

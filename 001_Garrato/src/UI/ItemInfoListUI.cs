@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Animancer;
-using Garrato.Configs;
 using Garrato.Item;
 using TMPro;
 using UnityEngine;

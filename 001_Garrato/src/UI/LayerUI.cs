@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Garrato.Saving;
 using UnityEngine;
 
 namespace Garrato.UI

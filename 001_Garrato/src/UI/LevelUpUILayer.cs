@@ -1,4 +1,3 @@
-using Garrato.Gameplay;
 using Garrato.Questing;
 using Garrato.UI;
 using Garrato.Utility;

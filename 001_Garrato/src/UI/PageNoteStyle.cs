@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Garrato.Configs;
 using Garrato.Item;
 using UnityEngine;
 

@@ -1,12 +1,10 @@
 using Garrato;
-using Garrato.Databasing;
 using Garrato.Item;
 using TMPro;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using Garrato.Questing;
-using Garrato.RestingSpots;
 using Garrato.UI;
 using Garrato.Utility;
 

@@ -1,8 +1,6 @@
 using Garrato;
-using Garrato.Databasing;
 using Garrato.UI;
 using Garrato.Item;
-using Garrato.Creature;
 using TMPro;
 using Sirenix.OdinInspector;
 using UnityEngine;

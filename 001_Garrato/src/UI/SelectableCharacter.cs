@@ -1,6 +1,5 @@
 using Garrato.Avatar;
 using Garrato.Item;
-using Garrato.Serialization;
 using Cinemachine;
 using GPUInstancer;
 using Sirenix.Serialization;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Animancer;
-using Garrato.Configs;
 using Garrato.Item;
 using Cinemachine;
 using TMPro;

@@ -1,7 +1,4 @@
-using Garrato.Creature.Health;
-using Garrato.Dialoguing;
 using Garrato.Item;
-using Garrato.Magic;
 using Sirenix.Utilities;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using ParadoxNotion.Design;
 using System;
+using Garrato.Nodes;
 using DomainReloadHelper;
 
 namespace Garrato.Dialog.Nodes

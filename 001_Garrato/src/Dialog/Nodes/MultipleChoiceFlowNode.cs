@@ -1,5 +1,4 @@
 using Garrato.Nodes;
-using Garrato.SaveData;
 using Garrato.UI;
 using FlowCanvas;
 using FlowCanvas.Nodes;

@@ -1,7 +1,6 @@
 using Garrato.Avatar;
 using Garrato.Item;
 using Garrato.Nodes;
-using Garrato.Questing.Visual;
 using Garrato.UI;
 using Garrato.UI.DuelInventoryUI;
 using FlowCanvas;

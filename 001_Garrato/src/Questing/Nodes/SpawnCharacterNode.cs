@@ -5,7 +5,6 @@ using FlowCanvas.Types;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 using System.Collections.Generic;
-using ItemSystem;
 using UnityEngine;
 
 namespace Garrato.Questing.Nodes

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Garrato.Sky.Skybox;
 using Garrato.UI;
 using Garrato.Item;
 using Garrato.Utility;

@@ -13,7 +13,6 @@ using Garrato.Avatar;
 using Garrato.Sky;
 using static DialogBuilders;
 using Garrato.Utilities;
-using Garrato.UI.EndScreen;
 
 namespace Garrato.UI.Debugging
 {
