@@ -9,4 +9,36 @@ namespace Garrato
     {
         
     }
+
+    /// <summary>
+    /// A manager that lives in the world scene: Instance is the component that woke up last, or
+    /// the one found in the loaded scenes.
+    /// </summary>
+    public class WorldSingleton<T> : WorldSingleton where T : WorldSingleton
+    {
+        private static T instance;
+
+        public static T Instance
+        {
+            get
+            {
+                if (instance == null && !IsQuittingOrReloading)
+                {
+                    instance = FindObjectOfType<T>();
+                }
+                return instance;
+            }
+            protected set
+            {
+                instance = value;
+            }
+        }
+
+        public static bool IsQuittingOrReloading => WorldSingletonManager.IsQuittingOrReloading;
+
+        protected virtual void Awake()
+        {
+            instance = this as T;
+        }
+    }
 }
