@@ -96,7 +96,13 @@ namespace UnityEngine
             try { more = c.routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e, c.owner); more = false; }
             if (c.done) return;
-            if (!more) { Finish(c); return; }
+            if (!more)
+            {
+                Finish(c);
+                // A coroutine waiting on this one resumes at once, as in Unity.
+                foreach (var w in s_All.ToList()) if (!w.done && ReferenceEquals(w.waitFor, c)) Step(w);
+                return;
+            }
             object y = c.routine.Current;
             c.waitFrame = Time.frameCount;
             switch (y)
@@ -323,6 +329,8 @@ namespace UnityEngine.StandIn
             Lifecycle.Reset();
             SceneRegistry.Reset();
             Time.Reset();
+            Application.Reset();
+            PlayerPrefs.Reset();
         }
 
         // Sends OnApplicationQuit to the running scripts.
