@@ -79,18 +79,19 @@ namespace UnityEngine
 
         public static void RegisterGameObject(GameObject go) => s_GameObjects.Add(go);
         public static void RegisterAsset(ScriptableObject so) => s_Assets.Add(so);
-        public static IEnumerable<GameObject> AllGameObjects() => s_GameObjects.Where(g => !g.m_Destroyed).ToList();
+        public static IEnumerable<GameObject> AllGameObjects() => s_GameObjects.Where(g => !g.m_Destroyed && !IsAsset(g)).ToList();
+        static bool IsAsset(GameObject go) => go.m_Scene != null && go.m_Scene.isAssets;
 
         public static List<Object> FindAll(Type type, bool includeInactive)
         {
             var r = new List<Object>();
             if (type == typeof(GameObject) || type == typeof(Object))
-                foreach (var go in s_GameObjects) if (!go.m_Destroyed && (includeInactive || go.activeInHierarchy)) r.Add(go);
+                foreach (var go in s_GameObjects) if (!go.m_Destroyed && !IsAsset(go) && (includeInactive || go.activeInHierarchy)) r.Add(go);
             if (type != typeof(GameObject))
             {
                 foreach (var go in s_GameObjects)
                 {
-                    if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
+                    if (go.m_Destroyed || IsAsset(go) || (!includeInactive && !go.activeInHierarchy)) continue;
                     foreach (var c in go.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) r.Add(c);
                 }
                 foreach (var so in s_Assets) if (!so.m_Destroyed && type.IsInstanceOfType(so)) r.Add(so);
@@ -325,12 +326,15 @@ namespace UnityEngine
             }
         }
 
+        // Destroys every object except the assets registered for Resources (StandIn.Assets).
         public static void Reset()
         {
-            foreach (var go in s_GameObjects.ToList()) if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
-            foreach (var so in s_Assets.ToList()) DestroyNow(so);
-            s_GameObjects.Clear();
-            s_Assets.Clear();
+            var keep = new HashSet<Object>(StandIn.Assets.All());
+            foreach (var go in s_GameObjects.ToList())
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null && !keep.Contains(go)) DestroyNow(go);
+            foreach (var so in s_Assets.ToList()) if (!keep.Contains(so)) DestroyNow(so);
+            s_GameObjects.RemoveAll(g => g.m_Destroyed);
+            s_Assets.RemoveAll(a => a.m_Destroyed);
             s_PendingStart.Clear();
             s_Running.Clear();
             s_DestroyQueue.Clear();

@@ -250,7 +250,7 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Destroyed) return false;
+                if (m_Destroyed || (m_Scene != null && m_Scene.isAssets)) return false;
                 for (var t = m_Transform; t != null; t = t.m_Parent)
                     if (!t.m_GameObject.m_ActiveSelf) return false;
                 return true;

@@ -78,10 +78,13 @@ namespace UnityEngine.StandIn
             if (asset == null) return;
             path = Norm(path);
             if (string.IsNullOrEmpty(asset.name)) asset.name = path.Substring(path.LastIndexOf('/') + 1);
+            // A GameObject asset is a prefab: it leaves its scene.
+            if (asset is GameObject go && !Prefabs.IsPrefab(go)) Prefabs.MakePrefab(go);
             s_Assets.Add(new KeyValuePair<string, Object>(path, asset));
         }
         public static T Add<T>(string path, T asset) where T : Object { Add(path, (Object)asset); return asset; }
         public static void Remove(string path) { path = Norm(path); s_Assets.RemoveAll(kv => kv.Key == path); }
+        // Forgets every registered asset (they are destroyed by the next PlayerLoop.Reset).
         public static void Clear() => s_Assets.Clear();
         public static IEnumerable<Object> All() => s_Assets.Where(kv => kv.Value).Select(kv => kv.Value).ToList();
         internal static void Forget(Object o) => s_Assets.RemoveAll(kv => ReferenceEquals(kv.Value, o));

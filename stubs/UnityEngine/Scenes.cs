@@ -40,6 +40,8 @@ namespace UnityEngine
         public int buildIndex = -1;
         public bool isLoaded;
         public bool isDontDestroyOnLoad;
+        // The container of prefab assets: never loaded, its objects are never active in the hierarchy.
+        public bool isAssets;
         public readonly List<Transform> roots = new List<Transform>();
     }
 
@@ -52,7 +54,11 @@ namespace UnityEngine
         static readonly List<SceneData> s_Loaded = new List<SceneData>();
         static readonly List<Request> s_Pending = new List<Request>();
         static int s_NextHandle = 1;
-        static SceneData s_Active, s_Loading, s_DontDestroy;
+        static SceneData s_Active, s_Loading, s_DontDestroy, s_Assets;
+        // While > 0, new GameObjects go into the prefab asset container.
+        internal static int s_CreatingAssets;
+
+        public static SceneData AssetScene => s_Assets ?? (s_Assets = new SceneData { handle = s_NextHandle++, name = "Prefabs", isAssets = true });
 
         static SceneRegistry() { Reset(); }
 
@@ -61,6 +67,7 @@ namespace UnityEngine
             s_Entries.RemoveAll(e => e.name == name);
             s_Entries.Add(new Entry { name = name, buildIndex = buildIndex, build = build, path = path ?? ("Assets/Scenes/" + name + ".unity") });
         }
+        public static void ClearEntries() => s_Entries.Clear();
         public static int BuildCount => s_Entries.Count == 0 ? 0 : s_Entries.Max(e => e.buildIndex) + 1;
         public static Entry EntryByName(string name) => s_Entries.FirstOrDefault(e => e.name == name || e.path == name || e.path == name + ".unity" || e.path.EndsWith("/" + name + ".unity"));
         public static Entry EntryByIndex(int index) => s_Entries.FirstOrDefault(e => e.buildIndex == index);
@@ -90,7 +97,7 @@ namespace UnityEngine
         }
 
         // --- root bookkeeping
-        public static void AddNewRoot(GameObject go) => AddRoot(go, s_Loading ?? s_Active);
+        public static void AddNewRoot(GameObject go) => AddRoot(go, s_CreatingAssets > 0 ? AssetScene : s_Loading ?? s_Active);
         public static void AddRoot(GameObject go, SceneData scene)
         {
             if (scene == null) scene = s_Loading ?? s_Active;
@@ -192,7 +199,7 @@ namespace UnityEngine
 
         static void Unload(SceneData s)
         {
-            if (!s.isLoaded || s.isDontDestroyOnLoad) return;
+            if (!s.isLoaded || s.isDontDestroyOnLoad || s.isAssets) return;
             foreach (var t in s.roots.ToList()) Object.DestroyImmediate(t.gameObject);
             s.isLoaded = false;
             s_Loaded.Remove(s);
@@ -335,10 +342,38 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.StandIn
 {
+    // Prefab assets for the host: objects kept out of every scene (never awake, never updated, not found by
+    // FindObjectsOfType), to be handed to Instantiate, e.g. after Assets.Add("path", prefab) for Resources.Load.
+    public static class Prefabs
+    {
+        public static GameObject Create(string name, params Type[] components)
+        {
+            SceneRegistry.s_CreatingAssets++;
+            try { return new GameObject(name, components); }
+            finally { SceneRegistry.s_CreatingAssets--; }
+        }
+        // Builds a prefab: objects made inside the action (children included) go into the prefab container.
+        public static GameObject Build(string name, Action<GameObject> build)
+        {
+            SceneRegistry.s_CreatingAssets++;
+            try { var go = new GameObject(name); build?.Invoke(go); return go; }
+            finally { SceneRegistry.s_CreatingAssets--; }
+        }
+        // Moves an existing root object (and its children) out of its scene into the prefab container.
+        public static GameObject MakePrefab(GameObject go)
+        {
+            var root = go.transform.root.gameObject;
+            Lifecycle.ChangeActive(root, () => SceneRegistry.MoveRootToScene(root, SceneRegistry.AssetScene));
+            return go;
+        }
+        public static bool IsPrefab(GameObject go) => go != null && go.m_Scene != null && go.m_Scene.isAssets;
+    }
+
     // The host registers the game's scenes here: the build action creates the scene's objects when it loads.
     public static class Scenes
     {
         public static void Register(string name, int buildIndex, Action build) => SceneRegistry.Register(name, buildIndex, build, null);
+        public static void Clear() => SceneRegistry.ClearEntries();
         public static void Register(string name, int buildIndex, string path, Action build) => SceneRegistry.Register(name, buildIndex, build, path);
         // Performs pending scene loads/unloads now, outside a frame (e.g. for the first scene at start-up).
         public static void ProcessPending() => SceneRegistry.ProcessPending();
