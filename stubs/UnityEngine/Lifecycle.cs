@@ -23,7 +23,8 @@ namespace UnityEngine
                 OnDisable = FindMethod(t, "OnDisable", 0), OnDestroy = FindMethod(t, "OnDestroy", 0), OnApplicationQuit = FindMethod(t, "OnApplicationQuit", 0),
                 OnApplicationPause = FindMethod(t, "OnApplicationPause", 1), OnApplicationFocus = FindMethod(t, "OnApplicationFocus", 1),
             };
-            var order = (DefaultExecutionOrder)Attribute.GetCustomAttribute(t, typeof(DefaultExecutionOrder), true);
+            var attrs = t.GetCustomAttributes(typeof(DefaultExecutionOrder), true);
+            var order = attrs.Length > 0 ? (DefaultExecutionOrder)attrs[0] : null;
             m.Order = order != null ? order.order : 0;
             s_Cache[t] = m;
             return m;
