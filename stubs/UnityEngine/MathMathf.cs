@@ -214,8 +214,8 @@ namespace UnityEngine
             float n01 = Grad(Hash(xi, yi + 1), xf, yf - 1f);
             float n11 = Grad(Hash(xi + 1, yi + 1), xf - 1f, yf - 1f);
             float nx0 = n00 + (n10 - n00) * u, nx1 = n01 + (n11 - n01) * u;
-            float n = nx0 + (nx1 - nx0) * v; // about [-0.7, 0.7]
-            return Clamp01(0.5f + n * 0.7f);
+            float n = nx0 + (nx1 - nx0) * v; // within about [-1, 1]
+            return Clamp01(0.5f + n * 0.5f);
         }
         public static float PerlinNoise1D(float x) => PerlinNoise(x, 0f);
 
