@@ -118,7 +118,8 @@ namespace UnityEngine
                 {
                     PropertyInfo p = typeof(Mathf).Assembly.GetType("UnityEngine.Time")?.GetProperty("deltaTime", BindingFlags.Public | BindingFlags.Static);
                     FieldInfo f = p == null ? typeof(Mathf).Assembly.GetType("UnityEngine.Time")?.GetField("deltaTime", BindingFlags.Public | BindingFlags.Static) : null;
-                    if (p != null) deltaTimeSource = () => Convert.ToSingle(p.GetValue(null));
+                    if (p != null && p.PropertyType == typeof(float) && p.GetGetMethod() != null) deltaTimeSource = (Func<float>)Delegate.CreateDelegate(typeof(Func<float>), p.GetGetMethod());
+                    else if (p != null) deltaTimeSource = () => Convert.ToSingle(p.GetValue(null));
                     else if (f != null) deltaTimeSource = () => Convert.ToSingle(f.GetValue(null));
                     else deltaTimeSource = () => 0.02f;
                 }
