@@ -76,6 +76,7 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
         public static bool exposure { get; set; }
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static float probeSize => 0.5f;
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
