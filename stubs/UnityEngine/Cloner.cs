@@ -108,7 +108,6 @@ namespace UnityEngine
                 copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
                 CopyFields(original, copy, map);
-                if (copy is ICloneTarget ct) ct.OnCloned(original);
             }
             return copy;
         }
@@ -117,6 +116,8 @@ namespace UnityEngine
         // way Unity serializes them (public or [SerializeField], not [NonSerialized]); engine stand-ins' fields are all copied.
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
+            // Unity serializes the original and deserializes the copy, with the callbacks around it.
+            (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (var t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour)
                  && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Transform) && t != typeof(object); t = t.BaseType)
@@ -129,6 +130,7 @@ namespace UnityEngine
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, engine, 0));
                 }
             }
+            (dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             if (dst is ICloneTarget ct && !(dst is ScriptableObject)) ct.OnCloned((Object)src);
         }
 
@@ -179,7 +181,9 @@ namespace UnityEngine
             {
                 var n = Activator.CreateInstance(type, true);
                 map[v] = n;
+                (v as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 CopyPlainFields(v, n, map, engine, depth);
+                (n as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return n;
             }
             return v;

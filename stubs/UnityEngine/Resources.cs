@@ -83,6 +83,17 @@ namespace UnityEngine.StandIn
             s_Assets.Add(new KeyValuePair<string, Object>(path, asset));
         }
         public static T Add<T>(string path, T asset) where T : Object { Add(path, (Object)asset); return asset; }
+        // Makes a ScriptableObject asset the way a loaded asset comes to life: its fields are set up first,
+        // then it gets Awake and OnEnable. Registered under the path when one is given.
+        public static T Create<T>(string path, Action<T> setup) where T : ScriptableObject
+        {
+            var so = (T)Activator.CreateInstance(typeof(T), true);
+            so.name = path == null ? typeof(T).Name : path.Substring(path.Replace('\\', '/').LastIndexOf('/') + 1);
+            setup?.Invoke(so);
+            Lifecycle.ScriptableObjectCreated(so);
+            if (path != null) Add(path, so);
+            return so;
+        }
         public static void Remove(string path) { path = Norm(path); s_Assets.RemoveAll(kv => kv.Key == path); }
         // Forgets every registered asset (they are destroyed by the next PlayerLoop.Reset).
         public static void Clear() => s_Assets.Clear();
