@@ -73,7 +73,7 @@ namespace UnityEngine
             foreach (var c in src.m_Components)
             {
                 if (c is Transform || c.m_Destroyed) continue;
-                var nc = (Component)Activator.CreateInstance(c.GetType(), true);
+                var nc = (Component)New(c.GetType());
                 nc.m_GameObject = go;
                 nc.hideFlags = c.hideFlags;
                 if (c is Behaviour b) ((Behaviour)nc).m_Enabled = b.m_Enabled;
@@ -93,19 +93,30 @@ namespace UnityEngine
             return go;
         }
 
+        // A new instance, through the parameterless constructor when there is one (so field initializers run).
+        static object New(Type t)
+        {
+            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(t, true);
+            var o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            if (o is Object uo) uo.AssignNewInstanceID();
+            if (o is GameObject || o is Transform) throw new InvalidOperationException("cannot create " + t);
+            return o;
+        }
+
         public static Object CloneObject(Object original)
         {
             Object copy;
             if (original is ScriptableObject)
             {
-                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copy = (Object)New(original.GetType());
                 var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
                 CopyFields(original, copy, map);
                 Lifecycle.ScriptableObjectCreated((ScriptableObject)copy);
             }
             else
             {
-                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copy = (Object)New(original.GetType());
                 var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
                 CopyFields(original, copy, map);
             }

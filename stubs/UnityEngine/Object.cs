@@ -22,6 +22,7 @@ namespace UnityEngine
         [NonSerialized] string m_Name;
 
         public Object() { m_InstanceID = --s_NextId; }
+        internal void AssignNewInstanceID() { m_InstanceID = --s_NextId; }
 
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
         public HideFlags hideFlags { get; set; }
