@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Profiling;
-using GarratoShader;
 using Garrato.Audio;
 using Garrato.RecordSystem;
 using System.Collections.Generic;
