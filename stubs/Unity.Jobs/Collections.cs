@@ -229,7 +229,7 @@ namespace Unity.Collections.LowLevel.Unsafe
 
     public static class UnsafeUtility
     {
-        public static int SizeOf<T>() where T : struct => Unsafe.SizeOf<T>();
+        public static int SizeOf<T>() where T : struct => System.Runtime.CompilerServices.Unsafe.SizeOf<T>();
         public static bool IsBlittable<T>() where T : struct => !RuntimeHelpers.IsReferenceOrContainsReferences<T>();
     }
 }

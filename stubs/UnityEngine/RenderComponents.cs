@@ -14,6 +14,17 @@ namespace UnityEngine
     public enum LightmapBakeType { Realtime = 4, Baked = 2, Mixed = 1 }
     public enum LODFadeMode { None, CrossFade, SpeedTree }
 
+    internal static class RenderMath
+    {
+        /// <summary>Parent chain of TRS matrices (Transform's localToWorldMatrix).</summary>
+        internal static Matrix4x4 LocalToWorld(Transform t)
+        {
+            if (t == null) return Matrix4x4.identity;
+            var local = Matrix4x4.TRS(t.localPosition, t.localRotation, t.localScale);
+            return t.parent == null ? local : LocalToWorld(t.parent) * local;
+        }
+    }
+
     public class Renderer : Component
     {
         private Material[] m_SharedMaterials = new Material[0];
@@ -42,8 +53,8 @@ namespace UnityEngine
         /// <summary>Rendered this frame: enabled, active and not forced off (no real culling here).</summary>
         public bool isVisible => enabled && !forceRenderingOff && gameObject != null && gameObject.activeInHierarchy;
 
-        public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
-        public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
+        public Matrix4x4 localToWorldMatrix => RenderMath.LocalToWorld(transform);
+        public Matrix4x4 worldToLocalMatrix => RenderMath.LocalToWorld(transform).inverse;
 
         public Material sharedMaterial
         {
@@ -127,7 +138,7 @@ namespace UnityEngine
             {
                 var lb = localBounds;
                 if (transform == null) return lb;
-                return TransformBounds(transform.localToWorldMatrix, lb);
+                return TransformBounds(RenderMath.LocalToWorld(transform), lb);
             }
         }
 
@@ -238,13 +249,13 @@ namespace UnityEngine
             var bs = bones;
             if (bw.Length == pos.Length && bs != null && bs.Length > 0 && transform != null)
             {
-                var toLocal = transform.worldToLocalMatrix;
+                var toLocal = RenderMath.LocalToWorld(transform).inverse;
                 if (!useScale)
                     toLocal = Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1f, 1f, 1f)).inverse;
                 var skin = new Matrix4x4[bs.Length];
                 for (int b = 0; b < bs.Length; b++)
                 {
-                    var boneM = bs[b] != null ? bs[b].localToWorldMatrix : Matrix4x4.identity;
+                    var boneM = bs[b] != null ? RenderMath.LocalToWorld(bs[b]) : Matrix4x4.identity;
                     skin[b] = toLocal * boneM * (b < bp.Length ? bp[b] : Matrix4x4.identity);
                 }
                 for (int i = 0; i < pos.Length; i++)
