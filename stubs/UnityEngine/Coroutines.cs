@@ -134,7 +134,7 @@ namespace UnityEngine
                 case WaitForSeconds _: return phase == PhaseUpdate && c.waitFrame < Time.frameCount && Time.time >= c.waitUntilTime;
                 case WaitForFixedUpdate _: return phase == PhaseFixed;
                 case WaitForEndOfFrame _: return phase == PhaseEndOfFrame;
-                case Coroutine other: return other.done && phase == PhaseUpdate;
+                case Coroutine other: return other.done && phase == PhaseUpdate && c.waitFrame < Time.frameCount;
                 case AsyncOperation op: return op.isDone && phase == PhaseUpdate;
                 case IEnumerator custom: return phase == PhaseUpdate && !custom.MoveNext();
                 default: return phase == PhaseUpdate && c.waitFrame < Time.frameCount;
