@@ -275,7 +275,13 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (m_Destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
-            if (typeof(Transform).IsAssignableFrom(componentType)) return m_Transform.GetType() == componentType ? m_Transform : null;
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (componentType.IsInstanceOfType(m_Transform)) return m_Transform.GetType() == componentType ? m_Transform : null;
+                if (m_Transform.GetType() != typeof(Transform)) return null;
+                ReplaceTransform((Transform)Activator.CreateInstance(componentType, true));
+                return m_Transform;
+            }
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
@@ -284,6 +290,25 @@ namespace UnityEngine
             m_Components.Add(c);
             Lifecycle.ComponentAdded(c);
             return c;
+        }
+
+        // Turns the plain Transform into a subclass (RectTransform), keeping placement and hierarchy, as Unity does.
+        void ReplaceTransform(Transform nt)
+        {
+            var old = m_Transform;
+            nt.m_GameObject = this;
+            nt.m_LocalPosition = old.m_LocalPosition;
+            nt.m_LocalRotation = old.m_LocalRotation;
+            nt.m_LocalScale = old.m_LocalScale;
+            nt.m_Parent = old.m_Parent;
+            nt.m_Children.AddRange(old.m_Children);
+            foreach (var c in nt.m_Children) c.m_Parent = nt;
+            var siblings = old.m_Parent != null ? old.m_Parent.m_Children : m_Scene?.roots;
+            if (siblings != null) { int i = siblings.IndexOf(old); if (i >= 0) siblings[i] = nt; }
+            m_Components[0] = nt;
+            m_Transform = nt;
+            old.m_Destroyed = true;
+            Lifecycle.ComponentAdded(nt);
         }
 
         public T GetComponent<T>()
