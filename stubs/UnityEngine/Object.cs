@@ -261,7 +261,7 @@ namespace UnityEngine
         public int layer { get => m_Layer; set => m_Layer = value; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public bool isStatic { get; set; }
-        public Scene scene => new Scene(m_Scene);
+        public Scene scene => m_Scene != null && m_Scene.isAssets ? default : new Scene(m_Scene);
         public ulong sceneCullingMask => ulong.MaxValue;
         public bool CompareTag(string tag) => m_Tag == tag;
 
