@@ -138,6 +138,8 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsLiteral) continue;
                     if (engine ? f.IsDefined(typeof(NonSerializedAttribute), false) : !IsSerialized(f)) continue;
+                    // Unity does not serialize delegates: the copy keeps its own (usually empty) value.
+                    if (!engine && typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, engine, 0));
                 }
             }
@@ -179,6 +181,13 @@ namespace UnityEngine
                 map[v] = nl;
                 foreach (var x in l) nl.Add(CopyValue(x, map, engine, depth + 1));
                 return nl;
+            }
+            if (v is IDictionary dict && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var nd = (IDictionary)Activator.CreateInstance(type);
+                map[v] = nd;
+                foreach (DictionaryEntry e in dict) nd[CopyValue(e.Key, map, engine, depth + 1)] = CopyValue(e.Value, map, engine, depth + 1);
+                return nd;
             }
             if (type.IsValueType)
             {
