@@ -268,7 +268,7 @@ namespace TMPro
                             float v = args[idx];
                             int decimals;
                             if (fmtPart != null && int.TryParse(fmtPart, NumberStyles.Integer, CultureInfo.InvariantCulture, out decimals))
-                                sb.Append(Math.Round((double)v, Math.Max(0, Math.Min(15, decimals)), MidpointRounding.AwayFromZero).ToString("F" + Math.Max(0, Math.Min(15, decimals)), CultureInfo.InvariantCulture));
+                                sb.Append(RoundAsWritten(v, decimals));
                             else if (fmtPart != null)
                                 sb.Append(v.ToString(fmtPart, CultureInfo.InvariantCulture));
                             else
@@ -282,6 +282,14 @@ namespace TMPro
                 i++;
             }
             return sb.ToString();
+        }
+
+        // Rounds half away from zero on the value as written (6.345f gives 6.35 at 2 decimals, as in TMP).
+        static string RoundAsWritten(float v, int decimals)
+        {
+            decimals = Math.Max(0, Math.Min(15, decimals));
+            if (float.IsNaN(v) || float.IsInfinity(v) || Math.Abs(v) > 7.9e27f) return Math.Round((double)v, decimals, MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture);
+            return Math.Round((decimal)v, Math.Min(decimals, 28), MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture);
         }
 
         // ---- Parsing and layout estimate ----
