@@ -21,13 +21,78 @@ namespace UnityEngine
     public enum CollisionFlags { None = 0, Sides = 1, CollidedSides = 1, Above = 2, CollidedAbove = 2, Below = 4, CollidedBelow = 4 }
 
     /// <summary>
-    /// Holds the body's state; forces change the velocities at once (as one fixed step would) but
-    /// nothing integrates them: bodies move only through position/MovePosition.
+    /// Forces change the velocities at once (as over one fixed step). After each FixedUpdate of the
+    /// core's player loop, awake non-kinematic bodies fall with gravity, lose speed to drag and move
+    /// by their velocity, sliding (no bounce, simple friction) along the non-trigger colliders they
+    /// sweep into. No contact forces between bodies and no collision messages.
     /// </summary>
     public class Rigidbody : Component
     {
         Vector3 _velocity, _angularVelocity;
         bool _sleeping;
+        int _quietSteps;
+
+        static Rigidbody() { StandIn.PlayerLoop.AfterFixedUpdate += Simulate; }
+
+        static void Simulate()
+        {
+            if (!Physics.autoSimulation) return;
+            float dt = Time.fixedDeltaTime;
+            foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
+                if (rb != null && !rb.isKinematic && !rb._sleeping && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
+        }
+
+        void Integrate(float dt)
+        {
+            Vector3 v = _velocity;
+            if (useGravity) v += Physics.gravity * dt;
+            v *= 1f / (1f + Math.Max(0f, drag) * dt);
+            v = ConstrainLinear(v);
+            Vector3 move = v * dt, moved = Vector3.zero;
+            var own = new List<PhysicsShape>();
+            if (detectCollisions)
+                foreach (Collider c in GetComponentsInChildren<Collider>())
+                    if (c.IsLive && !c.isTrigger && c.attachedRigidbody == this) own.Add(c.GetShape());
+            // Up to three sweeps: stop at the first contact, then slide the rest along its surface.
+            for (int pass = 0; pass < 3 && move.sqrMagnitude > 1e-12f; pass++)
+            {
+                float len = move.magnitude;
+                Vector3 dir = move / len;
+                float best = float.PositiveInfinity; Vector3 normal = Vector3.zero;
+                foreach (Collider other in own.Count > 0 ? Physics.LiveColliders() : new Collider[0])
+                {
+                    if (other.isTrigger || other.attachedRigidbody == this) continue;
+                    if (Physics.GetIgnoreLayerCollision(gameObject.layer, other.gameObject.layer)) continue;
+                    PhysicsShape shape = other.GetShape();
+                    foreach (PhysicsShape mine in own)
+                        if (shape.Sweep(mine.Moved(moved), dir, len + Physics.defaultContactOffset, out float d, out _, out Vector3 n, out bool initial) && !initial && d < best)
+                        { best = d; normal = n; }
+                }
+                if (float.IsPositiveInfinity(best)) { moved += move; break; }
+                float step = Math.Max(0f, Math.Min(len, best - Physics.defaultContactOffset));
+                moved += dir * step;
+                Vector3 rest = move - dir * step;
+                move = rest - normal * Vector3.Dot(rest, normal);
+                float into = Vector3.Dot(v, normal);
+                if (into < 0f)
+                {
+                    v -= normal * into;
+                    // Sliding friction (default material): the pressing speed slows the tangential speed.
+                    float tangential = v.magnitude, slow = 0.6f * -into;
+                    v = tangential > slow ? v * ((tangential - slow) / tangential) : Vector3.zero;
+                }
+            }
+            move = moved;
+            transform.position += move;
+            Vector3 w = ConstrainAngular(_angularVelocity * (1f / (1f + Math.Max(0f, angularDrag) * dt)));
+            float angle = w.magnitude * dt * Mathf.Rad2Deg;
+            if (angle > 1e-6f) transform.rotation = Quaternion.AngleAxis(angle, w.normalized) * transform.rotation;
+            _velocity = v; _angularVelocity = w;
+            // Bodies that stay still for a while go to sleep until a force or velocity wakes them.
+            bool quiet = move.sqrMagnitude < 1e-8f && w.sqrMagnitude < sleepThreshold;
+            _quietSteps = quiet ? _quietSteps + 1 : 0;
+            if (_quietSteps > 10) Sleep();
+        }
 
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
@@ -53,8 +118,8 @@ namespace UnityEngine
         public int solverIterations { get; set; } = 6;
         public int solverVelocityIterations { get; set; } = 1;
 
-        public Vector3 velocity { get => _velocity; set { _velocity = ConstrainLinear(value); if (value != Vector3.zero) _sleeping = false; } }
-        public Vector3 angularVelocity { get => _angularVelocity; set { _angularVelocity = ConstrainAngular(value); if (value != Vector3.zero) _sleeping = false; } }
+        public Vector3 velocity { get => _velocity; set { _velocity = ConstrainLinear(value); if (value != Vector3.zero) WakeUp(); } }
+        public Vector3 angularVelocity { get => _angularVelocity; set { _angularVelocity = ConstrainAngular(value); if (value != Vector3.zero) WakeUp(); } }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
@@ -125,11 +190,11 @@ namespace UnityEngine
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) => _velocity + Vector3.Cross(_angularVelocity, worldPoint - worldCenterOfMass);
         public Vector3 GetRelativePointVelocity(Vector3 relativePoint) => GetPointVelocity(transform.position + transform.rotation * relativePoint);
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-        public void Sleep() { _sleeping = true; _velocity = Vector3.zero; _angularVelocity = Vector3.zero; }
-        public void WakeUp() { _sleeping = false; }
-        public bool IsSleeping() => _sleeping || (!isKinematic && _velocity.sqrMagnitude < sleepThreshold * sleepThreshold && _angularVelocity.sqrMagnitude < sleepThreshold * sleepThreshold);
+        public void MovePosition(Vector3 position) { transform.position = position; WakeUp(); }
+        public void MoveRotation(Quaternion rot) { transform.rotation = rot; WakeUp(); }
+        public void Sleep() { _sleeping = true; _quietSteps = 0; _velocity = Vector3.zero; _angularVelocity = Vector3.zero; }
+        public void WakeUp() { _sleeping = false; _quietSteps = 0; }
+        public bool IsSleeping() => _sleeping;
         public void ResetCenterOfMass() { centerOfMass = Vector3.zero; }
         public void ResetInertiaTensor() { inertiaTensor = Vector3.one; inertiaTensorRotation = Quaternion.identity; }
         public Vector3 ClosestPointOnBounds(Vector3 position)
