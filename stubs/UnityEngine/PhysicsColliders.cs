@@ -116,5 +116,7 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
+        /// <summary>A point box at the transform plus offset (no 2D shapes here).</summary>
+        public Bounds bounds => new Bounds(transform.position + (Vector3)offset, Vector3.zero);
     }
 }
