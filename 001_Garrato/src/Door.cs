@@ -55,7 +55,7 @@ namespace Garrato
         public Transform showOnDestroy;
 
 		public bool enableAnimation;
-		public Animation animator;
+		public UnityEngine.Animation animator;
         public AnimationClip openLeftAnimation;
 		public AnimationClip closeLeftAnimation;
         public AnimationClip openRightAnimation;

@@ -5,7 +5,6 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Rendering;
 using DorreTo.AssetRef;
-using AudioSource = Garrato.Audio.AudioSource;
 
 namespace Garrato
 {

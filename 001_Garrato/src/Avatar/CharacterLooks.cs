@@ -228,7 +228,7 @@ namespace Garrato.Avatar
             {
                 // Works on a copy of the face asset, so changes to the override do not touch the
                 // shared asset.
-                faceAsset = Object.Instantiate(faceAsset);
+                faceAsset = UnityEngine.Object.Instantiate(faceAsset);
                 assets.AddRange(faceOverride.faceAssets);
             }
         }

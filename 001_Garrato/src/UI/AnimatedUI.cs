@@ -26,7 +26,7 @@ namespace Garrato.UI
         [SerializeField]
         private RaltadexAudioClip hideClip;
 
-        private Animation animator;
+        private UnityEngine.Animation animator;
         private Coroutine hideStartTimer;
 		private Coroutine hideCompleteTimer;
 
@@ -42,7 +42,7 @@ namespace Garrato.UI
 		{
 			if (animator == null)
 			{
-				animator = gameObject.AddComponent<Animation>();
+				animator = gameObject.AddComponent<UnityEngine.Animation>();
 				animator.AddClip(showAnimation, "show");
 				animator.AddClip(hideAnimation, "hide");
 			}

@@ -28,7 +28,7 @@ namespace Garrato.UI {
         [SerializeField] private Transform patchTransform;
         [SerializeField] private int maxNewsCount;
 
-        [SerializeField] private Animation sliderAnimator;
+        [SerializeField] private UnityEngine.Animation sliderAnimator;
         
         [SerializeField] private AnimationClip showClip;
         [SerializeField] private AnimationClip hideClip;

@@ -100,12 +100,12 @@ namespace Garrato.UI
 		/// <summary>
 		/// Builds the Animation on first use, registering the clips as "select" and "unselect".
 		/// </summary>
-		private Animation GetAnimation(Transform owner)
+		private UnityEngine.Animation GetAnimation(Transform owner)
 		{
-			Animation animation = owner.GetComponent<Animation>();
+			UnityEngine.Animation animation = owner.GetComponent<UnityEngine.Animation>();
 			if (animation == null)
 			{
-				animation = owner.gameObject.AddComponent<Animation>();
+				animation = owner.gameObject.AddComponent<UnityEngine.Animation>();
 				animation.AddClip(selectedAnimation, "select");
 				animation.AddClip(unSelectedAnimation, "unselect");
 			}
