@@ -116,7 +116,24 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
     public bool IsBusy { get; set; }
     public bool IsRunning { get; set; }
     public bool IsSprinting { get; set; }
-    public bool IsCrouching { get; private set; }
+    /// <summary>
+    /// Setting it goes through EnableCrouching and DisableCrouching, so the same rules apply.
+    /// </summary>
+    public bool IsCrouching
+    {
+        get => isCrouching;
+        set
+        {
+            if (value)
+            {
+                EnableCrouching();
+            }
+            else
+            {
+                DisableCrouching();
+            }
+        }
+    }
     public bool IsSwimming { get; private set; }
     public bool IsClimbing { get; private set; }
     public bool IsResting { get; protected set; }
@@ -189,6 +206,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
 
     #endregion
 
+    private bool isCrouching;
     private readonly List<AttachedCharacterMesh> attachedMeshes = new List<AttachedCharacterMesh>();
     private float lastLimitedEffectDamageTime = float.MinValue;
 
@@ -246,7 +264,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
     /// <summary>
     /// Where projectiles leave the character: the chosen hand, or the eyes without an avatar hand.
     /// </summary>
-    public virtual Vector3 GetShootPosition(bool leftHand)
+    public virtual Vector3 GetShootPosition(bool leftHand = false)
     {
         Transform hand = leftHand ? GetLeftHand() : GetRightHand();
         return hand != null ? hand.position : EyePosition;
@@ -1185,7 +1203,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         {
             return;
         }
-        IsCrouching = true;
+        isCrouching = true;
         OnCrouchStateChange?.Invoke(true);
     }
 
@@ -1195,7 +1213,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         {
             return;
         }
-        IsCrouching = false;
+        isCrouching = false;
         OnCrouchStateChange?.Invoke(false);
     }
 
