@@ -73,7 +73,7 @@ namespace UnityEngine
             foreach (var c in src.m_Components)
             {
                 if (c is Transform || c.m_Destroyed) continue;
-                var nc = (Component)Activator.CreateInstance(c.GetType(), true);
+                var nc = (Component)New(c.GetType());
                 nc.m_GameObject = go;
                 nc.hideFlags = c.hideFlags;
                 if (c is Behaviour b) ((Behaviour)nc).m_Enabled = b.m_Enabled;
@@ -93,22 +93,32 @@ namespace UnityEngine
             return go;
         }
 
+        // A new instance, through the parameterless constructor when there is one (so field initializers run).
+        static object New(Type t)
+        {
+            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(t, true);
+            var o = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            if (o is Object uo) uo.AssignNewInstanceID();
+            if (o is GameObject || o is Transform) throw new InvalidOperationException("cannot create " + t);
+            return o;
+        }
+
         public static Object CloneObject(Object original)
         {
             Object copy;
             if (original is ScriptableObject)
             {
-                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copy = (Object)New(original.GetType());
                 var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
                 CopyFields(original, copy, map);
                 Lifecycle.ScriptableObjectCreated((ScriptableObject)copy);
             }
             else
             {
-                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                copy = (Object)New(original.GetType());
                 var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
                 CopyFields(original, copy, map);
-                if (copy is ICloneTarget ct) ct.OnCloned(original);
             }
             return copy;
         }
@@ -117,6 +127,8 @@ namespace UnityEngine
         // way Unity serializes them (public or [SerializeField], not [NonSerialized]); engine stand-ins' fields are all copied.
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
+            // Unity serializes the original and deserializes the copy, with the callbacks around it.
+            (src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (var t = src.GetType(); t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour)
                  && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Transform) && t != typeof(object); t = t.BaseType)
@@ -126,9 +138,12 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsLiteral) continue;
                     if (engine ? f.IsDefined(typeof(NonSerializedAttribute), false) : !IsSerialized(f)) continue;
+                    // Unity does not serialize delegates: the copy keeps its own (usually empty) value.
+                    if (!engine && typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, engine, 0));
                 }
             }
+            (dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             if (dst is ICloneTarget ct && !(dst is ScriptableObject)) ct.OnCloned((Object)src);
         }
 
@@ -167,6 +182,13 @@ namespace UnityEngine
                 foreach (var x in l) nl.Add(CopyValue(x, map, engine, depth + 1));
                 return nl;
             }
+            if (v is IDictionary dict && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var nd = (IDictionary)Activator.CreateInstance(type);
+                map[v] = nd;
+                foreach (DictionaryEntry e in dict) nd[CopyValue(e.Key, map, engine, depth + 1)] = CopyValue(e.Value, map, engine, depth + 1);
+                return nd;
+            }
             if (type.IsValueType)
             {
                 if (!type.IsDefined(typeof(SerializableAttribute), false)) return v;
@@ -179,7 +201,9 @@ namespace UnityEngine
             {
                 var n = Activator.CreateInstance(type, true);
                 map[v] = n;
+                (v as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 CopyPlainFields(v, n, map, engine, depth);
+                (n as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return n;
             }
             return v;
