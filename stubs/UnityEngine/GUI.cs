@@ -51,20 +51,6 @@ namespace UnityEngine
         public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
     }
 
-    public sealed class RectOffset
-    {
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public Rect Add(Rect rect) => new Rect(rect.x - left, rect.y - top, rect.width + horizontal, rect.height + vertical);
-        public Rect Remove(Rect rect) => new Rect(rect.x + left, rect.y + top, rect.width - horizontal, rect.height - vertical);
-    }
-
     public sealed class GUIStyle
     {
         public static GUIStyle none => new GUIStyle { name = "none" };

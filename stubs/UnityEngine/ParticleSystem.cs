@@ -267,11 +267,15 @@ namespace UnityEngine
             public MinMaxCurve startSizeX { get => d.startSizeX; set => d.startSizeX = value; }
             public MinMaxCurve startSizeY { get => d.startSizeY; set => d.startSizeY = value; }
             public MinMaxCurve startSizeZ { get => d.startSizeZ; set => d.startSizeZ = value; }
+            public float startSizeXMultiplier { get => d.startSizeX.constant; set => d.startSizeX.constant = value; }
+            public float startSizeYMultiplier { get => d.startSizeY.constant; set => d.startSizeY.constant = value; }
+            public float startSizeZMultiplier { get => d.startSizeZ.constant; set => d.startSizeZ.constant = value; }
             public bool startRotation3D { get => d.startRotation3D; set => d.startRotation3D = value; }
             public MinMaxCurve startRotation { get => d.startRotation; set => d.startRotation = value; }
             public MinMaxCurve startRotationX { get => d.startRotationX; set => d.startRotationX = value; }
             public MinMaxCurve startRotationY { get => d.startRotationY; set => d.startRotationY = value; }
             public MinMaxCurve startRotationZ { get => d.startRotationZ; set => d.startRotationZ = value; }
+            public float startRotationMultiplier { get => d.startRotation.constant; set => d.startRotation.constant = value; }
             public float flipRotation { get => d.flipRotation; set => d.flipRotation = value; }
             public MinMaxGradient startColor { get => d.startColor; set => d.startColor = value; }
             public MinMaxCurve gravityModifier { get => d.gravityModifier; set => d.gravityModifier = value; }
