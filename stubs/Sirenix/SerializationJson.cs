@@ -96,9 +96,10 @@ namespace Sirenix.Serialization
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             foreach (Type t in chain)
             {
+                bool engine = IsEngineType(t);
                 foreach (FieldInfo field in t.GetFields(flags))
                 {
-                    if (!IsSerializedField(field)) continue;
+                    if (engine ? !IsEngineField(field) : !IsSerializedField(field)) continue;
                     result.Add(MakeProperty(field, field.Name, t, names, memberSerialization));
                 }
                 foreach (PropertyInfo prop in t.GetProperties(flags))
@@ -139,6 +140,19 @@ namespace Sirenix.Serialization
             if (field != null && field.IsInitOnly) p.ValueProvider = new ReflectionValueProvider(field);
             if (p.PropertyType == typeof(object)) p.Converter = ObjectSlotConverter.Instance;
             return p;
+        }
+
+        // Unity's own value types (LayerMask, AnimationCurve, Bounds...) keep their state in private fields, which Odin
+        // writes through its Unity formatters: here every non-[NonSerialized] field of an engine stand-in is written.
+        private static bool IsEngineType(Type t)
+        {
+            return t.Assembly == typeof(UnityEngine.Object).Assembly && t.Namespace != null
+                && (t.Namespace == "UnityEngine" || t.Namespace.StartsWith("UnityEngine.", StringComparison.Ordinal));
+        }
+
+        private static bool IsEngineField(FieldInfo field)
+        {
+            return !field.IsStatic && !field.IsLiteral && !SkipType(field.FieldType) && !field.IsDefined(typeof(NonSerializedAttribute), false);
         }
 
         private static bool IsSerializedField(FieldInfo field)
@@ -426,7 +440,7 @@ namespace Sirenix.Serialization
                     JToken box = o["$box"];
                     if (box != null)
                     {
-                        Type t = Type.GetType((string)box, false);
+                        Type t = FindType((string)box);
                         JToken inner = o["value"];
                         if (t == null || inner == null) return null;
                         using (JsonReader r = inner.CreateReader())
@@ -443,6 +457,20 @@ namespace Sirenix.Serialization
                 default:
                     return reader.Value;
             }
+        }
+
+        private static Type FindType(string name)
+        {
+            Type t = Type.GetType(name, false);
+            if (t != null) return t;
+            int comma = name.IndexOf(',');
+            string simple = comma < 0 ? name : name.Substring(0, comma).Trim();
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                t = a.GetType(simple, false);
+                if (t != null) return t;
+            }
+            return null;
         }
 
         private static string TypeName(Type t)
