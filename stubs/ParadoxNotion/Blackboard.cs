@@ -448,6 +448,8 @@ namespace NodeCanvas.Framework
             }
         }
 
+        public T GetValue() { return value; }
+
         public override Type varType { get { return typeof(T); } }
         protected override object GetValueBoxed() { return value; }
         protected override void SetValueBoxed(object newValue) { value = newValue == null ? default(T) : (T)newValue; }

@@ -186,6 +186,8 @@ namespace FlowCanvas
             }
         }
 
+        public T GetValue() { return value; }
+
         public override object serializedValue
         {
             get { return _value; }
