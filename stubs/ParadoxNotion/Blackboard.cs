@@ -449,6 +449,7 @@ namespace NodeCanvas.Framework
         }
 
         public T GetValue() { return value; }
+        public void SetValue(T newValue) { value = newValue; }
 
         public override Type varType { get { return typeof(T); } }
         protected override object GetValueBoxed() { return value; }
