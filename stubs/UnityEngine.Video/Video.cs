@@ -30,16 +30,16 @@ namespace UnityEngine.Video
 
         private static readonly List<VideoPlayer> s_Players = new List<VideoPlayer>();
 
-        public event EventHandler prepareCompleted;
-        public event EventHandler started;
-        public event EventHandler loopPointReached;
-        public event EventHandler seekCompleted;
-        public event EventHandler frameDropped;
-        public event ErrorEventHandler errorReceived;
-        public event FrameReadyEventHandler frameReady;
-        public event TimeEventHandler clockResyncOccurred;
+        [field: NonSerialized] public event EventHandler prepareCompleted;
+        [field: NonSerialized] public event EventHandler started;
+        [field: NonSerialized] public event EventHandler loopPointReached;
+        [field: NonSerialized] public event EventHandler seekCompleted;
+        [field: NonSerialized] public event EventHandler frameDropped;
+        [field: NonSerialized] public event ErrorEventHandler errorReceived;
+        [field: NonSerialized] public event FrameReadyEventHandler frameReady;
+        [field: NonSerialized] public event TimeEventHandler clockResyncOccurred;
 
-        private double m_Time;
+        [NonSerialized] private double m_Time;
         private VideoClip m_Clip;
         private string m_Url = string.Empty;
 
@@ -55,9 +55,9 @@ namespace UnityEngine.Video
         public bool canSetPlaybackSpeed => true;
         public bool canSetTime => true;
         public bool canStep => true;
-        public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
-        public bool isPrepared { get; private set; }
+        [field: NonSerialized] public bool isPlaying { get; private set; }
+        [field: NonSerialized] public bool isPaused { get; private set; }
+        [field: NonSerialized] public bool isPrepared { get; private set; }
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public RenderTexture targetTexture { get; set; }
         public Camera targetCamera { get; set; }
@@ -76,6 +76,8 @@ namespace UnityEngine.Video
         private readonly Dictionary<ushort, bool> m_Mutes = new Dictionary<ushort, bool>();
 
         public VideoPlayer() { lock (s_Players) s_Players.Add(this); }
+
+        private void OnEnable() { if (playOnAwake && HasSource && !isPlaying) Play(); }
 
         private bool HasSource => source == VideoSource.VideoClip ? m_Clip != null : !string.IsNullOrEmpty(m_Url);
 

@@ -154,6 +154,7 @@ namespace UnityEngine
 
         // ---- module data (the modules below are views onto these) ----
 
+        [Serializable]
         internal sealed class MainData
         {
             public float duration = 5f;
@@ -172,6 +173,7 @@ namespace UnityEngine
             public ParticleSystemEmitterVelocityMode emitterVelocityMode;
         }
 
+        [Serializable]
         internal sealed class EmissionData
         {
             public bool enabled = true;
@@ -179,6 +181,7 @@ namespace UnityEngine
             public List<Burst> bursts = new List<Burst>();
         }
 
+        [Serializable]
         internal sealed class ShapeData
         {
             public bool enabled = true;
@@ -190,6 +193,7 @@ namespace UnityEngine
             public int meshMaterialIndex;
         }
 
+        [Serializable]
         internal sealed class CurveXYZData
         {
             public bool enabled;
@@ -198,6 +202,7 @@ namespace UnityEngine
             public ParticleSystemSimulationSpace space = ParticleSystemSimulationSpace.Local;
         }
 
+        [Serializable]
         internal sealed class ColorData
         {
             public bool enabled;
@@ -205,6 +210,7 @@ namespace UnityEngine
             public Vector2 range = new Vector2(0f, 1f);
         }
 
+        [Serializable]
         internal sealed class SizeData
         {
             public bool enabled, separateAxes;
@@ -212,6 +218,7 @@ namespace UnityEngine
             public float sizeMultiplier = 1f;
         }
 
+        [Serializable]
         internal sealed class NoiseData
         {
             public bool enabled, separateAxes, damping = true;
@@ -220,6 +227,7 @@ namespace UnityEngine
             public int octaveCount = 1;
         }
 
+        [Serializable]
         internal sealed class CollisionData
         {
             public bool enabled, sendCollisionMessages, enableDynamicColliders = true;
@@ -229,9 +237,10 @@ namespace UnityEngine
             public MinMaxCurve dampen = 0f, bounce = 1f, lifetimeLoss = 0f;
             public float minKillSpeed, maxKillSpeed = 10000f, radiusScale = 1f;
             public LayerMask collidesWith = -1;
-            public readonly List<Transform> planes = new List<Transform>();
+            public List<Transform> planes = new List<Transform>();
         }
 
+        [Serializable]
         internal sealed class TrailData
         {
             public bool enabled, worldSpace, dieWithParticles = true, inheritParticleColor = true;
@@ -240,6 +249,7 @@ namespace UnityEngine
             public MinMaxGradient colorOverLifetime = new Color(1f, 1f, 1f, 1f), colorOverTrail = new Color(1f, 1f, 1f, 1f);
         }
 
+        [Serializable]
         internal sealed class FlagData
         {
             public bool enabled;

@@ -8,24 +8,29 @@ namespace UnityEngine
     {
         private static readonly List<ParticleSystem> s_Systems = new List<ParticleSystem>();
 
-        internal readonly MainData m_Main = new MainData();
-        internal readonly EmissionData m_Emission = new EmissionData();
-        internal readonly ShapeData m_Shape = new ShapeData();
-        internal readonly CurveXYZData m_Velocity = new CurveXYZData(), m_Force = new CurveXYZData(), m_Rotation = new CurveXYZData(), m_LimitVelocity = new CurveXYZData();
-        internal readonly ColorData m_ColorOverLifetime = new ColorData(), m_ColorBySpeed = new ColorData();
-        internal readonly SizeData m_SizeOverLifetime = new SizeData();
-        internal readonly NoiseData m_Noise = new NoiseData();
-        internal readonly CollisionData m_Collision = new CollisionData();
-        internal readonly TrailData m_Trails = new TrailData();
-        internal readonly FlagData m_TextureSheet = new FlagData(), m_Lights = new FlagData(), m_SubEmitters = new FlagData();
+        internal MainData m_Main = new MainData();
+        internal EmissionData m_Emission = new EmissionData();
+        internal ShapeData m_Shape = new ShapeData();
+        internal CurveXYZData m_Velocity = new CurveXYZData(), m_Force = new CurveXYZData(), m_Rotation = new CurveXYZData(), m_LimitVelocity = new CurveXYZData();
+        internal ColorData m_ColorOverLifetime = new ColorData(), m_ColorBySpeed = new ColorData();
+        internal SizeData m_SizeOverLifetime = new SizeData();
+        internal NoiseData m_Noise = new NoiseData();
+        internal CollisionData m_Collision = new CollisionData();
+        internal TrailData m_Trails = new TrailData();
+        internal FlagData m_TextureSheet = new FlagData(), m_Lights = new FlagData(), m_SubEmitters = new FlagData();
 
         private readonly List<Particle> m_Particles = new List<Particle>();
-        private System.Random m_Random = new System.Random();
-        private bool m_Playing, m_Paused, m_Emitting;
-        private float m_Time, m_EmitAccumulator;
-        private int m_NextBurst;
+        [NonSerialized] private System.Random m_Random = new System.Random();
+        // Runtime state is not copied by Instantiate.
+        [NonSerialized] private bool m_Playing, m_Paused, m_Emitting;
+        [NonSerialized] private float m_Time, m_EmitAccumulator;
+        [NonSerialized] private int m_NextBurst;
 
         public ParticleSystem() { lock (s_Systems) s_Systems.Add(this); }
+
+        // Unity starts a playOnAwake system whenever it becomes active, and clears it when deactivated.
+        private void OnEnable() { if (m_Main.playOnAwake && !m_Playing) Play(false); }
+        private void OnDisable() => Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
 
         public MainModule main => new MainModule(m_Main);
         public EmissionModule emission => new EmissionModule(m_Emission);

@@ -25,7 +25,7 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component
+    public class Renderer : Component, ICloneTarget
     {
         private Material[] m_SharedMaterials = new Material[0];
         private readonly HashSet<Material> m_Instances = new HashSet<Material>();
@@ -106,6 +106,13 @@ namespace UnityEngine
         public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
         public void SetSharedMaterials(List<Material> m) => sharedMaterials = m.ToArray();
         public void SetMaterials(List<Material> m) => sharedMaterials = m.ToArray();
+
+        void ICloneTarget.OnCloned(Object original)
+        {
+            var b = ((Renderer)original).m_Block;
+            m_Block = null;
+            if (b != null) SetPropertyBlock(b);
+        }
 
         public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
 
@@ -196,7 +203,7 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        private readonly Dictionary<int, float> m_BlendWeights = new Dictionary<int, float>();
+        private Dictionary<int, float> m_BlendWeights = new Dictionary<int, float>();
         private Bounds? m_LocalBounds;
 
         public Mesh sharedMesh { get; set; }
@@ -354,6 +361,7 @@ namespace UnityEngine
     {
     }
 
+    [Serializable]
     public struct LOD
     {
         public float screenRelativeTransitionHeight;

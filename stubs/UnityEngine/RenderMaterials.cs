@@ -169,7 +169,7 @@ namespace UnityEngine
         public static void WarmupAllShaders() { }
     }
 
-    public class Material : Object
+    public class Material : Object, ICloneTarget
     {
         internal readonly ShaderPropertyStore props = new ShaderPropertyStore();
         private readonly HashSet<string> keywords = new HashSet<string>();
@@ -185,6 +185,7 @@ namespace UnityEngine
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
         public int passCount => 1;
 
+        private Material() { }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : string.Empty; }
 
         public Material(Material source)
@@ -214,6 +215,15 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+
+        void ICloneTarget.OnCloned(Object original)
+        {
+            var m = (Material)original;
+            shader = m.shader;
+            CopyPropertiesFromMaterial(m);
+            tags.Clear();
+            foreach (var kv in m.tags) tags[kv.Key] = kv.Value;
+        }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {

@@ -49,7 +49,7 @@ namespace UnityEngine
         public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
-    public sealed class Mesh : Object
+    public sealed class Mesh : Object, ICloneTarget
     {
         private Vector3[] m_Vertices = new Vector3[0];
         private Vector3[] m_Normals = new Vector3[0];
@@ -66,6 +66,13 @@ namespace UnityEngine
 
         private sealed class BlendShape
         {
+            public BlendShape Copy()
+            {
+                var b = new BlendShape { name = name };
+                b.weights.AddRange(weights); b.deltaVertices.AddRange(deltaVertices); b.deltaNormals.AddRange(deltaNormals); b.deltaTangents.AddRange(deltaTangents);
+                return b;
+            }
+
             public string name;
             public readonly List<float> weights = new List<float>();
             public readonly List<Vector3[]> deltaVertices = new List<Vector3[]>();
@@ -479,6 +486,8 @@ namespace UnityEngine
             }
         }
 
+        void ICloneTarget.OnCloned(Object original) => CopyDataFrom((Mesh)original);
+
         internal Mesh CloneData()
         {
             var m = new Mesh();
@@ -492,7 +501,8 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++) { m_UVs[i] = o.m_UVs[i] == null ? null : (Vector4[])o.m_UVs[i].Clone(); m_UVDims[i] = o.m_UVDims[i]; }
             m_BoneWeights = Copy(o.m_BoneWeights); m_Bindposes = Copy(o.m_Bindposes); m_Indices = Copy(o.m_Indices);
             m_SubMeshes = new List<SubMeshDescriptor>(o.m_SubMeshes);
-            m_BlendShapes.Clear(); m_BlendShapes.AddRange(o.m_BlendShapes);
+            m_BlendShapes.Clear();
+            foreach (var b in o.m_BlendShapes) m_BlendShapes.Add(b.Copy());
             m_Bounds = o.m_Bounds; indexFormat = o.indexFormat;
         }
 

@@ -66,6 +66,7 @@ namespace UnityEngine
             return t;
         }
 
+        private Texture2D() { }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
@@ -396,6 +397,7 @@ namespace UnityEngine
         public bool sRGB { get; set; }
         internal bool isTemporaryInUse;
 
+        private RenderTexture() { }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {

@@ -63,19 +63,29 @@ namespace UnityEngine
         public int prototypeIndex;
     }
 
-    public sealed class TerrainData : Object
+    public sealed class TerrainData : Object, ICloneTarget
     {
         private int m_HeightRes = 33;
-        private float[,] m_Heights = new float[33, 33];
+        [NonSerialized] private float[,] m_Heights = new float[33, 33];
         private Vector3 m_Size = new Vector3(1000f, 600f, 1000f);
         private int m_AlphaRes = 512;
-        private float[,,] m_Alphamaps = new float[512, 512, 0];
+        [NonSerialized] private float[,,] m_Alphamaps = new float[512, 512, 0];
         private TerrainLayer[] m_Layers = new TerrainLayer[0];
         private int m_DetailRes = 1024, m_DetailPerPatch = 32;
         private DetailPrototype[] m_DetailPrototypes = new DetailPrototype[0];
-        private readonly List<int[,]> m_DetailLayers = new List<int[,]>();
+        [NonSerialized] private readonly List<int[,]> m_DetailLayers = new List<int[,]>();
         private TreeInstance[] m_Trees = new TreeInstance[0];
         private TreePrototype[] m_TreePrototypes = new TreePrototype[0];
+
+        // Multi-dimensional arrays are copied here (the generic field copier handles only flat arrays).
+        void ICloneTarget.OnCloned(Object original)
+        {
+            var o = (TerrainData)original;
+            m_Heights = (float[,])o.m_Heights.Clone();
+            m_Alphamaps = (float[,,])o.m_Alphamaps.Clone();
+            m_DetailLayers.Clear();
+            foreach (var l in o.m_DetailLayers) m_DetailLayers.Add((int[,])l.Clone());
+        }
 
         public int baseMapResolution { get; set; } = 1024;
         public float wavingGrassSpeed { get; set; } = 0.5f;
