@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garrato.Nodes;
-using NodeCanvas.Framework;
 using UnityEngine;
 
 namespace Garrato
@@ -31,13 +30,6 @@ namespace Garrato
                 cachedNodesOfType = new Dictionary<Type, Array>();
             cachedNodesOfType[typeof(T)] = nodes;
             return nodes;
-        }
-
-        protected override void OnGraphInitialize()
-        {
-            // Nodes are (re)created on initialization, so earlier lookups are dropped.
-            cachedNodesOfType = null;
-            base.OnGraphInitialize();
         }
     }
 }
