@@ -48,7 +48,7 @@ namespace Garrato.Item
 
         }
 
-        public virtual (string id, int valuea) GetMinimumStat()
+        public virtual (string id, int amount) GetMinimumStat()
         {
             return (null, 0);
         }
