@@ -22,5 +22,13 @@ namespace Garrato
         /// True for attributes (CharAttributes), false for skills (CharSkills).
         /// </summary>
         public bool isAttribute;
+
+        /// <summary>
+        /// This stat's value on the character, from its attributes or its skills.
+        /// </summary>
+        public CharStatValue GetStat(CharacterBase character)
+        {
+            return isAttribute ? character.Stats.attributes.GetStat(id) : character.Stats.skills.GetStat(id);
+        }
     }
 }
