@@ -195,7 +195,12 @@ public class CharStatMod {
 	public enum ModType {
 		addition,
 		multiplication,
-		function
+		function,
+		// Other names callers use for the same kinds.
+		Add = addition,
+		ADDITION = addition,
+		Percent = multiplication,
+		MULTIPLICATION = multiplication
 	}
 
 	public ModType modType;

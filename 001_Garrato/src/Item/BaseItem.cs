@@ -217,7 +217,7 @@ namespace Garrato.Item
 		/// Builds a world pickup: a root holding the mesh, an ItemPickup, an optional Rigidbody,
 		/// one BoxCollider fitted to the mesh, and save components.
 		/// </summary>
-		public static ItemPickup SpawnPickupItem(BaseItem item, Transform parent, bool enablePhysics = true, GameObject visualOverrideObject = null, string spawnerID = null)
+		public static ItemPickup SpawnPickupItem(BaseItem item, Transform parent = null, bool enablePhysics = true, GameObject visualOverrideObject = null, string spawnerID = null)
 		{
 			GameObject collectGO = new GameObject("Collect Item");
 			collectGO.transform.parent = parent;

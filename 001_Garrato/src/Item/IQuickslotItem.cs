@@ -8,8 +8,8 @@ namespace Garrato.Item
 		/// <summary>
 		/// Returns whether quick use started; onComplete is the callback for when it ends.
 		/// </summary>
-		public bool TriggerQuickUse(Action onComplete);
+		public bool TriggerQuickUse(Action onComplete = null);
 		public bool EnableQuickUse(bool isPlayer);
-		public void TriggerQuickSelection(Action onComplete);
+		public void TriggerQuickSelection(Action onComplete = null);
 	}
 }

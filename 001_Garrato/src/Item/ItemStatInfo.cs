@@ -69,7 +69,7 @@ namespace Garrato.Item
         /// <summary>
         /// originalValue defaults to -1, which ShowsValueGreaterThanZero treats as not shown.
         /// </summary>
-        public static ItemStatInfo GetComparisonTooltip<T>(EquipItem currentItem, Func<T, float> getValue, string label, string suffix = "", float originalValue = -1) where T : EquipItem
+        public static ItemStatInfo GetComparisonTooltip<T>(EquipItem currentItem, Func<T, float> getValue, string label, string suffix = "", float originalValue = -1, int indent = 0) where T : EquipItem
         {
             ItemStatInfo info = new ItemStatInfo();
             float comparison = GetComparisonRating(currentItem, getValue);
@@ -78,6 +78,7 @@ namespace Garrato.Item
             info.originalValue = originalValue;
             info.suffix = suffix;
             info.statName = label;
+            info.indent = indent;
             return info;
         }
     }
