@@ -1,4 +1,3 @@
-using Self.Messaging;
 using UnityEngine;
 
 namespace Garrato

@@ -364,7 +364,7 @@ namespace Garrato
 			SetFocusedTarget(victim);
 			// A damagePauseTime of exactly 1 would make the slow-down a no-op, so the pause is
 			// skipped; only melee hits trigger it.
-			if (context.damageForm == DamageForm.melee && damagePauseTime != 1f)
+			if (context.damageForm == DamageForm.physical && !context.isProjectile && damagePauseTime != 1f)
 			{
 				float oldTime = Time.timeScale;
 				Time.timeScale = damagePauseTime;
@@ -928,7 +928,7 @@ namespace Garrato
 			// aiming.
 			if (!((UnityEngine.Object)CurrentItemHandStateHandler == (UnityEngine.Object)null) && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsSheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsUnsheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.Aiming)
 			{
-				if (CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Sheated)
+				if (CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Sheathed)
 				{
 					if (!currentController.disallowUnsheathing)
 					{
@@ -1018,7 +1018,7 @@ namespace Garrato
 			{
 				Inventory.RemoveItem(item, count);
 			}
-			ItemPickup itemPickup = BaseItem.SpawnPickupItem(item, null, startMode: true, null, null);
+			ItemPickup itemPickup = BaseItem.SpawnPickupItem(item, null, enablePhysics: true, null, null);
 			itemPickup.count = count;
 			// Drops onto whatever the camera ray hits within 1.5 times the drop distance, else
 			// floats the pickup at the drop distance in front of the camera.
@@ -1170,7 +1170,7 @@ namespace Garrato
 			OnPickpocketItem?.Invoke(item, isAdded, target, eventType);
 		}
 
-		public void TriggerOnContainerItem(BaseItem item, bool isAdded, Container target, ItemTakeEventType eventType, bool stolen)
+		public void TriggerOnContainerItem(BaseItem item, bool isAdded, Container target, ItemTakeEventType eventType, bool stolen = false)
 		{
 			OnContainerItem?.Invoke(item, isAdded, target, eventType, stolen);
 		}

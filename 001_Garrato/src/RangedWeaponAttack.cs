@@ -1,7 +1,6 @@
 using Garrato.AI;
 using Garrato.Avatar;
 using Garrato.Item;
-using static Garrato.CharacterVoices;
 using ImGuiNET;
 using System;
 using System.Collections.Generic;
@@ -221,7 +220,7 @@ namespace Garrato
             // The delay counts from the first frame the approach phase is passed, not from Init.
             if (!hasAttacked && startTime + nextMeleeDelay < Time.time)
             {
-                owner.Voice.PlayVoice(CharacterVoice.attack, false);
+                owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.attack, false);
                 if (rangedItem == null && !EquipItem(true))
                 {
                     return;
@@ -294,7 +293,7 @@ namespace Garrato
             if (pursueVoiceTime + pursueVoiceDelay < Time.time)
             {
                 pursueVoiceTime = Time.time;
-                owner.Voice.PlayVoice(CharacterVoice.pursue, false);
+                owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.pursue, false);
             }
 
             Vector3 targetPosition = targetCharacter.transform.position;

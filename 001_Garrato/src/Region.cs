@@ -4,7 +4,6 @@ using Garrato.Sky;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Rendering;
-using DorreTo.AssetRef;
 
 namespace Garrato
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Steamworks;
 using UnityEngine;
-using DorreTo.Logger;
 
 namespace Garrato
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Garrato;
 using Garrato.Dialog;
 using Garrato.Nodes;
 using UnityEngine;

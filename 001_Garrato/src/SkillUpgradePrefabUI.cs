@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using Garrato;
 
 /// <summary>
 /// One stat row in level-up. Buttons report index and ±1 through the callback; the owner applies

@@ -5,7 +5,6 @@ using Garrato.Utility;
 using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using DorreTo.AssetRef;
 
 /// <summary>
 /// ExecuteInEditMode lets Awake add a GUID in the editor; in play mode Awake registers with the

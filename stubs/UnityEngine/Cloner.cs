@@ -149,12 +149,17 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
         {
+            // Odin serializes [OdinSerialize] fields even when Unity's serializer skips them.
+            foreach (var a in f.GetCustomAttributes(true))
+            {
+                if (a.GetType().Name == "OdinSerializeAttribute") return true;
+            }
             if (f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (f.IsPublic) return true;
             foreach (var a in f.GetCustomAttributes(true))
             {
                 var n = a.GetType().Name;
-                if (n == "SerializeField" || n == "SerializeReference" || n == "OdinSerializeAttribute") return true;
+                if (n == "SerializeField" || n == "SerializeReference") return true;
             }
             return false;
         }

@@ -305,6 +305,7 @@ namespace UnityEngine.StandIn
             Invoker.Run();
             Coroutines.RunUpdate();
             AfterUpdate?.Invoke();
+            RenderLoop.Tick(Time.deltaTime, Time.unscaledDeltaTime);
             Lifecycle.RunStarts();
             Lifecycle.RunUpdate(2);
             AfterLateUpdate?.Invoke();

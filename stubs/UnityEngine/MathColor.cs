@@ -129,3 +129,16 @@ namespace UnityEngine
         public string ToString(string format, IFormatProvider formatProvider) => "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
     }
 }
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        /// <summary>"RRGGBB" in upper-case hex, each channel clamped to 0..1 and rounded to a byte.</summary>
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+        }
+    }
+}

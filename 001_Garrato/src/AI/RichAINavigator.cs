@@ -7,7 +7,7 @@ using Pathfinding;
 using Pathfinding.RVO;
 using UnityEngine;
 
-namespace Garrato.AI;
+namespace Garrato.AI {
 
 [CreateAssetMenu(menuName = "Garrato/AI/Navigator/RichAI")]
 public class RichAINavigator : Navigator
@@ -843,4 +843,5 @@ public class RichAINavigator : Navigator
 			ImGuiNET.ImGui.Text("Has Path: " + richAI.hasPath);
 		}
 	}
+}
 }

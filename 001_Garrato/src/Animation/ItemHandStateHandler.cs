@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Animancer;
 using Garrato.Avatar;
-using RootMotion.Dynamics;
 using UnityEngine;
 using HandItem = Garrato.Item.HandItem;
 

@@ -105,7 +105,7 @@ namespace Garrato.Item
 		public void AIShoot(float aimAmount)
 		{
 			NonPlayerCharacter npc = Character as NonPlayerCharacter;
-			npc.AIEquipItem(this);
+			npc.AIEquipItem(this, true);
 			npc.AutoAttack(aimAmount);
 		}
 

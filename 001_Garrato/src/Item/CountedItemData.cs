@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TransformExtended;
 using UnityEngine;
 
 namespace Garrato.Item

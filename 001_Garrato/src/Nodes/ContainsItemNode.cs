@@ -36,7 +36,7 @@ namespace Garrato.Nodes
 
         protected override void RegisterPorts()
         {
-            character.RegisterRecordPort("character", this);
+            character.RegisterRecordPort("character", this, "Character");
 
             var condition = AddValueOutput<bool>("Contains", "c", ContainsItemList);
         }

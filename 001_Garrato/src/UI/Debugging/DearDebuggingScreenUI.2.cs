@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Garrato.UI;
 using Garrato.Item;
 using Garrato.Utility;
-using Domino;
 using UnityEngine;
 using System.Linq;
 using ImGuiNET.Unity;

@@ -6,7 +6,6 @@ using Garrato.Sky;
 using Garrato.UI;
 using Garrato.Item;
 using Garrato.Utility;
-using Domino;
 using UnityEngine;
 using System.Linq;
 using ImGuiNET.Unity;

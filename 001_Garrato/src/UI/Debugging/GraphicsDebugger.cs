@@ -3,7 +3,6 @@ using System.Linq;
 using GPUInstancer;
 using ImGuiNET;
 using Pinwheel.Griffin;
-using Pinwheel.Griffin.GPUTerrainCollider;
 using Pinwheel.Griffin.Rendering;
 using UnityEngine;
 using UnityEngine.Profiling;

@@ -11,7 +11,6 @@ using Garrato.RecordSystem;
 using System;
 using Garrato.Avatar;
 using Garrato.Sky;
-using static DialogBuilders;
 using Garrato.Utilities;
 
 namespace Garrato.UI.Debugging
