@@ -103,7 +103,11 @@ public struct WorldTime
         return time.TotalSeconds / SecondsPerDay;
     }
 
-    public static explicit operator float(WorldTime time)
+    /// <summary>
+    /// Implicit so a WorldTime can be handed to the float time API of TimeManager (SetTime,
+    /// ScheduleTimeEvent).
+    /// </summary>
+    public static implicit operator float(WorldTime time)
     {
         return (float)(time.TotalSeconds / SecondsPerDay);
     }
