@@ -48,10 +48,11 @@ namespace Garrato
         physical, effect, magic,
     }
     /// <summary>
-    /// Loading marks state captured for a scene load, not for a save file.
+    /// Loading marks state captured for a scene load, not for a save file. StartGame marks cells
+    /// restored while the world streamer is still loading the initial cells of a game.
     /// </summary>
     public enum SaveReason
     {
-        SaveFile, Loading
+        SaveFile, Loading, StartGame
     }
 }

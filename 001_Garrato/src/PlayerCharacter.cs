@@ -1035,6 +1035,14 @@ namespace Garrato
 			WorldManager.instance.currentMap.MoveGameObjectToCell(itemPickup.gameObject);
 		}
 
+		/// <summary>
+		/// Uses the object's primary interaction.
+		/// </summary>
+		public bool InteractWith(IInteractable obj)
+		{
+			return InteractWith(obj, false);
+		}
+
 		public bool InteractWith(IInteractable obj, bool alt)
 		{
 			if (GarratoGame.instance.IsLoadingOrTimeStopped)

@@ -308,6 +308,14 @@ namespace Garrato
 			lookAtForced = true;
 		}
 
+		/// <summary>
+		/// Forces the target without an outline, as for an object the player is sitting in.
+		/// </summary>
+		public void ForceLookAt(IInteractable lookAt)
+		{
+			ForceLookAt(lookAt, false);
+		}
+
 		public void UnForceLookAt(IInteractable lookAt)
 		{
 			// A call for a different target is ignored, so the forced state stays in place.

@@ -18,7 +18,7 @@ namespace Garrato
     {
         [NonSerialized] public List<StaticSaveComponent> staticSaveComponents = new List<StaticSaveComponent>();
         [NonSerialized] public List<DynamicSaveComponent> dynamicSaveComponents = new List<DynamicSaveComponent>();
-        public enum StackMode{ create, save, load }
+        public enum StackMode{ create, save, load, start }
         public string id;
         public string sceneId;
         public Scene scene;

@@ -9,6 +9,10 @@ namespace Garrato.RecordSystem
         Added,
         Modified,
         Removed,
-        Moved
+        Moved,
+        /// <summary>
+        /// Same value as None: a record nothing has changed yet.
+        /// </summary>
+        Empty = None
     }
 }
