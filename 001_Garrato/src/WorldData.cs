@@ -148,6 +148,11 @@ namespace Garrato
             {
                 ClearSaveCache();
                 currentState = new WorldState { id = id };
+                // A new game keeps the date set on the TimeManager, or starts at day 0.
+                if (TimeManager.Instance != null && TimeManager.Instance.currentDate == null)
+                {
+                    TimeManager.Instance.SetDate(new WorldDate());
+                }
                 LoadWorldScene(null);
                 return;
             }
