@@ -147,6 +147,41 @@ namespace UnityEngine
             if (dst is ICloneTarget ct && !(dst is ScriptableObject)) ct.OnCloned((Object)src);
         }
 
+        // Unity's serializer never leaves a serialized field of a game script null: a string becomes "", a list
+        // or array an empty one, and a [Serializable] class a new instance (nested up to a depth limit).
+        internal static void FillSerializedDefaults(object obj, int depth = 0)
+        {
+            if (obj == null || depth > 7) return;
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != s_EngineAssembly; t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(flags))
+                {
+                    if (f.IsInitOnly || f.IsLiteral || !IsSerialized(f) || f.IsDefined(typeof(SerializeReference), false)) continue;
+                    var type = f.FieldType;
+                    var value = f.GetValue(obj);
+                    if (value == null)
+                    {
+                        if (type == typeof(string)) value = "";
+                        else if (type.IsArray && type.GetArrayRank() == 1) value = Array.CreateInstance(type.GetElementType(), 0);
+                        else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                        else if (IsSerializableClass(type))
+                        {
+                            try { value = Activator.CreateInstance(type, true); } catch (Exception) { continue; }
+                        }
+                        else continue;
+                        f.SetValue(obj, value);
+                    }
+                    if (IsSerializableClass(value.GetType())) FillSerializedDefaults(value, depth + 1);
+                }
+            }
+        }
+
+        static bool IsSerializableClass(Type type) =>
+            type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
+            && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != s_EngineAssembly && type.IsDefined(typeof(SerializableAttribute), false)
+            && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+
         internal static bool IsSerialized(FieldInfo f)
         {
             // Odin serializes [OdinSerialize] fields even when Unity's serializer skips them.

@@ -207,6 +207,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillSerializedDefaults(so);
             Lifecycle.ScriptableObjectCreated(so);
             return so;
         }
@@ -286,6 +287,7 @@ namespace UnityEngine
                 foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillSerializedDefaults(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             Lifecycle.ComponentAdded(c);

@@ -88,6 +88,7 @@ namespace UnityEngine.StandIn
         public static T Create<T>(string path, Action<T> setup) where T : ScriptableObject
         {
             var so = (T)Activator.CreateInstance(typeof(T), true);
+            Cloner.FillSerializedDefaults(so);
             so.name = path == null ? typeof(T).Name : path.Substring(path.Replace('\\', '/').LastIndexOf('/') + 1);
             setup?.Invoke(so);
             Lifecycle.ScriptableObjectCreated(so);
