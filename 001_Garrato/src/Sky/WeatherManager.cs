@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
+using Garrato.ChemistryEngine;
 
 namespace Garrato.Sky
 {
