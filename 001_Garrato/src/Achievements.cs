@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Garrato.Utility;
+using Garrato;
 using Steamworks;
 using Steamworks.Data;
 using UnityEngine;

@@ -190,6 +190,11 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
     public Action<EquipItem> OnEquip;
     public Action<EquipItem> OnUnEquip;
     public Action OnEquipRefresh;
+    /// <summary>
+    /// Raised after a completed trade with the items this character gained, the items it gave,
+    /// and the merchant as trade partner.
+    /// </summary>
+    public Action<List<BaseItem>, List<BaseItem>, CharacterBase> OnTradeItems;
     public Action<HandItem> OnSheathEvent;
     public Action<HandItem> OnUnsheathEvent;
     public Action<HandStateHandler> OnHandStateHandlerChange;
@@ -787,7 +792,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
 
     #region Status effects
 
-    public StatusEffectInstance ApplyEffect(LeveledStatusEffect effect, IEffectable applier, StatusEffectVisibility statusEffectUI = StatusEffectVisibility.ShowEverywhere, bool saveState = true)
+    public StatusEffectInstance ApplyEffect(LeveledStatusEffect effect, IEffectable applier = null, StatusEffectVisibility statusEffectUI = StatusEffectVisibility.ShowEverywhere, bool saveState = true)
     {
         if (effect == null || effect.StatusEffect == null)
         {
@@ -800,6 +805,15 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         }
         // Stacked into an instance already running, or refused.
         return GetCurrentStatusEffect(effect.StatusEffect);
+    }
+
+    /// <summary>
+    /// For effects put on this character by another one (its summoner or spawner); applied like
+    /// any other effect from that applier.
+    /// </summary>
+    public StatusEffectInstance ApplyEffect(LeveledStatusEffect effect, IEffectable applier, bool isForeign)
+    {
+        return ApplyEffect(effect, applier);
     }
 
     /// <summary>
@@ -1137,6 +1151,23 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         {
             attachedMeshes.Add(mesh);
         }
+    }
+
+    /// <summary>
+    /// Moves an already attached object onto the bone with the given id, e.g. after its bone
+    /// changed.
+    /// </summary>
+    public void UpdateAvatarObject(AttachedCharacterMesh mesh, string boneId)
+    {
+        AddAvatarObject(mesh, boneId);
+    }
+
+    /// <summary>
+    /// Whether an item is equipped in the given slot.
+    /// </summary>
+    public bool IsSlotEquipped(ItemSlotType slot)
+    {
+        return equippedItems != null && equippedItems.GetItem(slot) != null;
     }
 
     /// <summary>

@@ -82,7 +82,7 @@ namespace Garrato
             race = presets[Random.Range(0, presets.Count)];
             // Random.value is inclusive of both 0 and 1, so the split is only close to even.
             gender = (Random.value > 0.5f) ? CharacterLooks.Gender.Male : CharacterLooks.Gender.Female;
-            age = (Random.value > 0.5f) ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Child;
+            age = (Random.value > 0.5f) ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Old;
 
             GenerateRandomFaceValues();
             GenerateRandomColors();
@@ -172,7 +172,7 @@ namespace Garrato
 
             race = presets[Random.Range(0, presets.Count)];
             gender = (Random.value > 0.5f) ? CharacterLooks.Gender.Male : CharacterLooks.Gender.Female;
-            age = (Random.value > 0.5f) ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Child;
+            age = (Random.value > 0.5f) ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Old;
 
             GenerateRandomFaceValues();
             GenerateRandomColors();

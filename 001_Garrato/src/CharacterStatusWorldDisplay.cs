@@ -14,7 +14,7 @@ namespace Garrato
         private CharacterBase character;
 
         [SerializeField]
-        private UI.SceneMarkerData sceneMarker = default;
+        private SceneMarkerData sceneMarker = default;
 
         [SerializeField]
         private Vector3 offset = Vector3.zero;
@@ -22,7 +22,7 @@ namespace Garrato
         [SerializeField]
         private float showTime = default;
 
-        private UI.SceneMarkerData markerInstance;
+        private SceneMarkerData markerInstance;
         private Timer moveQueueTimer;
 
         void Start()

@@ -70,7 +70,7 @@ namespace Garrato {
             yield return new WaitForSeconds(onCompleteDelay);
 
             if(playNewGame) {
-                GarratoMaster.PlayGame(null);
+                GarratoMaster.PlayGame();
             } else {
                 // Listeners are told before the scene swap; PlayGame handles its own transition.
                 GarratoMaster.TriggerOnActiveSceneChange();

@@ -147,7 +147,7 @@ namespace Garrato
         void RemoveEffect(StatusEffectInstance effect);
         void RemoveEffect(StatusEffectData effect);
         StatusEffectInstance GetCurrentStatusEffect(StatusEffectData effect);
-        void RegisterOnStatusEffectApply(Action<StatusEffectInstance> onApply, bool register);
+        void RegisterOnStatusEffectApply(Action<StatusEffectInstance> onApply, bool register = true);
     }
 
     public interface INamedObject

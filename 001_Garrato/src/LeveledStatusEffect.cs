@@ -58,7 +58,7 @@ namespace Garrato
 
         public LeveledStatusEffect() { }
 
-        public LeveledStatusEffect(StatusEffectData statusEffect, float level, float lifetime, StatusEffectData.StackMode stackMode = null)
+        public LeveledStatusEffect(StatusEffectData statusEffect, float level, float lifetime = -1, StatusEffectData.StackMode stackMode = null)
         {
             // Keeps StackMode from being null when the caller leaves it out.
             if(stackMode == null)

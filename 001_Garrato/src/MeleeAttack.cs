@@ -256,7 +256,7 @@ namespace Garrato
             {
                 if (!hasAttacked)
                 {
-                    owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.attack, force: false);
+                    owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.attack, overrideCurrent: false);
                     if (meleeItem == null)
                     {
                         if (!EquipItem(true))
@@ -334,7 +334,7 @@ namespace Garrato
             if (pursueVoiceTime + pursueVoiceDelay < Time.time)
             {
                 pursueVoiceTime = Time.time;
-                owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.pursue, force: false);
+                owner.Voice.PlayVoice(CharacterVoices.CharacterVoice.pursue, overrideCurrent: false);
             }
             var movePosition = targetCharacter.transform.position;
             // -1 means no minimum distance; the hang-back branch below tests this exact sentinel.

@@ -195,7 +195,7 @@ namespace Garrato
         /// <summary>
         /// Checks if the character is visible from this NPC
         /// </summary>
-        public bool CanSeeCharacterExpensive(CharacterBase target, bool aware,  float minVisibility = 0.2f)
+        public bool CanSeeCharacterExpensive(CharacterBase target, bool aware = false,  float minVisibility = 0.2f)
         {
             if (this.GetCharacterVisibilityExpensive(target, aware) < minVisibility)
             {

@@ -353,10 +353,10 @@ namespace Garrato
 
 		public override void OnDeath(DamageContext context)
 		{
-			cameraController.EnableCamera(enable: false);
+			cameraController.EnableCamera(toFirstPerson: false);
 			base.OnDeath(context);
 			GameUI.deathLayer.OpenLayer();
-			avatar.characterAnimator.PlayOverridingAnimation(deathAnimation, 0.1f, overridePrevious: false, null, null);
+			avatar.characterAnimator.PlayOverridingAnimation(deathAnimation, 0.1f, stopOnFinish: false, null, null);
 		}
 
 		public override void OnAttack(IDamagable victim, DamageContext context)
@@ -488,23 +488,23 @@ namespace Garrato
 			flyingControllerTP = UnityEngine.Object.Instantiate(flyingControllerTP);
 			ladderControllerFP = UnityEngine.Object.Instantiate(ladderControllerFP);
 			ladderControllerTP = UnityEngine.Object.Instantiate(ladderControllerTP);
-			walkControllerFP.Init(this, fp: true);
-			walkControllerTP.Init(this, fp: false);
-			swimControllerFP.Init(this, fp: true);
-			swimControllerTP.Init(this, fp: false);
-			overridingControllerFP.Init(this, fp: true);
-			overridingControllerTP.Init(this, fp: false);
-			flyingControllerFP.Init(this, fp: true);
-			flyingControllerTP.Init(this, fp: false);
-			ladderControllerFP.Init(this, fp: true);
-			ladderControllerTP.Init(this, fp: false);
+			walkControllerFP.Init(this, firstPerson: true);
+			walkControllerTP.Init(this, firstPerson: false);
+			swimControllerFP.Init(this, firstPerson: true);
+			swimControllerTP.Init(this, firstPerson: false);
+			overridingControllerFP.Init(this, firstPerson: true);
+			overridingControllerTP.Init(this, firstPerson: false);
+			flyingControllerFP.Init(this, firstPerson: true);
+			flyingControllerTP.Init(this, firstPerson: false);
+			ladderControllerFP.Init(this, firstPerson: true);
+			ladderControllerTP.Init(this, firstPerson: false);
 			avatar.bodySkin = characterData.Race.bodySkin.Get();
 			avatar.SetAvatarOwner(this);
 			avatar.Initiate();
 			// The camera must be enabled before currentController is used below; enabling it
 			// presumably reaches OnEnableCamera, which picks the controller through
 			// UpdateWhichController.
-			cameraController.EnableCamera(cameraController.firstPerson, instant: true);
+			cameraController.EnableCamera(cameraController.firstPerson, force: true);
 			currentController.loadMode = true;
 			currentController.OnSwitch();
 			GarratoSettings.AddToSettingsChange(OnSettingsChange);
@@ -539,11 +539,11 @@ namespace Garrato
 				}
 				foreach (Faction notJoinedFaction in creationData.notJoinedFactions)
 				{
-					notJoinedFaction.AddRelationship(Record, RPGBalance.Instance.creationNotJoinFactionRelationship, silent: true);
+					notJoinedFaction.AddRelationship(Record, RPGBalance.Instance.creationNotJoinFactionRelationship, mute: true);
 				}
 				foreach (Faction joinedFaction in creationData.joinedFactions)
 				{
-					joinedFaction.AddRelationship(Record, RPGBalance.Instance.creationJoinFactionRelationship, silent: true);
+					joinedFaction.AddRelationship(Record, RPGBalance.Instance.creationJoinFactionRelationship, mute: true);
 				}
 			}
 			AutoEquipInventory();
@@ -557,7 +557,7 @@ namespace Garrato
 			{
 				// Melee weapons and bows are kept out of quick slots even when they report quick
 				// use.
-				if (stack.Item is IQuickslotItem && (stack.Item as IQuickslotItem).EnableQuickUse(unlimitedCount: true) && !(stack.Item is MeleeItem) && !(stack.Item is BowItem))
+				if (stack.Item is IQuickslotItem && (stack.Item as IQuickslotItem).EnableQuickUse(isPlayer: true) && !(stack.Item is MeleeItem) && !(stack.Item is BowItem))
 				{
 					list.Add(stack);
 				}
@@ -656,7 +656,7 @@ namespace Garrato
 			// Remembers the view so StopResting can return to first person after the forced
 			// third-person rest camera.
 			cameraController.wasInFirstPerson = cameraController.firstPerson;
-			cameraController.EnableCamera(enable: false);
+			cameraController.EnableCamera(toFirstPerson: false);
 			StartCoroutine(StartRestingDelay());
 			base.StartResting();
 			avatar.characterAnimator.ForceUpdateValues();
@@ -668,7 +668,7 @@ namespace Garrato
 			cameraController.lockedInThirdPerson = false;
 			if (cameraController.wasInFirstPerson)
 			{
-				cameraController.EnableCamera(enable: true);
+				cameraController.EnableCamera(toFirstPerson: true);
 			}
 			IsOverriding = false;
 			base.StopResting();
@@ -1112,7 +1112,7 @@ namespace Garrato
 		public void Revive()
 		{
 			Dead = false;
-			avatar.SetEyesOpen(open: true);
+			avatar.SetEyesOpen(isOpen: true);
 			// Revive creates a fresh navigator from the asset, as Init does.
 			if ((UnityEngine.Object)navigatorAsset != (UnityEngine.Object)null)
 			{

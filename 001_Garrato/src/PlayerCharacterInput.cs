@@ -204,7 +204,7 @@ namespace Garrato
 				}
 				// Camera mode can change only when there is no hand item handler or the item is
 				// fully sheathed or unsheathed.
-				if(player.CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Shadowsheathed ||
+				if(player.CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Sheathed ||
 					player.CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Unsheathed) {
 					player.cameraController.ToggleCameraMode();
 				}

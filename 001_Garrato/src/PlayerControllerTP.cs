@@ -71,7 +71,7 @@ namespace Garrato
         protected override bool SlowBackwardsMovement()
         {
             // Backward slowing applies unless an item is held in the hand.
-            return player.CurrentItemHandStateHandler == null || player.CurrentItemHandStateHandler.state != ItemHandStateHandler.State.Held;
+            return player.CurrentItemHandStateHandler == null || player.CurrentItemHandStateHandler.state != ItemHandStateHandler.State.Sheathed;
         }
 
         protected override void RotateView()
@@ -96,7 +96,7 @@ namespace Garrato
             Quaternion originalCameraRot = CameraPivot.rotation;
 
             // When not equipping anything, rotate body when trying to move
-            if (player.CurrentItemHandStateHandler == null || player.CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Held)
+            if (player.CurrentItemHandStateHandler == null || player.CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Sheathed)
                 RotateTowardsMovement(forward, desiredMove, speedMultiplier);
             else
                 RotateTowardsMovement(forward, forward, speedMultiplier);

@@ -2,6 +2,7 @@ using UnityEngine;
 using Garrato.Item;
 using Garrato.UI;
 using Garrato.Utility;
+using Garrato;
 
 
 /// <summary>

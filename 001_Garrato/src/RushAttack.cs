@@ -341,7 +341,7 @@ namespace Garrato
 
             if (doPathCalc)
             {
-                success = owner.Navigator.SamplePath(destination, -1, out hit, canGoOutside: true);
+                success = owner.Navigator.SamplePath(destination, -1, out hit, allowPartial: true);
             }
             else
             {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Garrato.Questing;
+using Garrato;
 
 public class SceneMarkerSpawner : MonoBehaviour
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Garrato.Questing;
+using Garrato;
 
 public class SceneMarkerUI : MonoBehaviour
 {

@@ -80,7 +80,7 @@ namespace Garrato
                 var contract = new FollowPackage.FollowPackageInstanceData();
                 contract.followCharacter = Owner.Record.GetReference();
                 
-                spawned.aiController.IdleStack.AddChild(followPackage);
+                spawned.aiController.IdleStack.AddChild(followPackage, contract);
             }
             
             // Effects are applied last, with the owner as source, so they land on the fully set-up

@@ -56,7 +56,7 @@ namespace Garrato
         /// Replaces {index} in the text with the named value, read as a field, then a property,
         /// then a method called with dynamicVariables.
         /// </summary>
-        public static string GetValueFromField(int index, string tooltipValue, object target, TooltipVar variable, bool isTargetSelf, float level, object[] dynamicVariables)
+        public static string GetValueFromField(int index, string tooltipValue, object target, TooltipVar variable, bool isTargetSelf, float level, params object[] dynamicVariables)
         {
             object value = null;
             string stringValue = "";

@@ -185,7 +185,7 @@ namespace Garrato {
             GarratoGame.instance.EnableLoadScreen(0f);
             instance.streamQueue.quickMode = true;
             foreach(CellData cell in WorldManager.instance.loadedCells) {
-                streamQueue.AddTask(new UnloadCellTask(cell));
+                streamQueue.AddTask(new UnloadCellTask(cell, true));
             }
             foreach(CellData cell in WorldManager.instance.distantCells) {
                 streamQueue.AddTask(new UnloadDistantCellTask(cell));

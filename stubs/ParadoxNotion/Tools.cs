@@ -89,7 +89,7 @@ namespace ParadoxNotion
         }
 
         /// Equality tests treat values closer than floatingPoint as equal.
-        public static bool Compare(float a, float b, CompareMethod cm, float floatingPoint)
+        public static bool Compare(float a, float b, CompareMethod cm, float floatingPoint = 0f)
         {
             bool equal = Math.Abs(a - b) <= floatingPoint;
             switch (cm)

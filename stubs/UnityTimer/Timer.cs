@@ -163,3 +163,12 @@ public class Timer
         }
     }
 }
+
+public static class TimerExtensions
+{
+    /// <summary>Registers a timer owned by the behaviour: it stops when the behaviour is destroyed.</summary>
+    public static Timer AttachTimer(this MonoBehaviour behaviour, float duration, Action onComplete, Action<float> onUpdate = null, bool isLooped = false, bool useRealTime = false)
+    {
+        return Timer.Register(duration, onComplete, onUpdate, isLooped, useRealTime, behaviour);
+    }
+}

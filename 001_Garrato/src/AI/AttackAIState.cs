@@ -4,6 +4,7 @@ using Garrato.Utility;
 using Drawing;
 using ImGuiNET;
 using Garrato.Animation;
+using Garrato.Avatar;
 
 using UnityEngine;
 using Random = UnityEngine.Random;

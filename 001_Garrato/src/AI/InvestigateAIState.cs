@@ -1,5 +1,6 @@
 using Garrato;
 using Garrato.AI;
+using Garrato.Avatar;
 using Garrato.Reflection;
 using UnityEngine;
 

@@ -18,13 +18,13 @@ namespace Garrato.Avatar
         /// </summary>
         public CharacterRace GetRace(CharacterLooks.CharacterAge age, CharacterLooks.Gender gender)
         {
-            if (age == CharacterLooks.CharacterAge.adult)
+            if (age == CharacterLooks.CharacterAge.Adult)
             {
-                return gender == CharacterLooks.Gender.male ? maleAdult : femaleAdult;
+                return gender == CharacterLooks.Gender.Male ? maleAdult : femaleAdult;
             }
             else
             {
-                return gender == CharacterLooks.Gender.male ? maleOld : femaleOld;
+                return gender == CharacterLooks.Gender.Male ? maleOld : femaleOld;
             }
         }
 

@@ -6,6 +6,7 @@ using UnityEngine;
 using FlowCanvas;
 using NodeCanvas.Framework;
 using Garrato.Sky;
+using Garrato.Dialog.Nodes;
 
 namespace Garrato.Nodes
 { 

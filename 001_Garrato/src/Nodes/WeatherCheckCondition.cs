@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using Garrato.Sky;
+using Garrato.Dialog.Nodes;
 
 namespace Garrato.Nodes 
 { 

@@ -39,11 +39,11 @@ namespace Garrato.Questing
             // already enabled before this subscription is not tracked until it enables again.
             GuidComponentRegistrar.OnGUIDComponentEnable += OnGUIDComponentEnable;
         }
-        public override Garrato.UI.SceneMarkerData[] CreateMarkerInstances(Garrato.UI.SceneMarkerData marker, QuestData questData)
+        public override SceneMarkerData[] CreateMarkerInstances(SceneMarkerData marker, QuestData questData)
         {
             // The array keeps the length of itemReferences, and invalid references leave a null
             // slot at their index so that indices line up with the two dictionaries.
-            var markerDatas = new Garrato.UI.SceneMarkerData[itemReferences.Count];
+            var markerDatas = new SceneMarkerData[itemReferences.Count];
             for (int i = 0; i < itemReferences.Count; i++)
             {
                 if (!itemReferences[i].IsValid())

@@ -199,12 +199,12 @@ namespace Garrato.Questing
             }
         }
 
-        public override Garrato.UI.SceneMarkerData[] CreateMarkerInstances(Garrato.UI.SceneMarkerData marker, QuestData questData)
+        public override SceneMarkerData[] CreateMarkerInstances(SceneMarkerData marker, QuestData questData)
         {
             var markerInstance = marker.CreateMarkerInstance(questData);
             markerInstance.SetTarget(locationPosition, locationMap.id);
 
-            return new Garrato.UI.SceneMarkerData[] { markerInstance };
+            return new SceneMarkerData[] { markerInstance };
         }
 
         private class CharacterTrackingEvents

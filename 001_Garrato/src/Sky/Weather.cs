@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Garrato.ChemistryEngine;
 
 namespace Garrato.Sky
 {

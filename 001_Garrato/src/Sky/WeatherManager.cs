@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Garrato.ChemistryEngine;
 using System.Collections.Generic;
 
 namespace Garrato.Sky

@@ -632,7 +632,7 @@ namespace Garrato.UI
 			// Dropdown index 0 maps to Male and any other index maps to Female. ApplyValuesToUI
 			// writes the reverse mapping, so the two must change together.
 			state.gender = sexDropdown.value == 0 ? CharacterLooks.Gender.Male : CharacterLooks.Gender.Female;
-			state.age = ageDropdown.value == 0 ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Child;
+			state.age = ageDropdown.value == 0 ? CharacterLooks.CharacterAge.Adult : CharacterLooks.CharacterAge.Old;
 			// Update dynamic sliders since they are parameterized on the chosen values.
 			UpdateDynamicInputs();
 

@@ -101,7 +101,7 @@ namespace Garrato.UI
             // Timescale goes back to 1 before leaving, so the next scene or panel does not start
             // paused or slowed.
             GarratoGame.instance.SetTimescale(1);
-            GarratoMaster.PlayGame(null);
+            GarratoMaster.PlayGame();
         }
 
         public void ButtonLoadLastSave()

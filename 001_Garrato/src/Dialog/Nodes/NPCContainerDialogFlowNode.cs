@@ -2,7 +2,7 @@ using Garrato.Avatar;
 using Garrato.Item;
 using Garrato.Nodes;
 using Garrato.UI;
-using Garrato.UI.DuelInventoryUI;
+using static Garrato.UI.DuelInventoryUI;
 using FlowCanvas;
 using NodeCanvas.Framework;
 using ParadoxNotion.Design;

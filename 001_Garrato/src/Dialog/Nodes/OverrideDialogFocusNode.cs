@@ -1,5 +1,6 @@
 using Garrato.Nodes;
 using Garrato.UI;
+using Garrato.AI;
 using FlowCanvas;
 using ParadoxNotion.Design;
 using UnityEngine;
