@@ -374,6 +374,14 @@ namespace Garrato
         /// <summary>
         /// Calculates and resets the rate stat maximum values
         /// </summary>
+        /// <summary>
+        /// Recalculates for this controller's own character, player or not.
+        /// </summary>
+        public void CalculateRangeStats()
+        {
+            CalculateRangeStats(this.character is PlayerCharacter);
+        }
+
         public void CalculateRangeStats(bool isPlayer)
         {
             float endurance = attributes.stats[CoreStats.endurance].BaseValue;
@@ -537,7 +545,7 @@ namespace Garrato
         /// <param name="context"></param>
         /// <param name="logSteps"></param>
         /// <returns></returns>
-        public float CalculateDamage(float damage, DamageContext context, bool logSteps)
+        public float CalculateDamage(float damage, DamageContext context, bool logSteps = false)
         {
             // Returns 0 once the character is dead or waiting on death, so no further damage lands
             // during the pending-death window.

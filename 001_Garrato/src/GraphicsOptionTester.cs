@@ -166,7 +166,7 @@ namespace Garrato
             return new List<GraphicsOption>()
                 {
                     new GraphicsOption("Shadow Quality", 4, (index) => { GarratoSettings.currentGraphicsSettings.shadowQuality = (GraphicSettings.ShadowQuality)index; }, (i) => Enum.GetName(typeof(GraphicSettings.ShadowQuality), i)),
-                    new GraphicsOption("Foliage Shadows", 2, (index) => { GarratoSettings.currentGraphicsSettings.foliageShadows = index == 0 ? GraphicSettings.FoliageShadows.Off : GraphicSettings.FoliageShadows.Full; }, (i) => Enum.GetName(typeof(GraphicSettings.FoliageShadows), (i == 0 ? GraphicSettings.FoliageShadows.Off : GraphicSettings.FoliageShadows.Full))),
+                    new GraphicsOption("Foliage Shadows", 2, (index) => { GarratoSettings.currentGraphicsSettings.foliageShadows = index == 0 ? GraphicSettings.FoliageShadows.None : GraphicSettings.FoliageShadows.Fancy; }, (i) => Enum.GetName(typeof(GraphicSettings.FoliageShadows), (i == 0 ? GraphicSettings.FoliageShadows.None : GraphicSettings.FoliageShadows.Fancy))),
                     new GraphicsOption("Foliage Rendering", 2, (index) => { if (index == 0) DisableFoliage(); else EnableFoliage(); }, (i) => i == 0 ? "Disable" : "Enable"),
                 };
         }

@@ -608,7 +608,7 @@ namespace Garrato
         /// </summary>
         private void SpawnNPC(CharacterData characterData, Vector3 position, Faction faction, List<LeveledStatusEffect> statusEffects)
         {
-            var instance = (CharacterData) characterData.CreateChildInstance();
+            var instance = (CharacterData) ParameterizedObject.CreateChildInstance(characterData);
             
             var startingFactions = instance.startingFactions.Get();
             if (faction != null)

@@ -107,7 +107,7 @@ namespace Garrato
         /// Binds each Parameter field to its name and owner. Null fields get a new instance first.
         /// With force, this reruns even after initiated is set.
         /// </summary>
-        public void Init(bool force)
+        public void Init(bool force = false)
         {
             if (initiated && !force) return;
 

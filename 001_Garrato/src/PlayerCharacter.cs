@@ -988,7 +988,7 @@ namespace Garrato
 			GameUI.merchantInventoryPanel.Open(Inventory, inventory, onComplete);
 		}
 
-		public void OpenDialogInstances(IDialogOwner dialogOwner, List<DialogFlowGraph> dialogInstances, Action<bool> onFinish)
+		public void OpenDialogInstances(IDialogOwner dialogOwner, List<DialogFlowGraph> dialogInstances, Action<bool> onFinish = null)
 		{
 			GameUI.dialogPanel.Open(dialogOwner, dialogInstances, delegate(bool success)
 			{

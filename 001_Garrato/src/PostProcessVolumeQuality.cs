@@ -113,7 +113,7 @@ namespace Garrato
             {
                 sunshafts.active = gs.GetEnableSunShafts();
                 // A quality value with no branch below leaves the previous resolution unchanged.
-                if(gs.sunShaftQuality == GraphicSettings.SunShaftsQuality.Low)
+                if(gs.sunShaftQuality == GraphicSettings.SunShaftsQuality.Fancy)
                 {
                     sunshafts.resolution.Override(SunshaftsBase.SunShaftsResolution.Low);
                 }

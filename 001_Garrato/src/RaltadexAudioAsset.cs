@@ -31,7 +31,7 @@ namespace Garrato
         /// Plays without position (2D). volume is the starting value of the instance's volume
         /// (see <see cref="RaltadexAudioInstance.SetVolume"/>), on top of the asset's volume.
         /// </summary>
-        public RaltadexAudioInstance Play(float volume, MixerGroup group, bool loop)
+        public RaltadexAudioInstance Play(float volume, MixerGroup group, bool loop = false)
         {
             PooledAudioSource source = SoundManager.PlayAudio(SoundManager.PickClip(clips), group,
                 this.volume, loop, customSettings ? settings : null);

@@ -321,7 +321,7 @@ namespace Garrato
 
         private void TryDamageSphere()
         {
-            string bone = sphereBone;
+            string bone = this.sphereBone;
 
             if (currentAdditionalAttack != -1)
             {

@@ -132,7 +132,7 @@ namespace Garrato
             Debug.Log(tooltip.GetTooltip(testLevel, testLifetime, testTargetSelf, this));
         }
 
-        public string GetTooltip(float level, float lifetime, bool targetSelf)
+        public string GetTooltip(float level, float lifetime, bool targetSelf = false)
         {
             return tooltip.GetTooltip(level, lifetime, targetSelf, this);
         }

@@ -16,7 +16,7 @@ namespace Garrato
     /// </summary>
     public class WorldSingleton<T> : WorldSingleton where T : WorldSingleton
     {
-        private static T instance;
+        protected static T instance;
 
         public static T Instance
         {

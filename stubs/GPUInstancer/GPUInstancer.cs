@@ -94,6 +94,8 @@ namespace GPUInstancer
         public bool isInitialized;
         public bool autoSelectCamera = true;
         public Camera cameraData;
+        /// Worker threads the manager started and that are still running.
+        public List<System.Threading.Thread> activeThreads = new List<System.Threading.Thread>();
 
         public virtual void Awake() { }
 

@@ -107,6 +107,27 @@ namespace ParadoxNotion
 
     public static class StringUtils
     {
+        /// Replaces each span from startChar to the next endChar (delimiters included) with
+        /// process applied to the text between them; an unclosed span is left as it is.
+        public static string ReplaceWithin(this string text, char startChar, char endChar, Func<string, string> process)
+        {
+            if (text == null) { return null; }
+            var sb = new System.Text.StringBuilder();
+            int i = 0;
+            while (i < text.Length)
+            {
+                int start = text.IndexOf(startChar, i);
+                if (start < 0) { break; }
+                int end = text.IndexOf(endChar, start + 1);
+                if (end < 0) { break; }
+                sb.Append(text, i, start - i);
+                sb.Append(process(text.Substring(start + 1, end - start - 1)));
+                i = end + 1;
+            }
+            sb.Append(text, i, text.Length - i);
+            return sb.ToString();
+        }
+
         public static string CapitalizeFirst(this string s)
         {
             if (string.IsNullOrEmpty(s)) { return s; }

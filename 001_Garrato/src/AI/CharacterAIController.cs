@@ -90,7 +90,7 @@ namespace Garrato.AI
 
             if (DialogState != null)
             {
-                DialogState.OnLeave();
+                DialogState.OnLeave(false);
                 // DialogState is not set to null here. After Destroy, Unity's null check on the
                 // reference reports it as null, which lets Update resume.
                 UnityEngine.Object.Destroy(DialogState);

@@ -276,7 +276,7 @@ public static class CharacterAIUtility {
     /// <param name="owner"></param>
     /// <param name="damageMultiplier"></param>
     /// <returns></returns>
-    public static float CalculateSimpleDamage(CharacterBase owner, float damageMultiplier) {
+    public static float CalculateSimpleDamage(CharacterBase owner, float damageMultiplier = 1f) {
         var strength = owner.Stats.attributes.stats[CoreStats.strength].Value;
 
         var rBalance = RPGBalanceSheet.Instance;

@@ -66,7 +66,7 @@ namespace Garrato.AI
         public override void OnEnter()
         {
             // Navigation is saved on entry and restored on leave; both calls must stay paired.
-            Character.aiController.SaveNavigationState(stackPauseState: true);
+            Character.aiController.SaveNavigationState(pauseStack: true);
         }
 
         public override void OnLeave(bool destroyed)
@@ -76,7 +76,7 @@ namespace Garrato.AI
                 Blackboard.RemoveVariable("CustomLookAtTarget");
                 Blackboard.RemoveVariable("CustomExpression");
                 Blackboard.RemoveVariable("DisableDialogRotation");
-                Character.aiController.LoadNavigationState(stackPauseState: true);
+                Character.aiController.LoadNavigationState(unPauseStack: true);
             }
         }
 

@@ -193,7 +193,7 @@ namespace Garrato.AI
             {
                 // Run or walk is chosen from the last destination that was set, not from the
                 // target's live position.
-                float distance = Vector3.Distance( this.currentTargetPosition, this.transform.position );
+                float distance = Vector3.Distance( this.currentTargetPosition, this.Character.transform.position );
 
                 if ( distance >= this.runDistance ) {
                     this.Character.StartSprint();
@@ -213,7 +213,7 @@ namespace Garrato.AI
                 return;
             }
 
-            float targetDistance = Vector3.Distance( targetPosition, this.transform.position );
+            float targetDistance = Vector3.Distance( targetPosition, this.Character.transform.position );
 
             // Runs before the range check, so a teleported follower still gets its stop or
             // destination update in the same frame.
@@ -258,7 +258,7 @@ namespace Garrato.AI
 
             // A teleportTooFarDistance of zero never blocks, so with the too-far check on, any
             // distance qualifies.
-            if ( this.enableTooFarTeleport && Vector3.Distance( targetPosition, this.transform.position ) < this.teleportTooFarDistance ) {
+            if ( this.enableTooFarTeleport && Vector3.Distance( targetPosition, this.Character.transform.position ) < this.teleportTooFarDistance ) {
                 return false;
             }
 

@@ -555,7 +555,7 @@ namespace Garrato.AI
 
         private void LockDoorsHome(bool lockDoors)
         {
-            Guid homeId = Character.Record.GetHome();
+            RecordSystem.RecordID homeId = Character.Record.GetHome();
             if (homeId.IsNull())
             {
                 return;

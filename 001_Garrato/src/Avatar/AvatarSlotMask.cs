@@ -11,6 +11,7 @@ namespace Garrato.Avatar
     {
         public List<string> hiddenClothingSlots = new List<string>();
         public List<string> hiddenBodySlots = new List<string>();
+        public List<string> hiddenBoneColliders = new List<string>();
         public bool disableShadows;
 
         public bool ShowClothingSlot(string slot)
@@ -21,6 +22,14 @@ namespace Garrato.Avatar
         public bool ShowBodySlot(string slot)
         {
             return hiddenBodySlots == null || !hiddenBodySlots.Contains(slot);
+        }
+
+        /// <summary>
+        /// Whether the avatar gets a hit collider for this bone (mirrored bones by their base name).
+        /// </summary>
+        public bool ShowBoneCollider(string boneName)
+        {
+            return hiddenBoneColliders == null || !hiddenBoneColliders.Contains(boneName);
         }
     }
 }

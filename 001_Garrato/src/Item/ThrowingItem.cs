@@ -251,7 +251,7 @@ namespace Garrato.Item
             var gameObject = GameObject.Instantiate(prefab);
             gameObject.transform.rotation = Quaternion.Euler(itemData.missileRotation.Get());
             var projectile = Projectile.CreateSimpleProjectile(gameObject, itemData.missileSettings.Get(),
-                position: GetShootLocation(), forward: Character.GetAimDirection());
+                position: GetShootLocation(), direction: Character.GetAimDirection());
             projectile.onHitSounds = itemData.onHitSounds.Get();
             projectile.owner = Character;
             projectile.OnHit += (Vector3 p, IDamagable d, CharacterBase c) => { OnProjectileHit(projectile, p, d, c); };

@@ -146,12 +146,12 @@ namespace Garrato.Nodes {
                 }else if(characterSelection == GlobalCharacterSelection.Player)
                 {
 					return "Player";
-				}else if(characterSelection == GlobalCharacterSelection.Indicated && (type & GraphType.quest) != 0)
+				}else if(characterSelection == GlobalCharacterSelection.QuestObject && (type & GraphType.quest) != 0)
                 {
 					QuestData atatchedAsset = GetAttachedQuestData(graph);
 					if (atatchedAsset != null)
 						return atatchedAsset.GetQuestObject(questObjectID)?.objectName;
-				}else if(characterSelection == GlobalCharacterSelection.Indicated && (type & GraphType.quest) == 0)
+				}else if(characterSelection == GlobalCharacterSelection.QuestObject && (type & GraphType.quest) == 0)
                 {
 					if (questAsset == null)
 						return null;
@@ -221,13 +221,13 @@ namespace Garrato.Nodes {
 			}else if(characterSelection == GlobalCharacterSelection.Custom)
             {
 				return CharacterRecord?.GetReference();
-			}else if(characterSelection == GlobalCharacterSelection.Indicated && (type & GraphType.quest) != 0)
+			}else if(characterSelection == GlobalCharacterSelection.QuestObject && (type & GraphType.quest) != 0)
             {
 				QuestData attached = GetAttachedQuestData(graph);
 				if (attached == null)
 					return null;
 				return (attached.GetQuestObject(questObjectID) as CharacterQuestObject)?.CharacterRecordReference;
-			}else if(characterSelection == GlobalCharacterSelection.Indicated && (type & GraphType.quest) == 0)
+			}else if(characterSelection == GlobalCharacterSelection.QuestObject && (type & GraphType.quest) == 0)
             {
 				if (questAsset == null)
 					return null;

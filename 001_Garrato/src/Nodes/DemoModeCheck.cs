@@ -20,7 +20,7 @@ namespace Garrato.Nodes
         {
             AddValueOutput<bool>("Is Demo", () => 
             {
-                return MonoBehaviourSingleton<GarratoMaster>.Instance.buildSettings.demoMode; 
+                return MonoBehaviourSingleton<GarratoMaster>.Instance.buildSettings.showcaseMode; 
             });
         }
     }

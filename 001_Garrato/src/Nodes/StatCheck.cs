@@ -42,7 +42,7 @@ namespace Garrato.Nodes {
             else 
             {
                 // A non-NPC agent takes the level of the nearest map cell to its position.
-                return WorldManager.instance.currentMap.GetClosestCellByGlobalPosition(worldPosition: graph.agent.transform.position).cellSettings.level;
+                return WorldManager.instance.currentMap.GetClosestCellByGlobalPosition(globalPosition: graph.agent.transform.position).cellSettings.level;
             }
         }
 

@@ -30,7 +30,7 @@ namespace Garrato.Nodes
                 }
                 if (weathers.Count == 1 && weathers[0] != null)
                 {
-                    if (compareMethod == ListCompareMethodUtility.SingleListCompareMethod.Is)
+                    if (compareMethod == ListCompareMethodUtility.SingleListCompareMethod.contains)
                     {
                         // The "weather_" prefix is stripped only in the Is label; the NOT label
                         // shows the raw name.

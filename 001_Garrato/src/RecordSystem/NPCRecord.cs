@@ -144,7 +144,7 @@ namespace Garrato.RecordSystem
             }
         }
 
-        public void ClearTeleportOnceDespawn(bool goToPrevious)
+        public void ClearTeleportOnceDespawn(bool goToPrevious = false)
         {
             TeleportOnceDespawn.Clear();
 

@@ -192,7 +192,7 @@ namespace Garrato.Sky
 
                 // Tracks flagged for interior lowpass go to the Music group, and all others go to
                 // Ambient.
-                RaltadexAudioInstance instance = audio.asset.Play(fadeInSpeed, audio.applyInteriorLowpass ? MixerGroup.Music : MixerGroup.Ambient, true);
+                RaltadexAudioInstance instance = audio.asset.Play(fadeInSpeed, audio.applyInteriorLowpass ? MixerGroup.music : MixerGroup.ambient, true);
                 ambientSourcesDay.Add(instance);
             }
 
@@ -200,7 +200,7 @@ namespace Garrato.Sky
             {
                 if (audio.asset == null) continue;
 
-                RaltadexAudioInstance instance = audio.asset.Play(fadeInSpeed, audio.applyInteriorLowpass ? MixerGroup.Music : MixerGroup.Ambient, true);
+                RaltadexAudioInstance instance = audio.asset.Play(fadeInSpeed, audio.applyInteriorLowpass ? MixerGroup.music : MixerGroup.ambient, true);
                 ambientSourcesNight.Add(instance);
             }
         }

@@ -45,8 +45,8 @@ namespace Garrato.UI
         /// equipped slots fall back to the local copy.
         /// </summary>
         BlackboardWrapper ICharacterAvatarOwner.Blackboard => overrideCharacterAvatar == null ? PlayerCharacter.instance.blackboard : overrideCharacterAvatar.Blackboard;
-        CharacterData ICharacterAvatarOwner.CharacterData => overrideCharacterAvatar == null ? PlayerCharacter.instance.characterData : overrideCharacterAvatar.CharacterData;
-        CharacterLooks ICharacterAvatarOwner.CharacterLooks => overrideCharacterAvatar == null ? PlayerCharacter.instance.CharacterLooks : overrideCharacterAvatar.CharacterLooks;
+        public CharacterData CharacterData => overrideCharacterAvatar == null ? PlayerCharacter.instance.characterData : overrideCharacterAvatar.CharacterData;
+        public CharacterLooks CharacterLooks => overrideCharacterAvatar == null ? PlayerCharacter.instance.CharacterLooks : overrideCharacterAvatar.CharacterLooks;
         CharacterEquippedSlots ICharacterAvatarOwner.EquippedSlots => overrideCharacterAvatar == null ? equippedSlots : overrideCharacterAvatar.EquippedSlots;
 
         public void OverrideCharacter(ICharacterAvatarOwner character)

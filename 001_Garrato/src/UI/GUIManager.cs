@@ -132,7 +132,7 @@ namespace Garrato.UI
                 var keysType = CurrentLayer.AllowLayerSwitchKeys();
                 // The && binds tighter than ||, so AllowEscape() is ignored when the type is
                 // AllowEscape.
-                if (CurrentLayer.AllowEscape() && keysType == LayerUI.KeyboundLayerType.Default || keysType == LayerUI.KeyboundLayerType.AllowEscape)
+                if (CurrentLayer.AllowEscape() && keysType == LayerUI.KeyboundLayerType.AllowAll || keysType == LayerUI.KeyboundLayerType.AllowEscape)
                 {
                     CurrentLayer.CloseLayer();
                     return;
@@ -140,7 +140,7 @@ namespace Garrato.UI
             }
             // This dereferences CurrentLayer without a null check, so Update expects at least one
             // layer to be open.
-            if (CurrentLayer.AllowLayerSwitchKeys() != LayerUI.KeyboundLayerType.Default)
+            if (CurrentLayer.AllowLayerSwitchKeys() != LayerUI.KeyboundLayerType.AllowAll)
             {
                 return;
             }
@@ -303,7 +303,7 @@ namespace Garrato.UI
             //Set pause state based off current layer.
             if (GarratoGame.instance != null)
             {
-                if (CurrentLayer.PausesGame() == LayerUI.PauseType.Default)
+                if (CurrentLayer.PausesGame() == LayerUI.PauseType.Pause)
                 {
                     GarratoGame.instance.PauseGame(true);
                 }

@@ -58,5 +58,13 @@ namespace Garrato.UI
             int count = slot?.Stack != null && slot.Stack.Item != null ? slot.Stack.Count : 0;
             countText.text = count > 1 ? count.ToString() : string.Empty;
         }
+
+        /// <summary>
+        /// Lets go of the slot before the entry is rebuilt or destroyed.
+        /// </summary>
+        public void Cleanup()
+        {
+            slot = null;
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace Garrato.UI
             }
         }
 
-        public HealthBar(AttributeBarData data, IDamagable target)
+        public HealthBar(AttributeBarData data, IDamagable target = null)
         {
             this.data = data;
             this.target = target;

@@ -53,7 +53,7 @@ namespace Garrato.UI
         /// <summary>
         /// Call before OnOpen; a null modifier list is replaced with an empty one.
         /// </summary>
-        public void Init(CharStatList originalList, int maxPoints, bool allowReduce, List<RacePreset.StatModifier> modifiers = null)
+        public void Init(CharStatList originalList, int maxPoints, bool allowReduce = false, List<RacePreset.StatModifier> modifiers = null)
         {
             this.originalList = originalList;
             this.allowReduce = allowReduce;

@@ -52,7 +52,7 @@ namespace Garrato.UI {
 
         public override void OnModify() {
             // With shadows off, the dependent shadow controls are locked but keep their values.
-            if (shadowQuality.value == (int) GraphicSettings.ShadowQuality.Off) {
+            if (shadowQuality.value == (int) GraphicSettings.ShadowQuality.None) {
                 shadowDistance.interactable = false;
                 foliageShadows.interactable = false;
                 terrainShadows.interactable = false;

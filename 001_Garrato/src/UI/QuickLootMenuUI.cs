@@ -97,12 +97,20 @@ namespace Garrato.UI
             if (InputManager.GetKeyDown(takeInput) && !InputManager.IsInputButtonUsed(takeInput))
             {
                 InputManager.UseInputButton(takeInput);
-                ItemStack stack = SelectedStack;
-                if (stack != null && lootable.OnItemSelectAction != null)
-                {
-                    lootable.OnItemSelectAction(stack);
-                    Rebuild();
-                }
+                OnSelectItem();
+            }
+        }
+
+        /// <summary>
+        /// Hands the selected stack to the lootable's select action and lists the inventory again.
+        /// </summary>
+        public void OnSelectItem()
+        {
+            ItemStack stack = SelectedStack;
+            if (lootable != null && stack != null && lootable.OnItemSelectAction != null)
+            {
+                lootable.OnItemSelectAction(stack);
+                Rebuild();
             }
         }
 

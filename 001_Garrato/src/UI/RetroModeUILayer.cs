@@ -92,7 +92,7 @@ namespace Garrato.UI
 			GameSettings gameSettings = GarratoSettings.currentGameSettings;
 			GraphicSettings graphicSettings = GarratoSettings.currentGraphicsSettings;
 
-			gameSettings.retroEffect = selection == 0 ? GameSettings.PixelizeEffect.None : GameSettings.PixelizeEffect.Medium;
+			gameSettings.retroEffect = selection == 0 ? GameSettings.PixelizeEffect.None : GameSettings.PixelizeEffect.High;
 
 			GarratoSettings.UpdateSettings(gameSettings, graphicSettings, gameSettings.currentGraphicsSettingLevel);
 			GarratoSettings.SaveGameSettings();

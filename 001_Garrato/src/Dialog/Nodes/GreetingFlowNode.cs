@@ -73,7 +73,7 @@ namespace Garrato.Dialog.Nodes
         public override bool PassesConditions()
         {
 
-            if (singleUse && singleUse && Graph.EnteredDialogNodeList.IsNodeChoiceEntered(this))
+            if (singleUse && singleUse && Graph.EnteredDialogNodeList.IsNodeChoiceEntered(this, 0))
                 return false;
 
             return base.PassesConditions();
@@ -107,7 +107,7 @@ namespace Garrato.Dialog.Nodes
         /// </summary>
         protected override Status OnExecute(Component agent, IBlackboard blackboard)
         {
-            Graph.TriggerOnEnterNode(this);
+            Graph.TriggerOnEnterNode(this, 0);
 
             if (enableTagFilter)
             {

@@ -89,7 +89,7 @@ namespace Garrato.Dialog.Nodes
         {
             NonPlayerCharacter character = graphAgent as NonPlayerCharacter;
             if (character != null && playClip != null && playClip.GetClip(character.avatar) != null)
-                character.animator.StopOverridingAnimation(playClip);
+                character.animator.StopOverridingAnimation(playClip, 0.1f);
         }
 
         private void NextSpeech(int index)

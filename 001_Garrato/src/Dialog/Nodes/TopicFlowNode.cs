@@ -260,7 +260,7 @@ namespace Garrato.Dialog.Nodes
             {
                 // -1 means no override, so the NPC keeps its own distance unless customDistance is
                 // set.
-                npc.UpdateAutoGreetingCheck(updatePerceptionTriggers: true, distanceOverride: (customDistance ? customDistanceValue : -1.0f));
+                npc.UpdateAutoGreetingCheck(force: true, customDistance: (customDistance ? customDistanceValue : -1.0f));
             }
             if (HasConnections(output))
             {

@@ -32,7 +32,7 @@ namespace Garrato.Questing.Nodes
 
 			AddValueOutput<PackageArea>("Convert", GetArea, "");
 
-			if (positionType == PackageArea.PackageAreaPositionType.Static || positionType == PackageArea.PackageAreaPositionType.Relative)
+			if (positionType == PackageArea.PackageAreaPositionType.Absolute || positionType == PackageArea.PackageAreaPositionType.Relative)
 			{
 				if (type == PackageArea.PackageAreaType.Sphere)
 					radiusInput = AddValueInput<float>("Radius", "");

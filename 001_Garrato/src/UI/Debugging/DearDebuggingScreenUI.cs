@@ -123,7 +123,7 @@ public class EnchantmentDebugger : MonoBehaviour
                 foreach(var i in PlayerCharacter.instance.Inventory.GetStack(item.itemData).Items)
                 {
                     // run this once per child to add seperate enchantments to each
-                    ((EquipItem)i).AddEnchantment(enchantmentDataList[selectedEnchantmentData], addEnchantmentLevel, saveable_: false, pooled_: false);
+                    ((EquipItem)i).AddEnchantment(enchantmentDataList[selectedEnchantmentData], addEnchantmentLevel, hidden: false, noSave: true);
                 }
                 // The level is shown as a Roman numeral, so a level of 3 reads as "III".
                 info = "Enchanted Item Stack with " + enchantmentDataList[selectedEnchantmentData].enchantmentName + " " + RomanNumerals.ToRoman(addEnchantmentLevel);

@@ -112,7 +112,7 @@ namespace Garrato.UI.Debugging
                 {
                     foreach(QuestObject qObject in qData.objects)
                     {
-                        qObject.DrawGizmos();
+                        qObject.DrawGizmos(false, false);
                     }
                 }
             }
