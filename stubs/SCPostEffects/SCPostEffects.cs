@@ -1,4 +1,4 @@
-// Stand-in for SC Post Effects (SCPE): the Sunshafts and DistantPixelize volume components. Settings only; the game holds its own SCPE classes (BlindEffect).
+// Stand-in for SC Post Effects (SCPE): the Sunshafts, DistantPixelize and Fog volume components. Settings only; the game holds its own SCPE classes (BlindEffect).
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -51,6 +51,21 @@ namespace SCPE
         public FloatParameter distanceBlend = new FloatParameter(10f);
 
         public bool IsActive() => active && (closePixelSize.value > 1f || farPixelSize.value > 1f);
+        public bool IsTileCompatible() => false;
+    }
+
+    [Serializable, VolumeComponentMenu("SC Post Effects/Rendering/Fog")]
+    public sealed class Fog : VolumeComponent, IPostProcessComponent
+    {
+        public FloatParameter distanceDensity = new FloatParameter(1f);
+        public FloatParameter maxFog = new FloatParameter(1f);
+        public FloatParameter skyboxInfluence = new FloatParameter(1f);
+        public FloatParameter heightDensity = new FloatParameter(0f);
+        public FloatParameter height = new FloatParameter(10f);
+        public ColorParameter lightColor = new ColorParameter(Color.white);
+        public FloatParameter lightIntensity = new FloatParameter(0f);
+
+        public bool IsActive() => active && (distanceDensity.value > 0f || heightDensity.value > 0f);
         public bool IsTileCompatible() => false;
     }
 }

@@ -7,6 +7,7 @@ namespace UnityEngine
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16 }
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+    public enum TextAlignment { Left = 0, Center = 1, Right = 2 }
 
     public class Event
     {

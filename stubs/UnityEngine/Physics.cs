@@ -332,3 +332,37 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>A ray for a batched query; the batch runs at once on the calling thread.</summary>
+    public struct RaycastCommand
+    {
+        public Vector3 from;
+        public Vector3 direction;
+        public float distance;
+        public int layerMask;
+        public int maxHits;
+
+        public RaycastCommand(Vector3 from, Vector3 direction, float distance = float.MaxValue, int layerMask = Physics.DefaultRaycastLayers, int maxHits = 1)
+        {
+            this.from = from;
+            this.direction = direction;
+            this.distance = distance;
+            this.layerMask = layerMask;
+            this.maxHits = maxHits;
+        }
+
+        /// <summary>results[i] gets the nearest hit of commands[i], or a hit with a null collider.</summary>
+        public static Unity.Jobs.JobHandle ScheduleBatch(Unity.Collections.NativeArray<RaycastCommand> commands, Unity.Collections.NativeArray<RaycastHit> results, int minCommandsPerJob, Unity.Jobs.JobHandle dependsOn = default)
+        {
+            for (int i = 0; i < commands.Length; i++)
+            {
+                RaycastCommand c = commands[i];
+                Physics.Raycast(c.from, c.direction, out RaycastHit hit, c.distance, c.layerMask);
+                results[i] = hit;
+            }
+            return default;
+        }
+    }
+}

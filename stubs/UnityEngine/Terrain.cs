@@ -390,4 +390,16 @@ namespace UnityEngine
             return go;
         }
     }
+
+    /// <summary>Treated as the box of its terrain data (from the transform position, size of the data).</summary>
+    public class TerrainCollider : Collider
+    {
+        public TerrainData terrainData { get; set; }
+        internal override PhysicsShape GetShape()
+        {
+            if (terrainData == null) return base.GetShape();
+            Vector3 size = terrainData.size;
+            return PhysicsShape.Box(transform.position + size * 0.5f, size * 0.5f, Quaternion.identity);
+        }
+    }
 }

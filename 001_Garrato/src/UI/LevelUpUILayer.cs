@@ -122,7 +122,7 @@ public class LevelUpUILayer : LayerUI, IInitializeUI
             yield return null;
         }
 
-        GarratoGame.instance.gameUI.OpenLayer(this, closePreviousLayer: false);
+        GarratoGame.instance.gameUI.OpenLayer(this, resetStack: false);
         // Cleared only after opening, which keeps UpdateLoop from queuing another open meanwhile.
         openWindowCoroutine = null;
     }
