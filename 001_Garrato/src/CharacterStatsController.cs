@@ -1063,7 +1063,7 @@ namespace Garrato
             float staminaLoss = (RPGBalanceSheet.Instance.staminaLossBase + level * staminaLossPerLevel) *
                                 Time.deltaTime;
             if (character.CurrentItemHandStateHandler == null ||
-                character.CurrentItemHandStateHandler.state == ItemHandState.state_empty)
+                character.CurrentItemHandStateHandler.state == Animation.ItemHandStateHandler.State.Sheathed)
             {
                 // The unary plus does nothing: both rates are simply multiplied by the empty-hand
                 // multipliers.
@@ -1462,9 +1462,9 @@ namespace Garrato
 
             float characterMovementSpeed = 0;
             var currentHandState = character.CurrentItemHandStateHandler;
-            ItemHandState currentState = currentHandState != null
+            Animation.ItemHandStateHandler.State currentState = currentHandState != null
                 ? currentHandState.state
-                : ItemHandState.state_empty;
+                : Animation.ItemHandStateHandler.State.Sheathed;
             if (character.IsCrouching)
             {
                 characterMovementSpeed = GetSneakSpeed();

@@ -313,7 +313,7 @@ namespace Garrato
 			{
 				if (unsheath)
 				{
-					if (primaryHandItem.stateHandler.state == PrimaryHandState.Sheathed)
+					if (primaryHandItem.stateHandler.state == ItemHandStateHandler.State.Sheathed)
 						primaryHandItem.stateHandler.UnSheath();
 				}
 			}

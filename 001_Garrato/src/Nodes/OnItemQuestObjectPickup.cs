@@ -24,7 +24,7 @@ namespace Garrato.Nodes
 
         private FlowOutput onPickupFlow;
 
-        private List<Testing.StaticObjectReference> itemReferences;
+        private List<StaticObjectReference> itemReferences;
         private BaseItem currentItem;
 
         public override void OnGraphStarted()
