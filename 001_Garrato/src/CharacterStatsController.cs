@@ -374,6 +374,14 @@ namespace Garrato
         /// <summary>
         /// Calculates and resets the rate stat maximum values
         /// </summary>
+        /// <summary>
+        /// Recalculates for this controller's own character, player or not.
+        /// </summary>
+        public void CalculateRangeStats()
+        {
+            CalculateRangeStats(this.character is PlayerCharacter);
+        }
+
         public void CalculateRangeStats(bool isPlayer)
         {
             float endurance = attributes.stats[CoreStats.endurance].BaseValue;
@@ -537,7 +545,7 @@ namespace Garrato
         /// <param name="context"></param>
         /// <param name="logSteps"></param>
         /// <returns></returns>
-        public float CalculateDamage(float damage, DamageContext context, bool logSteps)
+        public float CalculateDamage(float damage, DamageContext context, bool logSteps = false)
         {
             // Returns 0 once the character is dead or waiting on death, so no further damage lands
             // during the pending-death window.
@@ -1055,7 +1063,7 @@ namespace Garrato
             float staminaLoss = (RPGBalanceSheet.Instance.staminaLossBase + level * staminaLossPerLevel) *
                                 Time.deltaTime;
             if (character.CurrentItemHandStateHandler == null ||
-                character.CurrentItemHandStateHandler.state == ItemHandState.state_empty)
+                character.CurrentItemHandStateHandler.state == Animation.ItemHandStateHandler.State.Sheathed)
             {
                 // The unary plus does nothing: both rates are simply multiplied by the empty-hand
                 // multipliers.
@@ -1454,9 +1462,9 @@ namespace Garrato
 
             float characterMovementSpeed = 0;
             var currentHandState = character.CurrentItemHandStateHandler;
-            ItemHandState currentState = currentHandState != null
+            Animation.ItemHandStateHandler.State currentState = currentHandState != null
                 ? currentHandState.state
-                : ItemHandState.state_empty;
+                : Animation.ItemHandStateHandler.State.Sheathed;
             if (character.IsCrouching)
             {
                 characterMovementSpeed = GetSneakSpeed();

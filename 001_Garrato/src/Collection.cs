@@ -4,34 +4,28 @@ using UnityEngine;
 namespace Garrato
 {
     /// <summary>
-    /// Something in the scene with a set of variants that can be stepped through or picked at
-    /// random (a prop with alternative looks, a group of such props...). Collections nest through
-    /// the transform hierarchy: a collection's children are the collections on its direct child
-    /// objects.
+    /// A set of variations that can be stepped through or picked at random; groups pass both on to
+    /// the collections on their child objects.
     /// </summary>
     public abstract class Collection : MonoBehaviour
     {
-        /// <summary>
-        /// Moves step variants forward (backward when negative).
-        /// </summary>
         public abstract void Step(int step);
 
-        /// <summary>
-        /// Picks a variant at random.
-        /// </summary>
         public abstract void Randomize();
 
         /// <summary>
-        /// The collections on the direct child objects, in hierarchy order.
+        /// The collections on the direct child objects, in sibling order.
         /// </summary>
         public List<Collection> GetChildren()
         {
-            var children = new List<Collection>();
-            foreach (Transform child in transform)
+            List<Collection> children = new List<Collection>();
+            for (int i = 0; i < transform.childCount; i++)
             {
-                Collection collection = child.GetComponent<Collection>();
-                if (collection != null)
-                    children.Add(collection);
+                Collection child = transform.GetChild(i).GetComponent<Collection>();
+                if (child != null)
+                {
+                    children.Add(child);
+                }
             }
             return children;
         }
