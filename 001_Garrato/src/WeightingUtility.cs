@@ -35,5 +35,10 @@ namespace Garrato
             // Rounding can leave the roll just past the end; the last weighted entry takes it.
             return last;
         }
+
+        public static int GetRandomWeightedValue(int[] weights)
+        {
+            return GetRandomWeightedValue(System.Array.ConvertAll(weights, weight => (float)weight));
+        }
     }
 }

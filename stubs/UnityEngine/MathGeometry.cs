@@ -280,6 +280,8 @@ namespace UnityEngine
     public static class GeometryUtility
     {
         // Planes in the order left, right, bottom, top, near, far, normals pointing inwards.
+        public static Plane[] CalculateFrustumPlanes(Camera camera) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
+
         public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
         {
             Plane[] planes = new Plane[6];

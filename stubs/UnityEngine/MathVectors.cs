@@ -7,6 +7,9 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>, IFormattable
     {
+        // ImGui.NET (the served package) takes System.Numerics vectors where Unity's ImGui port took these.
+        public static implicit operator System.Numerics.Vector2(Vector2 v) => new System.Numerics.Vector2(v.x, v.y);
+        public static implicit operator Vector2(System.Numerics.Vector2 v) => new Vector2(v.X, v.Y);
         public float x, y;
         public const float kEpsilon = 1e-5f;
         public const float kEpsilonNormalSqrt = 1e-15f;
@@ -111,6 +114,9 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>, IFormattable
     {
+        // ImGui.NET (the served package) takes System.Numerics vectors where Unity's ImGui port took these.
+        public static implicit operator System.Numerics.Vector3(Vector3 v) => new System.Numerics.Vector3(v.x, v.y, v.z);
+        public static implicit operator Vector3(System.Numerics.Vector3 v) => new Vector3(v.X, v.Y, v.Z);
         public float x, y, z;
         public const float kEpsilon = 1e-5f;
         public const float kEpsilonNormalSqrt = 1e-15f;
@@ -286,6 +292,9 @@ namespace UnityEngine
     [Serializable]
     public struct Vector4 : IEquatable<Vector4>, IFormattable
     {
+        // ImGui.NET (the served package) takes System.Numerics vectors where Unity's ImGui port took these.
+        public static implicit operator System.Numerics.Vector4(Vector4 v) => new System.Numerics.Vector4(v.x, v.y, v.z, v.w);
+        public static implicit operator Vector4(System.Numerics.Vector4 v) => new Vector4(v.X, v.Y, v.Z, v.W);
         public float x, y, z, w;
         public const float kEpsilon = 1e-5f;
 

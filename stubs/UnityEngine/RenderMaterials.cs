@@ -18,6 +18,7 @@ namespace UnityEngine
         internal readonly Dictionary<int, Vector2> textureScales = new Dictionary<int, Vector2>();
         internal readonly Dictionary<int, float[]> floatArrays = new Dictionary<int, float[]>();
         internal readonly Dictionary<int, Vector4[]> vectorArrays = new Dictionary<int, Vector4[]>();
+        internal readonly Dictionary<int, ComputeBuffer> buffers = new Dictionary<int, ComputeBuffer>();
 
         internal bool Has(int id) => floats.ContainsKey(id) || ints.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id)
             || matrices.ContainsKey(id) || textures.ContainsKey(id) || floatArrays.ContainsKey(id) || vectorArrays.ContainsKey(id);
@@ -317,6 +318,7 @@ namespace UnityEngine
         internal readonly ShaderPropertyStore props = new ShaderPropertyStore();
 
         public bool isEmpty => props.IsEmpty;
+        public void SetBuffer(string name, ComputeBuffer value) => props.buffers[Shader.PropertyToID(name)] = value;
         public void Clear() => props.Clear();
         public bool HasProperty(string name) => props.Has(Shader.PropertyToID(name));
         public bool HasProperty(int id) => props.Has(id);
@@ -351,5 +353,51 @@ namespace UnityEngine
         public void SetVectorArray(int id, Vector4[] values) => props.vectorArrays[id] = (Vector4[])values.Clone();
         public void SetVectorArray(int id, List<Vector4> values) => props.vectorArrays[id] = values.ToArray();
         public Vector4[] GetVectorArray(int id) => props.vectorArrays.TryGetValue(id, out var a) ? (Vector4[])a.Clone() : null;
+    }
+
+    /// <summary>A GPU buffer: here the data is kept in memory.</summary>
+    public sealed class ComputeBuffer
+    {
+        private readonly byte[] data;
+
+        public ComputeBuffer(int count, int stride)
+        {
+            this.count = count;
+            this.stride = stride;
+            data = new byte[count * stride];
+        }
+
+        public int count { get; }
+        public int stride { get; }
+        public bool IsValid() => !released;
+        private bool released;
+
+        public void SetData(Array source, int managedBufferStartIndex, int computeBufferStartIndex, int count)
+        {
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(source.GetType().GetElementType());
+            Buffer.BlockCopy(ToBytes(source), managedBufferStartIndex * size, data, computeBufferStartIndex * size, count * size);
+        }
+
+        public void SetData(Array source) => SetData(source, 0, 0, source.Length);
+
+        public void GetData(Array destination)
+        {
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(destination.GetType().GetElementType());
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(destination, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try { System.Runtime.InteropServices.Marshal.Copy(data, 0, handle.AddrOfPinnedObject(), Math.Min(data.Length, destination.Length * size)); }
+            finally { handle.Free(); }
+        }
+
+        public void Release() => released = true;
+
+        private static byte[] ToBytes(Array source)
+        {
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(source.GetType().GetElementType());
+            var bytes = new byte[source.Length * size];
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(source, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try { System.Runtime.InteropServices.Marshal.Copy(handle.AddrOfPinnedObject(), bytes, 0, bytes.Length); }
+            finally { handle.Free(); }
+            return bytes;
+        }
     }
 }

@@ -71,8 +71,8 @@ namespace Garrato.Questing
 
             QuestState state = instance.GetQuestState();
 
-            // Rule-form dialog is not attached here, and finished quests attach nothing.
-            if (dialogGraph.form == CharacterDialogRuleFormat.Rule)
+            // Manually enabled dialog is not attached here, and finished quests attach nothing.
+            if (dialogGraph.form == QuestDialogGraph.QuestDialogGraphForm.EnableManual)
             {
                 return;
             }
@@ -279,7 +279,7 @@ namespace Garrato.Questing
 
             QuestState state = instance.GetQuestState();
 
-            if (dialogGraph.form == CharacterDialogRuleFormat.Rule) return;
+            if (dialogGraph.form == QuestDialogGraph.QuestDialogGraphForm.EnableManual) return;
 
             if (state == QuestState.failed || state == QuestState.succeeded) return;
             Enable();

@@ -683,7 +683,7 @@ namespace Garrato.UI
                 }
                 else if (mode == Mode.MoveDirection)
                 {
-                    ImGui.DragFloat3("Direction", ref moveDirection);
+                    ImGui.DragFloat3("Direction", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref moveDirection));
 
                     if (ImGui.Button("Forward"))
                     {
@@ -717,8 +717,8 @@ namespace Garrato.UI
 
                     if (!autoTransform)
                     {
-                        ImGui.InputFloat3("Position", ref startPosition);
-                        ImGui.InputFloat3("Rotation", ref startRotation);
+                        ImGui.InputFloat3("Position", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref startPosition));
+                        ImGui.InputFloat3("Rotation", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref startRotation));
                         if (ImGui.Button("Set To Current"))
                         {
                             startPosition = CameraManager.CurrentCamera.transform.position;
@@ -740,14 +740,14 @@ namespace Garrato.UI
 
                     if (!autoTransform)
                     {
-                        ImGui.InputFloat3("Position", ref startPosition);
+                        ImGui.InputFloat3("Position", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref startPosition));
 
                         if (ImGui.Button("Set To Current"))
                         {
                             startPosition = CameraManager.CurrentCamera.transform.position;
                         }
 
-                        ImGui.InputFloat3("Pivot Position", ref pivotPosition);
+                        ImGui.InputFloat3("Pivot Position", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref pivotPosition));
 
                         if (ImGui.Button("Set Pivot To Current"))
                         {
@@ -756,7 +756,7 @@ namespace Garrato.UI
                     }
                     else
                     {
-                        ImGui.InputFloat3("Pivot Position", ref pivotPosition);
+                        ImGui.InputFloat3("Pivot Position", ref System.Runtime.CompilerServices.Unsafe.As<Vector3, System.Numerics.Vector3>(ref pivotPosition));
 
                         if (ImGui.Button("Set Pivot To Current"))
                         {
