@@ -165,7 +165,8 @@ namespace UnityEngine
                         if (type == typeof(string)) value = "";
                         else if (type.IsArray && type.GetArrayRank() == 1) value = Array.CreateInstance(type.GetElementType(), 0);
                         else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
-                        else if (IsSerializableClass(type))
+                        // Serialized UnityEvents are never null either.
+                        else if (IsSerializableClass(type) || (typeof(Events.UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract))
                         {
                             try { value = Activator.CreateInstance(type, true); } catch (Exception) { continue; }
                         }
