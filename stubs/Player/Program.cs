@@ -100,7 +100,7 @@ namespace Garrato.Player
         {
             Button button = Resources.FindObjectsOfTypeAll<Button>().FirstOrDefault(b => b.name == name && b.gameObject.activeInHierarchy);
             if (button == null) throw new InvalidOperationException("no active button named " + name);
-            button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
         }
 
         // A line from the game's own state: frame, active scene, open UI layer, player position.

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Garrato;
+using Garrato.RecordSystem;
 using Garrato.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -83,12 +84,26 @@ namespace Garrato.Player
 
         static void BuildWorld()
         {
+            var world = GarratoMasterData.Instance.worldData;
+            var managers = new GameObject("WorldManager");
+            var worldManager = managers.AddComponent<WorldManager>();
+            worldManager.worldData = world;
+            Set(worldManager, "defaultMap", world.maps[0]);
+
+            var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
+            game.worldData = world;
+            game.playerRecordReference = new RecordReference(new RecordID(PlayerRecordId, "instances", "characters"));
+            game.playerPrefab = Assets.Find("player", typeof(GameObject)) as GameObject;
+            game.uiManagerPrefab = Assets.Find("ui-manager", typeof(GameObject)) as GameObject;
         }
 
         // ---- assets ----
 
+        const string PlayerRecordId = "player";
+
         static void AddAssets()
         {
+            AddWorldAssets();
             // Project settings: the render pipeline is URP.
             UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
             var level = Assets.Create<GraphicSettingsLevel>(null, l => l.settingName = "Default");
@@ -97,6 +112,38 @@ namespace Garrato.Player
                 Set(d, "selectableGraphicSettings", new List<GraphicSettingsLevel> { level });
                 d.advancedGraphicOptions = Assets.Create<AdvancedGraphicsOptions>(null, null);
             });
+        }
+
+        // The world: one map of one cell whose record table holds the player's record.
+        static void AddWorldAssets()
+        {
+            var world = Assets.Create<WorldData>(null, w => w.id = "Garrato");
+            var map = Assets.Create<MapData>(null, m => { m.id = "Garrato"; m.worldData = world; m.gridSize = new Vector2Int(1, 1); });
+            world.maps.Add(map);
+
+            var player = new PlayerRecord { transform = new InstanceTransform { position = Vector3.zero, rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
+            player.id = new RecordID(PlayerRecordId, "instances", "characters");
+            player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c => c.name = "Player"));
+            var records = new RecordTable<InstanceRecord>();
+            var sub = new SubRecordTable<InstanceRecord>("characters");
+            sub.AddRecord(PlayerRecordId, player);
+            Set(records, "subTables", new List<SubRecordTable<InstanceRecord>> { sub });
+            var cell = Assets.Create<CellData>(null, c =>
+            {
+                c.id = "0_0";
+                c.map = map;
+                c.recordTable = Assets.Create<CellRecordTableAsset>(null, t => Set(t, "recordTable", records));
+            });
+            Assets.Create<GeneratedMapAssets>("generatedassets_" + map.id, g => g.runtimeCellList = new List<CellData> { cell });
+
+            var instances = new InstanceCellRecordTableWrapper();
+            Set(instances, "worldData", world);
+            world.masterRecordTable = Assets.Create<MasterRecordTable>(null, t =>
+            {
+                t.worldData = world;
+                t.tables = new Dictionary<string, RecordTableWrapper> { { "instances", instances } };
+            });
+            Assets.Create<GarratoMasterData>("garrato-master-data", d => d.worldData = world);
         }
 
         // ---- helpers ----
@@ -118,7 +165,9 @@ namespace Garrato.Player
         // Sets a private [SerializeField] field, as the editor does.
         static void Set(object target, string field, object value)
         {
-            var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            System.Reflection.FieldInfo f = null;
+            for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+                f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
             if (f == null) throw new MissingFieldException(target.GetType().Name, field);
             f.SetValue(target, value);
         }
