@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Garrato;
+using Garrato.Avatar;
 using Garrato.RecordSystem;
 using Garrato.UI;
 using UnityEngine;
@@ -86,6 +87,7 @@ namespace Garrato.Player
         {
             var world = GarratoMasterData.Instance.worldData;
             var managers = new GameObject("WorldManager");
+            managers.AddComponent<AmbienceManager>();
             var worldManager = managers.AddComponent<WorldManager>();
             worldManager.worldData = world;
             Set(worldManager, "defaultMap", world.maps[0]);
@@ -104,6 +106,8 @@ namespace Garrato.Player
         static void AddAssets()
         {
             AddWorldAssets();
+            Assets.Add("ui-manager", Prefabs.Build("GameUI", BuildGameUI));
+            Assets.Add("player", Prefabs.Build("Player", BuildPlayer));
             // Project settings: the render pipeline is URP.
             UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
             var level = Assets.Create<GraphicSettingsLevel>(null, l => l.settingName = "Default");
@@ -144,6 +148,41 @@ namespace Garrato.Player
                 t.tables = new Dictionary<string, RecordTableWrapper> { { "instances", instances } };
             });
             Assets.Create<GarratoMasterData>("garrato-master-data", d => d.worldData = world);
+        }
+
+        // The in-game UI manager prefab: the HUD layer and the load screen.
+        static void BuildGameUI(GameObject root)
+        {
+            root.AddComponent<RectTransform>();
+            var gui = root.AddComponent<GameGUIManager>();
+            gui.canvas = root.AddComponent<Canvas>();
+            gui.hudLayer = Child<GameHUD>(root, "HUD");
+            gui.inGameUI = new GameObject("InGameUI", typeof(RectTransform)).transform;
+            gui.inGameUI.SetParent(root.transform, false);
+            gui.loadScreen = LoadScreen(root);
+            gui.fadingScreen = gui.loadScreen.fadingScreen;
+        }
+
+        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
+        static void BuildPlayer(GameObject root)
+        {
+            root.AddComponent<CharacterController>();
+            var player = root.AddComponent<PlayerCharacter>();
+            Set(player, "walkControllerFP", Assets.Create<PlayerController>(null, null));
+            Set(player, "walkControllerTP", Assets.Create<PlayerControllerTP>(null, null));
+            Set(player, "swimControllerFP", Assets.Create<SwimmingPlayerController>(null, null));
+            Set(player, "swimControllerTP", Assets.Create<SwimmingPlayerController>(null, null));
+            Set(player, "overridingControllerFP", Assets.Create<OverridingPlayerController>(null, null));
+            Set(player, "overridingControllerTP", Assets.Create<OverridingPlayerController>(null, null));
+            Set(player, "flyingControllerFP", Assets.Create<FlyingPlayerController>(null, null));
+            Set(player, "flyingControllerTP", Assets.Create<FlyingPlayerController>(null, null));
+            Set(player, "ladderControllerFP", Assets.Create<LadderPlayerController>(null, null));
+            Set(player, "ladderControllerTP", Assets.Create<LadderPlayerController>(null, null));
+            root.AddComponent<PlayerCameraController>();
+            root.AddComponent<PlayerCharacterInput>();
+            var avatar = new GameObject("Avatar");
+            avatar.transform.SetParent(root.transform, false);
+            player.avatar = avatar.AddComponent<CharacterAvatar>();
         }
 
         // ---- helpers ----
