@@ -127,7 +127,14 @@ namespace Garrato.Player
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = Vector3.zero, rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
-            player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c => c.name = "Player"));
+            player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c =>
+            {
+                Param(c.perks, new List<Garrato.Perk>());
+                Param(c.majorSkills, new CharMajorSkillsDataList());
+                Param(c.startingAttributes, new CharAttributeDataList());
+                Param(c.startingLevel, new LevelValue());
+                Param((Parameter)Get(c, "simpleRace"), Assets.Create<CharacterRace>(null, null));
+            }));
             var records = new RecordTable<InstanceRecord>();
             var sub = new SubRecordTable<InstanceRecord>("characters");
             sub.AddRecord(PlayerRecordId, player);
@@ -178,7 +185,16 @@ namespace Garrato.Player
             Set(player, "flyingControllerTP", Assets.Create<FlyingPlayerController>(null, null));
             Set(player, "ladderControllerFP", Assets.Create<LadderPlayerController>(null, null));
             Set(player, "ladderControllerTP", Assets.Create<LadderPlayerController>(null, null));
-            root.AddComponent<PlayerCameraController>();
+            var cameras = root.AddComponent<PlayerCameraController>();
+            foreach (string view in new[] { "firstPerson", "thirdPerson" })
+            {
+                var pivot = new GameObject(view + "CameraPivot").transform;
+                pivot.SetParent(root.transform, false);
+                var camera = new GameObject(view + "Camera").AddComponent<Camera>();
+                camera.transform.SetParent(pivot, false);
+                Set(cameras, view + "CameraPivot", pivot);
+                Set(cameras, view + "Camera", camera);
+            }
             root.AddComponent<PlayerCharacterInput>();
             var avatar = new GameObject("Avatar");
             avatar.transform.SetParent(root.transform, false);
@@ -200,6 +216,15 @@ namespace Garrato.Player
             b.onClick.AddListener(onClick);
             return b;
         }
+
+        // A parameter's value as the editor stores it in the asset.
+        static void Param(Parameter p, object value)
+        {
+            Set(p, "value", value);
+            Set(p, "isSet", true);
+        }
+
+        static object Get(object target, string field) => target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         // Sets a private [SerializeField] field, as the editor does.
         static void Set(object target, string field, object value)

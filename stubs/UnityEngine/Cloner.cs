@@ -180,8 +180,11 @@ namespace UnityEngine
 
         static bool IsSerializableClass(Type type) =>
             type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
-            && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != s_EngineAssembly && type.IsDefined(typeof(SerializableAttribute), false)
+            && !typeof(Delegate).IsAssignableFrom(type) && (type.Assembly != s_EngineAssembly || IsLibraryScript(type)) && type.IsDefined(typeof(SerializableAttribute), false)
             && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+
+        // Scripts of the outside libraries (Standard Assets' MouseLook...) live with the engine stand-ins but are serialized like game scripts.
+        static bool IsLibraryScript(Type type) => type.Namespace == null || !(type.Namespace.StartsWith("UnityEngine") || type.Namespace.StartsWith("Unity."));
 
         internal static bool IsSerialized(FieldInfo f)
         {
