@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Garrato.Player;
+using Garrato.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class PlayerStartTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-player-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void BootsToTheMainMenuAndPlaysANewGame()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            MenuGUIManager menu = UnityEngine.Object.FindObjectOfType<MenuGUIManager>();
+            Assert.IsType<MainMenuUI>(menu.CurrentLayer);
+            Assert.True(menu.menuLayer.isOpen);
+
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
+            Assert.NotNull(GarratoGame.instance);
+            Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
+            // The player's object is made from the prefab by its record's Spawn.
+            PlayerCharacter player = UnityEngine.Object.FindObjectOfType<PlayerCharacter>();
+            Assert.NotNull(player);
+            Assert.Equal("world_Garrato", player.gameObject.scene.name);
+        }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
