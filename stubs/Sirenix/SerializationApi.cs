@@ -40,11 +40,6 @@ namespace Sirenix.Serialization
     {
         /// <summary>When true, members whose data cannot be read are skipped instead of failing the whole value.</summary>
         public bool AllowDeserializeInvalidData;
-
-        public void ResetToDefault()
-        {
-            AllowDeserializeInvalidData = false;
-        }
     }
 
     public sealed class SerializationContext
@@ -60,14 +55,6 @@ namespace Sirenix.Serialization
         public IExternalIndexReferenceResolver IndexReferenceResolver { get; set; }
         public IExternalGuidReferenceResolver GuidReferenceResolver { get; set; }
         public IExternalStringReferenceResolver StringReferenceResolver { get; set; }
-
-        public void ResetToDefault()
-        {
-            config = null;
-            IndexReferenceResolver = null;
-            GuidReferenceResolver = null;
-            StringReferenceResolver = null;
-        }
     }
 
     public sealed class DeserializationContext
@@ -83,13 +70,5 @@ namespace Sirenix.Serialization
         public IExternalIndexReferenceResolver IndexReferenceResolver { get; set; }
         public IExternalGuidReferenceResolver GuidReferenceResolver { get; set; }
         public IExternalStringReferenceResolver StringReferenceResolver { get; set; }
-
-        public void Reset()
-        {
-            config = null;
-            IndexReferenceResolver = null;
-            GuidReferenceResolver = null;
-            StringReferenceResolver = null;
-        }
     }
 }
