@@ -22,6 +22,8 @@ namespace Garrato.Player
         {
             PlayerLoop.Reset();
             Assets.Clear();
+            // The game's statics start clean, as in a new player process.
+            DomainReloadHelper.DomainReloadHandler.Reload();
             App.persistentDataPath = persistentDataPath;
             Scenes.Clear();
             Scenes.Register("Boot", BootIndex, BuildBoot);
