@@ -81,9 +81,9 @@ namespace Garrato
             {
                 if (worldDate.time.hours >= 12)
                 {
-                    // Subtracting 11 maps hours to a 12-hour clock off by one; midnight to 11
-                    // shows as AM with unchanged hours.
-                    hours = (worldDate.time.hours - 11).ToString("D2");
+                    // Afternoon hours are shown on a 12-hour clock; midnight to 11 shows as AM
+                    // with unchanged hours.
+                    hours = (worldDate.time.hours - 12).ToString("D2");
                     postfix = " PM";
                 }
                 else
@@ -204,18 +204,18 @@ namespace Garrato
         }
 
         /// <summary>
-        /// Moves to the given time of day: an earlier time stays on today's day number, and a later
-        /// or equal time uses the next whole day from Ceil.
+        /// Moves forward to the given time of day: a later or equal time stays on today's day
+        /// number, and an earlier time uses the next whole day from Ceil.
         /// </summary>
         public void SetTime(float time)
         {
             if (time < GetTime())
             {
-                currentDate = (WorldDate)(Mathf.Floor((float)currentDate) + time);
+                currentDate = (WorldDate)(Mathf.Ceil((float)currentDate) + time);
             }
             else
             {
-                currentDate = (WorldDate)(Mathf.Ceil((float)currentDate) + time);
+                currentDate = (WorldDate)(Mathf.Floor((float)currentDate) + time);
             }
             if (GarratoSkybox.instance != null)
             {

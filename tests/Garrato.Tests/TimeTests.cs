@@ -23,5 +23,29 @@ namespace Garrato.Tests
             Assert.Equal(3.5 + 2.0 / 2880, time.GetWorldDateFloat(), 6);
             Assert.Equal(3, (int)time.GetWorldDateFloat());
         }
+    
+
+        [Fact]
+        public void SettingTheTimeMovesForwardToItsNextOccurrence()
+        {
+            PlayerLoop.Reset();
+            TimeManager time = new GameObject("time").AddComponent<TimeManager>();
+            time.SetDate(new WorldDate(3.5));
+            time.SetTime(0.75f);
+            Assert.Equal(3.75, time.GetWorldDateFloat(), 5);
+            // Sleeping past midnight wakes on the next day.
+            time.SetTime(0.25f);
+            Assert.Equal(4.25, time.GetWorldDateFloat(), 5);
+        }
+
+        [Fact]
+        public void DatesShowOnATwelveHourClockUnlessMilitaryTime()
+        {
+            GarratoSettings.currentGameSettings = new GameSettings();
+            WorldDate date = new WorldDate(1200, 3, 2, new WorldTime(13, 5, 0));
+            Assert.Equal("02/03/1200 01:05 PM", TimeManager.FormatDate(date));
+            GarratoSettings.currentGameSettings.militaryTime = true;
+            Assert.Equal("02/03/1200 13:05", TimeManager.FormatDate(date));
+        }
     }
 }
