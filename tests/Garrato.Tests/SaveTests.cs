@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class SaveTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-save-" + Guid.NewGuid().ToString("N"));
+
+        private void WriteSaveFile(string fileName, int saveVersion)
+        {
+            SaveHead head = new SaveHead
+            {
+                saveVersion = saveVersion, saveName = "Quicksave", characterName = "Ria", characterLevel = 4,
+                saveTime = 1700000000, screenshot = new Texture2D(4, 2)
+            };
+            Directory.CreateDirectory(Path.Combine(dataPath, "Saves"));
+            byte[] state = { 1, 2, 3 };
+            File.WriteAllBytes(Path.Combine(dataPath, "Saves", fileName + ".sav"), SaveHead.CombineChunks(head.Serialize(), state));
+        }
+
+        [Fact]
+        public void SaveHeadsAreReadBackAndOldOrBrokenFilesAreMarked()
+        {
+            PlayerLoop.Reset();
+            App.persistentDataPath = dataPath;
+            GlobalSaveManager saves = GlobalSaveManager.Instance;
+
+            WriteSaveFile("backup_2", 4);
+            SaveHead head = saves.GetSaveHead("backup_2");
+            Assert.False(head.error);
+            Assert.Equal("Quicksave (2)", head.saveName);
+            Assert.Equal("Ria", head.characterName);
+            Assert.Equal(4, head.characterLevel);
+            Assert.Equal(1700000000, head.saveTime);
+            Assert.Equal(4, head.screenshot.width);
+            Assert.Equal(new FileInfo(Path.Combine(dataPath, "Saves", "backup_2.sav")).Length - 3, head.length);
+
+            WriteSaveFile("old", 2);
+            Assert.True(saves.GetSaveHead("old").oldVersion);
+            Assert.True(saves.GetSaveHead("missing").error);
+            Assert.Null(saves.ReadSaveFile("missing"));
+        }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
