@@ -348,6 +348,10 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         {
             waterInteractor = transform;
         }
+        // The looks build against the race before the subclass initiates the avatar: random looks
+        // are rolled, stored ones (random off) are rebuilt from their indices.
+        CharacterLooks.Init(characterData.Race);
+        CharacterLooks.CreateState();
 
         blackboard = new BlackboardWrapper();
 
@@ -413,6 +417,8 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         if (state.instanceData != null)
         {
             characterInstanceData = state.instanceData;
+            CharacterLooks.Init(characterData.Race);
+            CharacterLooks.LoadState();
         }
 
         Stats.LoadState(state);

@@ -90,6 +90,7 @@ namespace Garrato.Player
             var world = GarratoMasterData.Instance.worldData;
             var managers = new GameObject("WorldManager");
             managers.AddComponent<AmbienceManager>();
+            managers.AddComponent<CharacterManager>();
             var worldManager = managers.AddComponent<WorldManager>();
             worldManager.worldData = world;
             Set(worldManager, "defaultMap", world.maps[0]);
@@ -124,7 +125,9 @@ namespace Garrato.Player
         static void AddWorldAssets()
         {
             var world = Assets.Create<WorldData>(null, w => w.id = "Garrato");
-            var map = Assets.Create<MapData>(null, m => { m.id = "Garrato"; m.worldData = world; m.gridSize = new Vector2Int(1, 1); });
+            var map = Assets.Create<MapData>(null, m => { m.id = "Garrato"; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
+                m.mapSettings = Assets.Create<MapSettings>(null, s => s.cellSize = 100);
+            });
             world.maps.Add(map);
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = Vector3.zero, rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
@@ -135,7 +138,12 @@ namespace Garrato.Player
                 Param(c.majorSkills, new CharMajorSkillsDataList());
                 Param(c.startingAttributes, new CharAttributeDataList());
                 Param(c.startingLevel, new LevelValue());
-                Param((Parameter)Get(c, "simpleRace"), Assets.Create<CharacterRace>(null, null));
+                Param((Parameter)Get(c, "simpleRace"), Assets.Create<CharacterRace>(null, r =>
+                {
+                    Param(r.bodySkin, BodySkin());
+                    Param(r.avatarScale, Vector3.one);
+                    Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
+                }));
             }));
             var records = new RecordTable<InstanceRecord>();
             var sub = new SubRecordTable<InstanceRecord>("characters");
@@ -156,7 +164,29 @@ namespace Garrato.Player
                 t.worldData = world;
                 t.tables = new Dictionary<string, RecordTableWrapper> { { "instances", instances } };
             });
-            Assets.Create<GarratoMasterData>("garrato-master-data", d => d.worldData = world);
+            Assets.Create<GarratoMasterData>("garrato-master-data", d =>
+            {
+                d.worldData = world;
+                d.characterAtlasMaterial = new Material(Shader.Find("Standard"));
+            });
+            Assets.Create<RPGBalance>("rpgbalance", null);
+            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
+        }
+
+        // The race's body: a skin of a body type whose rig is one root bone bound by a skinned renderer (no mesh).
+        static BodySkin BodySkin()
+        {
+            var rig = Prefabs.Build("rig", r =>
+            {
+                var root = new GameObject("Root").transform;
+                root.SetParent(r.transform, false);
+                var skinned = r.AddComponent<SkinnedMeshRenderer>();
+                skinned.rootBone = root;
+                skinned.bones = new[] { root };
+            });
+            var rigBase = Assets.Create<RigBase>(null, b => b.rigFBX = rig);
+            var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
+            return Assets.Create<BodySkin>(null, s => s.bodyType = bodyType);
         }
 
         // The in-game UI manager prefab: the HUD layer and the load screen.
@@ -166,10 +196,33 @@ namespace Garrato.Player
             var gui = root.AddComponent<GameGUIManager>();
             gui.canvas = root.AddComponent<Canvas>();
             gui.hudLayer = Child<GameHUD>(root, "HUD");
+            gui.hudLayer.lookAtUI = LookatUI(gui.hudLayer.gameObject);
+            // The photo-mode layer is saved inactive until it is opened.
+            gui.freeCameraLayer = Child<FreeCameraLayerUI>(root, "FreeCamera");
+            gui.freeCameraLayer.gameObject.SetActive(false);
             gui.inGameUI = new GameObject("InGameUI", typeof(RectTransform)).transform;
             gui.inGameUI.SetParent(root.transform, false);
             gui.loadScreen = LoadScreen(root);
             gui.fadingScreen = gui.loadScreen.fadingScreen;
+        }
+
+        // The HUD's crosshair overlay: what it shows with nothing looked at (crosshairs, hidden text rows, tooltip and quick loot).
+        static LookatUI LookatUI(GameObject hud)
+        {
+            var look = Child<LookatUI>(hud, "Lookat");
+            look.crosshairImage = Child<Image>(look.gameObject, "Crosshair");
+            look.additionalCrosshairImage = Child<Image>(look.gameObject, "StealthCrosshair");
+            look.nameContainer = Child<RectTransform>(look.gameObject, "Name").gameObject;
+            look.interactionContainer = Child<RectTransform>(look.gameObject, "Interaction").gameObject;
+            look.interactTextContainer = Child<RectTransform>(look.interactionContainer, "Interact").gameObject;
+            look.interactText = Child<TMPro.TextMeshProUGUI>(look.interactTextContainer, "Text");
+            look.altInteractTextContainer = Child<RectTransform>(look.interactionContainer, "AltInteract").gameObject;
+            look.altInteractText = Child<TMPro.TextMeshProUGUI>(look.altInteractTextContainer, "Text");
+            look.lookatPickupUI = Child<TooltipUI>(look.gameObject, "PickupTooltip");
+            look.lookatPickupUI.gameObject.SetActive(false);
+            look.quickLootMenu = Child<QuickLootMenuUI>(look.gameObject, "QuickLoot");
+            look.quickLootMenu.gameObject.SetActive(false);
+            return look;
         }
 
         // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
@@ -198,9 +251,13 @@ namespace Garrato.Player
                 Set(cameras, view + "Camera", camera);
             }
             root.AddComponent<PlayerCharacterInput>();
+            Set(player, "playerLookat", root.AddComponent<PlayerLookat>());
+            player.firstPersonController = new RuntimeAnimatorController { name = "first-person-animator" };
             var avatar = new GameObject("Avatar");
             avatar.transform.SetParent(root.transform, false);
             player.avatar = avatar.AddComponent<CharacterAvatar>();
+            // The first-person view turns the avatar with the camera.
+            Set(cameras, "firstPersonAvatarRotater", avatar.transform);
         }
 
         // ---- helpers ----

@@ -165,8 +165,8 @@ namespace UnityEngine
                         if (type == typeof(string)) value = "";
                         else if (type.IsArray && type.GetArrayRank() == 1) value = Array.CreateInstance(type.GetElementType(), 0);
                         else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
-                        // Serialized UnityEvents are never null either.
-                        else if (IsSerializableClass(type) || (typeof(Events.UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract))
+                        // Serialized UnityEvents, and the engine classes Unity serializes by value, are never null either.
+                        else if (IsSerializableClass(type) || (typeof(Events.UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract) || IsEngineValueClass(type))
                         {
                             try { value = Activator.CreateInstance(type, true); } catch (Exception) { continue; }
                         }
@@ -177,6 +177,10 @@ namespace UnityEngine
                 }
             }
         }
+
+        // Engine classes that Unity serializes inline in the owning object (not as references to assets).
+        static bool IsEngineValueClass(Type type) =>
+            type == typeof(Gradient) || type == typeof(AnimationCurve) || type == typeof(GUIStyle) || type == typeof(RectOffset);
 
         static bool IsSerializableClass(Type type) =>
             type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
