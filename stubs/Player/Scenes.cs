@@ -171,6 +171,12 @@ namespace Garrato.Player
             });
             Assets.Create<RPGBalance>("rpgbalance", null);
             Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
+            // The default key bindings of the movement axis.
+            Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
+            {
+                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D) })
+                    m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
+            });
         }
 
         // The race's body: a skin of a body type whose rig is one root bone bound by a skinned renderer (no mesh).
@@ -245,13 +251,14 @@ namespace Garrato.Player
             {
                 var pivot = new GameObject(view + "CameraPivot").transform;
                 pivot.SetParent(root.transform, false);
-                var camera = new GameObject(view + "Camera").AddComponent<Camera>();
+                var camera = new GameObject(view + "Camera", typeof(CameraSettings)).AddComponent<Camera>();
                 camera.transform.SetParent(pivot, false);
                 Set(cameras, view + "CameraPivot", pivot);
                 Set(cameras, view + "Camera", camera);
             }
             root.AddComponent<PlayerCharacterInput>();
             Set(player, "playerLookat", root.AddComponent<PlayerLookat>());
+            Set(player, "navigatorAsset", Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             player.firstPersonController = new RuntimeAnimatorController { name = "first-person-animator" };
             var avatar = new GameObject("Avatar");
             avatar.transform.SetParent(root.transform, false);

@@ -32,6 +32,14 @@ namespace Garrato.Tests
             PlayerCharacter player = UnityEngine.Object.FindObjectOfType<PlayerCharacter>();
             Assert.NotNull(player);
             Assert.Equal("world_Garrato", player.gameObject.scene.name);
+            // The spawn finished: the game knows its player.
+            Assert.Same(player, PlayerCharacter.instance);
+
+            // Holding the forward key moves the player along its forward axis through its PlayerController.
+            Vector3 start = player.transform.position;
+            Program.Run("hold W 1");
+            Vector3 moved = player.transform.position - start;
+            Assert.True(Vector3.Dot(moved, player.transform.forward) > 1f, "player did not move forward: " + moved);
         }
 
         public void Dispose()
