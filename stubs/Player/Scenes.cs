@@ -15,7 +15,7 @@ namespace Garrato.Player
 {
     public static class GameContent
     {
-        public const int BootIndex = 0, MainMenuIndex = 1, WorldIndex = 2;
+        public const int BootIndex = 0, MainMenuIndex = 1, WorldIndex = 2, MapIndex = 3, CellIndex = 4;
 
         // Registers the scenes and assets, then loads the boot scene (build index 0) as the player does.
         public static void Start(string persistentDataPath)
@@ -29,6 +29,9 @@ namespace Garrato.Player
             Scenes.Register("Boot", BootIndex, BuildBoot);
             Scenes.Register("MainMenu", MainMenuIndex, BuildMainMenu);
             Scenes.Register("world_Garrato", WorldIndex, BuildWorld);
+            // The world's streamer loads its map and cell scenes additively (LoadMapTask, LoadCellTask).
+            Scenes.Register("map_Garrato", MapIndex, BuildMap);
+            Scenes.Register("cell_0_0", CellIndex, BuildCell);
             AddAssets();
             UnityEngine.SceneManagement.SceneManager.LoadScene(BootIndex);
             Scenes.ProcessPending();
@@ -100,6 +103,22 @@ namespace Garrato.Player
             game.playerRecordReference = new RecordReference(new RecordID(PlayerRecordId, "instances", "characters"));
             game.playerPrefab = Assets.Find("player", typeof(GameObject)) as GameObject;
             game.uiManagerPrefab = Assets.Find("ui-manager", typeof(GameObject)) as GameObject;
+
+            // Wakes after the game: its first map update opens the game's load screen.
+            new GameObject("WorldStreamer").AddComponent<WorldStreamer>();
+        }
+
+        // The map scene: nothing the streamer needs (weather, sky and map art are left out).
+        static void BuildMap()
+        {
+        }
+
+        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin).
+        static void BuildCell()
+        {
+            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            ground.transform.position = new Vector3(50, -0.5f, 50);
+            ground.size = new Vector3(100, 1, 100);
         }
 
         // ---- assets ----
@@ -130,7 +149,7 @@ namespace Garrato.Player
             });
             world.maps.Add(map);
 
-            var player = new PlayerRecord { transform = new InstanceTransform { position = Vector3.zero, rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
+            var player = new PlayerRecord { transform = new InstanceTransform { position = new Vector3(50, 1, 50), rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
             player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c =>
             {
@@ -234,7 +253,8 @@ namespace Garrato.Player
         // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
         static void BuildPlayer(GameObject root)
         {
-            root.AddComponent<CharacterController>();
+            // The body's capsule stands on the object's origin (its feet).
+            root.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);
             var player = root.AddComponent<PlayerCharacter>();
             Set(player, "walkControllerFP", Assets.Create<PlayerController>(null, null));
             Set(player, "walkControllerTP", Assets.Create<PlayerControllerTP>(null, null));

@@ -34,6 +34,10 @@ namespace Garrato.Tests
             Assert.Equal("world_Garrato", player.gameObject.scene.name);
             // The spawn finished: the game knows its player.
             Assert.Same(player, PlayerCharacter.instance);
+            // The world streamed its map and cell, the load screen closed and gravity is back: the player stands on the cell's ground (top at y = 0).
+            Assert.Equal(GarratoGame.gravity, Physics.gravity);
+            Assert.True(player.GetComponent<CharacterController>().isGrounded);
+            Assert.InRange(player.transform.position.y, 0f, 0.1f);
 
             // Holding the forward key moves the player along its forward axis through its PlayerController.
             Vector3 start = player.transform.position;
