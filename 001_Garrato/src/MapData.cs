@@ -573,6 +573,10 @@ namespace Garrato
             // Positions off the map are clamped to the nearest edge before the ring search begins.
             if (!GridPositionInBounds(gridPoint)) // ! if the map probably is smaller, select the closest cell
                 gridPoint = FindClosestGridPointInBounds(gridPoint);
+            // The clamped point's own cell is the closest one; the rings below start one cell out.
+            output = GetCellByGridPosition(gridPoint);
+            if (output != null && (!requireLoaded || IsCellLoaded(output)))
+                return output;
 
             // Searches square rings of radius 1 through 10. A cell more than 10 cells away in
             // Chebyshev distance is never found, and null is returned.
