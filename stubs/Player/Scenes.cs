@@ -228,6 +228,8 @@ namespace Garrato.Player
             gui.inGameUI = new GameObject("InGameUI", typeof(RectTransform)).transform;
             gui.inGameUI.SetParent(root.transform, false);
             gui.loadScreen = LoadScreen(root);
+            // The world opens behind its load screen until the streamer has loaded the map and cells.
+            gui.loadScreen.fadeAtStart = true;
             gui.fadingScreen = gui.loadScreen.fadingScreen;
         }
 
