@@ -132,8 +132,9 @@ namespace Garrato.Player
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = Vector3.zero, rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
-            player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c =>
+            var playerData = Assets.Create<CharacterData>(null, c =>
             {
+                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
                 Param(c.perks, new List<Garrato.Perk>());
                 Param(c.majorSkills, new CharMajorSkillsDataList());
                 Param(c.startingAttributes, new CharAttributeDataList());
@@ -144,7 +145,10 @@ namespace Garrato.Player
                     Param(r.avatarScale, Vector3.one);
                     Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
                 }));
-            }));
+            });
+            player.EditorSetCharacterData(playerData);
+            // Saves refer to game assets by their GUID in the lookup table the build ships.
+            Assets.Create<BuiltLookupTable>("lookup-table", t => { t.guids.Add("player-data"); t.assets.Add(playerData); });
             var records = new RecordTable<InstanceRecord>();
             var sub = new SubRecordTable<InstanceRecord>("characters");
             sub.AddRecord(PlayerRecordId, player);

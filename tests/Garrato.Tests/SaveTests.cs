@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Garrato.Player;
+using UnityEngine.SceneManagement;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -45,9 +47,37 @@ namespace Garrato.Tests
             Assert.Null(saves.ReadSaveFile("missing"));
         }
 
+        [Fact]
+        public void APlayedGameIsSavedAndLoadedBack()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            Program.Run("hold W 1");
+            Vector3 savedPosition = PlayerCharacter.instance.transform.position;
+
+            bool saved = false;
+            GlobalSaveManager.Instance.SaveGameAsync("slot1", "Before the gate", false, false, () => saved = true);
+            PlayerLoop.Run(0.5f);
+            Assert.True(saved);
+            SaveHead head = GlobalSaveManager.Instance.GetSaveHead("slot1");
+            Assert.False(head.error);
+            Assert.Equal("Before the gate", head.saveName);
+            Assert.NotNull(GlobalSaveManager.Instance.ReadSaveFile("slot1"));
+
+            Program.Run("hold S 0.5");
+            Assert.True(GlobalSaveManager.Instance.LoadGame("slot1"));
+            PlayerLoop.Run(1f);
+            Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
+            Assert.True(Vector3.Distance(savedPosition, PlayerCharacter.instance.transform.position) < 0.1f);
+        }
+
         public void Dispose()
         {
             PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
