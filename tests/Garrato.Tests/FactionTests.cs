@@ -66,5 +66,30 @@ namespace Garrato.Tests
             TimeManager.Instance.SetDate(new WorldDate(3.7));
             Assert.Equal(-1.5f, guard.GetRelationship(player));
         }
+
+        [Fact]
+        public void BountyHashesApplyOnceAndDisabledFactionsIgnoreChanges()
+        {
+            StartWorld(out Faction guard, out Faction bandits).Create();
+            guard.AddBounty(player, 40, 7);
+            guard.AddBounty(player, 40, 7);
+            guard.SetBounty(player, 5, 7);
+            guard.AddBounty(player, 10);
+            guard.AddBounty(player, 10);
+            Assert.Equal(60, guard.GetBounty(player));
+
+            bandits.enableBounty = false;
+            bandits.enableReputation = false;
+            bandits.SetBounty(player, 100);
+            bandits.AddRelationship(player, 2f);
+            Assert.Equal(0, bandits.GetBounty(player));
+            Assert.Equal(0f, bandits.GetRelationship(player));
+
+            // A faction's standing towards a group skips itself and factions it has no view of.
+            guard.SetInterfactionRelationship(bandits, -2f);
+            guard.SetInterfactionRelationship(bandits, -3f);
+            Assert.Equal(-3f, guard.GetRelationship(new[] { guard, bandits, ScriptableObject.CreateInstance<Faction>() }));
+            Assert.Single(guard.GetAllInterFactionRelationships());
+        }
     }
 }

@@ -102,5 +102,48 @@ namespace Garrato.Tests
             Assert.Equal(new[] { "rats" }, QuestManager.Instance.QuestOrder);
             Assert.Same(quest, QuestManager.Instance.ActiveQuest);
         }
+
+        [Fact]
+        public void AFailedObjectiveCanFailTheQuestAndEndedQuestsStayEnded()
+        {
+            StartWorld("rats").Create();
+            QuestManager manager = QuestManager.Instance;
+            QuestData quest = manager.QuestDatas[0];
+            quest.phases[0].questObjectives[0].failQuestOnObjectiveFail = true;
+            int fails = 0, successes = 0;
+            manager.OnQuestPhaseInfoChange += (q, phaseID) => { };
+            manager.OnQuestFail += q => fails++;
+            manager.OnQuestSuccess += q => successes++;
+            QuestInstance instance = quest.GetInstance();
+            instance.SetCurrentPhaseIndex(0);
+            Assert.Equal(QuestState.started, instance.GetQuestState());
+
+            instance.SetObjectiveState(quest.phases[0], 0, QuestState.failed);
+            Assert.Equal(QuestState.failed, instance.GetQuestState());
+            Assert.Null(manager.ActiveQuest);
+            instance.SetQuestState(QuestState.succeeded);
+            instance.SetQuestState(QuestState.started);
+            Assert.Equal(QuestState.failed, instance.GetQuestState());
+            Assert.Equal(1, fails);
+            Assert.Equal(0, successes);
+        }
+
+        [Fact]
+        public void LoadingDropsEntriesOfQuestsThatNoLongerExist()
+        {
+            StaticSaveComponent save = StartWorld("rats", "wolves");
+            save.Create();
+            QuestManager.Instance.OnQuestPhaseInfoChange += (q, phaseID) => { };
+            QuestManager.Instance.GetQuestInstance("wolves").SetQuestState(QuestState.started);
+            QuestManager.Instance.GetQuestInstance("rats").SetQuestState(QuestState.started);
+            byte[] saved = SaveToBytes(save);
+
+            save = StartWorld("rats");
+            save.Load(LoadFromBytes(saved), SaveReason.Loading);
+            Assert.Equal(new[] { "rats" }, QuestManager.Instance.QuestOrder);
+            Assert.Equal(QuestState.started, QuestManager.Instance.GetQuestInstance("rats").GetQuestState());
+            Assert.Null(QuestManager.Instance.GetQuestInstance("wolves"));
+            Assert.Null(QuestManager.Instance.GetQuestInstance(" "));
+        }
     }
 }

@@ -55,5 +55,29 @@ namespace Garrato.Tests
             Assert.Equal(sword.id, loaded.id);
             Assert.Null(master.GetRecord("bread", "assets", "food"));
         }
+
+        [Fact]
+        public void UnknownTablesAndBrokenSavedEntriesAreSkipped()
+        {
+            MasterRecordTable master = MakeMasterTable();
+            Assert.False(master.AddRecord("sword", new SORecord(), "missing", "weapons"));
+            Assert.Null(master.GetRecord("sword", "missing", "weapons"));
+            Assert.Null(master.GetRecord("bread", "assets", "drinks"));
+            Assert.False(master.GetTable("assets").RemoveRecord("cake", "food"));
+
+            RecordState unknownType = new SORecord { id = new RecordID("ghost", "assets", "food"), label = RecordLabel.Added }.SaveRecord();
+            unknownType.type = "Garrato.RecordSystem.NoSuchRecord";
+            RecordTableState state = new RecordTableState
+            {
+                records = new List<RecordState> { unknownType, null },
+                removedRecords = new List<string[]> { new[] { "bread" }, null }
+            };
+            master.LoadTableStates(new Dictionary<string, object> { { "assets", state }, { "missing", null } });
+            Assert.NotNull(master.GetRecord("bread", "assets", "food"));
+            Assert.Null(master.GetRecord("ghost", "assets", "food"));
+
+            ((SORecordTableWrapper)master.GetTable("assets")).enableSaving = false;
+            Assert.Null(master.SaveTableStates()["assets"]);
+        }
     }
 }
