@@ -214,6 +214,12 @@ namespace Garrato.Player
             gui.inGameUI.SetParent(root.transform, false);
             gui.loadScreen = LoadScreen(root);
             gui.fadingScreen = gui.loadScreen.fadingScreen;
+            // The death screen is saved inactive until the player dies.
+            gui.deathLayer = Child<DeathUILayer>(root, "Death");
+            Set(gui.deathLayer, "loadLastCheckpoint", Child<Button>(gui.deathLayer.gameObject, "LoadLastCheckpoint"));
+            foreach (string fader in new[] { "backgroundFader", "deathTextFader", "buttonListFader" })
+                Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
+            gui.deathLayer.gameObject.SetActive(false);
         }
 
         // The HUD's crosshair overlay: what it shows with nothing looked at (crosshairs, hidden text rows, tooltip and quick loot).

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Garrato.Player;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class CharacterTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-character-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void DamageRunsThroughTheModifiersAndALethalHitKills()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            PlayerCharacter player = PlayerCharacter.instance;
+            CharacterStatsController stats = player.Stats;
+            stats.health.Value = stats.health.MaximumValue.Value;
+            float full = stats.health.Value;
+            Func<float, DamageContext, float> halve = (damage, context) => damage / 2;
+            stats.ModifyDamageIn.RegisterMod(halve);
+            CharacterBase killed = null;
+            Action<CharacterBase, DamageContext> onDeath = (character, context) => killed = character;
+            MessagingSystem.AddListener<CharacterDeathMessage>(onDeath);
+
+            Assert.Equal(10f, stats.Damage(20, new DamageContext(player) { criticalHitChanceMultiplier = -1 }));
+            Assert.Equal(full - 10f, stats.health.Value);
+            Assert.False(player.Dead);
+
+            stats.ModifyDamageIn.UnregisterMod(halve);
+            stats.Damage(full * 4, new DamageContext(player) { criticalHitChanceMultiplier = -1 });
+            Assert.True(player.Dead);
+            Assert.Same(player, killed);
+            // The dead take no more damage.
+            Assert.Equal(0f, stats.Damage(5, new DamageContext(player)));
+            MessagingSystem.RemoveListener<CharacterDeathMessage>(onDeath);
+        }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
