@@ -151,8 +151,9 @@ namespace Garrato.Player
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = new Vector3(50, 1, 50), rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
-            player.EditorSetCharacterData(Assets.Create<CharacterData>(null, c =>
+            var playerData = Assets.Create<CharacterData>(null, c =>
             {
+                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
                 Param(c.perks, new List<Garrato.Perk>());
                 Param(c.majorSkills, new CharMajorSkillsDataList());
                 Param(c.startingAttributes, new CharAttributeDataList());
@@ -163,7 +164,10 @@ namespace Garrato.Player
                     Param(r.avatarScale, Vector3.one);
                     Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
                 }));
-            }));
+            });
+            player.EditorSetCharacterData(playerData);
+            // Saves refer to game assets by their GUID in the lookup table the build ships.
+            Assets.Create<BuiltLookupTable>("lookup-table", t => { t.guids.Add("player-data"); t.assets.Add(playerData); });
             var records = new RecordTable<InstanceRecord>();
             var sub = new SubRecordTable<InstanceRecord>("characters");
             sub.AddRecord(PlayerRecordId, player);
@@ -231,6 +235,12 @@ namespace Garrato.Player
             // The world opens behind its load screen until the streamer has loaded the map and cells.
             gui.loadScreen.fadeAtStart = true;
             gui.fadingScreen = gui.loadScreen.fadingScreen;
+            // The death screen is saved inactive until the player dies.
+            gui.deathLayer = Child<DeathUILayer>(root, "Death");
+            Set(gui.deathLayer, "loadLastCheckpoint", Child<Button>(gui.deathLayer.gameObject, "LoadLastCheckpoint"));
+            foreach (string fader in new[] { "backgroundFader", "deathTextFader", "buttonListFader" })
+                Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
+            gui.deathLayer.gameObject.SetActive(false);
         }
 
         // The HUD's crosshair overlay: what it shows with nothing looked at (crosshairs, hidden text rows, tooltip and quick loot).
