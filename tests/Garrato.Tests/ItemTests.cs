@@ -144,6 +144,154 @@ namespace Garrato.Tests
             Assert.NotNull(((Container.ContainerSave)chest.SaveState(SaveReason.SaveFile)).inventory);
         }
 
+        [Fact]
+        public void MultiSlotArmourForcesOutWhatItCoversAndRingsFillFreeSlotsFirst()
+        {
+            PlayerCharacter player = Boot();
+            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
+            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
+            ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
+            ArmorItem robe = (ArmorItem)player.Inventory.AddItemData(Armor("robe", 4f, ItemSlotType.ChestArmor, ItemSlotType.LegsArmor))[0];
+            plate.Equip();
+            robe.Equip();
+            Assert.False(plate.equipped);
+            Assert.Same(robe, player.equippedItems.GetItem(ItemSlotType.ChestArmor));
+            Assert.Same(robe, player.equippedItems.GetItem(ItemSlotType.LegsArmor));
+            Assert.Equal(new List<ItemSlotType> { ItemSlotType.ChestArmor, ItemSlotType.LegsArmor }, robe.filledSlots);
+            Assert.Equal(4f, player.Stats.GetArmorRating());
+            // Equip toggles: a second call takes the robe off both slots.
+            robe.Equip();
+            Assert.Empty(player.equippedItems.GetAllItems());
+
+            ArmorItemData ringData = Armor("ring", 1f, ItemSlotType.LeftHandRing, ItemSlotType.RightHandRing);
+            Param(ringData.useMultipleSlots, false);
+            List<BaseItem> rings = player.Inventory.AddItemData(ringData, 3);
+            foreach (BaseItem ring in rings) ((EquipItem)ring).Equip();
+            Assert.Same(rings[2], player.equippedItems.GetItem(ItemSlotType.LeftHandRing));
+            Assert.Same(rings[1], player.equippedItems.GetItem(ItemSlotType.RightHandRing));
+            Assert.False(((EquipItem)rings[0]).equipped);
+        }
+
+        [Fact]
+        public void EquippedItemsLeaveTheirSlotsWhenDroppedAndUnskilledArmourIsWeaker()
+        {
+            PlayerCharacter player = Boot();
+            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
+            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
+            RPGBalanceSheet.Instance.armorRatingMinimumSkillMultiplier = 0.5f;
+            StatType heavy = ScriptableObject.CreateInstance<StatType>();
+            heavy.id = CoreStats.heavyArmor;
+            ArmorItemData data = Armor("plate", 10f, ItemSlotType.ChestArmor);
+            Param(data.statType, heavy);
+            Param(data.minimumSkill, player.Stats.GetStat(CoreStats.heavyArmor).Value + 1);
+            ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(data)[0];
+            plate.Equip();
+            Assert.False(plate.PassesMinimumStat());
+            Assert.Equal(5f, player.Stats.GetArmorRating());
+
+            player.Inventory.RemoveItem(plate);
+            Assert.False(plate.equipped);
+            Assert.Null(player.equippedItems.GetItem(ItemSlotType.ChestArmor));
+            Assert.Equal(0f, player.Stats.GetArmorRating());
+        }
+
+        [Fact]
+        public void EquippedItemsAreSavedByInventoryIndexAndLoadedBack()
+        {
+            PlayerLoop.Reset();
+            Inventory inventory = new Inventory();
+            List<BaseItem> items = inventory.AddItemData(Armor("boots", 2f, ItemSlotType.FeetArmor), 2);
+            CharacterEquippedSlots slots = new CharacterEquippedSlots();
+            slots.BuildSlots();
+            slots.AutoEquipInventory(inventory.Items);
+            Assert.Same(items[0], slots.GetItem(ItemSlotType.FeetArmor));
+
+            List<CharacterEquippedSlots.EquippedItemState> saved = slots.SaveEquipState(inventory);
+            Assert.Equal(0, Assert.Single(saved).index);
+            saved.Add(new CharacterEquippedSlots.EquippedItemState { index = 9 });
+            CharacterEquippedSlots loaded = new CharacterEquippedSlots();
+            loaded.BuildSlots();
+            loaded.LoadEquipState(inventory, saved);
+            Assert.Same(items[0], Assert.Single(loaded.GetAllItems()));
+        }
+
+        [Fact]
+        public void ReapplyingAnEffectStacksByItsModeAndDoesNotAddASecondInstance()
+        {
+            PlayerCharacter player = Boot();
+            StatusEffectData poison = Effect("poison");
+            StatusEffectInstance first = player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 10f));
+            PlayerLoop.Run(4f);
+            Assert.Same(first, player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 3f)));
+            Assert.Equal(6f, first.GetRemainingLifetime(), 1);
+            player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 8f));
+            Assert.Equal(8f, first.GetRemainingLifetime(), 1);
+            player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 2f, new StatusEffectData.StackMode { type = StatusEffectData.StackModeType.AddLifetime }));
+            Assert.Equal(10f, first.GetRemainingLifetime(), 1);
+            StatusEffectData.StackMode addLevel = new StatusEffectData.StackMode { type = StatusEffectData.StackModeType.AddLevel, addLevel = 2, maxLevel = 4 };
+            player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 2f, addLevel));
+            player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 2f, addLevel));
+            Assert.Equal(4f, first.level);
+            Assert.Single(player.currentStatusEffects);
+        }
+
+        [Fact]
+        public void EffectsAreRefusedByLifeModeAndStrippedByABlacklistingEffect()
+        {
+            PlayerCharacter player = Boot();
+            StatType strength = ScriptableObject.CreateInstance<StatType>();
+            strength.id = CoreStats.strength;
+            strength.isAttribute = true;
+            StatusEffectData might = Effect("might", new ModStatEffect { stat = strength, modification = new LeveledFloat(2.5f) });
+            StatusEffectData undeadOnly = Effect("necrotic");
+            undeadOnly.onlyApplyToLifeMode = StatusEffectData.StatusCharacterLifeMode.undead;
+            StatusEffectData cleanse = Effect("cleanse");
+            cleanse.blacklistStatusEffects.Add(might);
+            int baseStrength = strength.GetStat(player).Value;
+
+            Assert.Null(player.ApplyEffect(new LeveledStatusEffect(undeadOnly, 1f, 5f)));
+            player.ApplyEffect(new LeveledStatusEffect(might, 1f, -1f));
+            Assert.Equal(baseStrength + 3, strength.GetStat(player).Value);
+            PlayerLoop.Run(2f);
+            Assert.Equal(-1f, player.GetCurrentStatusEffect(might).GetRemainingLifetime());
+
+            player.ApplyEffect(new LeveledStatusEffect(cleanse, 1f, 5f));
+            Assert.Null(player.GetCurrentStatusEffect(might));
+            Assert.Equal(baseStrength, strength.GetStat(player).Value);
+        }
+
+        [Fact]
+        public void LootFromAnOwnedContainerIsStolenAndTheLootedContainerSavesItsInventory()
+        {
+            PlayerCharacter player = Boot();
+            ItemData coin = ScriptableObject.CreateInstance<ItemData>();
+            Param(coin.stackable, true);
+            Param(coin.pickupSounds, new List<RaltadexAudioClip>());
+            Faction guild = ScriptableObject.CreateInstance<Faction>();
+            StaticContainer chest = new GameObject("chest").AddComponent<StaticContainer>();
+            chest.itemLists = new List<CountedItemListAsset>();
+            chest.additionalItems = new List<CountedItemData> { new CountedItemData(coin, 2) };
+            chest.level = new LevelValue();
+            chest.owner = new OwnedObject { factionOwners = new List<Faction> { guild } };
+            IQuickLootable loot = chest;
+            int stolenReports = 0;
+            player.OnContainerItem += (item, added, container, type, stolen) => stolenReports += stolen ? 1 : 0;
+
+            Assert.True(loot.QuickLootIlligal);
+            loot.OnItemSelectAction(loot.QuickLootInventory.Stacks[0]);
+            Assert.All(player.Inventory.GetStack(coin).Items, item => Assert.True(item.isStolen));
+            Assert.Equal(2, stolenReports);
+
+            chest.AddItem(coin, 1);
+            Container.ContainerSave saved = (Container.ContainerSave)chest.SaveState(SaveReason.SaveFile);
+            StaticContainer reloaded = new GameObject("chest2").AddComponent<StaticContainer>();
+            reloaded.itemLists = new List<CountedItemListAsset>();
+            reloaded.additionalItems = new List<CountedItemData> { new CountedItemData(coin, 5) };
+            reloaded.level = new LevelValue();
+            reloaded.LoadState(saved, SaveReason.Loading);
+            Assert.Equal(1, ((IQuickLootable)reloaded).QuickLootInventory.GetItemDataCount(coin));
+        }
+
         public void Dispose()
         {
             PlayerLoop.Reset();
