@@ -195,11 +195,11 @@ namespace Garrato
             float statAdd = GetTotalDelta(TargetCharacter, Level, false, true) * (applyOnceASecond ? 1f : Time.deltaTime);
             if (statAdd > 0f)
             {
-                // Gains are limited against the room measured at creation so the total stays near
-                // maxDelta.
+                // Gains are limited against the room measured at creation so the total stays at
+                // most maxDelta.
                 if (deltaSoFar + statAdd > maxDelta)
                 {
-                    statAdd = Mathf.Min(maxDelta, deltaSoFar + statAdd);
+                    statAdd = Mathf.Min(maxDelta, deltaSoFar + statAdd) - deltaSoFar;
                 }
             }
 

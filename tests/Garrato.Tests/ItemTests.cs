@@ -114,6 +114,38 @@ namespace Garrato.Tests
             Assert.True(instance.isRemoved);
         }
 
+        private static ModPerSecondEffect Heal(float perSecond, bool stopOnFill) => new ModPerSecondEffect
+        {
+            type = ModPerSecondEffect.StatType.Health, baseValue = new LeveledFloat(perSecond), percentageValue = new LeveledFloat(0f),
+            valueCap = new LeveledFloat(100f), applyOnceASecond = true, stopOnFill = stopOnFill
+        };
+
+        [Fact]
+        public void AHealNeverGivesMoreThanTheRoomItStartedWithAndAFullBarEndsIt()
+        {
+            PlayerCharacter player = Boot();
+            CharMaxedStatValue health = player.Stats.health;
+            float max = health.MaximumValue.Value;
+            health.Value = max - 15f;
+            StatusEffectData salve = Effect("salve", Heal(10f, false));
+            player.ApplyEffect(new LeveledStatusEffect(salve, 1f, 10f));
+            PlayerLoop.Run(0.5f);
+            Assert.Equal(max - 5f, health.Value, 3);
+            // Hurt between ticks: the next tick gives only the 5 left of the 15 room, then nothing.
+            health.Value = max - 35f;
+            PlayerLoop.Run(1f);
+            Assert.Equal(max - 30f, health.Value, 3);
+            PlayerLoop.Run(1f);
+            Assert.Equal(max - 30f, health.Value, 3);
+            player.RemoveEffect(salve);
+
+            StatusEffectData potion = Effect("potion", Heal(50f, true));
+            player.ApplyEffect(new LeveledStatusEffect(potion, 1f, 10f));
+            PlayerLoop.Run(0.5f);
+            Assert.Equal(max, health.Value);
+            Assert.Null(player.GetCurrentStatusEffect(potion));
+        }
+
         [Fact]
         public void ThePlayerQuickLootsAContainersStack()
         {
