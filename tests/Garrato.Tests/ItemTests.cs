@@ -20,6 +20,9 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             Program.Run("click Play");
             PlayerLoop.Run(1f);
+            // Armour rating = rolled rating x (1 + skill x 0) x 1.
+            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
+            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
             return PlayerCharacter.instance;
         }
 
@@ -58,12 +61,35 @@ namespace Garrato.Tests
             return data;
         }
 
+        private static StaticContainer Chest(string name, params CountedItemData[] items)
+        {
+            StaticContainer chest = new GameObject(name).AddComponent<StaticContainer>();
+            chest.containerName = name;
+            chest.itemLists = new List<CountedItemListAsset>();
+            chest.additionalItems = new List<CountedItemData>(items);
+            chest.level = new LevelValue();
+            return chest;
+        }
+
+        private static ItemData Stackable(string name)
+        {
+            ItemData data = ScriptableObject.CreateInstance<ItemData>();
+            data.name = name;
+            Param(data.stackable, true);
+            Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            return data;
+        }
+
+        private static ModPerSecondEffect Heal(float perSecond, bool stopOnFill) => new ModPerSecondEffect
+        {
+            type = ModPerSecondEffect.StatType.Health, baseValue = new LeveledFloat(perSecond), percentageValue = new LeveledFloat(0f),
+            valueCap = new LeveledFloat(100f), applyOnceASecond = true, stopOnFill = stopOnFill
+        };
+
         [Fact]
         public void ThePlayerEquipsArmourFromItsInventoryAndItsRatingTakesOffDamage()
         {
             PlayerCharacter player = Boot();
-            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
-            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
             EquipItem equipped = null, unequipped = null;
             player.OnEquip += item => equipped = item;
@@ -94,12 +120,7 @@ namespace Garrato.Tests
             CharMaxedStatValue health = player.Stats.health;
             health.Value = health.MaximumValue.Value - 50f;
             float start = health.Value;
-            ModPerSecondEffect heal = new ModPerSecondEffect
-            {
-                type = ModPerSecondEffect.StatType.Health, baseValue = new LeveledFloat(10f), percentageValue = new LeveledFloat(0f),
-                valueCap = new LeveledFloat(100f), applyOnceASecond = true
-            };
-            StatusEffectData regen = Effect("regeneration", heal);
+            StatusEffectData regen = Effect("regeneration", Heal(10f, true));
             StatusEffectInstance removed = null;
             player.OnStatusEffectRemove += instance => removed = instance;
 
@@ -113,12 +134,6 @@ namespace Garrato.Tests
             Assert.Same(instance, removed);
             Assert.True(instance.isRemoved);
         }
-
-        private static ModPerSecondEffect Heal(float perSecond, bool stopOnFill) => new ModPerSecondEffect
-        {
-            type = ModPerSecondEffect.StatType.Health, baseValue = new LeveledFloat(perSecond), percentageValue = new LeveledFloat(0f),
-            valueCap = new LeveledFloat(100f), applyOnceASecond = true, stopOnFill = stopOnFill
-        };
 
         [Fact]
         public void AHealNeverGivesMoreThanTheRoomItStartedWithAndAFullBarEndsIt()
@@ -147,18 +162,32 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void AWeakeningEffectLowersTheLevelOfTheOneItWeakensButLeavesLevelOne()
+        {
+            PlayerCharacter player = Boot();
+            StatusEffectData curse = Effect("curse");
+            StatusEffectData ward = Effect("ward");
+            ward.weakenStatusEffects.Add(curse);
+            ward.weakenAmount = new LeveledInt(1);
+            ward.weakenWhileActive = true;
+            player.ApplyEffect(new LeveledStatusEffect(curse, 3f, 10f));
+
+            player.ApplyEffect(new LeveledStatusEffect(ward, 1f, 10f));
+            Assert.Equal(2f, player.GetCurrentStatusEffect(curse).level);
+            // While the ward is active a new curse arrives weakened.
+            player.RemoveEffect(curse);
+            Assert.Equal(3f, player.ApplyEffect(new LeveledStatusEffect(curse, 4f, 10f)).level);
+            player.RemoveEffect(curse);
+            Assert.Equal(1f, player.ApplyEffect(new LeveledStatusEffect(curse, 1f, 10f)).level);
+            Assert.Equal(2, player.currentStatusEffects.Count);
+        }
+
+        [Fact]
         public void ThePlayerQuickLootsAContainersStack()
         {
             PlayerCharacter player = Boot();
-            ItemData arrow = ScriptableObject.CreateInstance<ItemData>();
-            arrow.name = "arrow";
-            Param(arrow.stackable, true);
-            Param(arrow.pickupSounds, new List<RaltadexAudioClip>());
-            StaticContainer chest = new GameObject("chest").AddComponent<StaticContainer>();
-            chest.containerName = "Chest";
-            chest.itemLists = new List<CountedItemListAsset>();
-            chest.additionalItems = new List<CountedItemData> { new CountedItemData(arrow, 3) };
-            chest.level = new LevelValue();
+            ItemData arrow = Stackable("arrow");
+            StaticContainer chest = Chest("Chest", new CountedItemData(arrow, 3));
             IQuickLootable loot = chest;
             List<BaseItem> taken = new List<BaseItem>();
             player.OnContainerItem += (item, added, container, type, stolen) => taken.Add(item);
@@ -180,8 +209,6 @@ namespace Garrato.Tests
         public void MultiSlotArmourForcesOutWhatItCoversAndRingsFillFreeSlotsFirst()
         {
             PlayerCharacter player = Boot();
-            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
-            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
             ArmorItem robe = (ArmorItem)player.Inventory.AddItemData(Armor("robe", 4f, ItemSlotType.ChestArmor, ItemSlotType.LegsArmor))[0];
             plate.Equip();
@@ -208,8 +235,6 @@ namespace Garrato.Tests
         public void EquippedItemsLeaveTheirSlotsWhenDroppedAndUnskilledArmourIsWeaker()
         {
             PlayerCharacter player = Boot();
-            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
-            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
             RPGBalanceSheet.Instance.armorRatingMinimumSkillMultiplier = 0.5f;
             StatType heavy = ScriptableObject.CreateInstance<StatType>();
             heavy.id = CoreStats.heavyArmor;
@@ -228,23 +253,30 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void EquippedItemsAreSavedByInventoryIndexAndLoadedBack()
+        public void TheEquippedArmourIsWornAgainAfterASavedGameIsLoaded()
         {
-            PlayerLoop.Reset();
-            Inventory inventory = new Inventory();
-            List<BaseItem> items = inventory.AddItemData(Armor("boots", 2f, ItemSlotType.FeetArmor), 2);
-            CharacterEquippedSlots slots = new CharacterEquippedSlots();
-            slots.BuildSlots();
-            slots.AutoEquipInventory(inventory.Items);
-            Assert.Same(items[0], slots.GetItem(ItemSlotType.FeetArmor));
+            PlayerCharacter player = Boot();
+            ArmorItemData data = Armor("breastplate", 1f, ItemSlotType.ChestArmor);
+            Param(data.armorRatingMax, 1000f);
+            // Saves name assets by their GUID in the build's lookup table.
+            BuiltLookupTable.Instance.guids.Add("breastplate");
+            BuiltLookupTable.Instance.assets.Add(data);
+            ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(data)[0];
+            plate.Equip();
+            bool saved = false;
+            GlobalSaveManager.Instance.SaveGameAsync("slot1", "armoured", false, false, () => saved = true);
+            PlayerLoop.Run(0.5f);
+            Assert.True(saved);
+            Assert.True(GlobalSaveManager.Instance.LoadGame("slot1"));
+            PlayerLoop.Run(1f);
 
-            List<CharacterEquippedSlots.EquippedItemState> saved = slots.SaveEquipState(inventory);
-            Assert.Equal(0, Assert.Single(saved).index);
-            saved.Add(new CharacterEquippedSlots.EquippedItemState { index = 9 });
-            CharacterEquippedSlots loaded = new CharacterEquippedSlots();
-            loaded.BuildSlots();
-            loaded.LoadEquipState(inventory, saved);
-            Assert.Same(items[0], Assert.Single(loaded.GetAllItems()));
+            Assert.Equal("breastplate", Assert.Single(PlayerCharacter.instance.Inventory.Items).itemData.itemName.Get());
+            EquipItem worn = PlayerCharacter.instance.equippedItems.GetItem(ItemSlotType.ChestArmor);
+            Assert.NotSame(plate, worn);
+            Assert.Equal("breastplate", worn.itemData.itemName.Get());
+            Assert.True(worn.equipped);
+            // The rolled rating is the saved one, not a new roll.
+            Assert.Equal(plate.GetEquipValue(), worn.GetEquipValue());
         }
 
         [Fact]
@@ -296,14 +328,9 @@ namespace Garrato.Tests
         public void LootFromAnOwnedContainerIsStolenAndTheLootedContainerSavesItsInventory()
         {
             PlayerCharacter player = Boot();
-            ItemData coin = ScriptableObject.CreateInstance<ItemData>();
-            Param(coin.stackable, true);
-            Param(coin.pickupSounds, new List<RaltadexAudioClip>());
+            ItemData coin = Stackable("coin");
             Faction guild = ScriptableObject.CreateInstance<Faction>();
-            StaticContainer chest = new GameObject("chest").AddComponent<StaticContainer>();
-            chest.itemLists = new List<CountedItemListAsset>();
-            chest.additionalItems = new List<CountedItemData> { new CountedItemData(coin, 2) };
-            chest.level = new LevelValue();
+            StaticContainer chest = Chest("chest", new CountedItemData(coin, 2));
             chest.owner = new OwnedObject { factionOwners = new List<Faction> { guild } };
             IQuickLootable loot = chest;
             int stolenReports = 0;
@@ -316,10 +343,7 @@ namespace Garrato.Tests
 
             chest.AddItem(coin, 1);
             Container.ContainerSave saved = (Container.ContainerSave)chest.SaveState(SaveReason.SaveFile);
-            StaticContainer reloaded = new GameObject("chest2").AddComponent<StaticContainer>();
-            reloaded.itemLists = new List<CountedItemListAsset>();
-            reloaded.additionalItems = new List<CountedItemData> { new CountedItemData(coin, 5) };
-            reloaded.level = new LevelValue();
+            StaticContainer reloaded = Chest("chest", new CountedItemData(coin, 5));
             reloaded.LoadState(saved, SaveReason.Loading);
             Assert.Equal(1, ((IQuickLootable)reloaded).QuickLootInventory.GetItemDataCount(coin));
         }
