@@ -94,6 +94,8 @@ namespace Garrato.Player
             var managers = new GameObject("WorldManager");
             managers.AddComponent<AmbienceManager>();
             managers.AddComponent<CharacterManager>();
+            // Editor-placed NPCs look up the volumes they stand in when they first spawn.
+            managers.AddComponent<VolumeReferenceManager>();
             var worldManager = managers.AddComponent<WorldManager>();
             worldManager.worldData = world;
             Set(worldManager, "defaultMap", world.maps[0]);
@@ -151,25 +153,21 @@ namespace Garrato.Player
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = new Vector3(50, 1, 50), rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
-            var playerData = Assets.Create<CharacterData>(null, c =>
+            race = Assets.Create<CharacterRace>(null, r =>
             {
-                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
-                Param(c.perks, new List<Garrato.Perk>());
-                Param(c.majorSkills, new CharMajorSkillsDataList());
-                Param(c.startingAttributes, new CharAttributeDataList());
-                Param(c.startingLevel, new LevelValue());
-                Param((Parameter)Get(c, "simpleRace"), Assets.Create<CharacterRace>(null, r =>
-                {
-                    Param(r.bodySkin, BodySkin());
-                    Param(r.avatarScale, Vector3.one);
-                    Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
-                }));
+                Param(r.bodySkin, BodySkin());
+                Param(r.avatarScale, Vector3.one);
+                Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
+                // NPCs of the race are made from its character prefab.
+                Param(r.characterPrefab, Prefabs.Build("NPC", BuildNPC));
             });
+            lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
+            var playerData = NewCharacterData(null);
             player.EditorSetCharacterData(playerData);
             // Saves refer to game assets by their GUID in the lookup table the build ships.
-            Assets.Create<BuiltLookupTable>("lookup-table", t => { t.guids.Add("player-data"); t.assets.Add(playerData); });
             var records = new RecordTable<InstanceRecord>();
-            var sub = new SubRecordTable<InstanceRecord>("characters");
+            characters = new SubRecordTable<InstanceRecord>("characters");
+            var sub = characters;
             sub.AddRecord(PlayerRecordId, player);
             Set(records, "subTables", new List<SubRecordTable<InstanceRecord>> { sub });
             var cell = Assets.Create<CellData>(null, c =>
@@ -200,6 +198,51 @@ namespace Garrato.Player
                 foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D) })
                     m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
             });
+        }
+
+        static CharacterRace race;
+        static BuiltLookupTable lookupTable;
+
+        // Lists a game asset in the build's lookup table (saves and the new game's record copy refer to it by GUID).
+        public static T Ship<T>(T asset) where T : UnityEngine.Object
+        {
+            lookupTable.guids.Add("asset-" + lookupTable.assets.Count);
+            lookupTable.assets.Add(asset);
+            return asset;
+        }
+
+        static SubRecordTable<InstanceRecord> characters;
+
+        // A character of the world's race, as the editor makes one (name, empty perks, skills, attributes and level); setup adds the rest.
+        public static CharacterData NewCharacterData(Action<CharacterData> setup)
+        {
+            return Ship(Assets.Create<CharacterData>(null, c =>
+            {
+                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
+                Param(c.perks, new List<Garrato.Perk>());
+                Param(c.majorSkills, new CharMajorSkillsDataList());
+                Param(c.startingAttributes, new CharAttributeDataList());
+                Param(c.startingLevel, new LevelValue());
+                Param((Parameter)Get(c, "simpleRace"), race);
+                setup?.Invoke(c);
+            }));
+        }
+
+        // Places a character record in the cell's record table (the "characters" table of "instances"), as the editor does; call before Play.
+        public static void AddCharacterRecord(string id, InstanceRecord record)
+        {
+            record.id = new RecordID(id, "instances", "characters");
+            characters.AddRecord(id, record);
+        }
+
+        // The race's character prefab: NonPlayerCharacter with its body capsule and avatar.
+        static void BuildNPC(GameObject root)
+        {
+            root.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);
+            root.AddComponent<NonPlayerCharacter>();
+            var avatar = new GameObject("Avatar");
+            avatar.transform.SetParent(root.transform, false);
+            avatar.AddComponent<CharacterAvatar>();
         }
 
         // The race's body: a skin of a body type whose rig is one root bone bound by a skinned renderer (no mesh).
@@ -250,11 +293,15 @@ namespace Garrato.Player
             look.crosshairImage = Child<Image>(look.gameObject, "Crosshair");
             look.additionalCrosshairImage = Child<Image>(look.gameObject, "StealthCrosshair");
             look.nameContainer = Child<RectTransform>(look.gameObject, "Name").gameObject;
+            look.nameText = Child<TMPro.TextMeshProUGUI>(look.nameContainer, "Text");
+            look.iconContainer = Child<RectTransform>(look.nameContainer, "Icons").gameObject;
             look.interactionContainer = Child<RectTransform>(look.gameObject, "Interaction").gameObject;
             look.interactTextContainer = Child<RectTransform>(look.interactionContainer, "Interact").gameObject;
             look.interactText = Child<TMPro.TextMeshProUGUI>(look.interactTextContainer, "Text");
             look.altInteractTextContainer = Child<RectTransform>(look.interactionContainer, "AltInteract").gameObject;
             look.altInteractText = Child<TMPro.TextMeshProUGUI>(look.altInteractTextContainer, "Text");
+            look.interactKey = Child<InputKeyDisplayUI>(look.interactTextContainer, "Key");
+            look.altInteractKey = Child<InputKeyDisplayUI>(look.altInteractTextContainer, "Key");
             look.lookatPickupUI = Child<TooltipUI>(look.gameObject, "PickupTooltip");
             look.lookatPickupUI.gameObject.SetActive(false);
             look.quickLootMenu = Child<QuickLootMenuUI>(look.gameObject, "QuickLoot");
@@ -316,7 +363,7 @@ namespace Garrato.Player
         }
 
         // A parameter's value as the editor stores it in the asset.
-        static void Param(Parameter p, object value)
+        public static void Param(Parameter p, object value)
         {
             Set(p, "value", value);
             Set(p, "isSet", true);

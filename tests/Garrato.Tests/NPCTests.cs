@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Garrato.AI;
+using Garrato.Player;
+using Garrato.RecordSystem;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class NPCTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-npc-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> errors = new List<string>();
+
+        public NPCTests()
+        {
+            Application.logMessageReceived += OnLog;
+        }
+
+        void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                errors.Add(message + "\n" + stackTrace);
+        }
+
+        /// <summary>Boots with an NPC record 3 m in front of the player's spawn, clicks Play and returns the spawned NPC.</summary>
+        internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup)
+        {
+            GameContent.Start(dataPath);
+            GameContent.AddCharacterRecord("npc", new NPCRecord(GameContent.NewCharacterData(setup), new Vector3(50, 0, 53), "Garrato"));
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            // A new game plays on a copy of the record table; the live record is the world's.
+            return WorldManager.instance.GetInstanceTable().GetRecord<NPCRecord>("npc", "characters").Character;
+        }
+
+        [Fact]
+        public void AHostileNPCSpawnsNearThePlayerTargetsItAndDiesToItsHit()
+        {
+            // The fewest the editor sets for an NPC with AI: a state graph of one stack state.
+            AIStateGraph graph = null;
+            NonPlayerCharacter npc = StartWithNPC(dataPath, data =>
+            {
+                graph = GameContent.Ship(ScriptableObject.CreateInstance<AIStateGraph>());
+                graph.AddNode<AIStateNode>();
+                GameContent.Param(data.stateGraph, graph);
+            });
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            Assert.NotNull(npc);
+            Assert.Same(npc, CharacterManager.Instance.GetCharactersInArea(npc.transform.position, 1f, true).Find(c => c == npc));
+            Assert.NotNull(npc.aiController.GraphInstance);
+            Assert.NotSame(graph, npc.aiController.GraphInstance);
+            PlayerCharacter player = PlayerCharacter.instance;
+            Assert.Null(npc.aiController.Targetter.CurrentTarget);
+
+            // Made hostile to the player, the NPC's targetter picks the player at its next scan.
+            Func<float, CharacterBase, float> hate = (value, other) => other == player ? -10f : value;
+            npc.Relationships.ModifyCharacterRelationship.RegisterMod(hate);
+            PlayerLoop.Run(2f);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            Assert.Same(player, npc.aiController.Targetter.CurrentTarget);
+            Assert.True(npc.IsInBattleMode);
+
+            CharacterBase killer = null, killed = null;
+            Action<CharacterBase, DamageContext> onKill = (character, context) => { killer = character; killed = context.victim; };
+            MessagingSystem.AddListener<CharacterKillMessage>(onKill);
+            npc.Stats.Damage(npc.Stats.health.MaximumValue.Value * 4, new DamageContext(npc) { attacker = player, attackerPosition = player.transform.position, criticalHitChanceMultiplier = -1 });
+            MessagingSystem.RemoveListener<CharacterKillMessage>(onKill);
+            Assert.True(npc.Dead);
+            Assert.Same(player, killer);
+            Assert.Same(npc, killed);
+            // The body is removed after its death wait.
+            PlayerLoop.Run(3f);
+            Assert.True(npc == null);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
