@@ -99,6 +99,8 @@ namespace Garrato.Player
             var worldManager = managers.AddComponent<WorldManager>();
             worldManager.worldData = world;
             Set(worldManager, "defaultMap", world.maps[0]);
+            // NPCs' sight weighs how lit the seen point is.
+            managers.AddComponent<LightSceneManager>();
 
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;
@@ -269,6 +271,14 @@ namespace Garrato.Player
             gui.canvas = root.AddComponent<Canvas>();
             gui.hudLayer = Child<GameHUD>(root, "HUD");
             gui.hudLayer.lookAtUI = LookatUI(gui.hudLayer.gameObject);
+            // The focused enemy's bar: name, level, background and the fill in its container.
+            var enemyBar = Child<EnemyHealthbarUI>(gui.hudLayer.gameObject, "EnemyHealthbar");
+            enemyBar.enemyHealthbarName = Child<TMPro.TextMeshProUGUI>(enemyBar.gameObject, "Name");
+            enemyBar.enemyHealthbarLevel = Child<TMPro.TextMeshProUGUI>(enemyBar.gameObject, "Level");
+            enemyBar.background = Child<Image>(enemyBar.gameObject, "Background").gameObject;
+            var barContainer = Child<RectTransform>(enemyBar.gameObject, "Bar").gameObject;
+            enemyBar.enemyBarData = new AttributeBarData { containerUI = barContainer, fill = Child<Image>(barContainer, "Fill") };
+            gui.hudLayer.enemyHealthbarUI = enemyBar;
             // The photo-mode layer is saved inactive until it is opened.
             gui.freeCameraLayer = Child<FreeCameraLayerUI>(root, "FreeCamera");
             gui.freeCameraLayer.gameObject.SetActive(false);

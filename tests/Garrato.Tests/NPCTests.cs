@@ -30,7 +30,10 @@ namespace Garrato.Tests
         internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup)
         {
             GameContent.Start(dataPath);
-            GameContent.AddCharacterRecord("npc", new NPCRecord(GameContent.NewCharacterData(setup), new Vector3(50, 0, 53), "Garrato"));
+            var record = new NPCRecord(GameContent.NewCharacterData(setup), new Vector3(50, 0, 53), "Garrato");
+            // It faces the player's spawn.
+            record.transform.rotation = Quaternion.Euler(0, 180, 0);
+            GameContent.AddCharacterRecord("npc", record);
             PlayerLoop.Run(1f);
             Program.Run("click Play");
             PlayerLoop.Run(1f);
@@ -82,6 +85,8 @@ namespace Garrato.Tests
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
+            // The player process ends: the world's objects go with it.
+            Application.Quit();
             PlayerLoop.Reset();
             Assets.Clear();
             Scenes.Clear();
