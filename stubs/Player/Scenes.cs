@@ -194,10 +194,10 @@ namespace Garrato.Player
             });
             Assets.Create<RPGBalance>("rpgbalance", null);
             Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
-            // The default key bindings of the movement axis.
+            // The default key bindings of the movement axis and the interact key.
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
-                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D) })
+                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D), ("interact", KeyCode.E) })
                     m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
             });
         }
@@ -294,6 +294,28 @@ namespace Garrato.Player
             foreach (string fader in new[] { "backgroundFader", "deathTextFader", "buttonListFader" })
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
+            gui.dialogPanel = DialogUI(root);
+        }
+
+        // The dialog layer: the speech text and continue mark in its group, the options group and the option prefab (text, icon and button); saved inactive until a dialog opens.
+        static DialogUI DialogUI(GameObject root)
+        {
+            var dialog = Child<DialogUI>(root, "Dialog");
+            dialog.uiGroup = Child<RectTransform>(dialog.gameObject, "Group").gameObject;
+            dialog.speechText = Child<TMPro.TextMeshProUGUI>(dialog.uiGroup, "Speech");
+            dialog.continueImage = Child<Image>(dialog.uiGroup, "Continue");
+            dialog.optionsGroup = Child<RectTransform>(dialog.uiGroup, "Options").gameObject;
+            dialog.typingSounds = new List<RaltadexAudioClip>();
+            dialog.choiceOptionPrefab = Prefabs.Build("DialogOption", o =>
+            {
+                o.AddComponent<RectTransform>();
+                var option = o.AddComponent<DialogOptionUI>();
+                option.button = o.AddComponent<Button>();
+                option.textObject = Child<TMPro.TextMeshProUGUI>(o, "Text");
+                option.iconImage = Child<Image>(o, "Icon");
+            });
+            dialog.gameObject.SetActive(false);
+            return dialog;
         }
 
         // The HUD's crosshair overlay: what it shows with nothing looked at (crosshairs, hidden text rows, tooltip and quick loot).
@@ -376,6 +398,17 @@ namespace Garrato.Player
         public static void Param(Parameter p, object value)
         {
             Set(p, "value", value);
+            Set(p, "isSet", true);
+        }
+
+        // A list parameter's items as the editor stores them in the asset (each with its id).
+        public static void ListParam<T>(SmartListParameter<T> p, List<T> items)
+        {
+            var ids = new List<int>();
+            for (int i = 0; i < items.Count; i++) ids.Add(i);
+            Set(p.SmartList, "values", items);
+            Set(p.SmartList, "valueIds", ids);
+            p.SmartList.idCount = items.Count;
             Set(p, "isSet", true);
         }
 

@@ -30,7 +30,15 @@ namespace Garrato.Tests
         internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup)
         {
             GameContent.Start(dataPath);
-            var record = new NPCRecord(GameContent.NewCharacterData(setup), new Vector3(50, 0, 53), "Garrato");
+            // The fewest the editor sets for an NPC's AI: a state graph of one stack state.
+            Action<CharacterData> withAI = data =>
+            {
+                AIStateGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<AIStateGraph>());
+                graph.AddNode<AIStateNode>();
+                GameContent.Param(data.stateGraph, graph);
+                setup?.Invoke(data);
+            };
+            var record = new NPCRecord(GameContent.NewCharacterData(withAI), new Vector3(50, 0, 53), "Garrato");
             // It faces the player's spawn.
             record.transform.rotation = Quaternion.Euler(0, 180, 0);
             GameContent.AddCharacterRecord("npc", record);
@@ -44,14 +52,8 @@ namespace Garrato.Tests
         [Fact]
         public void AHostileNPCSpawnsNearThePlayerTargetsItAndDiesToItsHit()
         {
-            // The fewest the editor sets for an NPC with AI: a state graph of one stack state.
-            AIStateGraph graph = null;
-            NonPlayerCharacter npc = StartWithNPC(dataPath, data =>
-            {
-                graph = GameContent.Ship(ScriptableObject.CreateInstance<AIStateGraph>());
-                graph.AddNode<AIStateNode>();
-                GameContent.Param(data.stateGraph, graph);
-            });
+            NonPlayerCharacter npc = StartWithNPC(dataPath, null);
+            AIStateGraph graph = npc.Record.StoredCharacterData.stateGraph.Get();
             Assert.True(errors.Count == 0, string.Join("\n", errors));
             Assert.NotNull(npc);
             Assert.Same(npc, CharacterManager.Instance.GetCharactersInArea(npc.transform.position, 1f, true).Find(c => c == npc));

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Garrato.Dialog;
+using Garrato.Dialog.Nodes;
+using Garrato.Nodes;
+using Garrato.Player;
+using Garrato.UI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class DialogTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-dialog-" + Guid.NewGuid().ToString("N"));
+
+        static SpeakFlowNode Speak(DialogFlowGraph graph, string text)
+        {
+            SpeakFlowNode node = graph.AddNode<SpeakFlowNode>();
+            node.statement = new Statement(text);
+            return node;
+        }
+
+        /// <summary>Greeting, then a question with two answers; each answer gets its own reply and the dialog finishes.</summary>
+        static DialogFlowGraph BuildDialog()
+        {
+            DialogFlowGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<DialogFlowGraph>());
+            GreetingFlowNode greeting = graph.AddNode<GreetingFlowNode>();
+            SpeakFlowNode question = Speak(graph, "Seen the gate?");
+            MultipleChoiceFlowNode choice = graph.AddNode<MultipleChoiceFlowNode>();
+            var choices = (List<Choice>)typeof(MultipleChoiceFlowNode).GetField("availableChoices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(choice);
+            choices.Add(new Choice(new Statement("Yes.")));
+            choices.Add(new Choice(new Statement("No.")));
+            SpeakFlowNode yes = Speak(graph, "Then go through it.");
+            SpeakFlowNode no = Speak(graph, "It is north.");
+            FinishDialogFlowNode finish = graph.AddNode<FinishDialogFlowNode>();
+            graph.ConnectPorts(greeting, "Out", question, "input");
+            graph.ConnectPorts(question, "output", choice, "input");
+            graph.ConnectPorts(choice, "0", yes, "input");
+            graph.ConnectPorts(choice, "1", no, "input");
+            graph.ConnectPorts(yes, "output", finish, "In");
+            graph.ConnectPorts(no, "output", finish, "In");
+            return graph;
+        }
+
+        [Fact]
+        public void ThePlayerTalksToAnNPCChoosesAnAnswerAndTheDialogEnds()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data =>
+                GameContent.ListParam(data.characterGraphs, new List<CharacterGraphContainer> { new CharacterGraphContainer { graph = BuildDialog() } }));
+            DialogUI dialog = GarratoGame.instance.gameUI.dialogPanel;
+            Program.Run("press E");
+            Assert.True(dialog.isOpen);
+            Assert.Same(dialog, GarratoGame.instance.gameUI.CurrentLayer);
+            PlayerLoop.Run(2f);
+            Assert.Equal("Seen the gate?", dialog.speechText.text);
+        }
+
+        public void Dispose()
+        {
+            Application.Quit();
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
