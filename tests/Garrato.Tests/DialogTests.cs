@@ -28,6 +28,7 @@ namespace Garrato.Tests
         {
             DialogFlowGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<DialogFlowGraph>());
             GreetingFlowNode greeting = graph.AddNode<GreetingFlowNode>();
+            greeting.EditorGetStatement().text = "Well met.";
             SpeakFlowNode question = Speak(graph, "Seen the gate?");
             MultipleChoiceFlowNode choice = graph.AddNode<MultipleChoiceFlowNode>();
             var choices = (List<Choice>)typeof(MultipleChoiceFlowNode).GetField("availableChoices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(choice);
@@ -36,6 +37,8 @@ namespace Garrato.Tests
             SpeakFlowNode yes = Speak(graph, "Then go through it.");
             SpeakFlowNode no = Speak(graph, "It is north.");
             FinishDialogFlowNode finish = graph.AddNode<FinishDialogFlowNode>();
+            // The finish node closes the dialog (unset, it goes back to the topic list).
+            typeof(FinishDialogFlowNode).GetField("closeDialog", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(finish, true);
             graph.ConnectPorts(greeting, "Out", question, "input");
             graph.ConnectPorts(question, "output", choice, "input");
             graph.ConnectPorts(choice, "0", yes, "input");
@@ -54,8 +57,30 @@ namespace Garrato.Tests
             Program.Run("press E");
             Assert.True(dialog.isOpen);
             Assert.Same(dialog, GarratoGame.instance.gameUI.CurrentLayer);
+            // The greeting is typed out; a click on the panel shows it whole, the next continues.
             PlayerLoop.Run(2f);
+            Assert.Equal("Well met.", dialog.speechText.text);
+            Click(dialog);
             Assert.Equal("Seen the gate?", dialog.speechText.text);
+            Click(dialog);
+            DialogOptionUI[] options = dialog.optionsGroup.GetComponentsInChildren<DialogOptionUI>();
+            Assert.Equal(new[] { "Yes.", "No." }, Array.ConvertAll(options, o => o.textObject.text));
+
+            // Choosing "No." takes its branch: its reply, then the dialog finishes and the layer closes.
+            options[1].OnPointerClick(null);
+            PlayerLoop.Run(2f);
+            Assert.Equal("It is north.", dialog.speechText.text);
+            Click(dialog);
+            Assert.False(dialog.isOpen);
+            Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
+        }
+
+        static void Click(DialogUI dialog)
+        {
+            dialog.OnPointerClick(null);
+            PlayerLoop.Run(0.5f);
+            dialog.OnPointerClick(null);
+            PlayerLoop.Run(0.5f);
         }
 
         public void Dispose()
