@@ -85,7 +85,6 @@ namespace Garrato.Tests
 
         public void Dispose()
         {
-            Application.Quit();
             PlayerLoop.Reset();
             Assets.Clear();
             Scenes.Clear();

@@ -87,8 +87,6 @@ namespace Garrato.Tests
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
-            // The player process ends: the world's objects go with it.
-            Application.Quit();
             PlayerLoop.Reset();
             Assets.Clear();
             Scenes.Clear();
