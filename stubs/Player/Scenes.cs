@@ -94,9 +94,13 @@ namespace Garrato.Player
             var managers = new GameObject("WorldManager");
             managers.AddComponent<AmbienceManager>();
             managers.AddComponent<CharacterManager>();
+            // Editor-placed NPCs look up the volumes they stand in when they first spawn.
+            managers.AddComponent<VolumeReferenceManager>();
             var worldManager = managers.AddComponent<WorldManager>();
             worldManager.worldData = world;
             Set(worldManager, "defaultMap", world.maps[0]);
+            // NPCs' sight weighs how lit the seen point is.
+            managers.AddComponent<LightSceneManager>();
 
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;
@@ -151,25 +155,23 @@ namespace Garrato.Player
 
             var player = new PlayerRecord { transform = new InstanceTransform { position = new Vector3(50, 1, 50), rotation = Quaternion.identity, scale = Vector3.one, mapID = map.id } };
             player.id = new RecordID(PlayerRecordId, "instances", "characters");
-            var playerData = Assets.Create<CharacterData>(null, c =>
+            race = Assets.Create<CharacterRace>(null, r =>
             {
-                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
-                Param(c.perks, new List<Garrato.Perk>());
-                Param(c.majorSkills, new CharMajorSkillsDataList());
-                Param(c.startingAttributes, new CharAttributeDataList());
-                Param(c.startingLevel, new LevelValue());
-                Param((Parameter)Get(c, "simpleRace"), Assets.Create<CharacterRace>(null, r =>
-                {
-                    Param(r.bodySkin, BodySkin());
-                    Param(r.avatarScale, Vector3.one);
-                    Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
-                }));
+                Param(r.bodySkin, BodySkin());
+                Param(r.avatarScale, Vector3.one);
+                Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
+                // NPCs of the race are made from its character prefab.
+                Param(r.characterPrefab, Prefabs.Build("NPC", BuildNPC));
+                // Each NPC gets its own copy of the race's navigator, which walks its character controller.
+                Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             });
+            lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
+            var playerData = NewCharacterData(null);
             player.EditorSetCharacterData(playerData);
             // Saves refer to game assets by their GUID in the lookup table the build ships.
-            Assets.Create<BuiltLookupTable>("lookup-table", t => { t.guids.Add("player-data"); t.assets.Add(playerData); });
             var records = new RecordTable<InstanceRecord>();
-            var sub = new SubRecordTable<InstanceRecord>("characters");
+            characters = new SubRecordTable<InstanceRecord>("characters");
+            var sub = characters;
             sub.AddRecord(PlayerRecordId, player);
             Set(records, "subTables", new List<SubRecordTable<InstanceRecord>> { sub });
             var cell = Assets.Create<CellData>(null, c =>
@@ -194,12 +196,57 @@ namespace Garrato.Player
             });
             Assets.Create<RPGBalance>("rpgbalance", null);
             Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
-            // The default key bindings of the movement axis.
+            // The default key bindings of the movement axis and the interact key.
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
-                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D) })
+                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D), ("interact", KeyCode.E) })
                     m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
             });
+        }
+
+        static CharacterRace race;
+        static BuiltLookupTable lookupTable;
+
+        // Lists a game asset in the build's lookup table (saves and the new game's record copy refer to it by GUID).
+        public static T Ship<T>(T asset) where T : UnityEngine.Object
+        {
+            lookupTable.guids.Add("asset-" + lookupTable.assets.Count);
+            lookupTable.assets.Add(asset);
+            return asset;
+        }
+
+        static SubRecordTable<InstanceRecord> characters;
+
+        // A character of the world's race, as the editor makes one (name, empty perks, skills, attributes and level); setup adds the rest.
+        public static CharacterData NewCharacterData(Action<CharacterData> setup)
+        {
+            return Ship(Assets.Create<CharacterData>(null, c =>
+            {
+                Param((Parameter)Get(c, "charName"), new CharacterRandomName());
+                Param(c.perks, new List<Garrato.Perk>());
+                Param(c.majorSkills, new CharMajorSkillsDataList());
+                Param(c.startingAttributes, new CharAttributeDataList());
+                Param(c.startingLevel, new LevelValue());
+                Param((Parameter)Get(c, "simpleRace"), race);
+                setup?.Invoke(c);
+            }));
+        }
+
+        // Places a character record in the cell's record table (the "characters" table of "instances"), as the editor does; call before Play.
+        public static void AddCharacterRecord(string id, InstanceRecord record)
+        {
+            record.id = new RecordID(id, "instances", "characters");
+            characters.AddRecord(id, record);
+        }
+
+        // The race's character prefab: NonPlayerCharacter with its body capsule and avatar.
+        static void BuildNPC(GameObject root)
+        {
+            root.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);
+            root.AddComponent<NonPlayerCharacter>();
+            var avatar = new GameObject("Avatar");
+            avatar.transform.SetParent(root.transform, false);
+            avatar.AddComponent<CharacterAvatar>();
         }
 
         // The race's body: a skin of a body type whose rig is one root bone bound by a skinned renderer (no mesh).
@@ -226,6 +273,14 @@ namespace Garrato.Player
             gui.canvas = root.AddComponent<Canvas>();
             gui.hudLayer = Child<GameHUD>(root, "HUD");
             gui.hudLayer.lookAtUI = LookatUI(gui.hudLayer.gameObject);
+            // The focused enemy's bar: name, level, background and the fill in its container.
+            var enemyBar = Child<EnemyHealthbarUI>(gui.hudLayer.gameObject, "EnemyHealthbar");
+            enemyBar.enemyHealthbarName = Child<TMPro.TextMeshProUGUI>(enemyBar.gameObject, "Name");
+            enemyBar.enemyHealthbarLevel = Child<TMPro.TextMeshProUGUI>(enemyBar.gameObject, "Level");
+            enemyBar.background = Child<Image>(enemyBar.gameObject, "Background").gameObject;
+            var barContainer = Child<RectTransform>(enemyBar.gameObject, "Bar").gameObject;
+            enemyBar.enemyBarData = new AttributeBarData { containerUI = barContainer, fill = Child<Image>(barContainer, "Fill") };
+            gui.hudLayer.enemyHealthbarUI = enemyBar;
             // The photo-mode layer is saved inactive until it is opened.
             gui.freeCameraLayer = Child<FreeCameraLayerUI>(root, "FreeCamera");
             gui.freeCameraLayer.gameObject.SetActive(false);
@@ -241,6 +296,28 @@ namespace Garrato.Player
             foreach (string fader in new[] { "backgroundFader", "deathTextFader", "buttonListFader" })
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
+            gui.dialogPanel = DialogUI(root);
+        }
+
+        // The dialog layer: the speech text and continue mark in its group, the options group and the option prefab (text, icon and button); saved inactive until a dialog opens.
+        static DialogUI DialogUI(GameObject root)
+        {
+            var dialog = Child<DialogUI>(root, "Dialog");
+            dialog.uiGroup = Child<RectTransform>(dialog.gameObject, "Group").gameObject;
+            dialog.speechText = Child<TMPro.TextMeshProUGUI>(dialog.uiGroup, "Speech");
+            dialog.continueImage = Child<Image>(dialog.uiGroup, "Continue");
+            dialog.optionsGroup = Child<RectTransform>(dialog.uiGroup, "Options").gameObject;
+            dialog.typingSounds = new List<RaltadexAudioClip>();
+            dialog.choiceOptionPrefab = Prefabs.Build("DialogOption", o =>
+            {
+                o.AddComponent<RectTransform>();
+                var option = o.AddComponent<DialogOptionUI>();
+                option.button = o.AddComponent<Button>();
+                option.textObject = Child<TMPro.TextMeshProUGUI>(o, "Text");
+                option.iconImage = Child<Image>(o, "Icon");
+            });
+            dialog.gameObject.SetActive(false);
+            return dialog;
         }
 
         // The HUD's crosshair overlay: what it shows with nothing looked at (crosshairs, hidden text rows, tooltip and quick loot).
@@ -250,11 +327,15 @@ namespace Garrato.Player
             look.crosshairImage = Child<Image>(look.gameObject, "Crosshair");
             look.additionalCrosshairImage = Child<Image>(look.gameObject, "StealthCrosshair");
             look.nameContainer = Child<RectTransform>(look.gameObject, "Name").gameObject;
+            look.nameText = Child<TMPro.TextMeshProUGUI>(look.nameContainer, "Text");
+            look.iconContainer = Child<RectTransform>(look.nameContainer, "Icons").gameObject;
             look.interactionContainer = Child<RectTransform>(look.gameObject, "Interaction").gameObject;
             look.interactTextContainer = Child<RectTransform>(look.interactionContainer, "Interact").gameObject;
             look.interactText = Child<TMPro.TextMeshProUGUI>(look.interactTextContainer, "Text");
             look.altInteractTextContainer = Child<RectTransform>(look.interactionContainer, "AltInteract").gameObject;
             look.altInteractText = Child<TMPro.TextMeshProUGUI>(look.altInteractTextContainer, "Text");
+            look.interactKey = Child<InputKeyDisplayUI>(look.interactTextContainer, "Key");
+            look.altInteractKey = Child<InputKeyDisplayUI>(look.altInteractTextContainer, "Key");
             look.lookatPickupUI = Child<TooltipUI>(look.gameObject, "PickupTooltip");
             look.lookatPickupUI.gameObject.SetActive(false);
             look.quickLootMenu = Child<QuickLootMenuUI>(look.gameObject, "QuickLoot");
@@ -316,9 +397,20 @@ namespace Garrato.Player
         }
 
         // A parameter's value as the editor stores it in the asset.
-        static void Param(Parameter p, object value)
+        public static void Param(Parameter p, object value)
         {
             Set(p, "value", value);
+            Set(p, "isSet", true);
+        }
+
+        // A list parameter's items as the editor stores them in the asset (each with its id).
+        public static void ListParam<T>(SmartListParameter<T> p, List<T> items)
+        {
+            var ids = new List<int>();
+            for (int i = 0; i < items.Count; i++) ids.Add(i);
+            Set(p.SmartList, "values", items);
+            Set(p.SmartList, "valueIds", ids);
+            p.SmartList.idCount = items.Count;
             Set(p, "isSet", true);
         }
 
