@@ -196,10 +196,10 @@ namespace Garrato.Player
             });
             Assets.Create<RPGBalance>("rpgbalance", null);
             Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
-            // The default key bindings of the movement axis and the interact key.
+            // The default key bindings of the movement axis, the interact key, Escape and the inventory key.
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
-                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D), ("interact", KeyCode.E) })
+                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D), ("interact", KeyCode.E), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab) })
                     m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
             });
         }
@@ -297,6 +297,110 @@ namespace Garrato.Player
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
             gui.dialogPanel = DialogUI(root);
+            // The inventory, pause and options layers are saved inactive; Escape opens the pause menu from the HUD, the inventory key opens and closes the inventory there.
+            root.AddComponent<GraphicRaycaster>();
+            var inventory = InventoryLayer(root);
+            gui.pausePanel = PauseMenu(root);
+            gui.optionsPanel = OptionsMenu(root);
+            gui.keyboundLayers = new List<KeyboundLayerUI>
+            {
+                new KeyboundLayerUI { layer = gui.pausePanel, activateKeys = new List<string> { "menuEscape" }, deactivateKeys = new List<string>(), settingsLayer = true },
+                new KeyboundLayerUI { layer = inventory, activateKeys = new List<string> { "inventory" }, deactivateKeys = new List<string> { "inventory" }, onlyActivateOnBaseLayer = true },
+            };
+        }
+
+        static PauseMenuUI PauseMenu(GameObject root)
+        {
+            var pause = Child<PauseMenuUI>(root, "Pause");
+            Set(pause, "resumeButton", Wired(pause.gameObject, "Resume", pause.OnResume));
+            Set(pause, "saveButton", Wired(pause.gameObject, "Save", pause.OnSave));
+            Set(pause, "photoButton", Wired(pause.gameObject, "Photo", pause.OnPhotoMode));
+            Set(pause, "loadButton", Wired(pause.gameObject, "Load", pause.OnLoad));
+            Set(pause, "optionsButton", Wired(pause.gameObject, "Options", pause.OnOptions));
+            Set(pause, "quitButton", Wired(pause.gameObject, "Quit", pause.OnQuit));
+            var quitGroup = Child<RectTransform>(pause.gameObject, "QuitGroup").gameObject;
+            Wired(quitGroup, "QuitToMenu", pause.OnQuitToMenu);
+            Wired(quitGroup, "QuitToDesktop", pause.OnQuitToDesktop);
+            Set(pause, "quitGroup", quitGroup);
+            pause.gameObject.SetActive(false);
+            return pause;
+        }
+
+        // The options layer: its four panels, each control a blank one whose change calls the menu's OnModify, and the close, cancel and apply buttons.
+        static OptionsMenuUI OptionsMenu(GameObject root)
+        {
+            var options = Child<OptionsMenuUI>(root, "Options");
+            options.gamePanel = Controls(Child<OptionsGamePanel>(options.gameObject, "GamePanel"), options);
+            options.controlsPanel = Controls(Child<OptionsMenuSubpanel>(options.gameObject, "ControlsPanel"), options);
+            options.screenPanel = Controls(Child<OptionsScreenPanel>(options.gameObject, "ScreenPanel"), options);
+            options.graphicsPanel = Controls(Child<OptionsGraphicPanel>(options.gameObject, "GraphicsPanel"), options);
+            options.closeButton = Wired(options.gameObject, "Close", options.CloseLayer);
+            options.cancelButton = Wired(options.gameObject, "Cancel", options.OnCancel);
+            options.applyButton = Wired(options.gameObject, "Apply", options.OnApply);
+            options.gameObject.SetActive(false);
+            return options;
+        }
+
+        static T Controls<T>(T panel, OptionsMenuUI menu) where T : OptionsMenuSubpanel
+        {
+            panel.optionsMenu = menu;
+            foreach (var f in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                if (f.FieldType == typeof(Slider))
+                {
+                    var slider = Child<Slider>(panel.gameObject, f.Name);
+                    slider.maxValue = 1000;
+                    UnityEngine.StandIn.Events.AddPersistentListener(slider.onValueChanged, (UnityAction)menu.OnModify);
+                    f.SetValue(panel, slider);
+                }
+                else if (f.FieldType == typeof(Toggle)) f.SetValue(panel, Child<Toggle>(panel.gameObject, f.Name));
+                else if (f.FieldType == typeof(TMPro.TMP_Dropdown)) f.SetValue(panel, Child<TMPro.TMP_Dropdown>(panel.gameObject, f.Name));
+            }
+            return panel;
+        }
+
+        // The inventory layer: the player's item list with its category tabs (all items, apparel, misc) and a name column; slots, tabs and column headers come from blank prefabs.
+        static LayerUI InventoryLayer(GameObject root)
+        {
+            var layer = Child<LayerUI>(root, "Inventory");
+            var list = Child<InventoryUI>(layer.gameObject, "PlayerInventory");
+            list.inventoryList = Child<RectTransform>(list.gameObject, "Items").gameObject;
+            list.categoryList = Child<RectTransform>(list.gameObject, "Categories").gameObject;
+            list.columnList = Child<RectTransform>(list.gameObject, "Columns").gameObject;
+            var name = new ItemCategory.CategoryColumn { type = ItemCategory.ColumnType.Name };
+            list.allCategoryColumns = new List<ItemCategory.CategoryColumn> { name };
+            list.categories = new List<ItemCategory> { null };
+            foreach (string category in new[] { "Apparel", "Misc" })
+                list.categories.Add(Assets.Create<ItemCategory>(null, c => { c.name = c.categoryName = category; c.columns.Add(name); }));
+            list.categoryButtonPrefab = Prefabs.Build("CategoryButton", b => { b.AddComponent<RectTransform>(); b.AddComponent<Button>(); b.AddComponent<ItemCategoryButtonUI>(); });
+            list.columnButtonPrefab = Prefabs.Build("ColumnButton", b =>
+            {
+                b.AddComponent<RectTransform>();
+                var column = b.AddComponent<ItemColumnButtonUI>();
+                column.button = b.AddComponent<Button>();
+                column.layoutElement = b.AddComponent<LayoutElement>();
+                column.text = Child<TMPro.TextMeshProUGUI>(b, "Text");
+            });
+            list.inventorySlotPrefab = Prefabs.Build("InventorySlot", s =>
+            {
+                s.AddComponent<RectTransform>();
+                var slot = s.AddComponent<InventorySlotUI>();
+                slot.backgroundImage = s.AddComponent<Image>();
+                slot.button = s.AddComponent<Button>();
+                slot.iconImage = Child<Image>(s, "Icon");
+                slot.equippedImage = Child<Image>(s, "Equipped");
+                slot.columnList = Child<RectTransform>(s, "Columns").gameObject;
+                slot.columnTextPrefab = Prefabs.Build("ColumnText", t =>
+                {
+                    t.AddComponent<RectTransform>();
+                    var text = t.AddComponent<ItemSlotColumnUI>();
+                    text.layoutElement = t.AddComponent<LayoutElement>();
+                    text.text = Child<TMPro.TextMeshProUGUI>(t, "Text");
+                });
+            });
+            layer.gameObject.AddComponent<PlayerInventoryAttacher>().playerInventory = list;
+            layer.gameObject.SetActive(false);
+            return layer;
         }
 
         // The dialog layer: the speech text and continue mark in its group, the options group and the option prefab (text, icon and button); saved inactive until a dialog opens.
@@ -393,6 +497,14 @@ namespace Garrato.Player
         {
             var b = Child<Button>(parent, name);
             b.onClick.AddListener(onClick);
+            return b;
+        }
+
+        // A prefab's button: its click is wired in the editor, so Instantiate carries it over to the copy.
+        static Button Wired(GameObject parent, string name, UnityAction onClick)
+        {
+            var b = Child<Button>(parent, name);
+            UnityEngine.StandIn.Events.AddPersistentListener(b.onClick, onClick);
             return b;
         }
 

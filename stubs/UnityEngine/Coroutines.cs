@@ -228,7 +228,9 @@ namespace UnityEngine
         public static double fixedTimeAsDouble => s_FixedTime;
         public static float fixedUnscaledTime => s_FixedUnscaled;
         public static float fixedUnscaledDeltaTime => s_TimeScale > 0 ? fixedDeltaTime / s_TimeScale : fixedDeltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        // Unity keeps the fixed step at 0.0001 s or more (a paused game sets it to 0).
+        public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = Math.Max(0.0001f, value); }
+        static float s_FixedDeltaTime = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static float smoothDeltaTime => deltaTime;

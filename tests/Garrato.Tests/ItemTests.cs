@@ -27,7 +27,7 @@ namespace Garrato.Tests
         }
 
         // A parameter's value as the editor stores it in the asset.
-        private static void Param(Parameter p, object value)
+        internal static void Param(Parameter p, object value)
         {
             for (Type t = p.GetType(); t != null; t = t.BaseType)
             {
@@ -37,7 +37,7 @@ namespace Garrato.Tests
             typeof(Parameter).GetField("isSet", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, true);
         }
 
-        private static ArmorItemData Armor(string name, float rating, params ItemSlotType[] slots)
+        internal static ArmorItemData Armor(string name, float rating, params ItemSlotType[] slots)
         {
             ArmorItemData data = ScriptableObject.CreateInstance<ArmorItemData>();
             data.name = name;
@@ -71,7 +71,7 @@ namespace Garrato.Tests
             return chest;
         }
 
-        private static ItemData Stackable(string name)
+        internal static ItemData Stackable(string name)
         {
             ItemData data = ScriptableObject.CreateInstance<ItemData>();
             data.name = name;
