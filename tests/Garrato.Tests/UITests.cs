@@ -70,6 +70,135 @@ namespace Garrato.Tests
             Assert.Empty(errors);
         }
 
+        [Fact]
+        public void TheInventoryKeyListsThePlayersItemsByCategoryAndClickingArmourEquipsIt()
+        {
+            GameGUIManager gui = Play();
+            PlayerCharacter player = PlayerCharacter.instance;
+            PlayerInventoryAttacher screen = gui.GetComponentInChildren<PlayerInventoryAttacher>(true);
+            InventoryUI list = screen.playerInventory;
+            ArmorItemData plateData = ItemTests.Armor("breastplate", 10f, ItemSlotType.ChestArmor);
+            ItemTests.Param(plateData.category, list.categories[1]);
+            ItemData coinData = ItemTests.Stackable("coin");
+            ItemTests.Param(coinData.itemName, "coin");
+            ItemTests.Param(coinData.category, list.categories[2]);
+            BaseItem plate = player.Inventory.AddItemData(plateData)[0];
+            player.Inventory.AddItemData(coinData, 3);
+
+            Program.Run("press Tab");
+            LayerUI layer = screen.GetComponent<LayerUI>();
+            Assert.Same(layer, gui.CurrentLayer);
+            Assert.False(gui.hudLayer.gameObject.activeSelf);
+            // All items first (sorted by name), then a category tab shows only its own.
+            Assert.Equal(new[] { "breastplate", "coin (3)" }, Names(list));
+            ItemCategoryButtonUI[] tabs = list.categoryList.GetComponentsInChildren<ItemCategoryButtonUI>();
+            Click(tabs[2].gameObject, ExecuteEvents.pointerClickHandler);
+            Assert.Equal(new[] { "coin (3)" }, Names(list));
+            Click(tabs[1].gameObject, ExecuteEvents.pointerClickHandler);
+            Assert.Equal(new[] { "breastplate" }, Names(list));
+
+            // A left click on the armour's row equips it and the row shows it equipped.
+            Click(list.visibleUISlots[0].gameObject, ExecuteEvents.pointerDownHandler);
+            Assert.Same(plate, player.equippedItems.GetItem(ItemSlotType.ChestArmor));
+            Assert.True(list.visibleUISlots[0].equippedImage.enabled);
+
+            Program.Run("press Tab");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            Assert.False(layer.gameObject.activeSelf);
+            Assert.False(GarratoGame.instance.isPaused);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void AnOptionChangedAndAppliedIsTheCurrentSettingAndIsSavedToGameJson()
+        {
+            GameGUIManager gui = Play();
+            Program.Run("press Escape");
+            Program.Run("click Options");
+            OptionsMenuUI options = gui.optionsPanel;
+            Assert.Same(options, gui.CurrentLayer);
+            // The player drags the sliders: the volume is heard at once, the sensitivity waits for Apply.
+            options.gamePanel.masterAudioSlider.value = 5f;
+            options.gamePanel.mouseSensitivity.value = 4.5f;
+            Assert.Equal(-40f, GarratoSettings.currentGameSettings.audio_master, 3);
+            Assert.True(options.applyButton.interactable);
+            Program.Run("click Apply");
+            Assert.Equal(4.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
+            Assert.False(options.applyButton.interactable);
+            Assert.True(File.Exists(Path.Combine(dataPath, "game.json")));
+            Assert.Empty(errors);
+
+            // The next boot reads them back from game.json.
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Assert.Equal(4.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
+            Assert.Equal(-40f, GarratoSettings.currentGameSettings.audio_master, 3);
+        }
+
+        [Fact]
+        public void ALayerOpenedOverAnotherHidesItAndClosingShowsItAgain()
+        {
+            GameGUIManager gui = Play();
+            Program.Run("press Escape");
+            Program.Run("click Options");
+            // The pause menu stays on the stack, open but hidden, under the options.
+            Assert.Equal(new LayerUI[] { gui.hudLayer, gui.pausePanel, gui.optionsPanel }, gui.LayerStack);
+            Assert.True(gui.pausePanel.isOpen);
+            Assert.False(gui.pausePanel.gameObject.activeSelf);
+            Assert.True(GarratoGame.instance.isPaused);
+            // Escape closes only the top layer; the pause menu shows again, still paused.
+            Program.Run("press Escape");
+            Assert.Same(gui.pausePanel, gui.CurrentLayer);
+            Assert.True(gui.pausePanel.gameObject.activeSelf);
+            Assert.True(GarratoGame.instance.isPaused);
+            Program.Run("click Options");
+            Program.Run("click Close");
+            Assert.Same(gui.pausePanel, gui.CurrentLayer);
+            Program.Run("press Escape");
+            Assert.Equal(new LayerUI[] { gui.hudLayer }, gui.LayerStack);
+            Assert.False(GarratoGame.instance.isPaused);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void KeysOpenNoLayerOverALayerThatLocksThemNorWhileTheKeyboardIsDisabled()
+        {
+            GameGUIManager gui = Play();
+            // The inventory key opens only from the HUD: not over the pause menu.
+            Program.Run("press Escape");
+            Program.Run("press Tab");
+            Assert.Same(gui.pausePanel, gui.CurrentLayer);
+            Program.Run("press Escape");
+
+            // The dialog takes no layer keys, Escape included, and only locks the mouse.
+            gui.OpenLayer(gui.dialogPanel);
+            Program.Run("press Escape");
+            Program.Run("press Tab");
+            Assert.Same(gui.dialogPanel, gui.CurrentLayer);
+            Assert.False(GarratoGame.instance.timeStopped);
+            gui.CloseLayer(gui.dialogPanel);
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+
+            GarratoGame.instance.SetKeyboardDisabled(true);
+            Program.Run("press Escape");
+            Program.Run("press Tab");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            GarratoGame.instance.SetKeyboardDisabled(false);
+            Program.Run("press Escape");
+            Assert.Same(gui.pausePanel, gui.CurrentLayer);
+            Assert.Empty(errors);
+        }
+
+        // The rows' name column as shown.
+        static string[] Names(InventoryUI list) => list.visibleUISlots.Select(s => s.columnList.GetComponentInChildren<ItemSlotColumnUI>().text.text).ToArray();
+
+        // A left click on the object, as the event system sends it.
+        static void Click<T>(GameObject target, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, handler);
+            PlayerLoop.Step();
+        }
+
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
