@@ -249,18 +249,25 @@ namespace Garrato.Player
             avatar.AddComponent<CharacterAvatar>();
         }
 
-        // The race's body: a skin of a body type whose rig is one root bone bound by a skinned renderer (no mesh).
+        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list.
         static BodySkin BodySkin()
         {
             var rig = Prefabs.Build("rig", r =>
             {
                 var root = new GameObject("Root").transform;
                 root.SetParent(r.transform, false);
+                // The hands items and spells attach to.
+                foreach (string hand in new[] { "RightHand", "LeftHand" })
+                    new GameObject(hand).transform.SetParent(root, false);
                 var skinned = r.AddComponent<SkinnedMeshRenderer>();
                 skinned.rootBone = root;
                 skinned.bones = new[] { root };
             });
-            var rigBase = Assets.Create<RigBase>(null, b => b.rigFBX = rig);
+            var rigBase = Assets.Create<RigBase>(null, b =>
+            {
+                b.rigFBX = rig;
+                Set(b, "boneList", new BoneList { bones = new List<BoneList.BoneEntry> { new BoneList.BoneEntry { id = "righthand", bone = "RightHand" }, new BoneList.BoneEntry { id = "lefthand", bone = "LeftHand" } } });
+            });
             var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
             return Assets.Create<BodySkin>(null, s => s.bodyType = bodyType);
         }

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Garrato.Animation;
+using Garrato.Item;
+using Garrato.Player;
+using Garrato.UI;
+using Garrato.Utility;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class CombatTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-combat-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> errors = new List<string>();
+
+        public CombatTests()
+        {
+            Application.logMessageReceived += OnLog;
+        }
+
+        void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                errors.Add(message + "\n" + stackTrace);
+        }
+
+        void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+        // Sets a private [SerializeField] field, as the editor does.
+        static void Set(object target, string field, object value)
+        {
+            FieldInfo f = null;
+            for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)
+                f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            f.SetValue(target, value);
+        }
+
+        PlayerCharacter Boot()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            return PlayerCharacter.instance;
+        }
+
+        static StatType Stat(string id)
+        {
+            StatType stat = ScriptableObject.CreateInstance<StatType>();
+            stat.id = id;
+            return stat;
+        }
+
+        // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
+        static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
+        {
+            var effect = new SelfStatusEffectSpellEffect();
+            var leveled = new LeveledLeveledStatusEffect();
+            Set(leveled, "statusEffect", buff);
+            Set(leveled, "lifetime", new LeveledFloat(5f, 0));
+            Set(effect, "statusEffect", leveled);
+            SpellData spell = ScriptableObject.CreateInstance<SpellData>();
+            spell.spellName = "ward";
+            spell.statType = Stat(CoreStats.alterationMagic);
+            spell.manaCost = manaCost;
+            spell.quickUseCooldown = new LeveledFloat(3f, 0);
+            spell.castSounds = new List<RaltadexAudioClip>();
+            Set(spell, "spells", new List<SpellEffect> { effect });
+
+            SlateSpellItemData data = ScriptableObject.CreateInstance<SlateSpellItemData>();
+            GameContent.Param(data.itemName, "Slate of {name} {lvl}");
+            GameContent.Param(data.spellData, new LeveledSpellData { spellData = spell, level = 1 });
+            GameContent.Param(data.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            return data;
+        }
+
+        [Fact]
+        public void ThePlayerCastsASelfSpellFromAQuickslotSpendingManaUnderItsCooldown()
+        {
+            PlayerCharacter player = Boot();
+            // Mana = spell level x the spell's cost; the spell level is the slate's at skill and intelligence multipliers of 1.
+            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
+            sheet.manaCostPerSpellLvl = 1f;
+            sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
+            InputMappingAsset.Instance.InputMappings.Add(new InputMappingAsset.InputMapping { inputID = "quickslot0", keyCodes = new List<KeyCode> { KeyCode.Alpha1 } });
+            StatusEffectData ward = ScriptableObject.CreateInstance<StatusEffectData>();
+            ward.name = ward.statusEffectName = "ward";
+            ward.blacklistStatusEffects = new List<StatusEffectData>();
+            ward.weakenStatusEffects = new List<StatusEffectData>();
+            ward.effects = new List<Effect>();
+            BaseItem slate = player.Inventory.AddItemData(BuffSlate(ward, 10f))[0];
+            Assert.Equal("Slate of ward I", slate.GetFullItemName());
+            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
+            CharMaxedStatValue mana = player.Stats.mana;
+            player.Stats.mana = mana = new CharMaxedStatValue(25f, 100f);
+
+            Program.Run("press Alpha1");
+            NoErrors();
+            Assert.Equal(15f, mana.Value, 3);
+            StatusEffectInstance applied = player.GetCurrentStatusEffect(ward);
+            Assert.NotNull(applied);
+            Assert.Equal(5f, applied.GetRemainingLifetime(), 1);
+            // A slate is not used up; the slot cools down for the spell's quick-use cooldown and refuses a cast meanwhile.
+            Assert.Same(slate, player.Inventory.GetStack(slate.itemData).Item);
+            player.RemoveEffect(ward);
+            Program.Run("press Alpha1");
+            Assert.Null(player.GetCurrentStatusEffect(ward));
+            Assert.Equal(15f, mana.Value, 3);
+
+            PlayerLoop.Run(3f);
+            Program.Run("press Alpha1");
+            Assert.NotNull(player.GetCurrentStatusEffect(ward));
+            Assert.Equal(5f, mana.Value, 3);
+            // Without the mana for it the spell is refused and tells the player so.
+            player.RemoveEffect(ward);
+            PlayerLoop.Run(3f);
+            bool told = false;
+            player.Stats.OnNotEnoughManaEvent += () => told = true;
+            Program.Run("press Alpha1");
+            Assert.True(told);
+            Assert.Null(player.GetCurrentStatusEffect(ward));
+            Assert.Equal(5f, mana.Value, 3);
+            NoErrors();
+        }
+
+        [Fact]
+        public void KillingAnNPCGivesExperienceAndEnoughOfItBanksALevelUpThePlayerThenTakes()
+        {
+            // The editor sets the NPC's experience multiplier (an unset one gives no experience).
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data => GameContent.Param(data.experienceMultiplier, 1f));
+            PlayerCharacter player = PlayerCharacter.instance;
+            CharacterStatsController stats = player.Stats;
+            int start = stats.ExperiencePoints, level = stats.Level;
+            // Experience needed at each level: 100 + 100 per level.
+            RPGBalance.Instance.characterXPRequirement = AnimationCurve.Linear(0, 100, 10, 1100);
+            int need = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level);
+
+            npc.Stats.Damage(npc.Stats.health.MaximumValue.Value * 4, new DamageContext(npc) { attacker = player, criticalHitChanceMultiplier = -1 });
+            Assert.True(npc.Dead);
+            int kill = RPGBalance.Instance.killXpPerLevelBase + RPGBalance.Instance.killXpPerLevelMultiplier * npc.Stats.Level;
+            Assert.Equal(start + kill, stats.ExperiencePoints);
+            Assert.Equal(0, stats.SavedLevelUps);
+
+            int announced = 0;
+            Action<LevelUpMessage> onLevelUp = message => announced = message.level;
+            MessagingSystem.AddLegacyListener<LevelUpMessage>(onLevelUp);
+            Assert.True(stats.AddExperiencePoints(need - stats.ExperiencePoints + 7));
+            MessagingSystem.RemoveLegacyListener<LevelUpMessage>(onLevelUp);
+            // The level-up is banked with the excess carried over; taking it raises the level.
+            Assert.Equal(7, stats.ExperiencePoints);
+            Assert.Equal(1, stats.SavedLevelUps);
+            Assert.Equal(level + 1, announced);
+            Assert.Equal(level, stats.Level);
+            int raised = 0;
+            stats.OnLevelUp += l => raised = l;
+            stats.SavedLevelUp();
+            Assert.Equal(level + 1, stats.Level);
+            Assert.Equal(level + 1, raised);
+            Assert.Equal(0, stats.SavedLevelUps);
+            NoErrors();
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
