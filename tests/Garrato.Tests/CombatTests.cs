@@ -166,6 +166,36 @@ namespace Garrato.Tests
             NoErrors();
         }
 
+        [Fact]
+        public void ExperienceGainsRoundUpThroughTheirModifiersBankOneLevelAtATimeAndStopAtTheCap()
+        {
+            CharacterStatsController stats = Boot().Stats;
+            int level = stats.Level;
+            RPGBalance.Instance.characterXPRequirement = AnimationCurve.Linear(0, 100, 10, 1100);
+            int need = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level);
+            Func<float, float> bonus = xp => xp * 1.5f;
+            stats.ModifyExperienceGain.RegisterMod(bonus);
+            Assert.False(stats.AddExperiencePoints(3));
+            Assert.Equal(5, stats.ExperiencePoints);
+
+            // A gain worth two levels banks only one; the rest waits for the next gain.
+            stats.ModifyExperienceGain.UnregisterMod(bonus);
+            int next = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level + 1);
+            Assert.True(stats.AddExperiencePoints(need + next - 5));
+            Assert.Equal(1, stats.SavedLevelUps);
+            Assert.Equal(next, stats.ExperiencePoints);
+            // At the level cap (counting banked levels) a full bar banks nothing and keeps its experience.
+            RPGBalance.Instance.levelCap = level + 1;
+            stats.AddExperiencePoints(0);
+            Assert.Equal(1, stats.SavedLevelUps);
+            Assert.Equal(next, stats.ExperiencePoints);
+            RPGBalance.Instance.levelCap = level + 2;
+            Assert.True(stats.AddExperiencePoints(0));
+            Assert.Equal(2, stats.SavedLevelUps);
+            Assert.Equal(0, stats.ExperiencePoints);
+            NoErrors();
+        }
+
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
