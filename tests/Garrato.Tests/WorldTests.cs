@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Garrato.AI;
+using Garrato.Player;
+using Garrato.RecordSystem;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    public class WorldTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-world-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> errors = new List<string>();
+
+        public WorldTests()
+        {
+            Application.logMessageReceived += OnLog;
+        }
+
+        void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                errors.Add(message + "\n" + stackTrace);
+        }
+
+        void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+        static NPCRecord Record(string id) => WorldManager.instance.GetInstanceTable().GetRecord<NPCRecord>(id, "characters");
+
+        // Boots with NPC records (id, position) in the cell, clicks Play and lets them spawn.
+        static void Boot(string dataPath, params (string id, Vector3 position)[] npcs)
+        {
+            GameContent.Start(dataPath);
+            foreach (var (id, position) in npcs)
+            {
+                CharacterData data = GameContent.NewCharacterData(d =>
+                {
+                    AIStateGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<AIStateGraph>());
+                    graph.AddNode<AIStateNode>();
+                    GameContent.Param(d.stateGraph, graph);
+                });
+                GameContent.AddCharacterRecord(id, new NPCRecord(data, position, "Garrato"));
+            }
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+        }
+
+        // Saves, runs whatever changes the game after the save, then loads the save back.
+        static void SaveAndLoad(string slot, Action afterSave)
+        {
+            bool saved = false;
+            GlobalSaveManager.Instance.SaveGameAsync(slot, slot, false, false, () => saved = true);
+            PlayerLoop.Run(0.5f);
+            Assert.True(saved);
+            afterSave?.Invoke();
+            Assert.True(GlobalSaveManager.Instance.LoadGame(slot));
+            PlayerLoop.Run(1f);
+        }
+
+        [Fact]
+        public void ADeadNPCStaysDeadAndAMovedHurtOneKeepsItsPlaceAndHealthAcrossASavedGame()
+        {
+            Boot(dataPath, ("victim", new Vector3(50, 0, 56)), ("walker", new Vector3(45, 0, 50)));
+            NonPlayerCharacter victim = Record("victim").Character, walker = Record("walker").Character;
+            Assert.NotNull(victim);
+            Assert.NotNull(walker);
+            PlayerCharacter player = PlayerCharacter.instance;
+            victim.Stats.Damage(victim.Stats.health.MaximumValue.Value * 4, new DamageContext(victim) { attacker = player, criticalHitChanceMultiplier = -1 });
+            Assert.True(victim.Dead);
+            walker.transform.position = new Vector3(42, 0, 47);
+            walker.Stats.Damage(3f, new DamageContext(walker) { attacker = player, criticalHitChanceMultiplier = -1 });
+            float health = walker.Stats.health.Value;
+            Assert.True(health < walker.Stats.health.MaximumValue.Value);
+            PlayerLoop.Run(3f);
+            Assert.True(victim == null);
+            NoErrors();
+
+            // Changed after the save, the walker is put back as saved.
+            SaveAndLoad("slot1", () => { walker.transform.position = new Vector3(60, 0, 60); walker.Stats.health.Value = 1; });
+            Assert.True(Record("victim").IsDead);
+            Assert.Null(Record("victim").Character);
+            NonPlayerCharacter loaded = Record("walker").Character;
+            Assert.NotNull(loaded);
+            Assert.NotSame(walker, loaded);
+            Assert.True(Vector3.Distance(new Vector3(42, 0, 47), loaded.transform.position) < 0.1f);
+            Assert.Equal(health, loaded.Stats.health.Value, 3);
+            NoErrors();
+        }
+
+        [Fact]
+        public void TheWorldDateIsSavedAndLoadedBack()
+        {
+            Boot(dataPath);
+            TimeManager time = TimeManager.Instance;
+            time.SetDate(new WorldDate(12.25));
+            double saved = time.GetWorldDateFloat();
+            SaveAndLoad("slot1", () => time.SetDate(new WorldDate(40.5)));
+            Assert.Equal(saved, TimeManager.Instance.GetWorldDateFloat(), 3);
+            NoErrors();
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
