@@ -103,6 +103,36 @@ namespace Garrato.Tests
             NoErrors();
         }
 
+        [Fact]
+        public void LeavingAndReenteringTheMapKeepsItsNPCsAsTheyWere()
+        {
+            Boot(dataPath, ("victim", new Vector3(50, 0, 56)), ("walker", new Vector3(45, 0, 50)));
+            NonPlayerCharacter victim = Record("victim").Character, walker = Record("walker").Character;
+            victim.Stats.Damage(victim.Stats.health.MaximumValue.Value * 4, new DamageContext(victim) { attacker = PlayerCharacter.instance, criticalHitChanceMultiplier = -1 });
+            walker.transform.position = new Vector3(42, 0, 47);
+            PlayerLoop.Run(3f);
+
+            // The streamer's two halves of a map switch: the map and its cell unload (their records
+            // despawn), then, with no map loaded, the map is loaded again with the cells around the
+            // camera. Streaming is paused in between (quickPlay) so its timer does not start the second half.
+            WorldStreamer.instance.quickPlay = true;
+            WorldStreamer.instance.UnloadCurrentMap();
+            PlayerLoop.Run(0.5f);
+            Assert.Null(WorldManager.instance.loadedMap);
+            Assert.Empty(WorldManager.instance.loadedCells);
+            Assert.True(walker == null);
+            Assert.True(Record("walker").Character == null);
+            WorldStreamer.instance.quickPlay = false;
+            WorldStreamer.instance.UpdateMap(true);
+            PlayerLoop.Run(1f);
+            Assert.Same(WorldManager.instance.currentMap, WorldManager.instance.loadedMap);
+            Assert.Single(WorldManager.instance.loadedCells);
+            Assert.True(Record("victim").IsDead);
+            Assert.True(Record("victim").Character == null);
+            Assert.True(Vector3.Distance(new Vector3(42, 0, 47), Record("walker").Character.transform.position) < 0.1f);
+            NoErrors();
+        }
+
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
