@@ -129,8 +129,66 @@ namespace Garrato.Tests
             Assert.Single(WorldManager.instance.loadedCells);
             Assert.True(Record("victim").IsDead);
             Assert.True(Record("victim").Character == null);
+            Assert.NotSame(walker, Record("walker").Character);
             Assert.True(Vector3.Distance(new Vector3(42, 0, 47), Record("walker").Character.transform.position) < 0.1f);
             NoErrors();
+        }
+
+        // A world of two maps with no world scene loaded.
+        static WorldData TwoMapWorld()
+        {
+            PlayerLoop.Reset();
+            DomainReloadHelper.DomainReloadHandler.Reload();
+            WorldData world = ScriptableObject.CreateInstance<WorldData>();
+            world.id = "W";
+            foreach (string id in new[] { "north", "south" })
+            {
+                MapData map = ScriptableObject.CreateInstance<MapData>();
+                map.id = id;
+                world.maps.Add(map);
+            }
+            return world;
+        }
+
+        [Fact]
+        public void ANewGameStartsOnDayZeroUnlessTheClockIsSetAndHasNoSavedPlace()
+        {
+            WorldData world = TwoMapWorld();
+            world.LoadGameState(null);
+            Assert.Equal(0, TimeManager.Instance.GetWorldDateFloat(), 6);
+            Assert.Equal(Vector3.zero, world.GetSavedPlayerLocation());
+            // Its first save holds an empty state for each map.
+            WorldState first = world.SaveGameState();
+            Assert.Equal(new[] { "north", "south" }, first.maps.ConvertAll(m => m.id));
+            Assert.Empty(first.GetMapState("south").cells);
+
+            TimeManager.Instance.SetDate(new WorldDate(7.5));
+            world.LoadGameState(null);
+            Assert.Equal(7.5, TimeManager.Instance.GetWorldDateFloat(), 6);
+        }
+
+        [Fact]
+        public void ASaveOutsideThePlayedWorldKeepsEachMapsStoredStateAndTheLoadedPlayerPlace()
+        {
+            WorldData world = TwoMapWorld();
+            var loaded = new WorldState { id = "W", playerLocation = new Vector3(1, 2, 3), playerMapId = "south" };
+            var north = new MapState { id = "north" };
+            loaded.SetMapState(new MapState { id = "north" });
+            // A second state of the same map replaces the first.
+            loaded.SetMapState(north);
+            world.LoadGameState(loaded);
+            Assert.Same(north, world.maps[0].savedData);
+            // A map the save does not hold gets a fresh state of its own.
+            Assert.Equal("south", world.maps[1].savedData.id);
+            Assert.Equal(new Vector3(1, 2, 3), world.GetSavedPlayerLocation());
+
+            WorldState saved = world.SaveGameState();
+            Assert.Equal("W", saved.world.id);
+            Assert.Same(north, saved.GetMapState("north"));
+            Assert.Equal(2, saved.maps.Count);
+            Assert.Null(saved.GetMapState("east"));
+            Assert.Equal(new Vector3(1, 2, 3), saved.playerLocation);
+            Assert.Equal("south", saved.playerMapId);
         }
 
         public void Dispose()
