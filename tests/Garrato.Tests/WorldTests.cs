@@ -99,7 +99,8 @@ namespace Garrato.Tests
             time.SetDate(new WorldDate(12.25));
             double saved = time.GetWorldDateFloat();
             SaveAndLoad("slot1", () => time.SetDate(new WorldDate(40.5)));
-            Assert.Equal(saved, TimeManager.Instance.GetWorldDateFloat(), 3);
+            // Back at the saved date, plus the few steps the clock ran while loading.
+            Assert.InRange(TimeManager.Instance.GetWorldDateFloat(), saved, saved + 0.002);
             NoErrors();
         }
 
@@ -189,6 +190,30 @@ namespace Garrato.Tests
             Assert.Null(saved.GetMapState("east"));
             Assert.Equal(new Vector3(1, 2, 3), saved.playerLocation);
             Assert.Equal("south", saved.playerMapId);
+        }
+
+        [Fact]
+        public void ARecordCopyMovesApartButSharesItsOwnedVolumesWhoseHomeFollowsRemovals()
+        {
+            var record = new NPCRecord(null, new Vector3(5, 0, 5), "north");
+            RecordID inn = new RecordID("inn", "instances", "volumes"), farm = new RecordID("farm", "instances", "volumes");
+            Assert.Throws<ArgumentException>(() => record.SetHome(inn));
+            record.AddOwnedVolume(inn);
+            record.AddOwnedVolume(farm);
+            record.SetHome(farm);
+
+            // A new game plays on copies: moving one leaves the other where it was.
+            var copy = (NPCRecord)record.Copy();
+            copy.transform.position = new Vector3(9, 0, 9);
+            Assert.Equal(new Vector3(5, 0, 5), record.transform.position);
+            Assert.Equal(farm, copy.GetHome());
+
+            // Removing a volume before the home keeps the home; removing the home clears it.
+            copy.RemoveOwnedVolume(inn);
+            Assert.Equal(farm, copy.GetHome());
+            Assert.Equal(new List<RecordID> { farm }, record.GetOwnedVolumes());
+            copy.RemoveOwnedVolume(farm);
+            Assert.True(copy.GetHome().IsNull());
         }
 
         public void Dispose()
