@@ -299,15 +299,7 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
         {
             return null;
         }
-        Transform bone = null;
-        try
-        {
-            bone = avatar.FindBoneFromList(id);
-        }
-        catch (Exception)
-        {
-            // No body skin or rig list yet: fall back to a bone name lookup.
-        }
+        Transform bone = avatar.FindBoneFromList(id);
         return bone != null ? bone : avatar.FindBone(id);
     }
 

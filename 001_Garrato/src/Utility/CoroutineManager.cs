@@ -164,14 +164,7 @@ namespace Garrato.Utility
                 Action[] loops = updateLoops.ToArray();
                 foreach (Action loop in loops)
                 {
-                    try
-                    {
-                        loop();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
+                    loop();
                 }
             }
         }
@@ -197,14 +190,7 @@ namespace Garrato.Utility
                     nextFrameCallbacks.Add(Invoke);
                     return;
                 }
-                try
-                {
-                    callback();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                callback();
             }
         }
 
