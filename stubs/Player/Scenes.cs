@@ -60,11 +60,15 @@ namespace Garrato.Player
             manager.menuLayer = menu;
             Button(menu.gameObject, "Play", menu.OnPlay);
             menu.continueButton = Button(menu.gameObject, "Continue", menu.OnQuickLoad);
+            menu.loadButton = Button(menu.gameObject, "Load", menu.OnLoadGame);
             menu.fastPlayButton = Button(menu.gameObject, "FastPlay", menu.OnFastPlay);
             Button(menu.gameObject, "Quit", menu.Quit);
             manager.fastPlayLayer = Child<LayerUI>(gui, "FastPlayLayer");
 
             manager.loadScreen = LoadScreen(gui);
+            // The menu's load list loads behind the load screen.
+            manager.loadGameLayer = SaveLayer<LoadGameUILayer>(gui, "LoadGame");
+            manager.loadGameLayer.showLoadingScreen = true;
 
             var retro = Child<RetroModeUILayer>(gui, "RetroMode");
             manager.retroModeScreen = retro;
@@ -299,7 +303,7 @@ namespace Garrato.Player
             gui.fadingScreen = gui.loadScreen.fadingScreen;
             // The death screen is saved inactive until the player dies.
             gui.deathLayer = Child<DeathUILayer>(root, "Death");
-            Set(gui.deathLayer, "loadLastCheckpoint", Child<Button>(gui.deathLayer.gameObject, "LoadLastCheckpoint"));
+            Set(gui.deathLayer, "loadLastCheckpoint", Wired(gui.deathLayer.gameObject, "LoadLastCheckpoint", gui.deathLayer.ButtonLoadLastSave));
             foreach (string fader in new[] { "backgroundFader", "deathTextFader", "buttonListFader" })
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
@@ -309,6 +313,13 @@ namespace Garrato.Player
             var inventory = InventoryLayer(root);
             gui.pausePanel = PauseMenu(root);
             gui.optionsPanel = OptionsMenu(root);
+            // The save layer: a name box whose change updates its save button, and the list of saves; saving hides the UI through the canvas group.
+            gui.saveGamePanel = SaveLayer<SaveGameUILayer>(root, "SaveGame");
+            gui.saveGamePanel.inputBox = Child<TMPro.TMP_InputField>(gui.saveGamePanel.gameObject, "Name");
+            UnityEngine.StandIn.Events.AddPersistentListener(gui.saveGamePanel.inputBox.onValueChanged, (UnityAction<string>)gui.saveGamePanel.UpdateSaveButton);
+            gui.saveGamePanel.saveButton = Wired(gui.saveGamePanel.gameObject, "SaveGameButton", gui.saveGamePanel.OnSaveButtonPress);
+            gui.loadGamePanel = SaveLayer<LoadGameUILayer>(root, "LoadGame");
+            gui.canvasGroup = root.AddComponent<CanvasGroup>();
             gui.keyboundLayers = new List<KeyboundLayerUI>
             {
                 new KeyboundLayerUI { layer = gui.pausePanel, activateKeys = new List<string> { "menuEscape" }, deactivateKeys = new List<string>(), settingsLayer = true },
@@ -331,6 +342,25 @@ namespace Garrato.Player
             Set(pause, "quitGroup", quitGroup);
             pause.gameObject.SetActive(false);
             return pause;
+        }
+
+        // A save or load layer (saved inactive): its list and the row prefab (button, save name, character name and date).
+        static T SaveLayer<T>(GameObject root, string name) where T : LayerUI
+        {
+            var layer = Child<T>(root, name);
+            var list = Child<RectTransform>(layer.gameObject, "Saves").gameObject;
+            var row = Prefabs.Build("SaveFile", r =>
+            {
+                r.AddComponent<RectTransform>();
+                var file = r.AddComponent<SaveFileUI>();
+                Set(file, "button", r.AddComponent<Button>());
+                foreach (string text in new[] { "filenameText", "characternameText", "dateText" })
+                    Set(file, text, Child<TMPro.TextMeshProUGUI>(r, text));
+            });
+            typeof(T).GetField("saveList").SetValue(layer, list);
+            typeof(T).GetField("SaveFileUIPrefab").SetValue(layer, row);
+            layer.gameObject.SetActive(false);
+            return layer;
         }
 
         // The options layer: its four panels, each control a blank one whose change calls the menu's OnModify, and the close, cancel and apply buttons.
