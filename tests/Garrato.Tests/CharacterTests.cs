@@ -6,10 +6,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class CharacterTests : IDisposable
+    public class CharacterTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-character-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void DamageRunsThroughTheModifiersAndALethalHitKills()
         {
@@ -38,14 +36,6 @@ namespace Garrato.Tests
             // The dead take no more damage.
             Assert.Equal(0f, stats.Damage(5, new DamageContext(player)));
             MessagingSystem.RemoveListener<CharacterDeathMessage>(onDeath);
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

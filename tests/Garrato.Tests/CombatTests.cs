@@ -13,23 +13,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class CombatTests : IDisposable
+    public class CombatTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-combat-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public CombatTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-                errors.Add(message + "\n" + stackTrace);
-        }
-
-        void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
         // Sets a private [SerializeField] field, as the editor does.
         static void Set(object target, string field, object value)
@@ -194,15 +179,6 @@ namespace Garrato.Tests
             Assert.Equal(2, stats.SavedLevelUps);
             Assert.Equal(0, stats.ExperiencePoints);
             NoErrors();
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

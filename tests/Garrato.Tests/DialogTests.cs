@@ -12,9 +12,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class DialogTests : IDisposable
+    public class DialogTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-dialog-" + Guid.NewGuid().ToString("N"));
 
         static SpeakFlowNode Speak(DialogFlowGraph graph, string text)
         {
@@ -81,14 +80,6 @@ namespace Garrato.Tests
             PlayerLoop.Run(0.5f);
             dialog.OnPointerClick(null);
             PlayerLoop.Run(0.5f);
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

@@ -10,9 +10,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class ItemTests : IDisposable
+    public class ItemTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-items-" + Guid.NewGuid().ToString("N"));
 
         private PlayerCharacter Boot()
         {
@@ -346,14 +345,6 @@ namespace Garrato.Tests
             StaticContainer reloaded = Chest("chest", new CountedItemData(coin, 5));
             reloaded.LoadState(saved, SaveReason.Loading);
             Assert.Equal(1, ((IQuickLootable)reloaded).QuickLootInventory.GetItemDataCount(coin));
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

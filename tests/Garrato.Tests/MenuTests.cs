@@ -12,21 +12,8 @@ using Xunit;
 namespace Garrato.Tests
 {
     // Saving from the pause menu, continuing and loading from the main menu, and the death screen's load.
-    public class MenuTests : IDisposable
+    public class MenuTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-menu-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public MenuTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-                errors.Add(message + "\n" + stackTrace);
-        }
 
         // Plays a new game, walks a little and saves it from the pause menu under a new name; returns where the player stood.
         Vector3 PlayAndSave(string name)
@@ -108,15 +95,6 @@ namespace Garrato.Tests
             Assert.False(PlayerCharacter.instance.Dead);
             Assert.True(Vector3.Distance(saved, PlayerCharacter.instance.transform.position) < 0.1f);
             Assert.Empty(errors);
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

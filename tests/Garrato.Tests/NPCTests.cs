@@ -10,21 +10,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class NPCTests : IDisposable
+    public class NPCTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-npc-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public NPCTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-                errors.Add(message + "\n" + stackTrace);
-        }
 
         /// <summary>Boots with an NPC record 3 m in front of the player's spawn, clicks Play and returns the spawned NPC.</summary>
         internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup)
@@ -82,15 +69,6 @@ namespace Garrato.Tests
             PlayerLoop.Run(3f);
             Assert.True(npc == null);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

@@ -9,10 +9,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class PlayerStartTests : IDisposable
+    public class PlayerStartTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-player-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void BootsToTheMainMenuAndPlaysANewGame()
         {
@@ -44,14 +42,6 @@ namespace Garrato.Tests
             Program.Run("hold W 1");
             Vector3 moved = player.transform.position - start;
             Assert.True(Vector3.Dot(moved, player.transform.forward) > 1f, "player did not move forward: " + moved);
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

@@ -8,9 +8,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class SaveTests : IDisposable
+    public class SaveTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-save-" + Guid.NewGuid().ToString("N"));
 
         private void WriteSaveFile(string fileName, int saveVersion)
         {
@@ -71,14 +70,6 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
             Assert.True(Vector3.Distance(savedPosition, PlayerCharacter.instance.transform.position) < 0.1f);
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

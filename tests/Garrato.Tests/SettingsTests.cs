@@ -7,10 +7,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class SettingsTests : IDisposable
+    public class SettingsTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-settings-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void SavedGameSettingsAreReadBackOnTheNextBoot()
         {
@@ -25,14 +23,6 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             Assert.Equal(3.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
             Assert.True(GarratoSettings.currentGameSettings.militaryTime);
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

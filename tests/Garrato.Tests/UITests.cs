@@ -13,21 +13,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class UITests : IDisposable
+    public class UITests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-ui-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public UITests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-                errors.Add(message + "\n" + stackTrace);
-        }
 
         GameGUIManager Play()
         {
@@ -197,15 +184,6 @@ namespace Garrato.Tests
         {
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, handler);
             PlayerLoop.Step();
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

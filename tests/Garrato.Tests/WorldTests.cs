@@ -10,23 +10,8 @@ using Xunit;
 
 namespace Garrato.Tests
 {
-    public class WorldTests : IDisposable
+    public class WorldTests : GameTest
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-world-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public WorldTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-                errors.Add(message + "\n" + stackTrace);
-        }
-
-        void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
         static NPCRecord Record(string id) => WorldManager.instance.GetInstanceTable().GetRecord<NPCRecord>(id, "characters");
 
@@ -214,15 +199,6 @@ namespace Garrato.Tests
             Assert.Equal(new List<RecordID> { farm }, record.GetOwnedVolumes());
             copy.RemoveOwnedVolume(farm);
             Assert.True(copy.GetHome().IsNull());
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            PlayerLoop.Reset();
-            Assets.Clear();
-            Scenes.Clear();
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
     }
 }

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    /// <summary>
+    /// A test that runs the game in a data folder of its own. It records the errors the game logs,
+    /// and afterwards clears the engine, the start's scenes and assets, and the folder.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "garrato-" + Guid.NewGuid().ToString("N"));
+        protected readonly List<string> errors = new List<string>();
+
+        protected GameTest()
+        {
+            Application.logMessageReceived += OnLog;
+        }
+
+        private void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                errors.Add(message + "\n" + stackTrace);
+        }
+
+        protected void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            PlayerLoop.Reset();
+            Assets.Clear();
+            Scenes.Clear();
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+    }
+}
