@@ -14,17 +14,6 @@ namespace UnityEngine.Rendering
         public VolumeComponentMenu(string menu) { this.menu = menu; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class VolumeComponentMenuForRenderPipeline : Attribute
-    {
-        public readonly string menu;
-        public readonly Type[] pipelineTypes;
-        public VolumeComponentMenuForRenderPipeline(string menu, params Type[] pipelineTypes) { this.menu = menu; this.pipelineTypes = pipelineTypes; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class VolumeComponentDeprecated : Attribute { }
-
     /// <summary>Implemented by post-process volume components.</summary>
     public interface IPostProcessComponent
     {
@@ -40,7 +29,6 @@ namespace UnityEngine.Rendering
 
         public virtual bool overrideState { get { return m_OverrideState; } set { m_OverrideState = value; } }
 
-        internal abstract void Interp(VolumeParameter from, VolumeParameter to, float t);
         public T GetValue<T>() { return ((VolumeParameter<T>)this).value; }
         public abstract void SetValue(VolumeParameter parameter);
         public abstract object GetValueObject();
@@ -61,11 +49,6 @@ namespace UnityEngine.Rendering
         public VolumeParameter() : this(default(T), false) { }
         protected VolumeParameter(T value, bool overrideState) { m_Value = value; this.overrideState = overrideState; }
 
-        internal override void Interp(VolumeParameter from, VolumeParameter to, float t) { Interp(((VolumeParameter<T>)from).value, ((VolumeParameter<T>)to).value, t); }
-
-        /// <summary>Blends toward to; types that cannot be blended switch as soon as t is above zero.</summary>
-        public virtual void Interp(T from, T to, float t) { m_Value = t > 0f ? to : from; }
-
         public void Override(T x) { overrideState = true; value = x; }
         public override void SetValue(VolumeParameter parameter) { m_Value = ((VolumeParameter<T>)parameter).m_Value; }
         public override object GetValueObject() { return m_Value; }
@@ -82,31 +65,11 @@ namespace UnityEngine.Rendering
     }
 
     [Serializable] public class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public class LayerMaskParameter : VolumeParameter<LayerMask> { public LayerMaskParameter(LayerMask value, bool overrideState = false) : base(value, overrideState) { } }
 
     [Serializable]
     public class IntParameter : VolumeParameter<int>
     {
         public IntParameter(int value, bool overrideState = false) : base(value, overrideState) { }
-        public sealed override void Interp(int from, int to, float t) { m_Value = (int)(from + (to - from) * t); }
-    }
-
-    [Serializable] public class NoInterpIntParameter : VolumeParameter<int> { public NoInterpIntParameter(int value, bool overrideState = false) : base(value, overrideState) { } }
-
-    [Serializable]
-    public class MinIntParameter : IntParameter
-    {
-        public int min;
-        public MinIntParameter(int value, int min, bool overrideState = false) : base(value, overrideState) { this.min = min; }
-        public override int value { get { return m_Value; } set { m_Value = Math.Max(value, min); } }
-    }
-
-    [Serializable]
-    public class MaxIntParameter : IntParameter
-    {
-        public int max;
-        public MaxIntParameter(int value, int max, bool overrideState = false) : base(value, overrideState) { this.max = max; }
-        public override int value { get { return m_Value; } set { m_Value = Math.Min(value, max); } }
     }
 
     [Serializable]
@@ -121,10 +84,7 @@ namespace UnityEngine.Rendering
     public class FloatParameter : VolumeParameter<float>
     {
         public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
-        public sealed override void Interp(float from, float to, float t) { m_Value = from + (to - from) * t; }
     }
-
-    [Serializable] public class NoInterpFloatParameter : VolumeParameter<float> { public NoInterpFloatParameter(float value, bool overrideState = false) : base(value, overrideState) { } }
 
     [Serializable]
     public class MinFloatParameter : FloatParameter
@@ -135,28 +95,11 @@ namespace UnityEngine.Rendering
     }
 
     [Serializable]
-    public class MaxFloatParameter : FloatParameter
-    {
-        public float max;
-        public MaxFloatParameter(float value, float max, bool overrideState = false) : base(value, overrideState) { this.max = max; }
-        public override float value { get { return m_Value; } set { m_Value = Mathf.Min(value, max); } }
-    }
-
-    [Serializable]
     public class ClampedFloatParameter : FloatParameter
     {
         public float min, max;
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
         public override float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, min, max); } }
-    }
-
-    [Serializable]
-    public class FloatRangeParameter : VolumeParameter<Vector2>
-    {
-        public float min, max;
-        public FloatRangeParameter(Vector2 value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
-        public override Vector2 value { get { return m_Value; } set { m_Value = new Vector2(Mathf.Max(value.x, min), Mathf.Min(value.y, max)); } }
-        public override void Interp(Vector2 from, Vector2 to, float t) { m_Value = new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t); }
     }
 
     [Serializable]
@@ -170,43 +113,15 @@ namespace UnityEngine.Rendering
         {
             this.hdr = hdr; this.showAlpha = showAlpha; this.showEyeDropper = showEyeDropper;
         }
-        public override void Interp(Color from, Color to, float t)
-        {
-            m_Value = new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
-        }
     }
 
     [Serializable]
     public class Vector2Parameter : VolumeParameter<Vector2>
     {
         public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { }
-        public override void Interp(Vector2 from, Vector2 to, float t) { m_Value = new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t); }
-    }
-
-    [Serializable]
-    public class Vector3Parameter : VolumeParameter<Vector3>
-    {
-        public Vector3Parameter(Vector3 value, bool overrideState = false) : base(value, overrideState) { }
-        public override void Interp(Vector3 from, Vector3 to, float t) { m_Value = new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t); }
-    }
-
-    [Serializable]
-    public class Vector4Parameter : VolumeParameter<Vector4>
-    {
-        public Vector4Parameter(Vector4 value, bool overrideState = false) : base(value, overrideState) { }
-        public override void Interp(Vector4 from, Vector4 to, float t) { m_Value = new Vector4(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t, from.w + (to.w - from.w) * t); }
     }
 
     [Serializable] public class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public class NoInterpTextureParameter : VolumeParameter<Texture> { public NoInterpTextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public class Texture2DParameter : VolumeParameter<Texture2D> { public Texture2DParameter(Texture2D value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public class RenderTextureParameter : VolumeParameter<RenderTexture> { public RenderTextureParameter(RenderTexture value, bool overrideState = false) : base(value, overrideState) { } }
-
-    [Serializable]
-    public class ObjectParameter<T> : VolumeParameter<T>
-    {
-        public ObjectParameter(T value) : base(value, true) { }
-    }
 
     /// <summary>
     /// A group of volume settings (an effect). Its parameters are its VolumeParameter fields, found by
@@ -251,22 +166,6 @@ namespace UnityEngine.Rendering
 
         protected virtual void OnEnable() { m_Parameters = null; foreach (var p in parameters) p.OnEnable(); }
         protected virtual void OnDisable() { foreach (var p in parameters) p.OnDisable(); }
-
-        /// <summary>Blends this component's overridden parameters into state by interpFactor.</summary>
-        public virtual void Override(VolumeComponent state, float interpFactor)
-        {
-            int count = Math.Min(parameters.Count, state.parameters.Count);
-            for (int i = 0; i < count; i++)
-            {
-                var stateParam = state.parameters[i];
-                var toParam = parameters[i];
-                if (toParam.overrideState)
-                {
-                    stateParam.overrideState = true;
-                    stateParam.Interp(stateParam, toParam, interpFactor);
-                }
-            }
-        }
 
         public void SetAllOverridesTo(bool state) { foreach (var p in parameters) p.overrideState = state; }
 
@@ -402,81 +301,6 @@ namespace UnityEngine.Rendering
             set { m_InternalProfile = value; }
         }
 
-        internal VolumeProfile profileRef { get { return m_InternalProfile == null ? sharedProfile : m_InternalProfile; } }
-
         public bool HasInstantiatedProfile() { return m_InternalProfile != null; }
-
-        static readonly List<Volume> s_Volumes = new List<Volume>();
-        /// <summary>Enabled volumes, for blending.</summary>
-        public static IReadOnlyList<Volume> allVolumes { get { return s_Volumes; } }
-
-        void OnEnable() { if (!s_Volumes.Contains(this)) s_Volumes.Add(this); }
-        void OnDisable() { s_Volumes.Remove(this); }
-    }
-
-    /// <summary>The blended result of all volumes: one component instance per type.</summary>
-    public sealed class VolumeStack : IDisposable
-    {
-        internal readonly Dictionary<Type, VolumeComponent> components = new Dictionary<Type, VolumeComponent>();
-
-        public T GetComponent<T>() where T : VolumeComponent { return (T)GetComponent(typeof(T)); }
-
-        public VolumeComponent GetComponent(Type type)
-        {
-            VolumeComponent c;
-            if (!components.TryGetValue(type, out c))
-            {
-                c = (VolumeComponent)ScriptableObject.CreateInstance(type);
-                components[type] = c;
-            }
-            return c;
-        }
-
-        public void Dispose() { components.Clear(); }
-    }
-
-    /// <summary>Blends the enabled volumes into a stack, lowest priority first, each by its weight.</summary>
-    public sealed class VolumeManager
-    {
-        static readonly VolumeManager s_Instance = new VolumeManager();
-        public static VolumeManager instance { get { return s_Instance; } }
-
-        public VolumeStack stack { get; set; } = new VolumeStack();
-        public VolumeStack CreateStack() { return new VolumeStack(); }
-        public void DestroyStack(VolumeStack stack) { stack.Dispose(); }
-
-        public void Update(Transform trigger, LayerMask layerMask) { Update(stack, trigger, layerMask); }
-
-        public void Update(VolumeStack stack, Transform trigger, LayerMask layerMask)
-        {
-            // Reset the stack to the component defaults, then blend each global volume in priority order.
-            foreach (var pair in stack.components)
-            {
-                var fresh = (VolumeComponent)ScriptableObject.CreateInstance(pair.Key);
-                for (int i = 0; i < Math.Min(fresh.parameters.Count, pair.Value.parameters.Count); i++)
-                {
-                    pair.Value.parameters[i].SetValue(fresh.parameters[i]);
-                    pair.Value.parameters[i].overrideState = false;
-                }
-            }
-            foreach (var volume in Volume.allVolumes.OrderBy(v => v.priority))
-            {
-                if (volume == null || !volume.enabled || volume.weight <= 0f) continue;
-                var p = volume.profileRef;
-                if (p == null || !volume.isGlobal) continue;
-                float w = Mathf.Clamp01(volume.weight);
-                foreach (var c in p.components)
-                {
-                    if (c == null || !c.active) continue;
-                    c.Override(stack.GetComponent(c.GetType()), w);
-                }
-            }
-        }
-
-        public bool IsComponentActiveInMask<T>(LayerMask layerMask) where T : VolumeComponent
-        {
-            foreach (var v in Volume.allVolumes) if (v != null && v.enabled && v.profileRef != null && v.profileRef.Has<T>()) return true;
-            return false;
-        }
     }
 }
