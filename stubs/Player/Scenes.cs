@@ -13,7 +13,7 @@ using UnityEngine.Video;
 
 namespace Garrato.Player
 {
-    public static class GameContent
+    public static partial class GameContent
     {
         public const int BootIndex = 0, MainMenuIndex = 1, WorldIndex = 2, MapIndex = 3, CellIndex = 4;
 
@@ -200,13 +200,25 @@ namespace Garrato.Player
             });
             Assets.Create<RPGBalance>("rpgbalance", null);
             Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
-            // The default key bindings of the movement axis, the interact key, Escape and the inventory key.
+            // The default key bindings of every input id the game reads (the README lists them).
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
-                foreach (var (id, key) in new[] { ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D), ("interact", KeyCode.E), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab) })
+                foreach (var (id, key) in Bindings)
                     m.InputMappings.Add(new Garrato.Utility.InputMappingAsset.InputMapping { inputID = id, keyCodes = new List<KeyCode> { key } });
             });
         }
+
+        static readonly List<(string, KeyCode)> Bindings = new List<(string, KeyCode)>
+        {
+            ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D),
+            ("jump", KeyCode.Space), ("crouch", KeyCode.C), ("run", KeyCode.LeftShift), ("toggleCamera", KeyCode.V),
+            ("interact", KeyCode.E), ("altInteract", KeyCode.F), ("dropItem", KeyCode.X), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab),
+            ("quicksave", KeyCode.F5), ("quickload", KeyCode.F9),
+            ("quickslot0", KeyCode.Alpha1), ("quickslot1", KeyCode.Alpha2), ("quickslot2", KeyCode.Alpha3), ("quickslot3", KeyCode.Alpha4), ("quickslot4", KeyCode.Alpha5),
+            ("quickslot5", KeyCode.Alpha6), ("quickslot6", KeyCode.Alpha7), ("quickslot7", KeyCode.Alpha8), ("quickslot8", KeyCode.Alpha9), ("quickslot9", KeyCode.Alpha0),
+            ("mousePrimary", KeyCode.Mouse0), ("mouseSecondary", KeyCode.Mouse1), ("mousePivot", KeyCode.Mouse2),
+            ("freeCamera", KeyCode.P), ("toggleUI", KeyCode.F10), ("favoriteMenu", KeyCode.Q), ("followmode", KeyCode.B), ("rest", KeyCode.T),
+        };
 
         static CharacterRace race;
         static BuiltLookupTable lookupTable;
