@@ -128,6 +128,9 @@ namespace Garrato
 			if ((Input.mouseScrollDelta.y != 0 && !gameplayLayerElements.lookAtUI.QuickLootVisible() && !gameplayLayerElements.lookAtUI.quickSlotUIIsOpen) && isMouseLocked){
 				player.cameraController.ChangeThirdPersonDist(Input.mouseScrollDelta.y);
 			}
+			if (InputManager.GetKeyDown("rest") && isMouseLocked) {
+				player.StartResting();
+			}
 			if (InputManager.GetKeyDown("quicksave") && isMouseLocked) {
 				// Quick save is silently ignored while resting. Every return in this method also
 				// skips the remaining input checks in it for this frame.

@@ -196,9 +196,9 @@ namespace Garrato
 		};
 		
 		[Header("Trading")]
-		public float merchantSellValueMult = 0.45f;
+		public float merchantSellValueMult = 1.55f;
 
-		public float merchantBuyValueMult = 1.55f;
+		public float merchantBuyValueMult = 0.45f;
 
 		public float merchantSpeechSkillMult = 0.5f;
 

@@ -323,6 +323,7 @@ namespace Garrato.Player
             // The inventory, pause and options layers are saved inactive; Escape opens the pause menu from the HUD, the inventory key opens and closes the inventory there.
             root.AddComponent<GraphicRaycaster>();
             var inventory = InventoryLayer(root);
+            Layers(gui, root, inventory);
             gui.pausePanel = PauseMenu(root);
             gui.optionsPanel = OptionsMenu(root);
             // The save layer: a name box whose change updates its save button, and the list of saves; saving hides the UI through the canvas group.
@@ -412,41 +413,7 @@ namespace Garrato.Player
         static LayerUI InventoryLayer(GameObject root)
         {
             var layer = Child<LayerUI>(root, "Inventory");
-            var list = Child<InventoryUI>(layer.gameObject, "PlayerInventory");
-            list.inventoryList = Child<RectTransform>(list.gameObject, "Items").gameObject;
-            list.categoryList = Child<RectTransform>(list.gameObject, "Categories").gameObject;
-            list.columnList = Child<RectTransform>(list.gameObject, "Columns").gameObject;
-            var name = new ItemCategory.CategoryColumn { type = ItemCategory.ColumnType.Name };
-            list.allCategoryColumns = new List<ItemCategory.CategoryColumn> { name };
-            list.categories = new List<ItemCategory> { null };
-            foreach (string category in new[] { "Apparel", "Misc" })
-                list.categories.Add(Assets.Create<ItemCategory>(null, c => { c.name = c.categoryName = category; c.columns.Add(name); }));
-            list.categoryButtonPrefab = Prefabs.Build("CategoryButton", b => { b.AddComponent<RectTransform>(); b.AddComponent<Button>(); b.AddComponent<ItemCategoryButtonUI>(); });
-            list.columnButtonPrefab = Prefabs.Build("ColumnButton", b =>
-            {
-                b.AddComponent<RectTransform>();
-                var column = b.AddComponent<ItemColumnButtonUI>();
-                column.button = b.AddComponent<Button>();
-                column.layoutElement = b.AddComponent<LayoutElement>();
-                column.text = Child<TMPro.TextMeshProUGUI>(b, "Text");
-            });
-            list.inventorySlotPrefab = Prefabs.Build("InventorySlot", s =>
-            {
-                s.AddComponent<RectTransform>();
-                var slot = s.AddComponent<InventorySlotUI>();
-                slot.backgroundImage = s.AddComponent<Image>();
-                slot.button = s.AddComponent<Button>();
-                slot.iconImage = Child<Image>(s, "Icon");
-                slot.equippedImage = Child<Image>(s, "Equipped");
-                slot.columnList = Child<RectTransform>(s, "Columns").gameObject;
-                slot.columnTextPrefab = Prefabs.Build("ColumnText", t =>
-                {
-                    t.AddComponent<RectTransform>();
-                    var text = t.AddComponent<ItemSlotColumnUI>();
-                    text.layoutElement = t.AddComponent<LayoutElement>();
-                    text.text = Child<TMPro.TextMeshProUGUI>(t, "Text");
-                });
-            });
+            var list = ItemList<InventoryUI>(layer.gameObject, "PlayerInventory", null);
             layer.gameObject.AddComponent<PlayerInventoryAttacher>().playerInventory = list;
             layer.gameObject.SetActive(false);
             return layer;

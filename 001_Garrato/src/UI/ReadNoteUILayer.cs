@@ -4,8 +4,8 @@ using UnityEngine;
 namespace Garrato.UI
 {
 /// <summary>
-/// Displays a note through its own prefab; it must be opened with Open, which sets up the content
-/// first.
+/// Displays a note through its own prefab; it must be opened with Open, which opens the layer and
+/// then sets up the content, so the style finds its spawned rows active.
 /// </summary>
 public class ReadNoteUILayer : LayerUI
 {
@@ -27,8 +27,8 @@ public class ReadNoteUILayer : LayerUI
 		prefab.transform.localPosition = Vector3.zero;
 		prefab.transform.localScale = Vector3.one;
 
-		prefab.GetComponent<NoteStyle>().Init(note.itemData.noteContents.Get());
 		base.OpenLayer();
+		prefab.GetComponent<NoteStyle>().Init(note.itemData.noteContents.Get());
     }
 
 	/// <summary>

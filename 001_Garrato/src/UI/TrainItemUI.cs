@@ -110,7 +110,7 @@ namespace Garrato.UI
 			}
 			else
 			{
-				return (int)trainer.Stats.attributes.GetStat(stat.id).BaseValue;
+				return (int)trainer.Stats.skills.GetStat(stat.id).BaseValue;
 			}
 		}
 	}

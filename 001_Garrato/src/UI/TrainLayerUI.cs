@@ -81,7 +81,7 @@ namespace Garrato.UI
 			}
 			else
 			{
-				PlayerCharacter.instance.Stats.attributes.GetStat(stat.id).BaseValue += 1;
+				PlayerCharacter.instance.Stats.skills.GetStat(stat.id).BaseValue += 1;
 			}
 
 			// The list is rebuilt while the screen is black, so the new prices and levels show
@@ -124,7 +124,7 @@ namespace Garrato.UI
 			}
 			else
 			{
-				return (int)character.Stats.attributes.GetStat(stat.id).BaseValue + 1;
+				return (int)character.Stats.skills.GetStat(stat.id).BaseValue + 1;
 			}
 		}
 

@@ -1,0 +1,170 @@
+// Stand-in for the editor's in-game layers of the game UI prefab beyond the HUD and menus: containers, trade, training, notes, rest, level-up, character creation, the queued info panels and item tooltips.
+using System.Collections.Generic;
+using Garrato.Item;
+using Garrato.UI;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using TMPro;
+
+namespace Garrato.Player
+{
+    public static partial class GameContent
+    {
+        // The layers a job opens, each saved inactive until the game opens it.
+        static void Layers(GameGUIManager gui, GameObject root, LayerUI inventory)
+        {
+            var categories = inventory.GetComponent<PlayerInventoryAttacher>().playerInventory.categories;
+            gui.duelInventoryUI = DuelInventory(root, categories);
+            // The quick-loot menu lists a row (a text) per stack.
+            var quickLoot = gui.hudLayer.lookAtUI.quickLootMenu;
+            quickLoot.listRoot = Child<RectTransform>(quickLoot.gameObject, "Rows");
+            quickLoot.rowPrefab = Prefabs.Build("QuickLootRow", r => { r.AddComponent<RectTransform>(); r.AddComponent<TextMeshProUGUI>(); });
+            gui.merchantInventoryPanel = Merchant(root, categories);
+            gui.trainPanel = Train(root);
+            gui.readNoteLayer = Child<ReadNoteUILayer>(root, "ReadNote");
+            gui.readNoteLayer.prefabPlacement = Child<RectTransform>(gui.readNoteLayer.gameObject, "Note").gameObject;
+            gui.readNoteLayer.gameObject.SetActive(false);
+            gui.restPanel = Rest(root);
+        }
+
+        // An item list: slots, category tabs (all items, then the given categories, or apparel and misc) and a name column, from blank prefabs.
+        static T ItemList<T>(GameObject parent, string name, List<ItemCategory> categories) where T : InventoryUI
+        {
+            var list = Child<T>(parent, name);
+            list.inventoryList = Child<RectTransform>(list.gameObject, "Items").gameObject;
+            list.categoryList = Child<RectTransform>(list.gameObject, "Categories").gameObject;
+            list.columnList = Child<RectTransform>(list.gameObject, "Columns").gameObject;
+            var column = new ItemCategory.CategoryColumn { type = ItemCategory.ColumnType.Name };
+            list.allCategoryColumns = new List<ItemCategory.CategoryColumn> { column };
+            list.categories = categories;
+            if (categories == null)
+            {
+                list.categories = new List<ItemCategory> { null };
+                foreach (string category in new[] { "Apparel", "Misc" })
+                    list.categories.Add(Assets.Create<ItemCategory>(null, c => { c.name = c.categoryName = category; c.columns.Add(column); }));
+            }
+            list.categoryButtonPrefab = Prefabs.Build("CategoryButton", b => { b.AddComponent<RectTransform>(); b.AddComponent<Button>(); b.AddComponent<ItemCategoryButtonUI>(); });
+            list.columnButtonPrefab = Prefabs.Build("ColumnButton", b =>
+            {
+                b.AddComponent<RectTransform>();
+                var button = b.AddComponent<ItemColumnButtonUI>();
+                button.button = b.AddComponent<Button>();
+                button.layoutElement = b.AddComponent<LayoutElement>();
+                button.text = Child<TextMeshProUGUI>(b, "Text");
+            });
+            list.inventorySlotPrefab = Prefabs.Build("InventorySlot", s =>
+            {
+                s.AddComponent<RectTransform>();
+                var slot = s.AddComponent<InventorySlotUI>();
+                slot.backgroundImage = s.AddComponent<Image>();
+                slot.button = s.AddComponent<Button>();
+                slot.iconImage = Child<Image>(s, "Icon");
+                slot.equippedImage = Child<Image>(s, "Equipped");
+                slot.columnList = Child<RectTransform>(s, "Columns").gameObject;
+                slot.columnTextPrefab = Prefabs.Build("ColumnText", t =>
+                {
+                    t.AddComponent<RectTransform>();
+                    var text = t.AddComponent<ItemSlotColumnUI>();
+                    text.layoutElement = t.AddComponent<LayoutElement>();
+                    text.text = Child<TextMeshProUGUI>(t, "Text");
+                });
+            });
+            return list;
+        }
+
+        // The container and pickpocket layer: the player's list and the other inventory's, each offering transfer.
+        static DuelInventoryUI DuelInventory(GameObject root, List<ItemCategory> categories)
+        {
+            var duel = Child<DuelInventoryUI>(root, "DuelInventory");
+            duel.playerInventoryUI = ItemList<InventoryUI>(duel.gameObject, "PlayerInventory", categories);
+            duel.externalInventoryUI = ItemList<InventoryUI>(duel.gameObject, "ExternalInventory", categories);
+            duel.playerInventoryUI.isTransfer = duel.externalInventoryUI.isTransfer = true;
+            duel.gameObject.SetActive(false);
+            return duel;
+        }
+
+        // The trade layer: the player's and the merchant's lists, each with the list of what comes in, the trade value between them and the trade and cancel buttons.
+        static MerchantInventoryUI Merchant(GameObject root, List<ItemCategory> categories)
+        {
+            var merchant = Child<MerchantInventoryUI>(root, "Merchant");
+            foreach (string side in new[] { "Player", "Merchant" })
+            {
+                var list = ItemList<InventoryTradeUI>(merchant.gameObject, side + "Inventory", categories);
+                list.otherInventoryList = Child<RectTransform>(list.gameObject, "Incoming");
+                list.moneyText = Child<TextMeshProUGUI>(list.gameObject, "Money");
+                if (side == "Player") merchant.playerInventoryUI = list;
+                else merchant.merchantInventoryUI = list;
+            }
+            merchant.centerTradeValueText = Child<TextMeshProUGUI>(merchant.gameObject, "TradeValue");
+            merchant.tradeButton = Wired(merchant.gameObject, "Trade", merchant.OnTradeClick);
+            Wired(merchant.gameObject, "Cancel", merchant.OnCancelClick);
+            merchant.gameObject.SetActive(false);
+            return merchant;
+        }
+
+        // The training layer: its list of stat rows (name, cost, icon, button and the hover tooltip telling why one can't be trained), the fade of a lesson and a close button.
+        static TrainLayerUI Train(GameObject root)
+        {
+            var train = Child<TrainLayerUI>(root, "Train");
+            Set(train, "trainList", Child<RectTransform>(train.gameObject, "Stats"));
+            Set(train, "fadeSpeed", 2f);
+            Set(train, "waitTime", 0.5f);
+            var tooltip = Prefabs.Build("HoverTooltip", t => { t.AddComponent<RectTransform>(); t.AddComponent<TextMeshProUGUI>(); });
+            Set(train, "trainPrefab", Prefabs.Build("TrainStat", t =>
+            {
+                t.AddComponent<RectTransform>();
+                var item = t.AddComponent<TrainItemUI>();
+                Set(item, "nameText", Child<TextMeshProUGUI>(t, "Name"));
+                Set(item, "costText", Child<TextMeshProUGUI>(t, "Cost"));
+                Set(item, "iconImage", Child<Image>(t, "Icon"));
+                Set(item, "button", t.AddComponent<Button>());
+                var hover = t.AddComponent<SimpleHoverTooltip>();
+                hover.tooltipPrefab = tooltip;
+                Set(item, "tooltip", hover);
+            }));
+            Wired(train.gameObject, "Close", train.CloseLayer);
+            train.gameObject.SetActive(false);
+            return train;
+        }
+
+        // The rest layer (save, load and stop-resting buttons) and its clock: 24 hour buttons named Hour0..Hour23 (the last child is hour 0), the wait mark and fill, the time and the wait button.
+        static LayerUI Rest(GameObject root)
+        {
+            var rest = Child<RestUILayer>(root, "Rest");
+            Wired(rest.gameObject, "Save", rest.ButtonSaveGame);
+            Set(rest, "loadButton", Wired(rest.gameObject, "Load", rest.ButtonLoadGame));
+            Wired(rest.gameObject, "StopResting", rest.ButtonCloseResting);
+            var clock = Child<ClockUI>(rest.gameObject, "Clock");
+            Set(clock, "visualStartsAt0", true);
+            Set(clock, "mainRotationTransform", Child<RectTransform>(clock.gameObject, "Hand"));
+            Set(clock, "waitRotationTransform", Child<RectTransform>(clock.gameObject, "WaitHand"));
+            var numbers = Child<RectTransform>(clock.gameObject, "Hours");
+            for (int child = 0; child < 24; child++)
+                Child<TextMeshProUGUI>(numbers.gameObject, "Hour" + (23 - child)).gameObject.AddComponent<Button>();
+            Set(clock, "numberParentTransform", numbers);
+            Set(clock, "waitButtonTransform", Wired(clock.gameObject, "Wait", clock.Wait).transform);
+            Set(clock, "waitFill", Child<Image>(clock.gameObject, "WaitFill"));
+            Set(clock, "timeText", Child<TextMeshProUGUI>(clock.gameObject, "Time"));
+            rest.gameObject.SetActive(false);
+            return rest;
+        }
+
+        // The note styles a note's data names: a book of two pages, each section a text (or an image) row, turned by its next and previous buttons.
+        internal static GameObject BookNote()
+        {
+            return Prefabs.Build("BookNote", b =>
+            {
+                b.AddComponent<RectTransform>();
+                var book = b.AddComponent<BookNoteStyle>();
+                book.leftPage = Child<RectTransform>(b, "LeftPage");
+                book.rightPage = Child<RectTransform>(b, "RightPage");
+                book.textContentPrefab = Prefabs.Build("NoteText", t => { t.AddComponent<RectTransform>(); Child<TextMeshProUGUI>(t, "Text"); });
+                book.imageContentPrefab = Prefabs.Build("NoteImage", t => { t.AddComponent<RectTransform>(); Child<Image>(t, "Image"); });
+                Wired(b, "NextPage", book.NextPage);
+                Wired(b, "PreviousPage", book.PreviousPage);
+            });
+        }
+    }
+}
