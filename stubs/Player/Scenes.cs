@@ -136,6 +136,7 @@ namespace Garrato.Player
         static void AddAssets()
         {
             AddWorldAssets();
+            LayerAssets();
             Assets.Add("ui-manager", Prefabs.Build("GameUI", BuildGameUI));
             Assets.Add("player", Prefabs.Build("Player", BuildPlayer));
             // Project settings: the render pipeline is URP.
@@ -233,7 +234,7 @@ namespace Garrato.Player
 
         static SubRecordTable<InstanceRecord> characters;
 
-        // A character of the world's race, as the editor makes one (name, empty perks, skills, attributes and level); setup adds the rest.
+        // A character of the world's race, as the editor makes one (name, empty perks, skills, attributes, level and merchant categories); setup adds the rest.
         public static CharacterData NewCharacterData(Action<CharacterData> setup)
         {
             return Ship(Assets.Create<CharacterData>(null, c =>
@@ -243,6 +244,7 @@ namespace Garrato.Player
                 Param(c.majorSkills, new CharMajorSkillsDataList());
                 Param(c.startingAttributes, new CharAttributeDataList());
                 Param(c.startingLevel, new LevelValue());
+                Param(c.merchantCategories, new List<MerchantCategory>());
                 Param((Parameter)Get(c, "simpleRace"), race);
                 setup?.Invoke(c);
             }));

@@ -29,6 +29,23 @@ namespace Garrato.Player
             gui.restPanel = Rest(root);
         }
 
+        // The assets the layers read: a stat type (name) for each attribute and skill, the base book (the book note style) and, where the balance sheet has none, training costs (10 gold a skill level, 20 an attribute level).
+        static void LayerAssets()
+        {
+            var master = (GarratoMasterData)Assets.Find("garrato-master-data", typeof(GarratoMasterData));
+            var attributes = new[] { CoreStats.endurance, CoreStats.strength, CoreStats.agility, CoreStats.intelligence, CoreStats.charisma };
+            master.allStats = new List<StatType>();
+            foreach (var field in typeof(CoreStats).GetFields())
+            {
+                string id = (string)field.GetValue(null);
+                master.allStats.Add(Ship(Assets.Create<StatType>(null, t => { t.name = t.id = id; t.statName = field.Name; t.isAttribute = System.Array.IndexOf(attributes, id) >= 0; })));
+            }
+            master.baseBookItem = Ship(Assets.Create<NoteItemData>(null, b => { b.name = "book"; Param(b.notePrefab, BookNote()); }));
+            var balance = (RPGBalance)Assets.Find("rpgbalance", typeof(RPGBalance));
+            if (balance.trainingSkillCostPerLevel.length == 0) balance.trainingSkillCostPerLevel = AnimationCurve.Linear(0, 0, 100, 1000);
+            if (balance.trainingAttributeCostPerLevel.length == 0) balance.trainingAttributeCostPerLevel = AnimationCurve.Linear(0, 0, 100, 2000);
+        }
+
         // An item list: slots, category tabs (all items, then the given categories, or apparel and misc) and a name column, from blank prefabs.
         static T ItemList<T>(GameObject parent, string name, List<ItemCategory> categories) where T : InventoryUI
         {
@@ -151,8 +168,8 @@ namespace Garrato.Player
             return rest;
         }
 
-        // The note styles a note's data names: a book of two pages, each section a text (or an image) row, turned by its next and previous buttons.
-        internal static GameObject BookNote()
+        // The note style a note's data names: a book of two pages, each section a text (or an image) row, turned by its next and previous buttons.
+        static GameObject BookNote()
         {
             return Prefabs.Build("BookNote", b =>
             {

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using Garrato.Dialog;
+using Garrato.Dialog.Nodes;
 using Garrato.Item;
+using Garrato.Nodes;
 using Garrato.Player;
 using Garrato.UI;
 using TMPro;
@@ -36,11 +39,32 @@ namespace Garrato.Tests
             return chest;
         }
 
-        static ItemData Item(string name)
+        static ItemData Item(string name, int value = 0)
         {
             ItemData data = ItemTests.Stackable(name);
             ItemTests.Param(data.itemName, name);
+            ItemTests.Param(data.moneyValue, value);
             return data;
+        }
+
+        // An NPC 3 m ahead whose dialog greets, then runs the node; the player talks to it and lets the greeting through.
+        static NonPlayerCharacter TalkTo<T>(string dataPath, System.Action<CharacterData> setup, System.Action<NonPlayerCharacter> before = null) where T : FlowCanvas.FlowNode
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data =>
+            {
+                DialogFlowGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<DialogFlowGraph>());
+                GreetingFlowNode greeting = graph.AddNode<GreetingFlowNode>();
+                greeting.EditorGetStatement().text = "Well met.";
+                graph.ConnectPorts(greeting, "Out", graph.AddNode<T>(), "In");
+                GameContent.ListParam(data.characterGraphs, new List<CharacterGraphContainer> { new CharacterGraphContainer { graph = graph } });
+                setup(data);
+            });
+            before?.Invoke(npc);
+            Program.Run("press E");
+            PlayerLoop.Run(2f);
+            GarratoGame.instance.gameUI.dialogPanel.OnPointerClick(null);
+            PlayerLoop.Run(0.5f);
+            return npc;
         }
 
         static void Click(GameObject target, ExecuteEvents.EventFunction<IPointerDownHandler> handler)
@@ -66,6 +90,68 @@ namespace Garrato.Tests
             Assert.Equal(2, chest.inventory.GetStack(arrow).Count);
             Program.Run("press Escape");
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            NoErrors();
+        }
+    
+        [Fact]
+        public void AMerchantsTradeNodeOpensTradeWhereThePlayerBuysAboveValueAndSellsBelowIt()
+        {
+            ItemData sword = null;
+            NonPlayerCharacter npc = TalkTo<MerchantDialogFlowNode>(dataPath, data =>
+                GameContent.ListParam(data.merchantAdditionalItems, new List<CountedItemData> { new CountedItemData(sword = GameContent.Ship(Item("sword", 100)), 1) }));
+            PlayerCharacter player = PlayerCharacter.instance;
+            MerchantInventoryUI trade = GarratoGame.instance.gameUI.merchantInventoryPanel;
+            Assert.Same(trade, GarratoGame.instance.gameUI.CurrentLayer);
+            npc.merchantController.goldCount = 500;
+            player.AddMoney(200 - player.Money);
+            ItemData pelt = Item("pelt", 20);
+            player.Inventory.AddItemData(pelt);
+            player.Stats.skills.GetStat(CoreStats.speech).BaseValue = 0;
+            trade.UpdateInventories();
+
+            // Without speech the merchant sells at 1.55 times the value and buys at 0.45 times it.
+            Click(trade.merchantInventoryUI.visibleUISlots[0].gameObject, ExecuteEvents.pointerDownHandler);
+            Click(trade.playerInventoryUI.visibleUISlots.First(s => s.item.itemData == pelt).gameObject, ExecuteEvents.pointerDownHandler);
+            Assert.Equal(155, trade.playerInventoryUI.CalculateItemValue(trade.playerInventoryUI.tradeAddedItems.Items[0]).value);
+            Assert.Equal(9, trade.merchantInventoryUI.CalculateItemValue(trade.merchantInventoryUI.tradeAddedItems.Items[0]).value);
+            Program.Run("click Trade");
+            Assert.Equal(54, player.Money);
+            Assert.Equal(646, npc.merchantController.goldCount);
+            Assert.NotNull(player.Inventory.GetStack(sword));
+            Assert.Null(player.Inventory.GetStack(pelt));
+            Assert.NotNull(npc.merchantController.inventory.GetStack(pelt));
+            Assert.False(trade.isOpen);
+            NoErrors();
+        }
+    
+        [Fact]
+        public void ATrainersNodeOpensTrainingWhichRaisesASkillForItsCostUpToTheTrainersOwnLevel()
+        {
+            StatType blade = null;
+            PlayerCharacter player = null;
+            NonPlayerCharacter npc = TalkTo<OpenTrainUINode>(dataPath, data =>
+                GameContent.Param(data.trainingStats, new List<StatType> { (blade = GarratoMasterData.Instance.GetStatTypeById(CoreStats.lightWeapon)) }), trainer =>
+            {
+                player = PlayerCharacter.instance;
+                player.AddMoney(1000 - player.Money);
+                // The trainer is one level above the player's blade skill.
+                trainer.Stats.skills.GetStat(blade.id).BaseValue = player.Stats.skills.GetStat(blade.id).BaseValue + 1;
+            });
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            Assert.Same(gui.trainPanel, gui.CurrentLayer);
+            CharStatValue skill = player.Stats.skills.GetStat(blade.id);
+            int level = (int)skill.BaseValue + 1, cost = Mathf.CeilToInt(level * 10f);
+            Assert.Equal(cost, TrainLayerUI.GetTrainingCost(blade, player));
+            TrainItemUI row = gui.trainPanel.GetComponentInChildren<TrainItemUI>();
+            ExecuteEvents.Execute(row.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            PlayerLoop.Run(2f);
+            Assert.Equal(level, skill.BaseValue);
+            Assert.Equal(1000 - cost, player.Money);
+            Assert.Equal(cost, npc.Money);
+            // The player now stands at the trainer's level: the rebuilt row can't be trained.
+            Assert.False(gui.trainPanel.GetComponentInChildren<TrainItemUI>().GetComponent<UnityEngine.UI.Button>().interactable);
+            Program.Run("click Close");
+            Assert.False(gui.trainPanel.isOpen);
             NoErrors();
         }
     }
