@@ -154,5 +154,55 @@ namespace Garrato.Tests
             Assert.False(gui.trainPanel.isOpen);
             NoErrors();
         }
+    
+        [Fact]
+        public void ANoteSelectedInTheInventoryOpensAsABookWhosePagesTurn()
+        {
+            GameGUIManager gui = Play();
+            NoteItemData data = ScriptableObject.CreateInstance<NoteItemData>();
+            ItemTests.Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            ItemTests.Param(data.notePrefab, GarratoMasterData.Instance.baseBookItem.notePrefab.Get());
+            ItemTests.Param(data.noteContents, new NoteItem.NoteContents { sections = new List<NoteItem.NoteSection>
+            {
+                new NoteItem.NoteSection { textContent = "One", separator = true }, new NoteItem.NoteSection { textContent = "Two", separator = true }, new NoteItem.NoteSection { textContent = "Three" },
+            } });
+            PlayerCharacter.instance.Inventory.AddItemData(data);
+            Program.Run("press Tab");
+            InventoryUI list = gui.GetComponentInChildren<PlayerInventoryAttacher>().playerInventory;
+            Click(list.visibleUISlots[0].gameObject, ExecuteEvents.pointerDownHandler);
+            ReadNoteUILayer note = gui.readNoteLayer;
+            Assert.Same(note, gui.CurrentLayer);
+            BookNoteStyle book = note.prefabPlacement.GetComponentInChildren<BookNoteStyle>();
+            string[] Pages() => new[] { book.leftPage, book.rightPage }.Select(p => string.Join(" ", p.GetComponentsInChildren<TMP_Text>().Select(t => t.text))).ToArray();
+            Assert.Equal(new[] { "One", "Two" }, Pages());
+            Program.Run("click NextPage");
+            Assert.Equal(new[] { "Three", "" }, Pages());
+            Program.Run("click PreviousPage");
+            Assert.Equal(new[] { "One", "Two" }, Pages());
+            Program.Run("press Escape");
+            Assert.False(note.isOpen);
+            Assert.Same(list.GetComponentInParent<LayerUI>(), gui.CurrentLayer);
+            NoErrors();
+        }
+    
+        [Fact]
+        public void TheRestKeyOpensTheRestLayerWhoseClockWaitsTheChosenHoursUntilTheRestStops()
+        {
+            GameGUIManager gui = Play();
+            PlayerCharacter player = PlayerCharacter.instance;
+            Program.Run("press T");
+            Assert.True(player.IsResting);
+            PlayerLoop.Run(2.5f);
+            Assert.Same(gui.restPanel, gui.CurrentLayer);
+            int target = (TimeManager.Instance.GetWorldTime().hours + 3) % 24;
+            Program.Run("click Hour" + target);
+            Program.Run("click Wait");
+            PlayerLoop.Run(1.5f);
+            Assert.Equal(target, TimeManager.Instance.GetWorldTime().hours);
+            Program.Run("click StopResting");
+            Assert.False(player.IsResting);
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            NoErrors();
+        }
     }
 }
