@@ -105,6 +105,7 @@ namespace Garrato.Player
             Set(worldManager, "defaultMap", world.maps[0]);
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
+            BuildWorldManagers();
 
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;
