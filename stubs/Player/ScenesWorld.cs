@@ -2,6 +2,7 @@
 using System;
 using Garrato.Questing;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Garrato.Player
 {
@@ -14,6 +15,8 @@ namespace Garrato.Player
             Saved(new GameObject("FactionManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a01").AddComponent<FactionManager>();
             // The quest manager: quest states, journal and markers, saved with the world.
             Saved(new GameObject("QuestManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a02").AddComponent<QuestManager>();
+            // The UI's event system: the selected object the game's keys check (EventSystem.current).
+            new GameObject("EventSystem").AddComponent<EventSystem>();
         }
 
         // A scene object saved by its static save component, under the id the editor gave its GuidComponent.
