@@ -321,6 +321,7 @@ namespace Garrato.Player
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
             gui.dialogPanel = DialogUI(root);
+            DialogMessage(root, gui.fadingScreen);
             // The inventory, pause and options layers are saved inactive; Escape opens the pause menu from the HUD, the inventory key opens and closes the inventory there.
             root.AddComponent<GraphicRaycaster>();
             var inventory = InventoryLayer(root);

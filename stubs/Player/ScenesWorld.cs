@@ -1,8 +1,12 @@
 // Stand-in for the editor's content of the world scene's managers, the map scene, the boot scene's services and the scenes the game loads by name.
 using System;
+using System.Collections.Generic;
+using Garrato.UI;
 using Garrato.Questing;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace Garrato.Player
 {
@@ -17,6 +21,31 @@ namespace Garrato.Player
             Saved(new GameObject("QuestManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a02").AddComponent<QuestManager>();
             // The UI's event system: the selected object the game's keys check (EventSystem.current).
             new GameObject("EventSystem").AddComponent<EventSystem>();
+        }
+
+        // The modal message box (saved inactive): title, message, the OK and cancel buttons with their labels, the container and prefabs of its optional controls.
+        internal static DialogMessageUI DialogMessage(GameObject root, FadingScreenUI fadingScreen)
+        {
+            var dialog = Child<DialogMessageUI>(root, "DialogMessage");
+            Set(dialog, "titleText", Child<TMPro.TextMeshProUGUI>(dialog.gameObject, "Title"));
+            Set(dialog, "messageText", Child<TMPro.TextMeshProUGUI>(dialog.gameObject, "Message"));
+            var ok = Wired(dialog.gameObject, "Ok", dialog.OnOkButtonClick);
+            Child<TMPro.TextMeshProUGUI>(ok.gameObject, "Text").text = "OK";
+            Set(dialog, "okButton", ok);
+            var cancel = Wired(dialog.gameObject, "Cancel", dialog.OnCancelButtonClick);
+            Child<TMPro.TextMeshProUGUI>(cancel.gameObject, "Text").text = "Cancel";
+            Set(dialog, "cancelButton", cancel);
+            Set(dialog, "objectContainer", Child<RectTransform>(dialog.gameObject, "Objects"));
+            foreach (string sounds in new[] { "onOpenSounds", "onCloseCancelSounds", "onCloseSuccessSounds" })
+                Set(dialog, sounds, new List<RaltadexAudioClip>());
+            foreach (var (field, type) in new[] { ("labelPrefab", typeof(TMPro.TextMeshProUGUI)), ("dividerPrefab", typeof(Image)), ("sliderPrefab", typeof(Slider)), ("textInputPrefab", typeof(TMPro.TMP_InputField)), ("togglePrefab", typeof(Toggle)) })
+                Set(dialog, field, Prefabs.Build(field, p => { p.AddComponent<RectTransform>(); p.AddComponent(type); }));
+            // It sits on the UI's canvas, and moves in front of the fader when asked to show over it.
+            dialog.behindScreenTransform = root.transform;
+            dialog.fadingScreen = fadingScreen;
+            dialog.inFrontScreenTransform = fadingScreen.transform;
+            dialog.gameObject.SetActive(false);
+            return dialog;
         }
 
         // A scene object saved by its static save component, under the id the editor gave its GuidComponent.
