@@ -19,6 +19,8 @@ namespace Garrato.Player
             Saved(new GameObject("FactionManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a01").AddComponent<FactionManager>();
             // The quest manager: quest states, journal and markers, saved with the world.
             Saved(new GameObject("QuestManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a02").AddComponent<QuestManager>();
+            // Autosaves when the first load screen closes on a new or loaded game, at each later load screen and every 300 s of play.
+            new GameObject("AutoSaver").AddComponent<AutoSaver>();
             // The UI's event system: the selected object the game's keys check (EventSystem.current).
             new GameObject("EventSystem").AddComponent<EventSystem>();
         }
