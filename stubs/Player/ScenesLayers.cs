@@ -27,6 +27,120 @@ namespace Garrato.Player
             gui.readNoteLayer.prefabPlacement = Child<RectTransform>(gui.readNoteLayer.gameObject, "Note").gameObject;
             gui.readNoteLayer.gameObject.SetActive(false);
             gui.restPanel = Rest(root);
+            // The panels and the level-up layer, initialized once the player loads.
+            var messages = Child<InitializeManagerUI>(root, "Messages").gameObject;
+            Messages(messages);
+            gui.levelUpLayer = LevelUp(messages);
+            ItemInfo(root);
+            // The stat tooltip (a name and a row per line).
+            gui.inventoryTooltipPrefab = Prefabs.Build("Tooltip", t =>
+            {
+                t.AddComponent<RectTransform>();
+                var tooltip = t.AddComponent<TooltipUI>();
+                tooltip.headerName = Child<TextMeshProUGUI>(t, "Name");
+                tooltip.listParent = Child<RectTransform>(t, "Rows");
+                tooltip.tooltipStringPrefab = Prefabs.Build("TooltipRow", r => { r.AddComponent<RectTransform>(); r.AddComponent<TextMeshProUGUI>(); });
+            });
+        }
+
+        // The queued pop-ups: a tutorial (header, text, icon), a message, "Autosaved Game", a quest started, completed or failed (header and name) and a quest's step.
+        static void Messages(GameObject parent)
+        {
+            var tutorial = InfoPanel<TutorialInfoUI>(parent, "Tutorial", out GameObject panel);
+            Set(tutorial, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
+            Set(tutorial, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(tutorial, "iconImage", Child<Image>(panel, "Icon"));
+            Set(InfoPanel<GenericInfoUI>(parent, "Message", out panel), "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            InfoPanel<AutoSaveInfoUI>(parent, "AutoSave", out panel);
+            Child<TextMeshProUGUI>(panel, "Content").text = "Autosaved Game";
+            var quest = InfoPanel<QuestInfoUI>(parent, "Quest", out panel);
+            Set(quest, "titleText", Child<TextMeshProUGUI>(panel, "Header"));
+            Set(quest, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(quest, "startedHeaderString", "Quest Started");
+            Set(quest, "successHeaderString", "Quest Completed");
+            Set(quest, "failedHeaderString", "Quest Failed");
+            Set(InfoPanel<QuestPhaseInfoUI>(parent, "QuestStep", out panel), "phaseText", Child<TextMeshProUGUI>(panel, "Content"));
+        }
+
+        // A queued pop-up: its panel, saved inactive, shows for two seconds and hides (blank show and hide clips of a quarter second).
+        static T InfoPanel<T>(GameObject parent, string name, out GameObject panelObject) where T : MonoBehaviour
+        {
+            var info = Child<T>(parent, name);
+            var panel = Child<AnimatedUI>(info.gameObject, "Panel");
+            panelObject = panel.gameObject;
+            Set(panel, "showAnimation", new AnimationClip { name = "show", length = 0.25f });
+            Set(panel, "hideAnimation", new AnimationClip { name = "hide", length = 0.25f });
+            Set(panel, "autoHide", true);
+            Set(panel, "hideTime", 2f);
+            panel.gameObject.SetActive(false);
+            Set(info, "animatedUI", panel);
+            return info;
+        }
+
+        // The level-up layer: the level title, a row per skill (name, value, add and subtract, description tooltip), the points left, a preview per skill and the apply button.
+        static LevelUpUILayer LevelUp(GameObject parent)
+        {
+            var layer = Child<LevelUpUILayer>(parent, "LevelUp");
+            Set(layer, "titleText", Child<TextMeshProUGUI>(layer.gameObject, "Title"));
+            Set(layer, "applyButton", Child<Button>(layer.gameObject, "Apply"));
+            var skills = (ModifyStats)Get(layer, "attributesModifier");
+            Set(skills, "prefabList", Child<RectTransform>(layer.gameObject, "Skills").gameObject);
+            Set(skills, "pointsRemainingText", Child<TextMeshProUGUI>(layer.gameObject, "Points"));
+            Set(skills, "previewList", Child<RectTransform>(layer.gameObject, "Previews").gameObject);
+            var tooltip = Prefabs.Build("HoverTooltip", t => { t.AddComponent<RectTransform>(); t.AddComponent<TextMeshProUGUI>(); });
+            Set(skills, "upgradePrefab", Prefabs.Build("SkillUpgrade", u =>
+            {
+                u.AddComponent<RectTransform>();
+                var row = u.AddComponent<SkillUpgradePrefabUI>();
+                Set(row, "nameText", Child<TextMeshProUGUI>(u, "Name"));
+                Set(row, "valueText", Child<TextMeshProUGUI>(u, "Value"));
+                Set(row, "iconImage", Child<Image>(u, "Icon"));
+                Set(row, "addButton", Child<Button>(u, "Add"));
+                Set(row, "subtractButton", Child<Button>(u, "Subtract"));
+                var hover = u.AddComponent<SimpleHoverTooltip>();
+                hover.tooltipPrefab = tooltip;
+                Set(row, "tooltipComponent", hover);
+            }));
+            Set(skills, "previewPrefab", Prefabs.Build("SkillPreview", v =>
+            {
+                v.AddComponent<RectTransform>();
+                var preview = v.AddComponent<AttributeVisualPrefabUI>();
+                preview.nameText = Child<TextMeshProUGUI>(v, "Name");
+                preview.valueText = Child<TextMeshProUGUI>(v, "Value");
+            }));
+            layer.gameObject.SetActive(false);
+            return layer;
+        }
+
+        // The hovered item's info panel (the one the static calls reach, hidden when the pointer leaves): name, description, type, requirement, weight, value, stat and effect rows and the stolen mark (no 3D preview: art is blank).
+        static void ItemInfo(GameObject root)
+        {
+            var info = Child<ItemInfoListUI>(root, "ItemInfo");
+            Set(info, "becomeInstance", true);
+            info.hideOnLeave = true;
+            var main = Child<RectTransform>(info.gameObject, "Main");
+            Set(info, "mainTransform", main);
+            foreach (string text in new[] { "titleText", "descriptionText", "typeText", "typeRequirementText", "weightText", "valueText" })
+                Set(info, text, Child<TextMeshProUGUI>(main.gameObject, text));
+            Set(info, "listTransform", Child<RectTransform>(main.gameObject, "Stats"));
+            Set(info, "statusEffectListTransform", Child<RectTransform>(main.gameObject, "Effects"));
+            Set(info, "stolenTextTransform", Child<TextMeshProUGUI>(main.gameObject, "Stolen").transform);
+            Set(info, "statPrefab", Prefabs.Build("ItemStat", r =>
+            {
+                r.AddComponent<RectTransform>();
+                var stat = r.AddComponent<ItemInfoStatUI>();
+                Set(stat, "layoutGroup", r.AddComponent<HorizontalLayoutGroup>());
+                foreach (string text in new[] { "numberText", "relativeText", "statText" })
+                    Set(stat, text, Child<TextMeshProUGUI>(r, text));
+            }));
+            Set(info, "statusEffectPrefab", Prefabs.Build("ItemEffect", r =>
+            {
+                r.AddComponent<RectTransform>();
+                var effect = r.AddComponent<StatusEffectTooltipUI>();
+                Set(effect, "iconImage", Child<Image>(r, "Icon"));
+                Set(effect, "levelText", Child<TextMeshProUGUI>(r, "Level"));
+                Set(effect, "tooltipText", Child<TextMeshProUGUI>(r, "Text"));
+            }));
         }
 
         // The assets the layers read: a stat type (name) for each attribute and skill, the base book (the book note style) and, where the balance sheet has none, training costs (10 gold a skill level, 20 an attribute level).

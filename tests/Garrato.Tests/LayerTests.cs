@@ -204,5 +204,72 @@ namespace Garrato.Tests
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             NoErrors();
         }
+    
+        [Fact]
+        public void ABankedLevelUpOpensOnTheHUDAndTakingItNeedsEveryPointSpent()
+        {
+            GameGUIManager gui = Play();
+            CharacterStatsController stats = PlayerCharacter.instance.Stats;
+            int level = stats.Level;
+            float skills = stats.skills.statList.Sum(s => s.BaseValue);
+            stats.LevelUp();
+            PlayerLoop.Run(0.5f);
+            Assert.Same(gui.levelUpLayer, gui.CurrentLayer);
+            UnityEngine.UI.Button apply = gui.levelUpLayer.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "Apply");
+            UnityEngine.UI.Button[] adds = gui.levelUpLayer.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name == "Add").ToArray();
+            // Five points at most to a skill: five each to the first two.
+            for (int i = 0; i < 10; i++)
+            {
+                Assert.False(apply.interactable);
+                ExecuteEvents.Execute(adds[i / 5].gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            }
+            Assert.True(apply.interactable);
+            Program.Run("click Apply");
+            Assert.Equal(level + 1, stats.Level);
+            Assert.Equal(0, stats.SavedLevelUps);
+            Assert.Equal(skills + 10, stats.skills.statList.Sum(s => s.BaseValue));
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            NoErrors();
+        }
+    
+        [Fact]
+        public void ATutorialShowsOnceAndTheQuicksaveMessageShows()
+        {
+            GameGUIManager gui = Play();
+            PlayerLoop.Run(3f);
+            TutorialInfoUI tutorial = gui.GetComponentInChildren<TutorialInfoUI>(true);
+            GameObject panel = tutorial.transform.GetChild(0).gameObject;
+            MessagingSystem.SendLegacyMessage(new TutorialMessage { id = "sneak", title = "Sneaking", content = "Crouch to sneak." });
+            Assert.True(panel.activeSelf);
+            Assert.Equal("Tutorial: Sneaking", panel.GetComponentsInChildren<TMP_Text>()[0].text);
+            Assert.Contains("sneak", PlayerCharacter.instance.seenTutorials);
+            PlayerLoop.Run(3f);
+            Assert.False(panel.activeSelf);
+            MessagingSystem.SendLegacyMessage(new TutorialMessage { id = "sneak", title = "Sneaking", content = "Crouch to sneak." });
+            Assert.False(panel.activeSelf);
+
+            Program.Run("press F5");
+            GameObject message = gui.GetComponentInChildren<GenericInfoUI>(true).transform.GetChild(0).gameObject;
+            Assert.True(message.activeSelf);
+            Assert.Equal("Quicksaved Game", message.GetComponentInChildren<TMP_Text>().text);
+            NoErrors();
+        }
+
+        [Fact]
+        public void HoveringAnItemInTheInventoryShowsItsInfoUntilThePointerLeaves()
+        {
+            GameGUIManager gui = Play();
+            ItemData coin = Item("coin", 5);
+            PlayerCharacter.instance.Inventory.AddItemData(coin, 3);
+            Program.Run("press Tab");
+            InventorySlotUI slot = gui.GetComponentInChildren<PlayerInventoryAttacher>().playerInventory.visibleUISlots[0];
+            Transform info = ItemInfoListUI.Instance.transform.GetChild(0);
+            slot.OnPointerEnter(null);
+            Assert.True(info.gameObject.activeSelf);
+            Assert.Equal(new[] { "coin", "5" }, new[] { "titleText", "valueText" }.Select(n => info.Find(n).GetComponent<TMP_Text>().text));
+            slot.OnPointerExit(null);
+            Assert.False(info.gameObject.activeSelf);
+            NoErrors();
+        }
     }
 }

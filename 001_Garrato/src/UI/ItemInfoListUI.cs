@@ -99,7 +99,7 @@ namespace Garrato.UI
 					hover.OnHoverStateChange(false);
 				}
 				mainTransform.gameObject.SetActive(false);
-				visualScreen.SetItem(null);
+				visualScreen?.SetItem(null);
 			}
 		}
 
