@@ -201,6 +201,11 @@ namespace Garrato
             gameUI = uiManagerPrefab.GetComponent<GameGUIManager>();
             gameUI.gameObject.SetActive(true);
 
+            // A new game handed no character (no save to load, no created or fast-play character)
+            // opens character creation, unless the editor disabled it; its Create starts the game
+            // again with the created character.
+            bool createCharacter = !disablePlayerCreation && GlobalSaveManager.Instance.statePreparedToLoad == null && GarratoMaster.Instance.initialPlayerCharacterData == null && GarratoMaster.Instance.initialCreationPlayerData == null;
+
             // Any pending character and creation data is applied before the player is spawned,
             // then cleared so a later start does not reuse it.
             if (GarratoMaster.Instance.initialPlayerCharacterData != null)
@@ -218,6 +223,11 @@ namespace Garrato
             if (PlayerCharacter.instanceRecord != null)
             {
                 PlayerCharacter.instanceRecord.Spawn(SaveReason.SaveFile);
+            }
+
+            if (createCharacter)
+            {
+                gameUI.characterCreationPanel.OpenCreatorAndInit();
             }
 
             if (OnGameStart != null)
@@ -630,3 +640,4 @@ namespace Garrato
         }
     }
 }
+

@@ -106,6 +106,7 @@ namespace Garrato.Player
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
             BuildWorldManagers();
+            BuildCreator();
 
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;

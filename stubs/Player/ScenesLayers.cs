@@ -27,6 +27,7 @@ namespace Garrato.Player
             gui.readNoteLayer.prefabPlacement = Child<RectTransform>(gui.readNoteLayer.gameObject, "Note").gameObject;
             gui.readNoteLayer.gameObject.SetActive(false);
             gui.restPanel = Rest(root);
+            gui.characterCreationPanel = CharacterCreation(root);
             // The panels and the level-up layer, initialized once the player loads.
             var messages = Child<InitializeManagerUI>(root, "Messages").gameObject;
             Messages(messages);
@@ -158,6 +159,108 @@ namespace Garrato.Player
             var balance = (RPGBalance)Assets.Find("rpgbalance", typeof(RPGBalance));
             if (balance.trainingSkillCostPerLevel.length == 0) balance.trainingSkillCostPerLevel = AnimationCurve.Linear(0, 0, 100, 1000);
             if (balance.trainingAttributeCostPerLevel.length == 0) balance.trainingAttributeCostPerLevel = AnimationCurve.Linear(0, 0, 100, 2000);
+
+            // Character creation's one race: a character of the world's race (whatever the age and sex) with a speech bonus; and the starting kit to pick.
+            // A created character's saves name the race itself, so the build ships it.
+            Ship(race);
+            var races = Ship(Assets.Create<Garrato.Avatar.CharacterDataRaceListAsset>(null, l => l.maleAdult = l.femaleAdult = l.maleOld = l.femaleOld = race));
+            creationRace = Ship(Assets.Create<RacePreset>(null, p =>
+            {
+                p.name = p.raceName = "Garratan";
+                p.description = "The folk of Garrato.";
+                p.characterData = NewCharacterData(c => Param((Parameter)Get(c, "complexRace"), races));
+                p.skillModifiers = new[] { new RacePreset.StatModifier { stat = CoreStats.speech, modifier = 5 } };
+            }));
+            var bread = Ship(Assets.Create<ItemData>(null, i => { i.name = "bread"; Param(i.itemName, "Bread"); Param(i.stackable, true); }));
+            startingKit = new CharacterCreateUILayer.CharacterItemSelection { name = "Traveller's kit", description = "Bread for the road.", items = new List<CountedItemData> { new CountedItemData(bread, 2) } };
+        }
+
+        static RacePreset creationRace;
+        static CharacterCreateUILayer.CharacterItemSelection startingKit;
+
+        // The world's character creator: the template character (the race's) and the spot its preview stands on.
+        static void BuildCreator()
+        {
+            var creator = new GameObject("CharacterCreator").AddComponent<CharacterCreatior>();
+            Set(creator, "templateCharacterData", creationRace.characterData);
+            var spawn = new GameObject("CreatorSpawn").transform;
+            spawn.SetParent(creator.transform, false);
+            spawn.position = new Vector3(50, 0, 45);
+            Set(creator, "spawnPoint", spawn);
+        }
+
+        // The character creation layer: the preview of the creator's character, the race, the name box, the sex, race and age dropdowns, the race text, the face sliders
+        // (in their beard, horn and tusk containers), the tabs, the starting kit to pick (one point), and the random and create buttons; attributes, skills, traits,
+        // abilities and factions are off. Each control's change calls the layer's EventOnValuesChange.
+        static CharacterCreateUILayer CharacterCreation(GameObject root)
+        {
+            var layer = Child<CharacterCreateUILayer>(root, "CharacterCreation");
+            var screen = Child<CharacterAvatarScreen>(layer.gameObject, "Preview");
+            screen.renderTextureRenderer = screen.gameObject.AddComponent<RawImage>();
+            screen.interactionRectTransform = (RectTransform)screen.transform;
+            screen.avatarPrefab = Prefabs.Build("AvatarScreen", a =>
+            {
+                var component = a.AddComponent<Garrato.Animation.AvatarScreenComponent>();
+                Set(component, "camera", new GameObject("Camera").AddComponent<Camera>());
+                foreach (string mode in new[] { "bodyPivot", "facePivot" })
+                {
+                    var pivot = new GameObject(mode).transform;
+                    pivot.SetParent(a.transform, false);
+                    var point = new GameObject("CameraPoint").transform;
+                    point.SetParent(pivot, false);
+                    Set(component, mode, new Garrato.Animation.AvatarScreenComponent.TargetMode { pivot = pivot, camera = point });
+                }
+                var avatar = new GameObject("Avatar").AddComponent<Garrato.Avatar.CharacterAvatar>();
+                avatar.transform.SetParent(a.transform, false);
+                avatar.enableCharacterAnimator = false;
+            });
+            Set(layer, "avatarScreen", screen);
+            Set(layer, "racePresets", new List<RacePreset> { creationRace });
+            var name = Child<TMP_InputField>(layer.gameObject, "Name");
+            UnityEngine.StandIn.Events.AddPersistentListener(name.onValueChanged, (UnityAction)layer.EventOnValuesChange);
+            Set(layer, "nameText", name);
+            foreach (var (field, options) in new[] { ("sexDropdown", new[] { "Male", "Female" }), ("raceDropdown", new string[0]), ("ageDropdown", new[] { "Adult", "Old" }) })
+            {
+                var dropdown = Child<TMP_Dropdown>(layer.gameObject, field);
+                dropdown.AddOptions(new List<string>(options));
+                UnityEngine.StandIn.Events.AddPersistentListener(dropdown.onValueChanged, (UnityAction)layer.EventOnValuesChange);
+                Set(layer, field, dropdown);
+            }
+            Set(layer, "raceInfo", Child<TextMeshProUGUI>(layer.gameObject, "RaceInfo"));
+            foreach (string field in new[] { "hairSelectionSlider", "browsSelectionSlider", "hornsSelectionSlider", "beardSelectionSlider", "tuskSelectionSlider", "skinSlider", "hairSlider", "hornSlider", "eyesSlider", "teethSlider" })
+            {
+                var slider = Child<Slider>(layer.gameObject, field);
+                UnityEngine.StandIn.Events.AddPersistentListener(slider.onValueChanged, (UnityAction)layer.EventOnValuesChange);
+                Set(layer, field, slider);
+            }
+            foreach (var (field, slider) in new[] { ("beardContainers", "beardSelectionSlider"), ("hornContainers", "hornsSelectionSlider"), ("tuskContainers", "tuskSelectionSlider") })
+                Set(layer, field, new List<GameObject> { ((Slider)Get(layer, slider)).gameObject });
+            var master = (GarratoMasterData)Assets.Find("garrato-master-data", typeof(GarratoMasterData));
+            Set(layer, "allSkills", master.allStats.FindAll(s => !s.isAttribute));
+            Set(layer, "enableItems", true);
+            Set(layer, "allItems", new List<CharacterCreateUILayer.CharacterItemSelection> { startingKit });
+            var kits = (SelectStats)Get(layer, "itemsEditor");
+            Set(kits, "startingPoints", 1);
+            Set(kits, "prefabList", Child<RectTransform>(layer.gameObject, "Kits").gameObject);
+            Set(kits, "pointsRemainingText", Child<TextMeshProUGUI>(layer.gameObject, "KitPoints"));
+            Set(kits, "upgradePrefab", Prefabs.Build("Kit", k =>
+            {
+                k.AddComponent<RectTransform>();
+                var kit = k.AddComponent<IconButtonUI>();
+                kit.button = k.AddComponent<Button>();
+                kit.button.image = k.AddComponent<Image>();
+                kit.text = Child<TextMeshProUGUI>(k, "Name");
+                kit.icon = Child<Image>(k, "Icon");
+            }));
+            layer.tabs = Child<TabsUI>(layer.gameObject, "Tabs");
+            var tabs = new List<Button>();
+            foreach (string tab in new[] { "Looks", "General", "Background", "Skills", "Abilities" })
+                tabs.Add(Child<Button>(layer.tabs.gameObject, tab + "Tab"));
+            Set(layer.tabs, "buttons", tabs);
+            Wired(layer.gameObject, "Random", layer.RandomizeEverything);
+            Wired(layer.gameObject, "Create", layer.OnApplyClick);
+            layer.gameObject.SetActive(false);
+            return layer;
         }
 
         // An item list: slots, category tabs (all items, then the given categories, or apparel and misc) and a name column, from blank prefabs.

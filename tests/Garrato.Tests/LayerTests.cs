@@ -271,5 +271,39 @@ namespace Garrato.Tests
             Assert.False(info.gameObject.activeSelf);
             NoErrors();
         }
+    
+        [Fact]
+        public void PlayOpensCharacterCreationWhoseCreateNeedsANameAndStartsTheGameAsTheCreatedCharacterAndALoadSkipsIt()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            CharacterCreateUILayer creation = gui.characterCreationPanel;
+            Assert.Same(creation, gui.CurrentLayer);
+            Program.Run("click Create");
+            Assert.True(DialogMessageUI.isOpen);
+            Program.Run("click Ok");
+            creation.GetComponentInChildren<TMP_InputField>().text = "Aldo";
+            ExecuteEvents.Execute(creation.GetComponentInChildren<IconButtonUI>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Program.Run("click Create");
+            PlayerLoop.Run(2f);
+            gui = GarratoGame.instance.gameUI;
+            Assert.IsType<GameHUD>(gui.CurrentLayer);
+            PlayerCharacter player = PlayerCharacter.instance;
+            Assert.Equal("Aldo", player.characterData.CharName);
+            Assert.Equal(2, player.Inventory.Items.Count(i => i.itemData.itemName.Get() == "Bread"));
+
+            bool saved = false;
+            GlobalSaveManager.Instance.SaveGameAsync("aldo", "Aldo", false, false, () => saved = true);
+            PlayerLoop.Run(0.5f);
+            Assert.True(saved);
+            GlobalSaveManager.Instance.LoadGame("aldo");
+            PlayerLoop.Run(2f);
+            Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
+            Assert.Equal("Aldo", PlayerCharacter.instance.characterData.CharName);
+            NoErrors();
+        }
     }
 }
