@@ -81,9 +81,9 @@ namespace Garrato
             {
                 if (worldDate.time.hours >= 12)
                 {
-                    // Afternoon hours are shown on a 12-hour clock; midnight to 11 shows as AM
-                    // with unchanged hours.
-                    hours = (worldDate.time.hours - 12).ToString("D2");
+                    // Afternoon hours are shown on a 12-hour clock, noon as 12; midnight to 11
+                    // shows as AM with unchanged hours.
+                    hours = ((worldDate.time.hours - 1) % 12 + 1).ToString("D2");
                     postfix = " PM";
                 }
                 else

@@ -42,9 +42,11 @@ public struct WorldTime
 
     /// <summary>
     /// Builds a time of day from seconds, dropping whole days so the result lies in [0, 24h).
+    /// Rounds to the millisecond first, so a time read back from a day fraction keeps its minute.
     /// </summary>
     public static WorldTime FromSeconds(double totalSeconds)
     {
+        totalSeconds = Math.Round(totalSeconds, 3);
         totalSeconds -= Math.Floor(totalSeconds / SecondsPerDay) * SecondsPerDay;
         int h = (int)(totalSeconds / 3600.0);
         totalSeconds -= h * 3600.0;

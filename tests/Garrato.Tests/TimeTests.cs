@@ -44,6 +44,9 @@ namespace Garrato.Tests
             GarratoSettings.currentGameSettings = new GameSettings();
             WorldDate date = new WorldDate(1200, 3, 2, new WorldTime(13, 5, 0));
             Assert.Equal("02/03/1200 01:05 PM", TimeManager.FormatDate(date));
+            Assert.Equal("02/03/1200 12:30 PM", TimeManager.FormatDate(new WorldDate(1200, 3, 2, new WorldTime(12, 30, 0))));
+            // A date turned into days and back keeps its minute.
+            date = new WorldDate(date.TotalDays);
             GarratoSettings.currentGameSettings.militaryTime = true;
             Assert.Equal("02/03/1200 13:05", TimeManager.FormatDate(date));
         }
