@@ -374,14 +374,14 @@ namespace Garrato
 		}
 		/// <summary>
 		/// Shifts the files before writing: the backup at index i-1 moves to i, and the main save
-		/// moves to index 0. The loop runs from 0 upward, so each move overwrites the next slot
-		/// before that slot has been moved.
+		/// moves to index 0. The loop runs from the last index down, so each slot is moved on before
+		/// it is overwritten.
 		/// </summary>
 		public void AutoSave()
 		{
 			MessagingSystem.SendLegacyMessage(new AutoSaveMessage());
 			string charName = PlayerCharacter.instance.characterData.CharName;
-			for (int i = 0; i < autoSaveBackupCount; i++)
+			for (int i = autoSaveBackupCount - 1; i >= 0; i--)
 			{
 				string fromFile;
 				if (i == 0) fromFile = string.Format(autosaveFile, charName);
@@ -396,7 +396,7 @@ namespace Garrato
 		public void QuickSave()
 		{
 			string charName = PlayerCharacter.instance.characterData.CharName;
-			for (int i = 0; i < quickSaveBackupCount; i++)
+			for (int i = quickSaveBackupCount - 1; i >= 0; i--)
 			{
 				string fromFile;
 				if (i == 0) fromFile = string.Format(quicksaveFile, charName);

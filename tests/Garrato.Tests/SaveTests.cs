@@ -71,5 +71,23 @@ namespace Garrato.Tests
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
             Assert.True(Vector3.Distance(savedPosition, PlayerCharacter.instance.transform.position) < 0.1f);
         }
+
+        [Fact]
+        public void EachQuicksaveMovesTheOlderOnesDownTheBackups()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            for (int i = 0; i < 4; i++)
+            {
+                Program.Run("press F5");
+                PlayerLoop.Run(0.5f);
+            }
+            // The newest save and the three before it.
+            string[] files = Directory.GetFiles(Path.Combine(dataPath, "Saves"), "quicksave_*.sav");
+            Assert.Equal(4, files.Length);
+            NoErrors();
+        }
     }
 }
