@@ -40,7 +40,7 @@ public class BugReporter
         // CreateDirectory does nothing when the folder already exists, so repeated reports are
         // fine.
         Directory.CreateDirectory(directory);
-        string text2 = directory + "report_" + new Guid();
+        string text2 = directory + "report_" + Guid.NewGuid();
         File.WriteAllBytes(text2, bytes);
         return (bugReport, text2);
     }

@@ -89,5 +89,19 @@ namespace Garrato.Tests
             Assert.Equal(4, files.Length);
             NoErrors();
         }
+
+        [Fact]
+        public void EachBugReportIsAFileOfItsOwn()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            string first = BugReporter.SaveReportFile("stuck", "in a wall").filePath;
+            string second = BugReporter.SaveReportFile("stuck again", "").filePath;
+            Assert.NotEqual(first, second);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dataPath, "Reports")).Length);
+            NoErrors();
+        }
     }
 }
