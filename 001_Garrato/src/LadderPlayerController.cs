@@ -20,9 +20,9 @@ namespace Garrato
         protected override void UpdateMovement()
         {
             GetInput(out var curSpeed, out var nonForwardSpeed);
-            // Forward input moves along the climbable at base speed scaled by speedMultiplier (0.5
-            // by default), per rendered frame rather than per fixed step.
-            float applyInput = input.y * player.Stats.GetBaseSpeed() * nonForwardSpeed *speedMultiplier* Time.deltaTime;
+            // Forward input moves along the climbable at movement speed scaled by speedMultiplier
+            // (0.5 by default), per rendered frame rather than per fixed step.
+            float applyInput = input.y * nonForwardSpeed *speedMultiplier* Time.deltaTime;
             // The input is negated before MoveOn, so the sign convention of the climbable is the
             // reverse of input.y.
             var newCoord = player.CurrentClimbable.MoveOn(player, -applyInput);

@@ -86,8 +86,8 @@ namespace Garrato
             if (wellRestedStatuEffect != null)
             {
                 // Converts hours of game time to seconds using the length of a world day in real
-                // minutes, e.g. a 60-minute day and 8 hours gives 28800.
-                float time = TimeManager.Instance.minutesToOneWorldDay * 60 * wellRestedHours;
+                // minutes, e.g. a 48-minute day and 8 hours gives 960.
+                float time = TimeManager.Instance.minutesToOneWorldDay * 60f / WorldTime.HoursPerDay * wellRestedHours;
                 PlayerCharacter.instance.ApplyEffect(new LeveledStatusEffect(wellRestedStatuEffect, wellRestedLevel, time));
             }
         }

@@ -17,7 +17,7 @@ namespace Garrato.Tests
     {
 
         // Sets a private [SerializeField] field, as the editor does.
-        static void Set(object target, string field, object value)
+        internal static void Set(object target, string field, object value)
         {
             FieldInfo f = null;
             for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)

@@ -1,10 +1,13 @@
+using System.Collections.Generic;
+using Garrato.Player;
+using Garrato.RecordSystem;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace Garrato.Tests
 {
-    public class TimeTests
+    public class TimeTests : GameTest
     {
         [Fact]
         public void WorldTimeAdvancesInStepsAndFiresScheduledEvents()
@@ -36,6 +39,39 @@ namespace Garrato.Tests
             // Sleeping past midnight wakes on the next day.
             time.SetTime(0.25f);
             Assert.Equal(4.25, time.GetWorldDateFloat(), 5);
+        }
+
+        [Fact]
+        public void SleepingInTheOwnBedWakesAfterItsRangeWellRestedForTheGameHoursGiven()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            PlayerCharacter player = PlayerCharacter.instance;
+            TimeManager.Instance.SetTime(new WorldTime(22, 0, 0));
+            StatusEffectData rested = ScriptableObject.CreateInstance<StatusEffectData>();
+            rested.name = rested.statusEffectName = "well rested";
+            rested.blacklistStatusEffects = new List<StatusEffectData>();
+            rested.weakenStatusEffects = new List<StatusEffectData>();
+            rested.effects = new List<Effect>();
+            // The player's bed, 1 m in front of it: sleep from 21:00 to 06:00, well rested for 8 game hours.
+            GameObject bed = new GameObject("Bed");
+            bed.transform.position = player.transform.position + player.transform.forward;
+            bed.AddComponent<BoxCollider>().size = new Vector3(2, 4, 1);
+            PlayerSleepBed sleep = bed.AddComponent<PlayerSleepBed>();
+            sleep.ownership = new OwnedObject { characterOwners = new List<RecordReference> { new RecordReference(player.Record.id) } };
+            sleep.sleepRange = new TimeRange { timeStart = new WorldTime(21, 0, 0), timeLength = new WorldTime(6, 0, 0) };
+            sleep.wellRestedStatuEffect = rested;
+            sleep.wellRestedLevel = 1f;
+            sleep.wellRestedHours = 8f;
+
+            Program.Run("press E");
+            PlayerLoop.Run(6f);
+            Assert.Equal(6, TimeManager.Instance.currentDate.time.hours);
+            // A game hour is a 24th of a world day's 48 real minutes: 8 hours are 960 s.
+            Assert.InRange(player.GetCurrentStatusEffect(rested).GetRemainingLifetime(), 955f, 960f);
+            NoErrors();
         }
 
         [Fact]
