@@ -63,11 +63,7 @@ namespace Garrato
 
         public override void OnQuickAttack()
         {
-            // Quick casts skip aiming, so a fresh targetter is made and hooked up here before the
-            // immediate cast.
-            targetter = CreateTargetter();
-            targetter.OnTargetStart += OnHoldTargetStart;
-            targetter.OnTargetStop += OnHoldTargetStop;
+            // Quick casts skip aiming and cast at once on the target found by CanCastSpell.
             StartLoopUpdate();
             OnInternalHandAttack();
         }

@@ -23,6 +23,8 @@ namespace Garrato
             NonPlayerCharacter npc = TargetCharacter as NonPlayerCharacter;
             if (npc == null) { return; }
             npc.disableDeadBodyContainer = true;
+            // The caster, if any, takes the target as its companion.
+            if (makeCompanion) ApplierCharacter?.Relationships.AddCompanion(npc.Record, CompanionType.Undefined);
 
             // The lambdas capture npc and are never unsubscribed, since Remove is empty, so these
             // handlers live as long as the NPC.

@@ -41,14 +41,26 @@ namespace Garrato.Tests
             return stat;
         }
 
+        // A status effect for 5 s, as a spell effect lists it.
+        static LeveledLeveledStatusEffect ForFiveSeconds(StatusEffectData data)
+        {
+            var leveled = new LeveledLeveledStatusEffect();
+            Set(leveled, "statusEffect", data);
+            Set(leveled, "lifetime", new LeveledFloat(5f, 0));
+            return leveled;
+        }
+
         // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
         static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
         {
             var effect = new SelfStatusEffectSpellEffect();
-            var leveled = new LeveledLeveledStatusEffect();
-            Set(leveled, "statusEffect", buff);
-            Set(leveled, "lifetime", new LeveledFloat(5f, 0));
-            Set(effect, "statusEffect", leveled);
+            Set(effect, "statusEffect", ForFiveSeconds(buff));
+            return Slate(effect, manaCost);
+        }
+
+        // A slate of a spell of one effect: level 1, costs manaCost mana, quick-use cooldown 3 s.
+        static SlateSpellItemData Slate(SpellEffect effect, float manaCost)
+        {
             SpellData spell = ScriptableObject.CreateInstance<SpellData>();
             spell.spellName = "ward";
             spell.statType = Stat(CoreStats.alterationMagic);
@@ -111,6 +123,32 @@ namespace Garrato.Tests
             Assert.True(told);
             Assert.Null(player.GetCurrentStatusEffect(ward));
             Assert.Equal(5f, mana.Value, 3);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ATargetSpellCastFromAQuickslotCharmsTheNPCInFrontIntoTheCastersCompanion()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
+            sheet.manaCostPerSpellLvl = 1f;
+            sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
+            StatusEffectData charm = ScriptableObject.CreateInstance<StatusEffectData>();
+            charm.name = charm.statusEffectName = "charm";
+            charm.blacklistStatusEffects = new List<StatusEffectData>();
+            charm.weakenStatusEffects = new List<StatusEffectData>();
+            charm.effects = new List<Effect> { new TemporaryCompanionEffect() };
+            var effect = new TargetStatusEffectSpellEffect { targetDistance = new LeveledFloat(5f) };
+            effect.statusEffects.Add(ForFiveSeconds(charm));
+            BaseItem slate = player.Inventory.AddItemData(Slate(effect, 10f))[0];
+            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
+            player.Stats.mana = new CharMaxedStatValue(25f, 100f);
+
+            Program.Run("press Alpha1");
+            Assert.Equal(15f, player.Stats.mana.Value, 3);
+            Assert.NotNull(npc.GetCurrentStatusEffect(charm));
+            Assert.Equal(CompanionType.Undefined, player.Relationships.Companions[npc.Record.GetReference()]);
             NoErrors();
         }
 
