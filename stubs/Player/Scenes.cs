@@ -275,6 +275,7 @@ namespace Garrato.Player
                 // The hands items and spells attach to.
                 foreach (string hand in new[] { "RightHand", "LeftHand" })
                     new GameObject(hand).transform.SetParent(root, false);
+                ItemHooks(root);
                 var skinned = r.AddComponent<SkinnedMeshRenderer>();
                 skinned.rootBone = root;
                 skinned.bones = new[] { root };

@@ -152,6 +152,73 @@ namespace Garrato.Tests
             NoErrors();
         }
 
+        // Sends a clip event to the character's animation receiver, as the animator does when a playing clip reaches it.
+        static void ClipEvent(CharacterBase character, string id)
+        {
+            object clip = new AnimatorClipInfo();
+            typeof(AnimatorClipInfo).GetField("m_Weight", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clip, 1f);
+            AnimationEvent clipEvent = new AnimationEvent { functionName = "Event", stringParameter = id };
+            typeof(AnimationEvent).GetProperty("animatorClipInfo").SetValue(clipEvent, clip);
+            character.avatar.characterAnimator.Event(clipEvent);
+        }
+
+        // A sword: 10 damage, a blade 1 m long from the hand whose swing strikes what it sweeps through.
+        static MeleeItemData Sword()
+        {
+            MeleeItemData data = ScriptableObject.CreateInstance<MeleeItemData>();
+            GameContent.Param(data.itemName, "sword");
+            GameContent.Param(data.damageMin, 10f);
+            GameContent.Param(data.damageMax, 10f);
+            GameContent.Param(data.attributeType, Stat(CoreStats.strength));
+            GameContent.Param(data.statType, Stat(CoreStats.lightWeapon));
+            GameContent.Param(data.handStateHander, ScriptableObject.CreateInstance<MeleeHandStateHandler>());
+            GameContent.Param(data.attachToRighthand, true);
+            GameContent.Param(data.onAttackSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.handMesh, Prefabs.Build("sword", blade =>
+            {
+                MeleeDamageComponent damage = blade.AddComponent<MeleeDamageComponent>();
+                GameObject tip = new GameObject("tip");
+                tip.transform.SetParent(blade.transform, false);
+                tip.transform.localPosition = new Vector3(0, 0, 1);
+                // The start point is the tip: the range extension lengthens the blade past it.
+                Set(damage, "startPoint", tip.transform);
+                Set(damage, "endPoint", blade.transform);
+            }));
+            return data;
+        }
+
+        [Fact]
+        public void ThePlayerSwingsADrawnSwordAtTheNPCInFront()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            // Damage = the sword's x (skill x 0 + 1) x (attribute x 0 + 1).
+            RPGBalanceSheet.Instance.meleeDamageSkillAdd = RPGBalanceSheet.Instance.meleeDamageAttributeAdd = 1f;
+            MeleeItem sword = (MeleeItem)player.Inventory.AddItemData(Sword())[0];
+            Assert.True(sword.OnInventorySelect(0));
+            Program.Run("press Mouse0");
+            ClipEvent(player, "unsheathvisual");
+            Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
+            Program.Run("press Mouse0");
+            NoErrors();
+            Assert.Equal(ItemHandStateHandler.State.QuickAttacking, sword.stateHandler.state);
+            npc.transform.position = player.transform.position + player.transform.forward * 1.4f;
+            float health = npc.Stats.health.Value;
+            // The clip thrusts the hand forward at chest height through the damage window.
+            Transform hand = player.avatar.FindBoneFromList("righthand");
+            hand.localPosition = new Vector3(0, 1.2f, 0);
+            ClipEvent(player, "attacktrigger");
+            ClipEvent(player, "damagestart");
+            hand.localPosition = new Vector3(0, 1.2f, 0.6f);
+            PlayerLoop.Run(0.1f);
+            ClipEvent(player, "damagestop");
+            Assert.True(npc.Stats.health.Value < health, npc.Stats.health.Value + " " + health);
+            ClipEvent(player, "attackcomplete");
+            Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
+            NoErrors();
+        }
+
         [Fact]
         public void KillingAnNPCGivesExperienceAndEnoughOfItBanksALevelUpThePlayerThenTakes()
         {

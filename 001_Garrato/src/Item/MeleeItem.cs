@@ -10,7 +10,7 @@ namespace Garrato.Item
     /// Melee weapon whose damage, crit, stun and bleed chances are rolled once per item and kept in
     /// its saved state, so a loaded weapon keeps its rolled values.
     /// </summary>
-    public class MeleeItem : PrimaryHandItem, IAIMeleeItem
+    public class MeleeItem : PrimaryHandItem, IAIMeleeItem, IAttackingItem
     {
         public new MeleeItemData itemData => (MeleeItemData) m_itemData;
 
