@@ -81,14 +81,13 @@ namespace Garrato
 
         public bool TryUnlock(CharacterBase character, string objectName)
         {
-            // An unlocked lock counts as a success; unlocking with a key returns false even though
-            // it clears the lock.
+            // An unlocked lock counts as a success, as does unlocking it with a key.
             if (!locked) return true;
             if (HasKey(character) != null)
             {
                 locked = false;
                 SoundManager.PlayAudio(settings.unlockSounds, MixerGroup.ui);
-                return false;
+                return true;
             }
 
             SoundManager.PlayAudio(settings.lockedSounds, MixerGroup.ui);

@@ -170,7 +170,7 @@ namespace Garrato.Player
                 Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             });
             lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
-            var playerData = NewCharacterData(null);
+            var playerData = NewCharacterData(PlayerName);
             player.EditorSetCharacterData(playerData);
             // Saves refer to game assets by their GUID in the lookup table the build ships.
             var records = new RecordTable<InstanceRecord>();
@@ -198,8 +198,8 @@ namespace Garrato.Player
                 d.worldData = world;
                 d.characterAtlasMaterial = new Material(Shader.Find("Standard"));
             });
-            Assets.Create<RPGBalance>("rpgbalance", null);
-            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
+            Assets.Create<RPGBalance>("rpgbalance", Balance);
+            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", BalanceSheet);
             // The default key bindings of every input id the game reads (the README lists them).
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
@@ -265,7 +265,7 @@ namespace Garrato.Player
             avatar.AddComponent<CharacterAvatar>();
         }
 
-        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list.
+        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list, and its body and face parts (RigParts, BodyColliders).
         static BodySkin BodySkin()
         {
             var rig = Prefabs.Build("rig", r =>
@@ -278,10 +278,12 @@ namespace Garrato.Player
                 var skinned = r.AddComponent<SkinnedMeshRenderer>();
                 skinned.rootBone = root;
                 skinned.bones = new[] { root };
+                RigParts(r, root);
             });
             var rigBase = Assets.Create<RigBase>(null, b =>
             {
                 b.rigFBX = rig;
+                Set(b, "colliderList", BodyColliders());
                 Set(b, "boneList", new BoneList { bones = new List<BoneList.BoneEntry> { new BoneList.BoneEntry { id = "righthand", bone = "RightHand" }, new BoneList.BoneEntry { id = "lefthand", bone = "LeftHand" } } });
             });
             var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
@@ -531,6 +533,7 @@ namespace Garrato.Player
             player.avatar = avatar.AddComponent<CharacterAvatar>();
             // The first-person view turns the avatar with the camera.
             Set(cameras, "firstPersonAvatarRotater", avatar.transform);
+            PlayerParts(root, player);
         }
 
         // ---- helpers ----

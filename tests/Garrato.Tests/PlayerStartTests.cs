@@ -34,7 +34,7 @@ namespace Garrato.Tests
             Assert.Same(player, PlayerCharacter.instance);
             // The world streamed its map and cell, the load screen closed and gravity is back: the player stands on the cell's ground (top at y = 0).
             Assert.Equal(GarratoGame.gravity, Physics.gravity);
-            Assert.True(player.GetComponent<CharacterController>().isGrounded);
+            Assert.True(player.Navigator.IsGrounded);
             Assert.InRange(player.transform.position.y, 0f, 0.1f);
 
             // Holding the forward key moves the player along its forward axis through its PlayerController.
