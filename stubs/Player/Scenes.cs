@@ -498,7 +498,7 @@ namespace Garrato.Player
             return look;
         }
 
-        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
+        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input, and its parts for play (PlayerParts).
         static void BuildPlayer(GameObject root)
         {
             // The body's capsule stands on the object's origin (its feet).

@@ -177,7 +177,7 @@ namespace Garrato.Tests
         }
 
         // The rows' name column as shown.
-        static string[] Names(InventoryUI list) => list.visibleUISlots.Select(s => s.columnList.GetComponentInChildren<ItemSlotColumnUI>().text.text).ToArray();
+        internal static string[] Names(InventoryUI list) => list.visibleUISlots.Select(s => s.columnList.GetComponentInChildren<ItemSlotColumnUI>().text.text).ToArray();
 
         // A left click on the object, as the event system sends it.
         static void Click<T>(GameObject target, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
