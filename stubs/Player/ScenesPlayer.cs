@@ -65,7 +65,7 @@ namespace Garrato.Player
             },
         };
 
-        // The balance asset: fall damage is on (the other values are the asset's defaults); training costs 10 gold a level.
+        // The balance asset: fall damage is on (the other values are the asset's defaults); training to a level costs 10 gold times that level.
         static void Balance(RPGBalance balance)
         {
             balance.enableFallDamage = true;
