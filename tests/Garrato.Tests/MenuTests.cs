@@ -70,8 +70,9 @@ namespace Garrato.Tests
             Program.Run("click Load");
             MenuGUIManager menu = UnityEngine.Object.FindObjectOfType<MenuGUIManager>();
             Assert.Same(menu.loadGameLayer, menu.CurrentLayer);
+            // A new game writes its autosave as well, listed after the newer save.
             SaveFileUI[] rows = menu.loadGameLayer.saveList.GetComponentsInChildren<SaveFileUI>();
-            Assert.Equal(new[] { "Before the gate" }, rows.Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
+            Assert.Equal(new[] { "Before the gate", "Autosave" }, rows.Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
             Program.Run("click SaveFile(Clone)");
             PlayerLoop.Run(2f);
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
