@@ -521,6 +521,8 @@ namespace Garrato.Player
             {
                 var pivot = new GameObject(view + "CameraPivot").transform;
                 pivot.SetParent(root.transform, false);
+                // The cameras look from the body's eye height.
+                pivot.localPosition = new Vector3(0, 1.6f, 0);
                 var camera = new GameObject(view + "Camera", typeof(CameraSettings)).AddComponent<Camera>();
                 camera.transform.SetParent(pivot, false);
                 Set(cameras, view + "CameraPivot", pivot);

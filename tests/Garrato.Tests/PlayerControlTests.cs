@@ -37,7 +37,7 @@ namespace Garrato.Tests
         {
             StaticContainer chest = new GameObject("Chest").AddComponent<StaticContainer>();
             chest.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-            chest.transform.position = player.transform.position + player.transform.forward * 1.5f + Vector3.up * 0.5f;
+            chest.transform.position = player.transform.position + player.transform.forward * 1.5f + Vector3.up * 1.6f;
             chest.itemLists = new List<CountedItemListAsset>();
             chest.additionalItems = new List<CountedItemData>();
             chest.level = new LevelValue(1);
@@ -46,7 +46,7 @@ namespace Garrato.Tests
             chest.containerLock.keys = new List<ItemData>(keys);
             // The scene saver inits the components of a loaded cell.
             ((IComponentSaver)chest).Init();
-            // The player's look-at finds it.
+            // The player's look-at finds it at eye height.
             PlayerLoop.Run(0.1f);
             return chest;
         }
