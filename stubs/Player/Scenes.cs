@@ -105,6 +105,7 @@ namespace Garrato.Player
             Set(worldManager, "defaultMap", world.maps[0]);
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
+            BuildWorldManagers();
 
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;
@@ -170,7 +171,7 @@ namespace Garrato.Player
                 Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             });
             lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
-            var playerData = NewCharacterData(null);
+            var playerData = NewCharacterData(PlayerName);
             player.EditorSetCharacterData(playerData);
             // Saves refer to game assets by their GUID in the lookup table the build ships.
             var records = new RecordTable<InstanceRecord>();
@@ -198,8 +199,8 @@ namespace Garrato.Player
                 d.worldData = world;
                 d.characterAtlasMaterial = new Material(Shader.Find("Standard"));
             });
-            Assets.Create<RPGBalance>("rpgbalance", null);
-            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
+            Assets.Create<RPGBalance>("rpgbalance", Balance);
+            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", BalanceSheet);
             // The default key bindings of every input id the game reads (the README lists them).
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
@@ -265,7 +266,7 @@ namespace Garrato.Player
             avatar.AddComponent<CharacterAvatar>();
         }
 
-        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list.
+        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list, and its body and face parts (RigParts, BodyColliders).
         static BodySkin BodySkin()
         {
             var rig = Prefabs.Build("rig", r =>
@@ -279,10 +280,12 @@ namespace Garrato.Player
                 var skinned = r.AddComponent<SkinnedMeshRenderer>();
                 skinned.rootBone = root;
                 skinned.bones = new[] { root };
+                RigParts(r, root);
             });
             var rigBase = Assets.Create<RigBase>(null, b =>
             {
                 b.rigFBX = rig;
+                Set(b, "colliderList", BodyColliders());
                 Set(b, "boneList", new BoneList { bones = new List<BoneList.BoneEntry> { new BoneList.BoneEntry { id = "righthand", bone = "RightHand" }, new BoneList.BoneEntry { id = "lefthand", bone = "LeftHand" } } });
             });
             var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
@@ -321,6 +324,7 @@ namespace Garrato.Player
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
             gui.dialogPanel = DialogUI(root);
+            DialogMessage(root, gui.fadingScreen);
             // The inventory, pause and options layers are saved inactive; Escape opens the pause menu from the HUD, the inventory key opens and closes the inventory there.
             root.AddComponent<GraphicRaycaster>();
             var inventory = InventoryLayer(root);
@@ -497,7 +501,7 @@ namespace Garrato.Player
             return look;
         }
 
-        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
+        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input, and its parts for play (PlayerParts).
         static void BuildPlayer(GameObject root)
         {
             // The body's capsule stands on the object's origin (its feet).
@@ -518,6 +522,8 @@ namespace Garrato.Player
             {
                 var pivot = new GameObject(view + "CameraPivot").transform;
                 pivot.SetParent(root.transform, false);
+                // The cameras look from the body's eye height.
+                pivot.localPosition = new Vector3(0, 1.6f, 0);
                 var camera = new GameObject(view + "Camera", typeof(CameraSettings)).AddComponent<Camera>();
                 camera.transform.SetParent(pivot, false);
                 Set(cameras, view + "CameraPivot", pivot);
@@ -532,6 +538,7 @@ namespace Garrato.Player
             player.avatar = avatar.AddComponent<CharacterAvatar>();
             // The first-person view turns the avatar with the camera.
             Set(cameras, "firstPersonAvatarRotater", avatar.transform);
+            PlayerParts(root, player);
         }
 
         // ---- helpers ----
