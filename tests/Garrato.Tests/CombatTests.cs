@@ -203,6 +203,7 @@ namespace Garrato.Tests
             Program.Run("press Mouse0");
             NoErrors();
             Assert.Equal(ItemHandStateHandler.State.QuickAttacking, sword.stateHandler.state);
+            // The NPC stands within the blade's reach.
             npc.transform.position = player.transform.position + player.transform.forward * 1.4f;
             float health = npc.Stats.health.Value;
             // The clip thrusts the hand forward at chest height through the damage window.
@@ -213,7 +214,7 @@ namespace Garrato.Tests
             hand.localPosition = new Vector3(0, 1.2f, 0.6f);
             PlayerLoop.Run(0.1f);
             ClipEvent(player, "damagestop");
-            Assert.True(npc.Stats.health.Value < health, npc.Stats.health.Value + " " + health);
+            Assert.Equal(health - 10f, npc.Stats.health.Value, 3);
             ClipEvent(player, "attackcomplete");
             Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
             NoErrors();

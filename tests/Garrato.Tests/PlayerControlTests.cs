@@ -103,11 +103,39 @@ namespace Garrato.Tests
             PlayerLoop.Run(0.5f);
             Assert.True(File.Exists(Path.Combine(dataPath, "Saves", "quicksave_" + player.characterData.CharName + ".sav")));
             Assert.NotEqual("", player.characterData.CharName);
+            // Each quicksave moves the older ones down the three backups.
+            for (int i = 0; i < 3; i++)
+            {
+                Program.Run("press F5");
+                PlayerLoop.Run(0.5f);
+            }
+            Assert.Equal(4, Directory.GetFiles(Path.Combine(dataPath, "Saves"), "quicksave_*.sav").Length);
             Vector3 saved = player.transform.position;
             Program.Run("hold W 1");
             Program.Run("press F9");
             PlayerLoop.Run(1f);
             Assert.True(Vector3.Distance(saved, PlayerCharacter.instance.transform.position) < 0.1f);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ThePlayerClimbsALadderAtHalfItsWalkingSpeed()
+        {
+            PlayerCharacter player = Play();
+            // A ladder 10 m high, 1 m in front of the player, facing it.
+            GameObject ladder = new GameObject("Ladder");
+            ladder.transform.position = player.transform.position + player.transform.forward;
+            ladder.transform.rotation = player.transform.rotation;
+            ladder.AddComponent<BoxCollider>().size = new Vector3(1, 20, 0.2f);
+            Ladder rungs = ladder.AddComponent<Ladder>();
+            CombatTests.Set(rungs, "topLocation", new Vector3(0, 10, 0));
+            Program.Run("press E");
+            Assert.True(player.IsClimbing);
+
+            float start = player.transform.position.y;
+            float speed = player.Stats.GetMovementSpeed(true);
+            Program.Run("hold W 1");
+            Assert.Equal(0.5f * speed, player.transform.position.y - start, 1);
             NoErrors();
         }
 

@@ -43,30 +43,5 @@ namespace Garrato.Tests
             Vector3 moved = player.transform.position - start;
             Assert.True(Vector3.Dot(moved, player.transform.forward) > 1f, "player did not move forward: " + moved);
         }
-
-        [Fact]
-        public void ThePlayerClimbsALadderAtHalfItsWalkingSpeed()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
-            PlayerCharacter player = PlayerCharacter.instance;
-            // A ladder 10 m high, 1 m in front of the player, facing it.
-            GameObject ladder = new GameObject("Ladder");
-            ladder.transform.position = player.transform.position + player.transform.forward;
-            ladder.transform.rotation = player.transform.rotation;
-            ladder.AddComponent<BoxCollider>().size = new Vector3(1, 20, 0.2f);
-            Ladder rungs = ladder.AddComponent<Ladder>();
-            CombatTests.Set(rungs, "topLocation", new Vector3(0, 10, 0));
-            Program.Run("press E");
-            Assert.True(player.IsClimbing);
-
-            float start = player.transform.position.y;
-            float speed = player.Stats.GetMovementSpeed(true);
-            Program.Run("hold W 1");
-            Assert.Equal(0.5f * speed, player.transform.position.y - start, 1);
-            NoErrors();
-        }
     }
 }

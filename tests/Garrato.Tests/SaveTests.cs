@@ -73,24 +73,6 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void EachQuicksaveMovesTheOlderOnesDownTheBackups()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
-            for (int i = 0; i < 4; i++)
-            {
-                Program.Run("press F5");
-                PlayerLoop.Run(0.5f);
-            }
-            // The newest save and the three before it.
-            string[] files = Directory.GetFiles(Path.Combine(dataPath, "Saves"), "quicksave_*.sav");
-            Assert.Equal(4, files.Length);
-            NoErrors();
-        }
-
-        [Fact]
         public void EachBugReportIsAFileOfItsOwn()
         {
             GameContent.Start(dataPath);
