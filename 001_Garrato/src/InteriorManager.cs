@@ -33,9 +33,6 @@ namespace Garrato
             // Start runs after the first frame, while RegisterVolume may be called earlier. Both
             // guard against a null list for that reason.
             instance = this;
-
-            // Replacing the list here drops any volumes registered before Start ran.
-            volumes = new List<InteriorVolume>();
         }
 
         public void RegisterVolume(InteriorVolume volume)
@@ -72,13 +69,16 @@ namespace Garrato
         /// </summary>
         void BuildShaderData()
         {
-            // Positions and sizes stay all zero. Only rotations are filled from the transforms.
+            // Each volume's first box, in world space: its centre, size and rotation.
             var positions = new Vector4[volumes.Count];
             var sizes = new Vector4[volumes.Count];
             var rots = new Vector4[volumes.Count];
 
             for (int i = 0; i < volumes.Count; i++)
             {
+                var box = volumes[i].boxColliders.Count > 0 ? volumes[i].boxColliders[0] : System.Tuple.Create(Vector3.zero, Vector3.zero);
+                positions[i] = volumes[i].transform.TransformPoint(box.Item1);
+                sizes[i] = Vector3.Scale(box.Item2, volumes[i].transform.lossyScale);
                 var r = volumes[i].transform.rotation;
                 rots[i] = new Vector4(r.x, r.y, r.z, r.w);
             }

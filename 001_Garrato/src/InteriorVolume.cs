@@ -39,7 +39,7 @@ namespace Garrato
 		/// <summary>
 		/// Local center and size copied at enable time; later collider edits are not seen.
 		/// </summary>
-		private List<System.Tuple<Vector3, Vector3>> boxColliders;
+		internal List<System.Tuple<Vector3, Vector3>> boxColliders;
 		private List<System.Tuple<Vector3, float>> sphereColliders;
 
 		private void OnEnable()
@@ -73,10 +73,12 @@ namespace Garrato
 					Destroy(col);
 				}
 			}
+			InteriorManager.Instance.RegisterVolume(this);
 		}
 
 		private void OnDisable()
 		{
+			InteriorManager.Instance.UnregisterVolume(this);
 			// Takes this volume out of the shared set so the filter fades out when no volume
 			// remains.
 			if (!enableInteriorFilter)

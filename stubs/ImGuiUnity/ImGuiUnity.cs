@@ -1,20 +1,26 @@
-// Stand-in for the Dear ImGui Unity integration (ImGuiNET.Unity, RG.ImGui): the component, its assets and the layout event; nothing renders.
+// Stand-in for the Dear ImGui Unity integration (ImGuiNET.Unity, RG.ImGui): the component runs ImGui.NET frames that raise the layout event; nothing renders.
 using System;
 using UnityEngine;
 
 namespace ImGuiNET.Unity
 {
-    /// <summary>The per-frame ImGui layout hook. No renderer runs in the stand-in, so nothing raises it.</summary>
+    /// <summary>The per-frame ImGui layout hook, raised inside each enabled DearImGui's frame.</summary>
     public static class ImGuiUn
     {
         public static event Action Layout;
 
-        internal static bool HasLayoutSubscribers => Layout != null;
+        internal static void DoLayout() => Layout?.Invoke();
     }
 
-    /// <summary>The ImGui context component: keeps the camera, assets and render feature it is given.</summary>
+    /// <summary>
+    /// The ImGui context component: keeps the camera, assets and render feature it is given. While
+    /// enabled it owns an ImGui.NET context and runs a frame of it each Update (screen size, unscaled
+    /// delta time, NewFrame, the Layout event, Render); the draw data is not drawn and no input is fed.
+    /// </summary>
     public class DearImGui : MonoBehaviour
     {
+        IntPtr _context;
+
         [SerializeField] public Camera _camera;
         [SerializeField] public RenderImGuiFeature _renderFeature;
         [SerializeField] public ShaderResourcesAsset _shaders;
@@ -23,6 +29,35 @@ namespace ImGuiNET.Unity
         [SerializeField] public bool _doGlobalLayout = true;
 
         public Camera Camera => _camera;
+
+        void OnEnable()
+        {
+            _context = ImGui.CreateContext();
+            ImGui.SetCurrentContext(_context);
+            // NewFrame needs a built font atlas; its pixels are never uploaded.
+            ImGui.GetIO().Fonts.GetTexDataAsRGBA32(out IntPtr _, out int _, out int _);
+        }
+
+        void OnDisable()
+        {
+            ImGui.DestroyContext(_context);
+            _context = IntPtr.Zero;
+        }
+
+        void Update()
+        {
+            ImGui.SetCurrentContext(_context);
+            ImGuiIOPtr io = ImGui.GetIO();
+            io.DisplaySize = new Vector2(Screen.width, Screen.height);
+            // ImGui needs a positive step; a paused or first frame gives the smallest.
+            io.DeltaTime = Math.Max(Time.unscaledDeltaTime, 1e-4f);
+            ImGui.NewFrame();
+            try
+            {
+                if (_doGlobalLayout) ImGuiUn.DoLayout();
+            }
+            finally { ImGui.Render(); }
+        }
 
         public void SetCamera(Camera camera)
         {

@@ -48,6 +48,8 @@ namespace Garrato.Player
                 Console.WriteLine(Status(step));
                 if (Application.isQuitting) break;
             }
+            // The end of the script closes the player's window, which quits the game as Unity's player does.
+            if (!Application.isQuitting) Application.Quit();
             return 0;
         }
 

@@ -81,6 +81,8 @@ namespace UnityEngine
             quitExitCode = exitCode;
             StandIn.PlayerLoop.Quit();
             quitting?.Invoke();
+            // Unity writes the PlayerPrefs to disk as the player quits.
+            PlayerPrefs.Save();
         }
         public static void Unload() { }
         internal static void RaiseFocus(bool f) { isFocused = f; focusChanged?.Invoke(f); }

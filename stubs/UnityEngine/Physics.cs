@@ -49,7 +49,7 @@ namespace UnityEngine
         public float separation => m_Separation;
     }
 
-    /// <summary>Describes a contact; built by whoever reports one (the stand-ins never simulate contacts).</summary>
+    /// <summary>Describes a contact: sent with the collision messages of a body that hits a collider.</summary>
     public class Collision
     {
         internal Collider m_Collider;
@@ -121,7 +121,12 @@ namespace UnityEngine
                 Array.Clear(ignoredLayers, 0, ignoredLayers.Length); ignoredPairs.Clear();
                 gravity = new Vector3(0f, -9.81f, 0f); queriesHitTriggers = true;
             };
+            // The fixed step's simulation: the bodies move, then the overlaps send their trigger messages.
+            StandIn.PlayerLoop.AfterFixedUpdate += () => { Rigidbody.Simulate(); PhysicsMessages.SendTriggers(); };
         }
+
+        /// <summary>Colliders and bodies call this on first use so the simulation above is hooked.</summary>
+        internal static void Hook() { }
 
         /// <summary>Queries read the transforms directly, so there is nothing to sync.</summary>
         public static void SyncTransforms() { }

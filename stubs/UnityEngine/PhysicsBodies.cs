@@ -24,7 +24,8 @@ namespace UnityEngine
     /// Forces change the velocities at once (as over one fixed step). After each FixedUpdate of the
     /// core's player loop, awake non-kinematic bodies fall with gravity, lose speed to drag and move
     /// by their velocity, sliding (no bounce, simple friction) along the non-trigger colliders they
-    /// sweep into. No contact forces between bodies and no collision messages.
+    /// sweep into, sending OnCollisionEnter/OnCollisionExit as they begin and end pressing on one.
+    /// No contact forces between bodies.
     /// </summary>
     public class Rigidbody : Component
     {
@@ -32,9 +33,9 @@ namespace UnityEngine
         bool _sleeping;
         int _quietSteps;
 
-        static Rigidbody() { StandIn.PlayerLoop.AfterFixedUpdate += Simulate; }
+        static Rigidbody() { Physics.Hook(); }
 
-        static void Simulate()
+        internal static void Simulate()
         {
             if (!Physics.autoSimulation) return;
             float dt = Time.fixedDeltaTime;
@@ -49,26 +50,31 @@ namespace UnityEngine
             v *= 1f / (1f + Math.Max(0f, drag) * dt);
             v = ConstrainLinear(v);
             Vector3 move = v * dt, moved = Vector3.zero;
-            var own = new List<PhysicsShape>();
+            var own = new List<Collider>();
+            var shapes = new List<PhysicsShape>();
+            var hits = new Dictionary<Collider, Collision>();
             if (detectCollisions)
                 foreach (Collider c in GetComponentsInChildren<Collider>())
-                    if (c.IsLive && !c.isTrigger && c.attachedRigidbody == this) own.Add(c.GetShape());
+                    if (c.IsLive && !c.isTrigger && c.attachedRigidbody == this) { own.Add(c); shapes.Add(c.GetShape()); }
             // Up to three sweeps: stop at the first contact, then slide the rest along its surface.
             for (int pass = 0; pass < 3 && move.sqrMagnitude > 1e-12f; pass++)
             {
                 float len = move.magnitude;
                 Vector3 dir = move / len;
-                float best = float.PositiveInfinity; Vector3 normal = Vector3.zero;
+                float best = float.PositiveInfinity; Vector3 normal = Vector3.zero, point = Vector3.zero;
+                Collider hit = null, mine = null;
                 foreach (Collider other in own.Count > 0 ? Physics.LiveColliders() : new Collider[0])
                 {
                     if (other.isTrigger || other.attachedRigidbody == this) continue;
                     if (Physics.GetIgnoreLayerCollision(gameObject.layer, other.gameObject.layer)) continue;
                     PhysicsShape shape = other.GetShape();
-                    foreach (PhysicsShape mine in own)
-                        if (shape.Sweep(mine.Moved(moved), dir, len + Physics.defaultContactOffset, out float d, out _, out Vector3 n, out bool initial) && !initial && d < best)
-                        { best = d; normal = n; }
+                    for (int i = 0; i < own.Count; i++)
+                        if (shape.Sweep(shapes[i].Moved(moved), dir, len + Physics.defaultContactOffset, out float d, out Vector3 p, out Vector3 n, out bool initial) && !initial && d < best)
+                        { best = d; normal = n; point = p; hit = other; mine = own[i]; }
                 }
                 if (float.IsPositiveInfinity(best)) { moved += move; break; }
+                if (!hits.ContainsKey(hit))
+                    hits[hit] = new Collision(hit, v, new ContactPoint { m_Point = point, m_Normal = normal, m_This = mine, m_Other = hit });
                 float step = Math.Max(0f, Math.Min(len, best - Physics.defaultContactOffset));
                 moved += dir * step;
                 Vector3 rest = move - dir * step;
@@ -92,6 +98,31 @@ namespace UnityEngine
             bool quiet = move.sqrMagnitude < 1e-8f && w.sqrMagnitude < sleepThreshold;
             _quietSteps = quiet ? _quietSteps + 1 : 0;
             if (_quietSteps > 10) Sleep();
+            Touch(hits);
+        }
+
+        // The colliders this body pressed against in its last step, and the own collider that met each.
+        readonly Dictionary<Collider, Collider> _touching = new Dictionary<Collider, Collider>();
+
+        // OnCollisionEnter to both sides for a collider first met this step, OnCollisionExit for one no longer met.
+        void Touch(Dictionary<Collider, Collision> hits)
+        {
+            foreach (var hit in hits)
+            {
+                if (_touching.ContainsKey(hit.Key)) continue;
+                ContactPoint c = hit.Value.m_Contacts[0];
+                _touching[hit.Key] = c.m_This;
+                PhysicsMessages.Send("OnCollisionEnter", c.m_This, hit.Value);
+                PhysicsMessages.Send("OnCollisionEnter", hit.Key, new Collision(c.m_This, -hit.Value.relativeVelocity,
+                    new ContactPoint { m_Point = c.m_Point, m_Normal = -c.m_Normal, m_This = hit.Key, m_Other = c.m_This }));
+            }
+            foreach (var gone in new List<KeyValuePair<Collider, Collider>>(_touching))
+            {
+                if (hits.ContainsKey(gone.Key)) continue;
+                _touching.Remove(gone.Key);
+                PhysicsMessages.Send("OnCollisionExit", gone.Value, new Collision(gone.Key, Vector3.zero));
+                PhysicsMessages.Send("OnCollisionExit", gone.Key, new Collision(gone.Value, Vector3.zero));
+            }
         }
 
         public float mass { get; set; } = 1f;

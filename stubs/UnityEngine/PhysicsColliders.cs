@@ -18,6 +18,8 @@ namespace UnityEngine
         bool _enabled = true;
         PhysicMaterial _material;
 
+        static Collider() { Physics.Hook(); }
+
         public bool enabled { get => _enabled; set => _enabled = value; }
         public bool isTrigger { get; set; }
         public float contactOffset { get; set; } = 0.01f;
