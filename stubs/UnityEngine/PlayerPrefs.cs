@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs (in memory, saved as JSON under persistentDataPath) and JsonUtility (Unity's field rules on top of Newtonsoft.Json).
+// Stand-in for Unity's PlayerPrefs (in memory, saved as JSON under persistentDataPath by Save and on Application.Quit) and JsonUtility (Unity's field rules on top of Newtonsoft.Json).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -96,5 +96,21 @@ namespace Garrato.Tests
             Assert.True(Vector3.Distance(saved, PlayerCharacter.instance.transform.position) < 0.1f);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void TheRetroPromptAnsweredOnceIsNotAskedOnTheNextBoot()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(3f);
+            Assert.IsType<RetroModeUILayer>(UnityEngine.Object.FindObjectOfType<MenuGUIManager>().CurrentLayer);
+            Program.Run("click Apply");
+            Program.Run("click Quit");
+            Assert.True(Application.isQuitting);
+            // The next boot of the same data folder.
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(3f);
+            Assert.IsType<MainMenuUI>(UnityEngine.Object.FindObjectOfType<MenuGUIManager>().CurrentLayer);
+            NoErrors();
+        }
     }
 }

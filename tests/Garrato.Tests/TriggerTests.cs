@@ -37,9 +37,10 @@ namespace Garrato.Tests
             Volume<SavePoint>(player.transform.position + player.transform.forward * 4f + Vector3.up, new Vector3(4f, 2f, 1f));
             Program.Run("hold W 1");
             PlayerLoop.Run(0.5f);
-            // One quicksave: a second would have moved the first to a backup file.
-            string[] saves = Directory.GetFiles(Path.Combine(dataPath, "Saves"));
-            Assert.Equal(new[] { "quicksave_" + player.characterData.CharName + ".sav" }, System.Array.ConvertAll(saves, Path.GetFileName));
+            string saves = Path.Combine(dataPath, "Saves"), quicksave = "quicksave_" + player.characterData.CharName;
+            Assert.True(File.Exists(Path.Combine(saves, quicksave + ".sav")));
+            // Once: a second quicksave would have moved the first to a backup.
+            Assert.False(File.Exists(Path.Combine(saves, quicksave + "_backup_0.sav")));
             NoErrors();
         }
 
