@@ -32,6 +32,8 @@ namespace UnityEngine
         Vector3 _velocity, _angularVelocity;
         bool _sleeping;
         int _quietSteps;
+        // The colliders this body pressed against in its last step, and the own collider that met each.
+        readonly Dictionary<Collider, Collider> _touching = new Dictionary<Collider, Collider>();
 
         static Rigidbody() { Physics.Hook(); }
 
@@ -100,9 +102,6 @@ namespace UnityEngine
             if (_quietSteps > 10) Sleep();
             Touch(hits);
         }
-
-        // The colliders this body pressed against in its last step, and the own collider that met each.
-        readonly Dictionary<Collider, Collider> _touching = new Dictionary<Collider, Collider>();
 
         // OnCollisionEnter to both sides for a collider first met this step, OnCollisionExit for one no longer met.
         void Touch(Dictionary<Collider, Collision> hits)
