@@ -71,5 +71,19 @@ namespace Garrato.Tests
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
             Assert.True(Vector3.Distance(savedPosition, PlayerCharacter.instance.transform.position) < 0.1f);
         }
+
+        [Fact]
+        public void EachBugReportIsAFileOfItsOwn()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            string first = BugReporter.SaveReportFile("stuck", "in a wall").filePath;
+            string second = BugReporter.SaveReportFile("stuck again", "").filePath;
+            Assert.NotEqual(first, second);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dataPath, "Reports")).Length);
+            NoErrors();
+        }
     }
 }
