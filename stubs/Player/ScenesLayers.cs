@@ -144,7 +144,7 @@ namespace Garrato.Player
             }));
         }
 
-        // The assets the layers read: a stat type (name) for each attribute and skill, the base book (the book note style) and, where the balance sheet has none, training costs (10 gold a skill level, 20 an attribute level).
+        // The assets the layers read: a stat type (name) for each attribute and skill, the base book (the book note style), character creation's race.
         static void LayerAssets()
         {
             var master = (GarratoMasterData)Assets.Find("garrato-master-data", typeof(GarratoMasterData));
@@ -156,11 +156,8 @@ namespace Garrato.Player
                 master.allStats.Add(Ship(Assets.Create<StatType>(null, t => { t.name = t.id = id; t.statName = field.Name; t.isAttribute = System.Array.IndexOf(attributes, id) >= 0; })));
             }
             master.baseBookItem = Ship(Assets.Create<NoteItemData>(null, b => { b.name = "book"; Param(b.notePrefab, BookNote()); }));
-            var balance = (RPGBalance)Assets.Find("rpgbalance", typeof(RPGBalance));
-            if (balance.trainingSkillCostPerLevel.length == 0) balance.trainingSkillCostPerLevel = AnimationCurve.Linear(0, 0, 100, 1000);
-            if (balance.trainingAttributeCostPerLevel.length == 0) balance.trainingAttributeCostPerLevel = AnimationCurve.Linear(0, 0, 100, 2000);
 
-            // Character creation's one race: a character of the world's race (whatever the age and sex) with a speech bonus; and the starting kit to pick.
+            // Character creation's one race: a character of the world's race (whatever the age and sex) with a speech bonus.
             // A created character's saves name the race itself, so the build ships it.
             Ship(race);
             var races = Ship(Assets.Create<Garrato.Avatar.CharacterDataRaceListAsset>(null, l => l.maleAdult = l.femaleAdult = l.maleOld = l.femaleOld = race));
@@ -171,12 +168,9 @@ namespace Garrato.Player
                 p.characterData = NewCharacterData(c => Param((Parameter)Get(c, "complexRace"), races));
                 p.skillModifiers = new[] { new RacePreset.StatModifier { stat = CoreStats.speech, modifier = 5 } };
             }));
-            var bread = Ship(Assets.Create<ItemData>(null, i => { i.name = "bread"; Param(i.itemName, "Bread"); Param(i.stackable, true); }));
-            startingKit = new CharacterCreateUILayer.CharacterItemSelection { name = "Traveller's kit", description = "Bread for the road.", items = new List<CountedItemData> { new CountedItemData(bread, 2) } };
         }
 
         static RacePreset creationRace;
-        static CharacterCreateUILayer.CharacterItemSelection startingKit;
 
         // The world's character creator: the template character (the race's) and the spot its preview stands on.
         static void BuildCreator()
@@ -190,8 +184,7 @@ namespace Garrato.Player
         }
 
         // The character creation layer: the preview of the creator's character, the race, the name box, the sex, race and age dropdowns, the race text, the face sliders
-        // (in their beard, horn and tusk containers), the tabs, the starting kit to pick (one point), and the random and create buttons; attributes, skills, traits,
-        // abilities and factions are off. Each control's change calls the layer's EventOnValuesChange.
+        // (in their beard, horn and tusk containers), the tabs, and the random and create buttons; attributes, skills, traits, abilities and factions are off. Each control's change calls the layer's EventOnValuesChange.
         static CharacterCreateUILayer CharacterCreation(GameObject root)
         {
             var layer = Child<CharacterCreateUILayer>(root, "CharacterCreation");
@@ -237,21 +230,12 @@ namespace Garrato.Player
                 Set(layer, field, new List<GameObject> { ((Slider)Get(layer, slider)).gameObject });
             var master = (GarratoMasterData)Assets.Find("garrato-master-data", typeof(GarratoMasterData));
             Set(layer, "allSkills", master.allStats.FindAll(s => !s.isAttribute));
+            // The starting-kit editor is open with no kit to pick (its choices are read whatever the setting).
             Set(layer, "enableItems", true);
-            Set(layer, "allItems", new List<CharacterCreateUILayer.CharacterItemSelection> { startingKit });
             var kits = (SelectStats)Get(layer, "itemsEditor");
-            Set(kits, "startingPoints", 1);
+            Set(kits, "startingPoints", 0);
             Set(kits, "prefabList", Child<RectTransform>(layer.gameObject, "Kits").gameObject);
             Set(kits, "pointsRemainingText", Child<TextMeshProUGUI>(layer.gameObject, "KitPoints"));
-            Set(kits, "upgradePrefab", Prefabs.Build("Kit", k =>
-            {
-                k.AddComponent<RectTransform>();
-                var kit = k.AddComponent<IconButtonUI>();
-                kit.button = k.AddComponent<Button>();
-                kit.button.image = k.AddComponent<Image>();
-                kit.text = Child<TextMeshProUGUI>(k, "Name");
-                kit.icon = Child<Image>(k, "Icon");
-            }));
             layer.tabs = Child<TabsUI>(layer.gameObject, "Tabs");
             var tabs = new List<Button>();
             foreach (string tab in new[] { "Looks", "General", "Background", "Skills", "Abilities" })

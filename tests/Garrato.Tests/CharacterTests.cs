@@ -13,8 +13,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             PlayerCharacter player = PlayerCharacter.instance;
             CharacterStatsController stats = player.Stats;
             stats.health.Value = stats.health.MaximumValue.Value;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Garrato.Player;
+using Garrato.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -25,6 +27,16 @@ namespace Garrato.Tests
         {
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 errors.Add(message + "\n" + stackTrace);
+        }
+
+        /// <summary>Starts a new game from the main menu as a new player does: Play, then character creation's Create with a name.</summary>
+        protected static void PlayNewGame()
+        {
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            GarratoGame.instance.gameUI.characterCreationPanel.GetComponentInChildren<TMPro.TMP_InputField>().text = "Tester";
+            Program.Run("click Create");
+            PlayerLoop.Run(1f);
         }
 
         protected void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));

@@ -14,8 +14,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             // The debug screen, open, and the General tab's debugger.
             var screenObject = new GameObject("DebugTools");
             screenObject.SetActive(false);

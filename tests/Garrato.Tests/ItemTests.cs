@@ -17,8 +17,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             // Armour rating = rolled rating x (1 + skill x 0) x 1.
             RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
             RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;

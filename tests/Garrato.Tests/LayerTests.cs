@@ -21,8 +21,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             return GarratoGame.instance.gameUI;
         }
 
@@ -286,14 +285,12 @@ namespace Garrato.Tests
             Assert.True(DialogMessageUI.isOpen);
             Program.Run("click Ok");
             creation.GetComponentInChildren<TMP_InputField>().text = "Aldo";
-            ExecuteEvents.Execute(creation.GetComponentInChildren<IconButtonUI>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Program.Run("click Create");
             PlayerLoop.Run(2f);
             gui = GarratoGame.instance.gameUI;
             Assert.IsType<GameHUD>(gui.CurrentLayer);
             PlayerCharacter player = PlayerCharacter.instance;
             Assert.Equal("Aldo", player.characterData.CharName);
-            Assert.Equal(2, player.Inventory.Items.Count(i => i.itemData.itemName.Get() == "Bread"));
 
             bool saved = false;
             GlobalSaveManager.Instance.SaveGameAsync("aldo", "Aldo", false, false, () => saved = true);

@@ -20,8 +20,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             Program.Run("hold W 1");
             Vector3 saved = PlayerCharacter.instance.transform.position;
             GameGUIManager gui = GarratoGame.instance.gameUI;
@@ -70,9 +69,9 @@ namespace Garrato.Tests
             Program.Run("click Load");
             MenuGUIManager menu = UnityEngine.Object.FindObjectOfType<MenuGUIManager>();
             Assert.Same(menu.loadGameLayer, menu.CurrentLayer);
-            // A new game writes its autosave as well, listed after the newer save.
+            // A new game writes its autosaves as well (the one before character creation and the created character's), listed after the newer save.
             SaveFileUI[] rows = menu.loadGameLayer.saveList.GetComponentsInChildren<SaveFileUI>();
-            Assert.Equal(new[] { "Before the gate", "Autosave" }, rows.Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
+            Assert.Equal(new[] { "Before the gate", "Autosave", "Autosave" }, rows.Select(r => r.GetComponentsInChildren<TMPro.TMP_Text>()[0].text));
             Program.Run("click SaveFile(Clone)");
             PlayerLoop.Run(2f);
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);

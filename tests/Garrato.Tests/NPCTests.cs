@@ -30,8 +30,7 @@ namespace Garrato.Tests
             record.transform.rotation = Quaternion.Euler(0, 180, 0);
             GameContent.AddCharacterRecord("npc", record);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             // A new game plays on a copy of the record table; the live record is the world's.
             return WorldManager.instance.GetInstanceTable().GetRecord<NPCRecord>("npc", "characters").Character;
         }

@@ -21,8 +21,7 @@ namespace Garrato.Tests
             Assert.IsType<MainMenuUI>(menu.CurrentLayer);
             Assert.True(menu.menuLayer.isOpen);
 
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
             Assert.NotNull(GarratoGame.instance);
             Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);

@@ -51,8 +51,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             Program.Run("hold W 1");
             Vector3 savedPosition = PlayerCharacter.instance.transform.position;
 
@@ -77,8 +76,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             string first = BugReporter.SaveReportFile("stuck", "in a wall").filePath;
             string second = BugReporter.SaveReportFile("stuck again", "").filePath;
             Assert.NotEqual(first, second);

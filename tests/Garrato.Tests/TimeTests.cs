@@ -46,8 +46,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             PlayerCharacter player = PlayerCharacter.instance;
             TimeManager.Instance.SetTime(new WorldTime(22, 0, 0));
             StatusEffectData rested = ScriptableObject.CreateInstance<StatusEffectData>();

@@ -20,8 +20,7 @@ namespace Garrato.Tests
         {
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
             GameGUIManager gui = GarratoGame.instance.gameUI;
             Assert.IsType<GameHUD>(gui.CurrentLayer);
             return gui;

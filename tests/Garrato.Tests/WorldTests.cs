@@ -30,8 +30,7 @@ namespace Garrato.Tests
                 GameContent.AddCharacterRecord(id, new NPCRecord(data, position, "Garrato"));
             }
             PlayerLoop.Run(1f);
-            Program.Run("click Play");
-            PlayerLoop.Run(1f);
+            PlayNewGame();
         }
 
         // Saves, runs whatever changes the game after the save, then loads the save back.
