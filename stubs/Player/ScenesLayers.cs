@@ -158,8 +158,13 @@ namespace Garrato.Player
             master.baseBookItem = Ship(Assets.Create<NoteItemData>(null, b => { b.name = "book"; Param(b.notePrefab, BookNote()); }));
 
             // Character creation's one race: a character of the world's race (whatever the age and sex) with a speech bonus.
-            // A created character's saves name the race itself, so the build ships it.
+            // A created character's saves name the race itself, so the build ships it; its names (a first and a family name) give creation a random name.
             Ship(race);
+            Param(race.nameSets, new List<NameSet>
+            {
+                Assets.Create<NameSet>(null, n => n.names.AddRange(new[] { "Aldo", "Bruna", "Ceno", "Dara" })),
+                Assets.Create<NameSet>(null, n => n.names.AddRange(new[] { "Vell", "Marro", "Tasse" })),
+            });
             var races = Ship(Assets.Create<Garrato.Avatar.CharacterDataRaceListAsset>(null, l => l.maleAdult = l.femaleAdult = l.maleOld = l.femaleOld = race));
             creationRace = Ship(Assets.Create<RacePreset>(null, p =>
             {

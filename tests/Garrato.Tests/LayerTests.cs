@@ -281,10 +281,13 @@ namespace Garrato.Tests
             GameGUIManager gui = GarratoGame.instance.gameUI;
             CharacterCreateUILayer creation = gui.characterCreationPanel;
             Assert.Same(creation, gui.CurrentLayer);
+            TMP_InputField name = creation.GetComponentInChildren<TMP_InputField>();
+            Assert.Matches("^[A-Z][a-z]+ [A-Z][a-z]+$", name.text);
+            name.text = " ";
             Program.Run("click Create");
             Assert.True(DialogMessageUI.isOpen);
             Program.Run("click Ok");
-            creation.GetComponentInChildren<TMP_InputField>().text = "Aldo";
+            name.text = "Aldo";
             Program.Run("click Create");
             PlayerLoop.Run(2f);
             gui = GarratoGame.instance.gameUI;
@@ -300,6 +303,28 @@ namespace Garrato.Tests
             PlayerLoop.Run(2f);
             Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
             Assert.Equal("Aldo", PlayerCharacter.instance.characterData.CharName);
+            NoErrors();
+        }
+    
+        [Fact]
+        public void ClickingASavedGameInTheSaveLayerOverwritesItOnlyAfterTheConfirm()
+        {
+            GameGUIManager gui = Play();
+            GlobalSaveManager.Instance.SaveGameAsync("slot", "Old", false);
+            PlayerLoop.Run(0.5f);
+            Program.Run("press Escape");
+            Program.Run("click Save");
+            void ClickRow() => ExecuteEvents.Execute(gui.saveGamePanel.saveList.GetComponentInChildren<SaveFileUI>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            ClickRow();
+            Assert.True(DialogMessageUI.isOpen);
+            Program.Run("click Cancel");
+            PlayerLoop.Run(0.5f);
+            Assert.Equal("Old", GlobalSaveManager.Instance.GetSaveHead("slot").saveName);
+            ClickRow();
+            Program.Run("click Ok");
+            PlayerLoop.Run(0.5f);
+            Assert.Equal("slot", GlobalSaveManager.Instance.GetSaveHead("slot").saveName);
+            Assert.False(gui.saveGamePanel.isOpen);
             NoErrors();
         }
     }
