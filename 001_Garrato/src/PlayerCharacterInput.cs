@@ -331,6 +331,12 @@ namespace Garrato
 			if (InputManager.GetKeyDown("quickslot9")) {
 				QuickSlotController.QuickUseShortcut(9);
 			}
+			// Ability slots are read by the key names the HUD shows for them.
+			for (int i = 0; i < CharacterAbilityController.maxSlotCount; i++) {
+				if (Input.GetKeyDown(CharacterAbilityController.abilityKeyMapping[i])) {
+					player.AbilityController.TriggerSlot(i);
+				}
+			}
 		}
 		bool IsFreeCamOpen() {
 			return GarratoGame.instance.gameUI.freeCameraLayer.isOpen;

@@ -337,6 +337,7 @@ namespace Garrato.Player
                 new KeyboundLayerUI { layer = gui.pausePanel, activateKeys = new List<string> { "menuEscape" }, deactivateKeys = new List<string>(), settingsLayer = true },
                 new KeyboundLayerUI { layer = inventory, activateKeys = new List<string> { "inventory" }, deactivateKeys = new List<string> { "inventory" }, onlyActivateOnBaseLayer = true },
             };
+            BuildHUD(gui, inventory);
         }
 
         static PauseMenuUI PauseMenu(GameObject root)

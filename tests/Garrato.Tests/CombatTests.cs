@@ -17,7 +17,7 @@ namespace Garrato.Tests
     {
 
         // Sets a private [SerializeField] field, as the editor does.
-        static void Set(object target, string field, object value)
+        internal static void Set(object target, string field, object value)
         {
             FieldInfo f = null;
             for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)
@@ -42,7 +42,7 @@ namespace Garrato.Tests
         }
 
         // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
-        static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
+        internal static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
         {
             var effect = new SelfStatusEffectSpellEffect();
             var leveled = new LeveledLeveledStatusEffect();

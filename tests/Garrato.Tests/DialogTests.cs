@@ -23,7 +23,7 @@ namespace Garrato.Tests
         }
 
         /// <summary>Greeting, then a question with two answers; each answer gets its own reply and the dialog finishes.</summary>
-        static DialogFlowGraph BuildDialog()
+        internal static DialogFlowGraph BuildDialog()
         {
             DialogFlowGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<DialogFlowGraph>());
             GreetingFlowNode greeting = graph.AddNode<GreetingFlowNode>();

@@ -50,7 +50,7 @@ namespace Garrato.Tests
             return data;
         }
 
-        private static StatusEffectData Effect(string name, params Effect[] effects)
+        internal static StatusEffectData Effect(string name, params Effect[] effects)
         {
             StatusEffectData data = ScriptableObject.CreateInstance<StatusEffectData>();
             data.name = data.statusEffectName = name;

@@ -12,7 +12,7 @@ namespace Garrato.Item
 	/// "new" property over the same m_itemData field.
 	/// </summary>
 	[System.Serializable]
-	public class BaseItem
+	public class BaseItem : ITooltipOwner
 	{
 		public Inventory inventory;
 		protected ItemData m_itemData;
@@ -132,6 +132,12 @@ namespace Garrato.Item
 
 		public virtual string GetTooltipItemType() { return null; }
 		public virtual string GetTooltipDescription() { return itemData.description.Get(); }
+
+		/// <summary>
+		/// The tooltip's rows: the item type (none by default) and the description.
+		/// </summary>
+		public List<string> GetTooltipData() { return new List<string> { GetTooltipItemType(), GetTooltipDescription() }; }
+		public string GetTooltipName() { return GetFullItemName(); }
 
 		public virtual List<InputPanelContext.InputPanelOption> GetInputs()
 		{

@@ -143,6 +143,7 @@ namespace Garrato.Item
                 return false;
             }
             slot.QuickUseCooldown = slot.AbilityInstance.CoolDownTime;
+            character.ApplyEffect(slot.AbilityInstance.StatusEffect, character);
             OnTrigger?.Invoke(index);
             return true;
         }

@@ -224,6 +224,8 @@ namespace Garrato.UI
 
         void SetLookatItemTooltip(BaseItem item)
         {
+            lookatPickupUI.gameObject.SetActive(true);
+            lookatPickupUI.SetTooltipOwner(item);
         }
 
         void HideLookatItemTooltip()

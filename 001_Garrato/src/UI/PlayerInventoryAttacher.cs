@@ -1,3 +1,4 @@
+using Garrato.Item;
 using Garrato.Utility;
 using UnityEngine;
 
@@ -24,6 +25,26 @@ namespace Garrato.UI
             if (allowDrop && InputManager.GetKeyDown("dropItem"))
             {
                 playerInventory.DropSelected();
+            }
+
+            // The hovered item's key hints: a quick-slot key puts it in that slot (its own slot's key
+            // takes it out), the favourites key adds or removes it as a favourite.
+            BaseItem item = playerInventory.slotHoveredOver?.item;
+            if (item is IQuickslotItem)
+            {
+                QuickSlotController quickSlots = PlayerCharacter.instance.QuickSlotController;
+                ItemStack stack = PlayerCharacter.instance.Inventory.GetStack(item);
+                for (int i = 0; i < QuickSlotController.shortcutCount; i++)
+                {
+                    if (!InputManager.GetKeyDown("quickslot" + i)) continue;
+                    if (quickSlots.GetShortcutIndex(stack) == i) quickSlots.RemoveShortcut(i);
+                    else quickSlots.AddShortcut(i, new QuickSlot(stack));
+                }
+                if (InputManager.GetKeyDown("favoriteMenu"))
+                {
+                    if (quickSlots.ContainsFavorite(stack)) quickSlots.RemoveFavorite(stack);
+                    else quickSlots.AddFavorite(new QuickSlot(stack));
+                }
             }
         }
 
