@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Garrato.Nodes;
 using Garrato.Item;
 using Garrato.Player;
 using Garrato.UI;
@@ -69,6 +70,177 @@ namespace Garrato.Tests
             Program.Run("up Q");
             Assert.False(wheel.gameObject.activeSelf);
             Assert.True(((EquipItem)slate).equipped);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ASlottedAbilitysKeyAppliesItsEffectUnderItsCooldownAndTheInventorysListSlotsIt()
+        {
+            GameContent.Start(dataPath);
+            StatusEffectData haste = ItemTests.Effect("haste");
+            CharacterAbility dash = ScriptableObject.CreateInstance<CharacterAbility>();
+            CombatTests.Set(dash, "abilityName", "Dash");
+            CombatTests.Set(dash, "coolDownTime", 3f);
+            CombatTests.Set(dash, "statusEffect", new LeveledStatusEffect(haste, 1f, 5f));
+            // The player's character data (the first the start ships) gives the player the ability.
+            CharacterData data = (CharacterData)BuiltLookupTable.Instance.assets.Find(a => a is CharacterData);
+            GameContent.ListParam(data.abilities, new List<CharacterAbility> { dash });
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            PlayerCharacter player = PlayerCharacter.instance;
+            Transform bar = GarratoGame.instance.gameUI.GetComponentInChildren<HUDAbilityUI>(true).listRoot;
+            Assert.Equal("Z", Text(Assert.Single(bar.GetComponentsInChildren<HUDAbilityItemUI>()), "Key"));
+
+            Program.Run("press Z");
+            Assert.Equal(5f, player.GetCurrentStatusEffect(haste).GetRemainingLifetime(), 1);
+            // The slot cools down for the ability's cooldown and refuses the key meanwhile.
+            player.RemoveEffect(haste);
+            Program.Run("press Z");
+            Assert.Null(player.GetCurrentStatusEffect(haste));
+            PlayerLoop.Run(3f);
+            Program.Run("press Z");
+            Assert.NotNull(player.GetCurrentStatusEffect(haste));
+
+            // The inventory's ability list takes it out of its slot and puts it back.
+            Program.Run("press Tab");
+            Program.Run("click SlotAbility");
+            Assert.False(player.AbilityController.IsAbilitySlotted(dash));
+            Assert.Empty(bar.GetComponentsInChildren<HUDAbilityItemUI>());
+            Program.Run("click SlotAbility");
+            Assert.Equal(0, player.AbilityController.GetSlotIndex(dash));
+            Assert.Single(bar.GetComponentsInChildren<HUDAbilityItemUI>());
+            NoErrors();
+        }
+
+        [Fact]
+        public void TheHUDListsTheSpawnedCompanionsAndItsCompassTurnsAgainstTheCamera()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            Transform list = gui.GetComponentInChildren<CompanionHUDUI>().transform;
+            player.Relationships.AddCompanion(npc.Record, CompanionType.Summon);
+            PlayerLoop.Step();
+            CompanionHUDItemUI item = Assert.Single(list.GetComponentsInChildren<CompanionHUDItemUI>());
+            Assert.Equal(npc.GetHealthbarData().name, item.healthbarName.text);
+            player.Relationships.RemoveCompanion(npc.Record);
+            PlayerLoop.Step();
+            Assert.Empty(list.GetComponentsInChildren<CompanionHUDItemUI>());
+
+            // The mouse turns the view; the compass turns the other way.
+            InputState.SetAxis("Mouse X", 10f);
+            PlayerLoop.Step();
+            InputState.ClearAxis("Mouse X");
+            PlayerLoop.Step();
+            float yaw = CameraManager.CurrentCamera.transform.eulerAngles.y;
+            Assert.NotEqual(0f, yaw);
+            Assert.Equal(360f - yaw, gui.GetComponentInChildren<CompassUI>().transform.eulerAngles.z, 1);
+            NoErrors();
+        }
+
+        [Fact]
+        public void TheDialogMarksHowTheSpeakerStandsWithThePlayer()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data =>
+                GameContent.ListParam(data.characterGraphs, new List<CharacterGraphContainer> { new CharacterGraphContainer { graph = DialogTests.BuildDialog() } }));
+            DialogReputationUI mark = GarratoGame.instance.gameUI.dialogPanel.GetComponentInChildren<DialogReputationUI>(true);
+            float standing = npc.Relationships.CalculateRelationship(PlayerCharacter.instance, false);
+            Program.Run("press E");
+            Assert.True(mark.owningTransform.gameObject.activeInHierarchy);
+            Assert.Equal(mark.reputationColors[Mathf.FloorToInt(Mathf.Clamp(standing + 3, 0, 6))], mark.image.color);
+            // Hovering shows the standing's tooltip, a row for the personal standing.
+            mark.OnPointerEnter(null);
+            DialogReputationTooltipItemUI row = Assert.Single(Object.FindObjectsOfType<DialogReputationTooltipItemUI>());
+            Assert.Equal("Personal Relationship", row.titleText.text);
+            mark.OnPointerExit(null);
+            PlayerLoop.Step();
+            Assert.Empty(Object.FindObjectsOfType<DialogReputationTooltipItemUI>());
+            NoErrors();
+        }
+
+        [Fact]
+        public void ChecksAndExperienceGainsPopUpAndGainsShownTogetherAddUp()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data => GameContent.Param(data.experienceMultiplier, 1f));
+            PlayerCharacter player = PlayerCharacter.instance;
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            SkillCheckInfoUI check = gui.GetComponentInChildren<SkillCheckInfoUI>(true);
+            GameObject checkPanel = check.transform.Find("Panel").gameObject;
+            MessagingSystem.SendLegacyMessage(new StatCheckTriedMessage { succeeded = true, context = "Speech 40" });
+            Assert.True(checkPanel.activeSelf);
+            Assert.Equal("Check succeeded", Text(checkPanel.transform, "Header"));
+            Assert.Equal("Speech 40", Text(checkPanel.transform, "Content"));
+            // A second check waits for the first to hide.
+            MessagingSystem.SendLegacyMessage(new StatCheckTriedMessage { succeeded = false, context = "Lockpick 20" });
+            Assert.Equal("Speech 40", Text(checkPanel.transform, "Content"));
+            PlayerLoop.Run(2.5f);
+            Assert.Equal("Check failed", Text(checkPanel.transform, "Header"));
+            Assert.Equal("Lockpick 20", Text(checkPanel.transform, "Content"));
+            PlayerLoop.Run(2.5f);
+            Assert.False(checkPanel.activeSelf);
+
+            // The kill's experience pops up; another gain while it shows adds to it.
+            GameObject xpPanel = gui.GetComponentInChildren<XPInfoUI>(true).transform.Find("Panel").gameObject;
+            npc.Stats.Damage(npc.Stats.health.MaximumValue.Value * 4, new DamageContext(npc) { attacker = player, criticalHitChanceMultiplier = -1 });
+            int kill = RPGBalance.Instance.killXpPerLevelBase + RPGBalance.Instance.killXpPerLevelMultiplier * npc.Stats.Level;
+            Assert.True(xpPanel.activeSelf);
+            Assert.Equal("+" + kill + " XP", Text(xpPanel.transform, "Content"));
+            MessagingSystem.SendLegacyMessage(new ShowXPGivenMessage { xp = 5 });
+            Assert.Equal("+" + (kill + 5) + " XP", Text(xpPanel.transform, "Content"));
+            NoErrors();
+        }
+
+        // A layer with two key hints, the second hidden.
+        class HintedLayer : LayerUI
+        {
+            public override List<LayerKeybind> GetVisibleKeybinds() => new List<LayerKeybind>
+            {
+                new LayerKeybind { keyCode = KeyCode.R, keybindName = () => "Read" },
+                new LayerKeybind { keyCode = KeyCode.T, keybindName = () => "Take", keybindEnabled = () => false },
+            };
+        }
+
+        [Fact]
+        public void TheOpenLayersKeyHintsAreListedAndALayerWithoutHintsClearsThem()
+        {
+            GameGUIManager gui = Play();
+            HintedLayer layer = new GameObject("Hinted", typeof(RectTransform)).AddComponent<HintedLayer>();
+            layer.transform.SetParent(gui.transform, false);
+            gui.OpenLayer(layer);
+            PlayerLoop.Step();
+            LayerKeybindItemUI[] rows = gui.keybindUI.listTransform.GetComponentsInChildren<LayerKeybindItemUI>(true);
+            Assert.Equal(new[] { "R", "T" }, rows.Select(r => r.keybindCode.text));
+            Assert.Equal("Read", rows[0].keybindName.text);
+            Assert.True(rows[0].enableContainer.activeSelf);
+            Assert.False(rows[1].enableContainer.activeSelf);
+            // A layer without hints opened over it clears them.
+            gui.OpenLayer(gui.pausePanel);
+            PlayerLoop.Step();
+            Assert.Equal(0, gui.keybindUI.listTransform.childCount);
+            NoErrors();
+        }
+
+        [Fact]
+        public void LookingAtAPickupShowsItsTooltipAndLookingAwayHidesIt()
+        {
+            GameGUIManager gui = Play();
+            ItemData data = ItemTests.Stackable("apple");
+            ItemTests.Param(data.itemName, "apple");
+            ItemTests.Param(data.description, "Crisp and red.");
+            ItemTests.Param(data.pickupMeshList, new List<GameObject> { Prefabs.Build("apple", null) });
+            Transform camera = CameraManager.CurrentCamera.transform;
+            ItemPickup pickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(data), null, false);
+            pickup.transform.position = camera.position + camera.forward * 1.5f;
+            PlayerLoop.Run(0.2f);
+            TooltipUI tooltip = gui.hudLayer.lookAtUI.lookatPickupUI;
+            Assert.True(tooltip.gameObject.activeSelf);
+            Assert.Equal("apple", tooltip.headerName.text);
+            Assert.Equal("Crisp and red.", Assert.Single(tooltip.children).GetComponent<TMP_Text>().text);
+
+            pickup.transform.position += Vector3.up * 10;
+            PlayerLoop.Run(0.2f);
+            Assert.False(tooltip.gameObject.activeSelf);
             NoErrors();
         }
     }
