@@ -1,4 +1,4 @@
-// Stand-in for the editor's HUD content in the in-game UI prefab: quick-slot, ability and companion bars, compass, favourites wheel, check/XP pop-ups, dialog reputation, pickup tooltip and the layers' key hints.
+// Stand-in for the editor's HUD content in the in-game UI prefab: quick-slot, ability and companion bars, compass, favourites wheel, NPC stealth marks, check/XP pop-ups, dialog reputation, pickup tooltip and the layers' key hints.
 using System.Collections.Generic;
 using Garrato.UI;
 using TMPro;
@@ -71,6 +71,18 @@ namespace Garrato.Player
             wheel.nameText = Child<TextMeshProUGUI>(wheel.gameObject, "Name");
             wheel.gameObject.SetActive(false);
             hud.AddComponent<QuickSlotInput>().quickSlotListUI = wheel;
+
+            // The HUD's scene-marker overlay (markers over the world, on the canvas); it marks each NPC while the player crouches: aware, investigating or unseen.
+            var markers = Child<SceneMarkerUI>(inGame, "SceneMarkers");
+            markers.canvas = gui.canvas;
+            markers.markerContainer = markers.transform;
+            markers.markerPrefab = Prefabs.Build("SceneMarker", m => { m.AddComponent<RectTransform>(); m.AddComponent<SceneMarkerPrefab>().image = m.AddComponent<Image>(); });
+            var stealth = markers.gameObject.AddComponent<NPCStealthUI>();
+            stealth.markerAsset = Assets.Create<SceneMarkerData>(null, d => d.npcAboveHead = 0.3f);
+            stealth.awareIcon = Icon("aware");
+            stealth.investigatingIcon = Icon("investigating");
+            stealth.invisibleIcon = Icon("unseen");
+            gui.hudLayer.sceneMarkerUI = markers;
 
             // The looked-at pickup's tooltip: its name and a text row per line.
             TooltipUI tooltip = gui.hudLayer.lookAtUI.lookatPickupUI;
@@ -157,6 +169,14 @@ namespace Garrato.Player
             Set(slot, "flashColor", Color.white);
             Set(slot, "flashSpeed", 4f);
             return slot;
+        }
+
+        // A blank icon.
+        static Sprite Icon(string name)
+        {
+            var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            sprite.name = name;
+            return sprite;
         }
 
         // A bar: its container and the fill in it.

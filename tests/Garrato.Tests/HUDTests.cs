@@ -243,5 +243,28 @@ namespace Garrato.Tests
             Assert.False(tooltip.gameObject.activeSelf);
             NoErrors();
         }
+
+        [Fact]
+        public void WhileThePlayerCrouchesEachNPCIsMarkedByHowAwareOfThePlayerItIs()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            NPCStealthUI stealth = GarratoGame.instance.gameUI.hudLayer.sceneMarkerUI.GetComponent<NPCStealthUI>();
+            Assert.Empty(stealth.GetComponentsInChildren<SceneMarkerPrefab>());
+            // Crouching shows the NPC's mark in view (the player's own is under the camera).
+            Program.Run("press C");
+            PlayerLoop.Step();
+            SceneMarkerPrefab mark = Assert.Single(stealth.GetComponentsInChildren<SceneMarkerPrefab>());
+            Assert.Same(stealth.invisibleIcon, mark.image.sprite);
+            // An investigating NPC, then one aware of the player (as its AI's investigate and attack states tell the player's tracker).
+            PlayerCharacter.instance.EnemyTracker.OnEnemyInvestigate(npc);
+            PlayerLoop.Run(0.1f);
+            Assert.Same(stealth.investigatingIcon, mark.image.sprite);
+            PlayerCharacter.instance.EnemyTracker.OnEnemyStartAwareness(npc);
+            PlayerLoop.Run(0.1f);
+            Assert.Same(stealth.awareIcon, mark.image.sprite);
+            Program.Run("press C");
+            Assert.False(mark.gameObject.activeSelf);
+            NoErrors();
+        }
     }
 }

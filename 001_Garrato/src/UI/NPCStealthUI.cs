@@ -87,7 +87,7 @@ namespace Garrato.UI
 			// npcAboveHead 0.3 gives an offset of 2.7.
 			float height = character.characterData.Race.eyeHeight.Get() * character.characterData.Race.avatarScale.Get().y;
 			float aboveHead = instance.npcAboveHead;
-			instance.SetTarget(character.transform, WorldManager.instance.loadedMap.id, new Vector3(0f, height + aboveHead, 0f));
+			instance.SetTarget(character.transform, WorldManager.instance.currentMap.id, new Vector3(0f, height + aboveHead, 0f));
 			// The indexer overwrites an earlier entry for the same character instead of throwing.
 			sceneMarkerInstances[character] = instance;
 
