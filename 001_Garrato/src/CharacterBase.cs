@@ -187,8 +187,8 @@ public class CharacterBase : MonoBehaviour, IDamagable, IInteractable, IEffectab
     public Action<bool> OnRestStateChange;
     public Action<StatusEffectInstance> OnStatusEffectAdd;
     public Action<StatusEffectInstance> OnStatusEffectRemove;
-    public Action<EquipItem> OnEquip;
-    public Action<EquipItem> OnUnEquip;
+    public Action<BaseItem> OnEquip;
+    public Action<BaseItem> OnUnEquip;
     public Action OnEquipRefresh;
     /// <summary>
     /// Raised after a completed trade with the items this character gained, the items it gave,

@@ -82,6 +82,7 @@ namespace Garrato
             OnActiveSceneChange?.Invoke();
             Time.timeScale = 1;
             Time.fixedDeltaTime = fixedDeltaTime;
+            WorldManager.isReloading = true;
 
             if (IsShowcaseMode)
             {

@@ -90,7 +90,7 @@ namespace Garrato.Tests
         {
             PlayerCharacter player = Boot();
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
-            EquipItem equipped = null, unequipped = null;
+            BaseItem equipped = null, unequipped = null;
             player.OnEquip += item => equipped = item;
             player.OnUnEquip += item => unequipped = item;
             DamageContext hit = new DamageContext(player) { criticalHitChanceMultiplier = -1 };
