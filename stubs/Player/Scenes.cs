@@ -510,9 +510,8 @@ namespace Garrato.Player
             // The body's capsule stands on the object's origin (its feet).
             root.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);
             var player = root.AddComponent<PlayerCharacter>();
-            // Walking allows crouching.
-            Set(player, "walkControllerFP", Assets.Create<PlayerController>(null, c => c.enableCrouching = true));
-            Set(player, "walkControllerTP", Assets.Create<PlayerControllerTP>(null, c => c.enableCrouching = true));
+            Set(player, "walkControllerFP", Assets.Create<PlayerController>(null, null));
+            Set(player, "walkControllerTP", Assets.Create<PlayerControllerTP>(null, null));
             Set(player, "swimControllerFP", Assets.Create<SwimmingPlayerController>(null, null));
             Set(player, "swimControllerTP", Assets.Create<SwimmingPlayerController>(null, null));
             Set(player, "overridingControllerFP", Assets.Create<OverridingPlayerController>(null, null));

@@ -34,8 +34,6 @@ namespace Garrato.Tests
             SlateSpellItemData data = CombatTests.BuffSlate(ItemTests.Effect("ward"), 10f);
             Sprite icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             GameContent.Param(data.icon, icon);
-            // The inventory prices the slate from the balance sheet's spell price table.
-            RPGBalanceSheet.Instance.spellMoneyCost = new LevelRange(new int[0], new float[0]);
             BaseItem slate = player.Inventory.AddItemData(data)[0];
             ItemStack stack = player.Inventory.GetStack(slate);
             Transform bar = gui.GetComponentInChildren<HUDQuickslotUI>(true).listRoot;
