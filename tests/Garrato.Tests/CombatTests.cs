@@ -6,7 +6,6 @@ using Garrato.Animation;
 using Garrato.Item;
 using Garrato.Player;
 using Garrato.UI;
-using Garrato.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -85,7 +84,6 @@ namespace Garrato.Tests
             RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
             sheet.manaCostPerSpellLvl = 1f;
             sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
-            InputMappingAsset.Instance.InputMappings.Add(new InputMappingAsset.InputMapping { inputID = "quickslot0", keyCodes = new List<KeyCode> { KeyCode.Alpha1 } });
             StatusEffectData ward = ScriptableObject.CreateInstance<StatusEffectData>();
             ward.name = ward.statusEffectName = "ward";
             ward.blacklistStatusEffects = new List<StatusEffectData>();
