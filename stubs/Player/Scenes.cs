@@ -63,7 +63,7 @@ namespace Garrato.Player
             menu.loadButton = Button(menu.gameObject, "Load", menu.OnLoadGame);
             menu.fastPlayButton = Button(menu.gameObject, "FastPlay", menu.OnFastPlay);
             Button(menu.gameObject, "Quit", menu.Quit);
-            manager.fastPlayLayer = Child<LayerUI>(gui, "FastPlayLayer");
+            MenuScreens(gui, manager, menu);
 
             manager.loadScreen = LoadScreen(gui);
             // The menu's load list loads behind the load screen.
@@ -111,6 +111,8 @@ namespace Garrato.Player
             game.playerRecordReference = new RecordReference(new RecordID(PlayerRecordId, "instances", "characters"));
             game.playerPrefab = Assets.Find("player", typeof(GameObject)) as GameObject;
             game.uiManagerPrefab = Assets.Find("ui-manager", typeof(GameObject)) as GameObject;
+            game.freeCameraPrefab = Assets.Find("free-camera", typeof(GameObject)) as GameObject;
+            WorldScreens();
 
             // Wakes after the game: its first map update opens the game's load screen.
             new GameObject("WorldStreamer").AddComponent<WorldStreamer>();
@@ -136,6 +138,7 @@ namespace Garrato.Player
         static void AddAssets()
         {
             AddWorldAssets();
+            AddScreenAssets();
             Assets.Add("ui-manager", Prefabs.Build("GameUI", BuildGameUI));
             Assets.Add("player", Prefabs.Build("Player", BuildPlayer));
             // Project settings: the render pipeline is URP.
@@ -304,9 +307,8 @@ namespace Garrato.Player
             var barContainer = Child<RectTransform>(enemyBar.gameObject, "Bar").gameObject;
             enemyBar.enemyBarData = new AttributeBarData { containerUI = barContainer, fill = Child<Image>(barContainer, "Fill") };
             gui.hudLayer.enemyHealthbarUI = enemyBar;
-            // The photo-mode layer is saved inactive until it is opened.
-            gui.freeCameraLayer = Child<FreeCameraLayerUI>(root, "FreeCamera");
-            gui.freeCameraLayer.gameObject.SetActive(false);
+            gui.freeCameraLayer = PhotoLayer(root);
+            gui.debugToolsScreen = DebugScreens(root, gui.canvas);
             gui.inGameUI = new GameObject("InGameUI", typeof(RectTransform)).transform;
             gui.inGameUI.SetParent(root.transform, false);
             gui.loadScreen = LoadScreen(root);
@@ -375,17 +377,18 @@ namespace Garrato.Player
             return layer;
         }
 
-        // The options layer: its four panels, each control a blank one whose change calls the menu's OnModify, and the close, cancel and apply buttons.
+        // The options layer: its four panels and their tab buttons, each control a blank one wired to the menu, and the close, cancel and apply buttons.
         static OptionsMenuUI OptionsMenu(GameObject root)
         {
             var options = Child<OptionsMenuUI>(root, "Options");
             options.gamePanel = Controls(Child<OptionsGamePanel>(options.gameObject, "GamePanel"), options);
-            options.controlsPanel = Controls(Child<OptionsMenuSubpanel>(options.gameObject, "ControlsPanel"), options);
+            options.controlsPanel = Controls(InputPanel(options.gameObject), options);
             options.screenPanel = Controls(Child<OptionsScreenPanel>(options.gameObject, "ScreenPanel"), options);
             options.graphicsPanel = Controls(Child<OptionsGraphicPanel>(options.gameObject, "GraphicsPanel"), options);
             options.closeButton = Wired(options.gameObject, "Close", options.CloseLayer);
             options.cancelButton = Wired(options.gameObject, "Cancel", options.OnCancel);
             options.applyButton = Wired(options.gameObject, "Apply", options.OnApply);
+            OptionsTabs(options);
             options.gameObject.SetActive(false);
             return options;
         }
@@ -399,11 +402,22 @@ namespace Garrato.Player
                 {
                     var slider = Child<Slider>(panel.gameObject, f.Name);
                     slider.maxValue = 1000;
-                    UnityEngine.StandIn.Events.AddPersistentListener(slider.onValueChanged, (UnityAction)menu.OnModify);
+                    WireControl(slider.onValueChanged, panel, f.Name, menu);
                     f.SetValue(panel, slider);
                 }
-                else if (f.FieldType == typeof(Toggle)) f.SetValue(panel, Child<Toggle>(panel.gameObject, f.Name));
-                else if (f.FieldType == typeof(TMPro.TMP_Dropdown)) f.SetValue(panel, Child<TMPro.TMP_Dropdown>(panel.gameObject, f.Name));
+                else if (f.FieldType == typeof(Toggle))
+                {
+                    var toggle = Child<Toggle>(panel.gameObject, f.Name);
+                    WireControl(toggle.onValueChanged, panel, f.Name, menu);
+                    f.SetValue(panel, toggle);
+                }
+                else if (f.FieldType == typeof(TMPro.TMP_Dropdown))
+                {
+                    var dropdown = Child<TMPro.TMP_Dropdown>(panel.gameObject, f.Name);
+                    DropdownOptions(dropdown, f.Name);
+                    WireControl(dropdown.onValueChanged, panel, f.Name, menu);
+                    f.SetValue(panel, dropdown);
+                }
             }
             return panel;
         }
@@ -524,6 +538,8 @@ namespace Garrato.Player
             }
             root.AddComponent<PlayerCharacterInput>();
             Set(player, "playerLookat", root.AddComponent<PlayerLookat>());
+            // Photo mode's poses play through the player's emote player.
+            root.AddComponent<Garrato.Animation.CharacterEmotePlayer>().character = player;
             Set(player, "navigatorAsset", Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             player.firstPersonController = new RuntimeAnimatorController { name = "first-person-animator" };
             var avatar = new GameObject("Avatar");
