@@ -106,6 +106,7 @@ namespace Garrato.Player
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
 
+            MapManagers();
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;
             game.playerRecordReference = new RecordReference(new RecordID(PlayerRecordId, "instances", "characters"));
@@ -220,7 +221,7 @@ namespace Garrato.Player
             ("quickslot0", KeyCode.Alpha1), ("quickslot1", KeyCode.Alpha2), ("quickslot2", KeyCode.Alpha3), ("quickslot3", KeyCode.Alpha4), ("quickslot4", KeyCode.Alpha5),
             ("quickslot5", KeyCode.Alpha6), ("quickslot6", KeyCode.Alpha7), ("quickslot7", KeyCode.Alpha8), ("quickslot8", KeyCode.Alpha9), ("quickslot9", KeyCode.Alpha0),
             ("mousePrimary", KeyCode.Mouse0), ("mouseSecondary", KeyCode.Mouse1), ("mousePivot", KeyCode.Mouse2),
-            ("freeCamera", KeyCode.P), ("toggleUI", KeyCode.F10), ("favoriteMenu", KeyCode.Q), ("followmode", KeyCode.B), ("rest", KeyCode.T),
+            ("freeCamera", KeyCode.P), ("toggleUI", KeyCode.F10), ("favoriteMenu", KeyCode.Q), ("followmode", KeyCode.B), ("rest", KeyCode.T), ("journal", KeyCode.J), ("map", KeyCode.M),
         };
 
         static CharacterRace race;
@@ -339,6 +340,7 @@ namespace Garrato.Player
                 new KeyboundLayerUI { layer = gui.pausePanel, activateKeys = new List<string> { "menuEscape" }, deactivateKeys = new List<string>(), settingsLayer = true },
                 new KeyboundLayerUI { layer = inventory, activateKeys = new List<string> { "inventory" }, deactivateKeys = new List<string> { "inventory" }, onlyActivateOnBaseLayer = true },
             };
+            gui.keyboundLayers.AddRange(QuestAndMapScreens(root, gui));
         }
 
         static PauseMenuUI PauseMenu(GameObject root)

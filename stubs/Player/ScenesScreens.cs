@@ -42,10 +42,34 @@ namespace Garrato.Player
         static void AddScreenAssets()
         {
             fastPlayCharacters = new List<CharacterData> { NewCharacterData(c => c.name = "Adventurer") };
+            AddLocations(((GarratoMasterData)Assets.Find("garrato-master-data", typeof(GarratoMasterData))).worldData.maps[0]);
             Assets.Add("free-camera", Prefabs.Build("FreeCamera", BuildFreeCamera));
         }
 
         // ---- world ----
+
+        // The world's map managers, saved with the world: the locations the player has entered and the player's map markers.
+        static void MapManagers()
+        {
+            var managers = Saved(new GameObject("MapManagers"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a10");
+            managers.AddComponent<MapLocationEntryManager>();
+            managers.AddComponent<CustomMapMarkerManager>();
+        }
+
+        // Two places on the world's map, shown on the map once entered and open to fast travel: the camp where the player starts and the ridge 30 m ahead.
+        static void AddLocations(MapData map)
+        {
+            map.locations = new List<Location>();
+            foreach (var (name, z) in new[] { ("Camp", 50f), ("Ridge", 80f) })
+                map.locations.Add(Assets.Create<Location>(null, l =>
+                {
+                    l.locationName = l.name = name;
+                    l.locationID = name.ToLowerInvariant();
+                    l.showOnMap = l.allowFastTravel = true;
+                    l.mapPosition = l.fastTravelPosition = new Vector3(50, 0, z);
+                    l.volumes.Add(new Location.Volume { center = new Vector3(50, 1, z), size = new Vector3(10, 4, 10) });
+                }));
+        }
 
         // The world's screenshot key: F12 writes a PNG under the data folder's Screenshots.
         static void WorldScreens()
@@ -113,6 +137,14 @@ namespace Garrato.Player
             return photo;
         }
 
+        // TEMP until merge
+        static GameObject Saved(GameObject go, string guid)
+        {
+            go.AddComponent<StaticSaveComponent>();
+            Set(go.GetComponent<GuidComponent>(), "serializedGuid", new Guid(guid).ToByteArray());
+            return go;
+        }
+
         static Slider Slider(GameObject parent, string name, float min, float max)
         {
             var slider = Child<Slider>(parent, name);
@@ -140,6 +172,171 @@ namespace Garrato.Player
             Set(stats, "debugRPGLogText", Child<TMPro.TextMeshProUGUI>(log.gameObject, "Text"));
             container.gameObject.SetActive(false);
             return debug;
+        }
+
+        // The journal (saved inactive): the two-page book with its arrows, page numbers, quest filter and date, the quest and history tabs, the quest list and the factions panel.
+        static JournalBookUI JournalLayer(GameObject root)
+        {
+            var journal = Child<JournalBookUI>(root, "Journal");
+            var book = journal.gameObject;
+            journal.leftPage = Page(book, "LeftPage");
+            journal.rightPage = Page(book, "RightPage");
+            journal.leftArrow = Wired(book, "PreviousPage", journal.PreviousPage).gameObject;
+            journal.rightArrow = Wired(book, "NextPage", journal.NextPage).gameObject;
+            journal.leftPageNumberText = Child<TMPro.TextMeshProUGUI>(book, "LeftPageNumber");
+            journal.rightPageNumberText = Child<TMPro.TextMeshProUGUI>(book, "RightPageNumber");
+            journal.filterObject = Child<RectTransform>(book, "Filter").gameObject;
+            journal.filterText = Child<TMPro.TextMeshProUGUI>(journal.filterObject, "Text");
+            journal.timeText = Child<TMPro.TextMeshProUGUI>(book, "Date");
+            journal.filterTextString = "Quest: {0}";
+            journal.pageTextString = "{0} / {1}";
+            journal.titleString = "{1} - {0}";
+            journal.titleNoQuestTitleString = "{0}";
+            // Tab 0 filters the book by the chosen quest, tab 1 (the default) shows the whole history.
+            journal.tabs = Tabs(book, "Tabs", 1, "QuestTab", "HistoryTab");
+            journal.questUI = QuestList(book);
+            FactionList(book);
+            journal.gameObject.SetActive(false);
+            return journal;
+        }
+
+        static TMPro.TextMeshProUGUI Page(GameObject parent, string name)
+        {
+            var page = Child<TMPro.TextMeshProUGUI>(parent, name);
+            page.rectTransform.sizeDelta = new Vector2(400, 600);
+            page.overflowMode = TMPro.TextOverflowModes.Page;
+            return page;
+        }
+
+        // Tab buttons whose click selects their index; the default one is selected on enable.
+        static TabsUI Tabs(GameObject parent, string name, int defaultIndex, params string[] buttons)
+        {
+            var tabs = Child<TabsUI>(parent, name);
+            Set(tabs, "buttons", new List<Button>(Array.ConvertAll(buttons, b => Child<Button>(tabs.gameObject, b))));
+            Set(tabs, "defaultIndex", defaultIndex);
+            return tabs;
+        }
+
+        // The quest list: its in-progress and completed tabs, the slot list (a row prefab with the quest name, background and active mark) and the chosen quest's panel (name, state and the current phase with its objectives).
+        static QuestUI QuestList(GameObject parent)
+        {
+            var quests = Child<QuestUI>(parent, "Quests");
+            var kind = Tabs(quests.gameObject, "QuestTabs", 0, "InProgress", "Completed");
+            Events.AddPersistentListener((UnityEventBase)Get(kind, "onTabSelect"), (UnityAction<int>)quests.OnQuestTypeTabClick);
+            Set(quests, "slotList", Child<RectTransform>(quests.gameObject, "Slots"));
+            Set(quests, "slotPrefab", Prefabs.Build("QuestSlot", s =>
+            {
+                s.AddComponent<RectTransform>();
+                var slot = s.AddComponent<QuestSlotUI>();
+                Set(slot, "questNameText", Child<TMPro.TextMeshProUGUI>(s, "Name"));
+                Set(slot, "backgroundImage", s.AddComponent<Image>());
+                Set(slot, "activeImage", Child<Image>(s, "Active"));
+            }));
+            var selected = Child<SelectedQuestUI>(quests.gameObject, "Selected");
+            Set(quests, "selectedQuestUI", selected);
+            Set(selected, "questName", Child<TMPro.TextMeshProUGUI>(selected.gameObject, "Name"));
+            Set(selected, "questStateName", Child<TMPro.TextMeshProUGUI>(selected.gameObject, "State"));
+            Set(selected, "phaseTransform", Child<RectTransform>(selected.gameObject, "Phase"));
+            Set(selected, "phasePrefab", Prefabs.Build("QuestPhase", p =>
+            {
+                p.AddComponent<RectTransform>();
+                var phase = p.AddComponent<QuestPhaseUI>();
+                Set(phase, "infoText", Child<TMPro.TextMeshProUGUI>(p, "Info"));
+                Set(phase, "objectiveList", Child<RectTransform>(p, "Objectives"));
+                Set(phase, "objectivePrefab", Prefabs.Build("QuestObjective", o =>
+                {
+                    o.AddComponent<RectTransform>();
+                    var objective = o.AddComponent<QuestObjectiveUI>();
+                    Set(objective, "infoText", Child<TMPro.TextMeshProUGUI>(o, "Info"));
+                    Set(objective, "statusImage", Child<Image>(o, "Status"));
+                }));
+            }));
+            return quests;
+        }
+
+        // The factions panel: rebuilt from the faction assets each time it shows, a row prefab each (name, reputation, bounty and icon).
+        static FactionListUI FactionList(GameObject parent)
+        {
+            var factions = Child<FactionListUI>(parent, "Factions");
+            Set(factions, "listTransform", Child<RectTransform>(factions.gameObject, "List"));
+            Set(factions, "factionListItemPrefab", Prefabs.Build("FactionItem", f =>
+            {
+                f.AddComponent<RectTransform>();
+                var item = f.AddComponent<FactionListItemUI>();
+                foreach (string text in new[] { "factionNameText", "factionRepText", "bountyText" })
+                    Set(item, text, Child<TMPro.TextMeshProUGUI>(f, text));
+                Set(item, "image", f.AddComponent<Image>());
+            }));
+            return factions;
+        }
+
+        // The map layer (saved inactive): the player's world map with its location icons.
+        static LayerUI MapLayer(GameObject root, GameObject location)
+        {
+            var map = Child<LayerUI>(root, "Map");
+            WorldMap(map.gameObject, location);
+            map.gameObject.SetActive(false);
+            return map;
+        }
+
+        // A location icon or row: its name, icon and button.
+        static GameObject LocationPrefab()
+        {
+            return Prefabs.Build("Location", l =>
+            {
+                l.AddComponent<RectTransform>();
+                var location = l.AddComponent<LocationUI>();
+                location.button = l.AddComponent<Button>();
+                location.locationImage = l.AddComponent<Image>();
+                location.locationNameText = Child<TMPro.TextMeshProUGUI>(l, "Name");
+            });
+        }
+
+        // The player's world map: the map view (background, map parts, fog and icon roots; a press on it starts a drag or click) with the location icon and the player's compass icon.
+        static PlayerWorldMapUI WorldMap(GameObject parent, GameObject location)
+        {
+            var player = Child<PlayerWorldMapUI>(parent, "WorldMap");
+            player.locationPrefab = location;
+            player.playerCompassPrefab = Prefabs.Build("PlayerIcon", i => i.AddComponent<RectTransform>());
+            player.customMarker = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.one / 2);
+            var map = player.mapUI = player.gameObject.AddComponent<WorldMapUI>();
+            map.scrollSensitivity = map.dragSensitivity = 1;
+            map.backgroundImage = player.gameObject.AddComponent<Image>();
+            player.gameObject.AddComponent<WorldMapUIClickDetection>().worldMapUI = map;
+            map.maskRoot = Child<RectTransform>(player.gameObject, "Mask");
+            map.mapPartRoot = Child<RectTransform>(map.maskRoot.gameObject, "Parts");
+            map.fogOfWarRoot = Child<RectTransform>(map.maskRoot.gameObject, "Fog");
+            map.iconListRoot = Child<RectTransform>(map.maskRoot.gameObject, "Icons");
+            return player;
+        }
+
+        // The fast-travel layer (saved inactive): its world map, the list of locations, the travel button with its text and the cancel button.
+        static FastTravelUILayer FastTravelLayer(GameObject root, GameObject location)
+        {
+            var travel = Child<FastTravelUILayer>(root, "FastTravel");
+            Set(travel, "locationPrefab", location);
+            Set(travel, "worldMapUI", WorldMap(travel.gameObject, location));
+            Set(travel, "locationListTransform", Child<RectTransform>(travel.gameObject, "Locations"));
+            var button = Child<Button>(travel.gameObject, "Travel");
+            Set(travel, "travelButton", button);
+            Set(travel, "travelButtonText", Child<TMPro.TextMeshProUGUI>(button.gameObject, "Text"));
+            Set(travel, "cancelButton", Child<Button>(travel.gameObject, "Cancel"));
+            travel.gameObject.SetActive(false);
+            return travel;
+        }
+
+        // The journal, map and fast-travel layers; the journal and map keys open and close theirs from the HUD.
+        static List<KeyboundLayerUI> QuestAndMapScreens(GameObject root, GameGUIManager gui)
+        {
+            var location = LocationPrefab();
+            var journal = JournalLayer(root);
+            var map = MapLayer(root, location);
+            gui.fastTravelLayer = FastTravelLayer(root, location);
+            return new List<KeyboundLayerUI>
+            {
+                new KeyboundLayerUI { layer = journal, activateKeys = new List<string> { "journal" }, deactivateKeys = new List<string> { "journal" }, onlyActivateOnBaseLayer = true },
+                new KeyboundLayerUI { layer = map, activateKeys = new List<string> { "map" }, deactivateKeys = new List<string> { "map" }, onlyActivateOnBaseLayer = true },
+            };
         }
 
         // ---- options ----

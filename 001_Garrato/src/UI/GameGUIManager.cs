@@ -30,6 +30,7 @@ namespace Garrato.UI
         public ReadNoteUILayer readNoteLayer;
         public LayerUI restPanel;
         public FreeCameraLayerUI freeCameraLayer;
+        public FastTravelUILayer fastTravelLayer;
         public DeathUILayer deathLayer;
         public Debugging.DearDebuggingScreenUI debugToolsScreen;
         public LevelUpUILayer levelUpLayer;

@@ -145,8 +145,15 @@ namespace Garrato.UI
             GameObject.Destroy(spawnedPlayerIcon);
         }
 
+        /// <summary>
+        /// A location that allows fast travel opens the fast-travel layer on it.
+        /// </summary>
         private void OnLocationClick(Location location)
         {
+            if (location.allowFastTravel)
+            {
+                GarratoGame.instance.gameUI.fastTravelLayer.Open(location);
+            }
         }
 
         /// <summary>

@@ -1,0 +1,202 @@
+using System.IO;
+using System.Linq;
+using Garrato.Player;
+using Garrato.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Garrato.Tests
+{
+    // The game's screens from the start: photo mode and screenshots, the debug tools, options, the main menu, the journal, the map and fast travel.
+    public class ScreenTests : GameTest
+    {
+        GameGUIManager Play()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            return GarratoGame.instance.gameUI;
+        }
+
+        static void Click(Component target)
+        {
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            PlayerLoop.Step();
+        }
+
+        [Fact]
+        public void F12WritesAScreenshotAndPhotoModesControlsChangeItsEffectsUntilEscapeClosesIt()
+        {
+            GameGUIManager gui = Play();
+            Program.Run("press F12");
+            Assert.Single(Directory.GetFiles(Path.Combine(dataPath, "Screenshots"), "*.png"));
+            // F1 opens nothing outside a debug build.
+            Program.Run("press F1");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+
+            Program.Run("press Escape");
+            Program.Run("click Photo");
+            FreeCameraLayerUI photo = gui.freeCameraLayer;
+            Assert.Same(photo, gui.CurrentLayer);
+            Assert.NotNull(CameraManager.CurrentCamera.GetComponent<FreeCamera>());
+            Assert.False(GarratoGame.instance.isPaused);
+            VolumeProfile profile = photo.GetComponent<Volume>().profile;
+            profile.TryGet(out DepthOfField dof);
+            profile.TryGet(out Vignette vignette);
+            profile.TryGet(out ColorAdjustments colors);
+            profile.TryGet(out ColorLookup lookup);
+            Assert.True(dof.active);
+            photo.toggleDofButton.isOn = false;
+            photo.vignetteStrength.value = 0.5f;
+            photo.contrastStrength.value = 20f;
+            photo.lutDropdown.value = 1;
+            PlayerLoop.Step();
+            Assert.False(dof.active);
+            Assert.Equal(0.5f, vignette.intensity.value);
+            Assert.Equal(20f, colors.contrast.value);
+            Assert.Same(photo.luts[0].texture, lookup.texture.value);
+            // Back at zero the contrast override is dropped; the LUT's "None" drops its own.
+            photo.contrastStrength.value = 0f;
+            photo.lutDropdown.value = 0;
+            PlayerLoop.Step();
+            Assert.False(colors.contrast.overrideState);
+            Assert.False(lookup.texture.overrideState);
+
+            Program.Run("press Escape");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            Assert.Null(CameraManager.CurrentCamera.GetComponent<FreeCamera>());
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void InADebugBuildF1OpensTheDebugToolsOverTheUIAndClosesThem()
+        {
+            string appData = App.dataPath;
+            App.dataPath = dataPath;
+            try
+            {
+                Directory.CreateDirectory(Application.streamingAssetsPath);
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "buildsettings.json"), "{\"enableDebugTools\": true}");
+                GameGUIManager gui = Play();
+                Program.Run("press F1");
+                Assert.Same(gui.debugToolsScreen, gui.CurrentLayer);
+                Assert.False(gui.canvas.enabled);
+                Assert.True(GarratoGame.instance.keyboardDisabled);
+                Program.Run("press F1");
+                Assert.Same(gui.hudLayer, gui.CurrentLayer);
+                Assert.True(gui.canvas.enabled);
+                Assert.False(GarratoGame.instance.keyboardDisabled);
+                NoErrors();
+            }
+            finally
+            {
+                App.dataPath = appData;
+            }
+        }
+
+        [Fact]
+        public void AKeyReboundInOptionsIsSavedReadOnTheNextBootAndUsed()
+        {
+            GameGUIManager gui = Play();
+            Program.Run("press Escape");
+            Program.Run("click Options");
+            Program.Run("click Controls");
+            OptionsMenuUI options = gui.optionsPanel;
+            InputEditUI row = options.controlsPanel.GetComponentsInChildren<InputEditUI>().Single(r => r.Mapping.inputID == "inventory");
+            Click(row.GetComponentInChildren<Button>());
+            Program.Run("press I");
+            Assert.Equal("I", row.GetComponentInChildren<Button>().GetComponentInChildren<TMPro.TMP_Text>().text);
+            Assert.True(options.applyButton.interactable);
+            Program.Run("click Apply");
+
+            gui = Play();
+            Program.Run("press Tab");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            Program.Run("press I");
+            Assert.IsType<PlayerInventoryAttacher>(gui.CurrentLayer.GetComponent<PlayerInventoryAttacher>());
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void AToggleAloneEnablesApplyAndApplyKeepsEachDropdownsChoice()
+        {
+            GameGUIManager gui = Play();
+            GarratoSettings.currentGameSettings.retroEffect = GameSettings.PixelizeEffect.Extreme;
+            GarratoSettings.currentGameSettings.cameraShakeStrength = GameSettings.CameraShakeStrength.Low;
+            Program.Run("press Escape");
+            Program.Run("click Options");
+            OptionsMenuUI options = gui.optionsPanel;
+            Assert.Equal("Extreme", options.gamePanel.pixelEffect.options[options.gamePanel.pixelEffect.value].text);
+            options.gamePanel.militaryTime.isOn = !options.gamePanel.militaryTime.isOn;
+            Assert.True(options.applyButton.interactable);
+            // A graphics control moves the preset to Custom, and Apply then reads the controls.
+            Program.Run("click Graphics");
+            options.graphicsPanel.shadowQuality.value = (int)GraphicSettings.ShadowQuality.None;
+            Assert.Equal("Custom", options.graphicsPanel.graphicsLevelDropdown.options[options.graphicsPanel.graphicsLevelDropdown.value].text);
+            Program.Run("click Apply");
+            Assert.Equal(GameSettings.PixelizeEffect.Extreme, GarratoSettings.currentGameSettings.retroEffect);
+            Assert.Equal(GameSettings.CameraShakeStrength.Low, GarratoSettings.currentGameSettings.cameraShakeStrength);
+            Assert.Equal(GraphicSettings.ShadowQuality.None, GarratoSettings.currentGraphicsSettings.shadowQuality);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void TheMainMenuOpensOptionsAndCreditsShowsTheVersionAndFastPlayStartsTheChosenCharacter()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            MenuGUIManager menu = Object.FindObjectOfType<MenuGUIManager>();
+            Assert.Equal("v" + Application.version, menu.GetComponentInChildren<VersionTextUI>().text.text);
+            Program.Run("click Options");
+            Assert.Same(menu.optionsLayer, menu.CurrentLayer);
+            Program.Run("click Close");
+            Program.Run("click Credits");
+            Assert.Same(menu.creditsLayer, menu.CurrentLayer);
+            Program.Run("press Escape");
+            Assert.Same(menu.menuLayer, menu.CurrentLayer);
+
+            Program.Run("click FastPlay");
+            Program.Run("click Adventurer");
+            PlayerLoop.Run(1f);
+            Assert.Equal("Adventurer", PlayerCharacter.instance.characterData.name);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void TheMapShowsTheEnteredLocationsAndFastTravelTakesThePlayerToTheChosenOne()
+        {
+            GameGUIManager gui = Play();
+            Program.Run("press M");
+            PlayerWorldMapUI map = gui.CurrentLayer.GetComponentInChildren<PlayerWorldMapUI>();
+            Assert.Equal(new[] { "Camp" }, Icons(map));
+            Program.Run("press M");
+            Program.Run("hold W 2");
+            Program.Run("press M");
+            Assert.Equal(new[] { "Camp", "Ridge" }, Icons(map));
+
+            // The camp's icon opens fast travel on it; the list holds both places.
+            Click(map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>()[0].button);
+            FastTravelUILayer travel = gui.fastTravelLayer;
+            Assert.Same(travel, gui.CurrentLayer);
+            Assert.Equal(2, travel.GetComponentsInChildren<LocationUI>().Count(l => l.transform.parent.name == "Locations"));
+            Program.Run("click Cancel");
+            Assert.Same(map.GetComponentInParent<LayerUI>(), gui.CurrentLayer);
+            Click(map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>()[0].button);
+            Assert.Equal("Travel to Camp", travel.transform.Find("Travel").GetComponentInChildren<TMPro.TMP_Text>().text);
+            float time = TimeManager.Instance.GetTime();
+            Program.Run("click Travel");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            Assert.Equal(50f, PlayerCharacter.instance.transform.position.z, 1);
+            Assert.True(TimeManager.Instance.GetTime() > time);
+            Assert.Empty(errors);
+        }
+
+        static string[] Icons(PlayerWorldMapUI map) => map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>().Select(l => l.locationNameText.text).ToArray();
+    }
+}
