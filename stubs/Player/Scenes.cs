@@ -105,6 +105,7 @@ namespace Garrato.Player
             Set(worldManager, "defaultMap", world.maps[0]);
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
+            BuildWorldManagers();
 
             MapManagers();
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
@@ -323,6 +324,7 @@ namespace Garrato.Player
                 Set(gui.deathLayer, fader, Child<Garrato.Utility.FaderUI>(gui.deathLayer.gameObject, fader));
             gui.deathLayer.gameObject.SetActive(false);
             gui.dialogPanel = DialogUI(root);
+            DialogMessage(root, gui.fadingScreen);
             // The inventory, pause and options layers are saved inactive; Escape opens the pause menu from the HUD, the inventory key opens and closes the inventory there.
             root.AddComponent<GraphicRaycaster>();
             var inventory = InventoryLayer(root);
