@@ -106,7 +106,6 @@ namespace Garrato.Player
             // NPCs' sight weighs how lit the seen point is.
             managers.AddComponent<LightSceneManager>();
             BuildWorldManagers();
-
             MapManagers();
             var game = new GameObject("GarratoGame").AddComponent<GarratoGame>();
             game.worldData = world;

@@ -137,14 +137,6 @@ namespace Garrato.Player
             return photo;
         }
 
-        // TEMP until merge
-        static GameObject Saved(GameObject go, string guid)
-        {
-            go.AddComponent<StaticSaveComponent>();
-            Set(go.GetComponent<GuidComponent>(), "serializedGuid", new Guid(guid).ToByteArray());
-            return go;
-        }
-
         static Slider Slider(GameObject parent, string name, float min, float max)
         {
             var slider = Child<Slider>(parent, name);

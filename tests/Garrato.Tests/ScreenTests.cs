@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Garrato.Questing;
 using Garrato.Player;
 using Garrato.UI;
 using UnityEngine;
@@ -92,6 +94,10 @@ namespace Garrato.Tests
                 Assert.Same(gui.hudLayer, gui.CurrentLayer);
                 Assert.True(gui.canvas.enabled);
                 Assert.False(GarratoGame.instance.keyboardDisabled);
+                // F2 shows the stat overlay on the player.
+                Program.Run("press F2");
+                StatDebuggerUI stats = gui.GetComponentInChildren<StatDebuggerUI>();
+                Assert.StartsWith("<b><u>" + PlayerCharacter.instance.characterData.CharName, stats.GetComponentInChildren<TMPro.TMP_Text>().text);
                 NoErrors();
             }
             finally
@@ -169,7 +175,7 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void TheMapShowsTheEnteredLocationsAndFastTravelTakesThePlayerToTheChosenOne()
+        public void TheMapShowsTheEnteredLocationsAndMarkersAndFastTravelTakesThePlayerToTheChosenOne()
         {
             GameGUIManager gui = Play();
             Program.Run("press M");
@@ -179,6 +185,11 @@ namespace Garrato.Tests
             Program.Run("hold W 2");
             Program.Run("press M");
             Assert.Equal(new[] { "Camp", "Ridge" }, Icons(map));
+            // A click on empty map space names a marker and places it there.
+            ExecuteEvents.Execute(map.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            Program.Run("press Mouse0");
+            Program.Run("click Ok");
+            Assert.Equal(new[] { "Camp", "Ridge", "Marker Name" }, Icons(map));
 
             // The camp's icon opens fast travel on it; the list holds both places.
             Click(map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>()[0].button);
@@ -194,6 +205,36 @@ namespace Garrato.Tests
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Assert.Equal(50f, PlayerCharacter.instance.transform.position.z, 1);
             Assert.True(TimeManager.Instance.GetTime() > time);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void TheJournalKeyListsAStartedQuestWithItsPhaseAndTheBookShowsItsEntries()
+        {
+            GameContent.Start(dataPath);
+            QuestData quest = GameContent.Ship(ScriptableObject.CreateInstance<QuestData>());
+            quest.questID = "rats";
+            quest.questName = "Rats";
+            quest.disableInStageMode = false;
+            // Its phase alerts are the HUD's, not the journal's.
+            quest.hideUIAlerts = true;
+            quest.requiredCharacters = new List<QuestData.RequiredCharacter>();
+            quest.phases.Add(new QuestPhase(10) { phaseName = "Clear the cellar" });
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            QuestManager.Instance.GetQuestInstance("rats").SetQuestState(QuestState.started);
+            QuestManager.Instance.AddJournalEntry(new JournalEntry("rats", null, "Rats", "The cellar is full of rats.", TimeManager.Instance.GetWorldDate()), false);
+
+            Program.Run("press J");
+            JournalBookUI journal = Assert.IsType<JournalBookUI>(gui.CurrentLayer);
+            Assert.True(GarratoGame.instance.isPaused);
+            Assert.Equal(new[] { "Rats" }, journal.questUI.GetComponentsInChildren<QuestSlotUI>().Select(q => q.GetComponentInChildren<TMPro.TMP_Text>().text));
+            Assert.Equal(new[] { "Rats", "In Progress", "Clear the cellar" }, journal.questUI.GetComponentInChildren<SelectedQuestUI>().GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
+            Assert.Contains("The cellar is full of rats.", journal.leftPage.text);
+            Program.Run("press J");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Assert.Empty(errors);
         }
 
