@@ -1,4 +1,4 @@
-// Stand-in for the editor's content of the game's screens: main-menu options, credits, fast play and version; the in-game photo, debug, options controls; the world's screenshot and free camera.
+// Stand-in for the editor's content of the game's screens: the main menu's options, credits, fast play and version; in game the journal, map, fast travel, photo mode, debug tools and options controls; the world's screenshot key, free camera, map managers and locations.
 using System;
 using System.Collections.Generic;
 using Garrato.Avatar;
@@ -59,7 +59,6 @@ namespace Garrato.Player
         // Two places on the world's map, shown on the map once entered and open to fast travel: the camp where the player starts and the ridge 30 m ahead.
         static void AddLocations(MapData map)
         {
-            map.locations = new List<Location>();
             foreach (var (name, z) in new[] { ("Camp", 50f), ("Ridge", 80f) })
                 map.locations.Add(Assets.Create<Location>(null, l =>
                 {
