@@ -174,7 +174,7 @@ namespace Garrato.Player
                 Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             });
             lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
-            var playerData = NewCharacterData(null);
+            var playerData = NewCharacterData(PlayerName);
             player.EditorSetCharacterData(playerData);
             // Saves refer to game assets by their GUID in the lookup table the build ships.
             var records = new RecordTable<InstanceRecord>();
@@ -202,8 +202,8 @@ namespace Garrato.Player
                 d.worldData = world;
                 d.characterAtlasMaterial = new Material(Shader.Find("Standard"));
             });
-            Assets.Create<RPGBalance>("rpgbalance", null);
-            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", null);
+            Assets.Create<RPGBalance>("rpgbalance", Balance);
+            Assets.Create<RPGBalanceSheet>("rpgbalance-sheet", BalanceSheet);
             // The default key bindings of every input id the game reads (the README lists them).
             Assets.Create<Garrato.Utility.InputMappingAsset>("input-mappings", m =>
             {
@@ -269,7 +269,7 @@ namespace Garrato.Player
             avatar.AddComponent<CharacterAvatar>();
         }
 
-        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list.
+        // The race's body: a skin of a body type whose rig is a root bone (bound by a skinned renderer, no mesh) with the two hands in its bone list, and its body and face parts (RigParts, BodyColliders).
         static BodySkin BodySkin()
         {
             var rig = Prefabs.Build("rig", r =>
@@ -282,10 +282,12 @@ namespace Garrato.Player
                 var skinned = r.AddComponent<SkinnedMeshRenderer>();
                 skinned.rootBone = root;
                 skinned.bones = new[] { root };
+                RigParts(r, root);
             });
             var rigBase = Assets.Create<RigBase>(null, b =>
             {
                 b.rigFBX = rig;
+                Set(b, "colliderList", BodyColliders());
                 Set(b, "boneList", new BoneList { bones = new List<BoneList.BoneEntry> { new BoneList.BoneEntry { id = "righthand", bone = "RightHand" }, new BoneList.BoneEntry { id = "lefthand", bone = "LeftHand" } } });
             });
             var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
@@ -513,7 +515,7 @@ namespace Garrato.Player
             return look;
         }
 
-        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input.
+        // The player prefab: PlayerCharacter with its controllers (first and third person of each kind), camera and input, and its parts for play (PlayerParts).
         static void BuildPlayer(GameObject root)
         {
             // The body's capsule stands on the object's origin (its feet).
@@ -550,6 +552,7 @@ namespace Garrato.Player
             player.avatar = avatar.AddComponent<CharacterAvatar>();
             // The first-person view turns the avatar with the camera.
             Set(cameras, "firstPersonAvatarRotater", avatar.transform);
+            PlayerParts(root, player);
         }
 
         // ---- helpers ----
