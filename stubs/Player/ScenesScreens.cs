@@ -17,13 +17,14 @@ namespace Garrato.Player
     {
         // ---- main menu ----
 
-        // The main menu's Options and Credits buttons and layers, the fast-play layer (a button per preset character and Back) and the version text.
+        // The main menu's Options and Credits buttons and layers (the credits page is blank art with its Back button), the fast-play layer (a button per preset character and Back) and the version text.
         static void MenuScreens(GameObject gui, MenuGUIManager manager, MainMenuUI menu)
         {
             Button(menu.gameObject, "Options", menu.OnOptions);
             Button(menu.gameObject, "Credits", menu.OnCredits);
             manager.optionsLayer = OptionsMenu(gui);
             manager.creditsLayer = Child<LayerUI>(gui, "CreditsLayer");
+            Button(manager.creditsLayer.gameObject, "Back", manager.creditsLayer.CloseLayer);
             manager.creditsLayer.gameObject.SetActive(false);
 
             manager.fastPlayLayer = Child<LayerUI>(gui, "FastPlayLayer");

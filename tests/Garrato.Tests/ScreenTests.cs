@@ -164,7 +164,7 @@ namespace Garrato.Tests
             Program.Run("click Close");
             Program.Run("click Credits");
             Assert.Same(menu.creditsLayer, menu.CurrentLayer);
-            Program.Run("press Escape");
+            Program.Run("click Back");
             Assert.Same(menu.menuLayer, menu.CurrentLayer);
 
             Program.Run("click FastPlay");
