@@ -180,7 +180,14 @@ namespace Garrato.Tests
             GameGUIManager gui = Play();
             Program.Run("press M");
             PlayerWorldMapUI map = gui.CurrentLayer.GetComponentInChildren<PlayerWorldMapUI>();
+            FastTravelUILayer travel = gui.fastTravelLayer;
             Assert.Equal(new[] { "Camp" }, Icons(map));
+            // A location's icon opens fast travel on it, listing the places entered; Cancel goes back to the map.
+            Click(map.mapUI.iconListRoot.GetComponentInChildren<LocationUI>().button);
+            Assert.Same(travel, gui.CurrentLayer);
+            Assert.Equal(new[] { "Camp" }, Places(travel));
+            Program.Run("click Cancel");
+            Assert.Same(map.GetComponentInParent<LayerUI>(), gui.CurrentLayer);
             Program.Run("press M");
             Program.Run("hold W 2");
             Program.Run("press M");
@@ -191,14 +198,8 @@ namespace Garrato.Tests
             Program.Run("click Ok");
             Assert.Equal(new[] { "Camp", "Ridge", "Marker Name" }, Icons(map));
 
-            // The camp's icon opens fast travel on it; the list holds both places.
-            Click(map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>()[0].button);
-            FastTravelUILayer travel = gui.fastTravelLayer;
-            Assert.Same(travel, gui.CurrentLayer);
-            Assert.Equal(2, travel.GetComponentsInChildren<LocationUI>().Count(l => l.transform.parent.name == "Locations"));
-            Program.Run("click Cancel");
-            Assert.Same(map.GetComponentInParent<LayerUI>(), gui.CurrentLayer);
-            Click(map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>()[0].button);
+            Click(map.mapUI.iconListRoot.GetComponentInChildren<LocationUI>().button);
+            Assert.Equal(new[] { "Camp", "Ridge" }, Places(travel));
             Assert.Equal("Travel to Camp", travel.transform.Find("Travel").GetComponentInChildren<TMPro.TMP_Text>().text);
             float time = TimeManager.Instance.GetTime();
             Program.Run("click Travel");
@@ -237,6 +238,8 @@ namespace Garrato.Tests
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Assert.Empty(errors);
         }
+
+        static string[] Places(FastTravelUILayer travel) => travel.transform.Find("Locations").GetComponentsInChildren<LocationUI>().Select(l => l.locationNameText.text).ToArray();
 
         static string[] Icons(PlayerWorldMapUI map) => map.mapUI.iconListRoot.GetComponentsInChildren<LocationUI>().Select(l => l.locationNameText.text).ToArray();
     }

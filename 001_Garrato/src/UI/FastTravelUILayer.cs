@@ -87,8 +87,6 @@ namespace Garrato.UI
         /// </summary>
         private void OnTravel()
         {
-            if (selectedLocation == null) return;
-
             GarratoGame.instance.gameUI.OpenLayer(GarratoGame.instance.gameUI.hudLayer, true);
             PlayerCharacter.instance.FastTravel(selectedLocation.locationID);
         }
