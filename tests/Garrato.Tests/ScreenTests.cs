@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Garrato.Questing;
 using Garrato.Player;
+using Garrato.Questing;
 using Garrato.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -125,7 +125,7 @@ namespace Garrato.Tests
             Program.Run("press Tab");
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Program.Run("press I");
-            Assert.IsType<PlayerInventoryAttacher>(gui.CurrentLayer.GetComponent<PlayerInventoryAttacher>());
+            Assert.NotNull(gui.CurrentLayer.GetComponent<PlayerInventoryAttacher>());
             Assert.Empty(errors);
         }
 
