@@ -342,10 +342,11 @@ namespace Garrato.Player
             Wired(options.gameObject, "Graphics", options.OnGraphicButton);
         }
 
-        // The controls panel: the list the rows go in and the row prefab (the input's name and a button with its label per key slot).
+        // The controls panel: its button back to the default keys, the list the rows go in and the row prefab (the input's name and a button with its label per key slot).
         static OptionsInputPanel InputPanel(GameObject parent)
         {
             var panel = Child<OptionsInputPanel>(parent, "ControlsPanel");
+            Wired(panel.gameObject, "DefaultControls", panel.ResetMapping);
             Set(panel, "inputListTransform", Child<RectTransform>(panel.gameObject, "Inputs"));
             Set(panel, "inputPrefab", Prefabs.Build("InputRow", r =>
             {
