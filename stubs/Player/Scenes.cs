@@ -545,8 +545,6 @@ namespace Garrato.Player
             }
             root.AddComponent<PlayerCharacterInput>();
             Set(player, "playerLookat", root.AddComponent<PlayerLookat>());
-            // Photo mode's poses play through the player's emote player.
-            root.AddComponent<Garrato.Animation.CharacterEmotePlayer>().character = player;
             Set(player, "navigatorAsset", Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
             player.firstPersonController = new RuntimeAnimatorController { name = "first-person-animator" };
             var avatar = new GameObject("Avatar");
