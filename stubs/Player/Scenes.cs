@@ -20,6 +20,8 @@ namespace Garrato.Player
         // Registers the scenes and assets, then loads the boot scene (build index 0) as the player does.
         public static void Start(string persistentDataPath)
         {
+            // A world still running goes away with the old process: its objects' OnDestroy sees the world reloading.
+            WorldManager.isReloading = true;
             PlayerLoop.Reset();
             Assets.Clear();
             // The game's statics start clean, as in a new player process.
