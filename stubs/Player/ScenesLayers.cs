@@ -47,35 +47,20 @@ namespace Garrato.Player
         // The queued pop-ups: a tutorial (header, text, icon), a message, "Autosaved Game", a quest started, completed or failed (header and name) and a quest's step.
         static void Messages(GameObject parent)
         {
-            var tutorial = InfoPanel<TutorialInfoUI>(parent, "Tutorial", out GameObject panel);
+            var tutorial = Popup<TutorialInfoUI>(parent, "Tutorial", out GameObject panel);
             Set(tutorial, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
             Set(tutorial, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
             Set(tutorial, "iconImage", Child<Image>(panel, "Icon"));
-            Set(InfoPanel<GenericInfoUI>(parent, "Message", out panel), "contentText", Child<TextMeshProUGUI>(panel, "Content"));
-            InfoPanel<AutoSaveInfoUI>(parent, "AutoSave", out panel);
+            Set(Popup<GenericInfoUI>(parent, "Message", out panel), "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Popup<AutoSaveInfoUI>(parent, "AutoSave", out panel);
             Child<TextMeshProUGUI>(panel, "Content").text = "Autosaved Game";
-            var quest = InfoPanel<QuestInfoUI>(parent, "Quest", out panel);
+            var quest = Popup<QuestInfoUI>(parent, "Quest", out panel);
             Set(quest, "titleText", Child<TextMeshProUGUI>(panel, "Header"));
             Set(quest, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
             Set(quest, "startedHeaderString", "Quest Started");
             Set(quest, "successHeaderString", "Quest Completed");
             Set(quest, "failedHeaderString", "Quest Failed");
-            Set(InfoPanel<QuestPhaseInfoUI>(parent, "QuestStep", out panel), "phaseText", Child<TextMeshProUGUI>(panel, "Content"));
-        }
-
-        // A queued pop-up: its panel, saved inactive, shows for two seconds and hides (blank show and hide clips of a quarter second).
-        static T InfoPanel<T>(GameObject parent, string name, out GameObject panelObject) where T : MonoBehaviour
-        {
-            var info = Child<T>(parent, name);
-            var panel = Child<AnimatedUI>(info.gameObject, "Panel");
-            panelObject = panel.gameObject;
-            Set(panel, "showAnimation", new AnimationClip { name = "show", length = 0.25f });
-            Set(panel, "hideAnimation", new AnimationClip { name = "hide", length = 0.25f });
-            Set(panel, "autoHide", true);
-            Set(panel, "hideTime", 2f);
-            panel.gameObject.SetActive(false);
-            Set(info, "animatedUI", panel);
-            return info;
+            Set(Popup<QuestPhaseInfoUI>(parent, "QuestStep", out panel), "phaseText", Child<TextMeshProUGUI>(panel, "Content"));
         }
 
         // The level-up layer: the level title, a row per skill (name, value, add and subtract, description tooltip), the points left, a preview per skill and the apply button.
@@ -113,7 +98,7 @@ namespace Garrato.Player
             return layer;
         }
 
-        // The hovered item's info panel (the one the static calls reach, hidden when the pointer leaves): name, description, type, requirement, weight, value, stat and effect rows and the stolen mark (no 3D preview: art is blank).
+        // The hovered item's info panel (the one the static calls reach, hidden when the pointer leaves): name, description, type, requirement, weight, value, stat rows and the stolen mark (no 3D preview: art is blank).
         static void ItemInfo(GameObject root)
         {
             var info = Child<ItemInfoListUI>(root, "ItemInfo");
@@ -124,7 +109,6 @@ namespace Garrato.Player
             foreach (string text in new[] { "titleText", "descriptionText", "typeText", "typeRequirementText", "weightText", "valueText" })
                 Set(info, text, Child<TextMeshProUGUI>(main.gameObject, text));
             Set(info, "listTransform", Child<RectTransform>(main.gameObject, "Stats"));
-            Set(info, "statusEffectListTransform", Child<RectTransform>(main.gameObject, "Effects"));
             Set(info, "stolenTextTransform", Child<TextMeshProUGUI>(main.gameObject, "Stolen").transform);
             Set(info, "statPrefab", Prefabs.Build("ItemStat", r =>
             {
@@ -133,14 +117,6 @@ namespace Garrato.Player
                 Set(stat, "layoutGroup", r.AddComponent<HorizontalLayoutGroup>());
                 foreach (string text in new[] { "numberText", "relativeText", "statText" })
                     Set(stat, text, Child<TextMeshProUGUI>(r, text));
-            }));
-            Set(info, "statusEffectPrefab", Prefabs.Build("ItemEffect", r =>
-            {
-                r.AddComponent<RectTransform>();
-                var effect = r.AddComponent<StatusEffectTooltipUI>();
-                Set(effect, "iconImage", Child<Image>(r, "Icon"));
-                Set(effect, "levelText", Child<TextMeshProUGUI>(r, "Level"));
-                Set(effect, "tooltipText", Child<TextMeshProUGUI>(r, "Text"));
             }));
         }
 
@@ -157,7 +133,7 @@ namespace Garrato.Player
             }
             master.baseBookItem = Ship(Assets.Create<NoteItemData>(null, b => { b.name = "book"; Param(b.notePrefab, BookNote()); }));
 
-            // Character creation's one race: a character of the world's race (whatever the age and sex) with a speech bonus.
+            // Character creation's one race: the world's player character, of the world's race whatever the age and sex, with a speech bonus.
             // A created character's saves name the race itself, so the build ships it; its names (a first and a family name) give creation a random name.
             Ship(race);
             Param(race.nameSets, new List<NameSet>
@@ -170,7 +146,9 @@ namespace Garrato.Player
             {
                 p.name = p.raceName = "Garratan";
                 p.description = "The folk of Garrato.";
-                p.characterData = NewCharacterData(c => Param((Parameter)Get(c, "complexRace"), races));
+                // The world's player data (the first the start ships): a created character is a child of it.
+                p.characterData = (CharacterData)lookupTable.assets.Find(a => a is CharacterData);
+                Param((Parameter)Get(p.characterData, "complexRace"), races);
                 p.skillModifiers = new[] { new RacePreset.StatModifier { stat = CoreStats.speech, modifier = 5 } };
             }));
         }

@@ -6,7 +6,6 @@ using Garrato.Animation;
 using Garrato.Item;
 using Garrato.Player;
 using Garrato.UI;
-using Garrato.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -50,7 +49,7 @@ namespace Garrato.Tests
         }
 
         // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
-        static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
+        internal static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
         {
             var effect = new SelfStatusEffectSpellEffect();
             Set(effect, "statusEffect", ForFiveSeconds(buff));
@@ -84,7 +83,6 @@ namespace Garrato.Tests
             RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
             sheet.manaCostPerSpellLvl = 1f;
             sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
-            InputMappingAsset.Instance.InputMappings.Add(new InputMappingAsset.InputMapping { inputID = "quickslot0", keyCodes = new List<KeyCode> { KeyCode.Alpha1 } });
             StatusEffectData ward = ScriptableObject.CreateInstance<StatusEffectData>();
             ward.name = ward.statusEffectName = "ward";
             ward.blacklistStatusEffects = new List<StatusEffectData>();

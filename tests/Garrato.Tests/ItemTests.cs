@@ -49,7 +49,7 @@ namespace Garrato.Tests
             return data;
         }
 
-        private static StatusEffectData Effect(string name, params Effect[] effects)
+        internal static StatusEffectData Effect(string name, params Effect[] effects)
         {
             StatusEffectData data = ScriptableObject.CreateInstance<StatusEffectData>();
             data.name = data.statusEffectName = name;
@@ -89,7 +89,7 @@ namespace Garrato.Tests
         {
             PlayerCharacter player = Boot();
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
-            EquipItem equipped = null, unequipped = null;
+            BaseItem equipped = null, unequipped = null;
             player.OnEquip += item => equipped = item;
             player.OnUnEquip += item => unequipped = item;
             DamageContext hit = new DamageContext(player) { criticalHitChanceMultiplier = -1 };

@@ -128,6 +128,8 @@ namespace Garrato.Tests
             ladder.AddComponent<BoxCollider>().size = new Vector3(1, 20, 0.2f);
             Ladder rungs = ladder.AddComponent<Ladder>();
             CombatTests.Set(rungs, "topLocation", new Vector3(0, 10, 0));
+            // A frame to look at it.
+            PlayerLoop.Step();
             Program.Run("press E");
             Assert.True(player.IsClimbing);
 

@@ -65,6 +65,8 @@ namespace Garrato.Tests
             sleep.wellRestedLevel = 1f;
             sleep.wellRestedHours = 8f;
 
+            // A frame to look at it.
+            PlayerLoop.Step();
             Program.Run("press E");
             PlayerLoop.Run(6f);
             Assert.Equal(6, TimeManager.Instance.currentDate.time.hours);
