@@ -167,8 +167,8 @@ namespace Garrato.Player
                 Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
                 // NPCs of the race are made from its character prefab.
                 Param(r.characterPrefab, Prefabs.Build("NPC", BuildNPC));
-                // Each NPC gets its own copy of the race's navigator, which walks its character controller.
-                Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
+                // Each NPC gets its own copy of the race's navigator, which walks its character controller along A* paths.
+                NPCNavigator(r);
             });
             lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
             var playerData = NewCharacterData(null);

@@ -21,6 +21,8 @@ namespace Garrato.Player
             Saved(new GameObject("QuestManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a02").AddComponent<QuestManager>();
             // Autosaves when the first load screen closes on a new or loaded game, at each later load screen and every 300 s of play.
             new GameObject("AutoSaver").AddComponent<AutoSaver>();
+            // The path manager: its AstarPath answers the NPC navigators' path and nearest-point queries.
+            new GameObject("AStarPathManager").AddComponent<Garrato.AI.AStarPathManager>();
             // The UI's event system: the selected object the game's keys check (EventSystem.current).
             new GameObject("EventSystem").AddComponent<EventSystem>();
         }
@@ -48,6 +50,21 @@ namespace Garrato.Player
             dialog.inFrontScreenTransform = fadingScreen.transform;
             dialog.gameObject.SetActive(false);
             return dialog;
+        }
+
+        // The race's NPC navigator (RichAI on the body's character controller, turning 360 degrees a second) and the body it sizes the controller to.
+        static void NPCNavigator(CharacterRace race)
+        {
+            Param(race.defaultNavigator, Assets.Create<Garrato.AI.RichAINavigator>(null, n =>
+            {
+                n.rotationSpeed = 360;
+                n.acceleration = 5;
+                n.endReachedDistance = 0.2f;
+                n.groundLayerMask = GarratoGame.GetStaticLayers();
+            }));
+            Param(race.physicsHeight, 2f);
+            Param(race.physicsRadius, 0.5f);
+            Param(race.physicsOffset, new Vector3(0, 1, 0));
         }
 
         // A scene object saved by its static save component, under the id the editor gave its GuidComponent.

@@ -13,8 +13,8 @@ namespace Garrato.Tests
     public class NPCTests : GameTest
     {
 
-        /// <summary>Boots with an NPC record 3 m in front of the player's spawn, clicks Play and returns the spawned NPC.</summary>
-        internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup)
+        /// <summary>Boots with an NPC record 3 m in front of the player's spawn (or at a given place), clicks Play and returns the spawned NPC.</summary>
+        internal static NonPlayerCharacter StartWithNPC(string dataPath, Action<CharacterData> setup, Vector3? at = null)
         {
             GameContent.Start(dataPath);
             // The fewest the editor sets for an NPC's AI: a state graph of one stack state.
@@ -25,7 +25,7 @@ namespace Garrato.Tests
                 GameContent.Param(data.stateGraph, graph);
                 setup?.Invoke(data);
             };
-            var record = new NPCRecord(GameContent.NewCharacterData(withAI), new Vector3(50, 0, 53), "Garrato");
+            var record = new NPCRecord(GameContent.NewCharacterData(withAI), at ?? new Vector3(50, 0, 53), "Garrato");
             // It faces the player's spawn.
             record.transform.rotation = Quaternion.Euler(0, 180, 0);
             GameContent.AddCharacterRecord("npc", record);

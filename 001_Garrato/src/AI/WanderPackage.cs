@@ -88,6 +88,7 @@ namespace Garrato.AI
         private void StartWander()
         {
 	        if (Character.Navigator == null || !Character.Navigator.CanNavigate) return;
+	        bool firstWander = !ranFirstWander;
 	        var minDistance = minWanderDistance;
 	        var maxDistance = maxWanderDistance;
             // Keeps the band valid even if the settings are inverted or zero, e.g. min 5, max 2
@@ -127,7 +128,7 @@ namespace Garrato.AI
 	            {
 		            // The first wander always walks. Later wanders try an unseen teleport first
 		            // and walk only if it is refused.
-		            if (ranFirstWander && !TryTeleportToPoint(hit.position))
+		            if (firstWander || !TryTeleportToPoint(hit.position))
 		            {
 			            Character.Navigator.IsStopped = false;
 			            Character.Navigator.UpdateRotation = true;
