@@ -1,6 +1,8 @@
 // Stand-in for A* Pathfinding Project's graph data: AstarData, NavGraph/RecastGraph, nodes, queries and settings enums.
 using System;
 using System.Collections.Generic;
+using System.Text;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Pathfinding
@@ -48,7 +50,7 @@ namespace Pathfinding
         public Color[] _AreaColors = new Color[1];
     }
 
-    /// <summary>Holds the graphs of an AstarPath. Serialized graph bytes are kept as given.</summary>
+    /// <summary>Holds the graphs of an AstarPath. Serialized graphs are their settings as JSON, each with its graph type.</summary>
     [Serializable]
     public class AstarData
     {
@@ -93,14 +95,19 @@ namespace Pathfinding
             return removed;
         }
 
+        private static readonly JsonSerializerSettings GraphSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+
         public byte[] SerializeGraphs()
         {
-            return data ?? new byte[0];
+            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(graphs, GraphSettings));
         }
 
+        /// <summary>Replaces the graphs with the serialized ones.</summary>
         public void DeserializeGraphs(byte[] bytes)
         {
             data = bytes;
+            graphs = JsonConvert.DeserializeObject<NavGraph[]>(Encoding.UTF8.GetString(bytes), GraphSettings) ?? new NavGraph[0];
+            for (int i = 0; i < graphs.Length; i++) graphs[i].graphIndex = (uint)i;
         }
 
         public T FindGraphOfType<T>() where T : NavGraph

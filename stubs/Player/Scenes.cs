@@ -30,8 +30,9 @@ namespace Garrato.Player
             Scenes.Register("MainMenu", MainMenuIndex, BuildMainMenu);
             Scenes.Register("world_Garrato", WorldIndex, BuildWorld);
             // The world's streamer loads its map and cell scenes additively (LoadMapTask, LoadCellTask).
-            Scenes.Register("map_Garrato", MapIndex, BuildMap);
+            Scenes.Register("map_" + MapId, MapIndex, BuildMap);
             Scenes.Register("cell_0_0", CellIndex, BuildCell);
+            RegisterCellarScenes();
             AddAssets();
             UnityEngine.SceneManagement.SceneManager.LoadScene(BootIndex);
             Scenes.ProcessPending();
@@ -117,17 +118,17 @@ namespace Garrato.Player
             new GameObject("WorldStreamer").AddComponent<WorldStreamer>();
         }
 
-        // The map scene: nothing the streamer needs (weather, sky and map art are left out).
+        // The map scene: its path manager, weather and music (the map's art is left out).
         static void BuildMap()
         {
+            BuildMapScene();
         }
 
-        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin).
+        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin), and the gate to the cellar 30 m to the right of the player's spawn, facing it.
         static void BuildCell()
         {
-            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-            ground.transform.position = new Vector3(50, -0.5f, 50);
-            ground.size = new Vector3(100, 1, 100);
+            Ground(100);
+            PortalDoor("garrato-door", new Vector3(80, 0, 52), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a03");
         }
 
         // ---- assets ----
@@ -153,7 +154,7 @@ namespace Garrato.Player
         static void AddWorldAssets()
         {
             var world = Assets.Create<WorldData>(null, w => w.id = "Garrato");
-            var map = Assets.Create<MapData>(null, m => { m.id = "Garrato"; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
+            var map = Assets.Create<MapData>(null, m => { m.id = MapId; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
                 m.mapSettings = Assets.Create<MapSettings>(null, s => s.cellSize = 100);
             });
             world.maps.Add(map);
@@ -186,6 +187,7 @@ namespace Garrato.Player
                 c.recordTable = Assets.Create<CellRecordTableAsset>(null, t => Set(t, "recordTable", records));
             });
             Assets.Create<GeneratedMapAssets>("generatedassets_" + map.id, g => g.runtimeCellList = new List<CellData> { cell });
+            AddMapAssets(world, cell);
 
             var instances = new InstanceCellRecordTableWrapper();
             Set(instances, "worldData", world);

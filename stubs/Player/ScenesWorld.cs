@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using Garrato.UI;
 using Garrato.Questing;
+using Garrato.RecordSystem;
+using Garrato.Sky;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
@@ -65,6 +67,120 @@ namespace Garrato.Player
             Param(race.physicsHeight, 2f);
             Param(race.physicsRadius, 0.5f);
             Param(race.physicsOffset, new Vector3(0, 1, 0));
+        }
+
+        // ---- map scenes and the second map ----
+
+        public const int CellarMapIndex = 5, CellarCellIndex = 6;
+        // The first map's id (a map's scene saver goes by it, so it differs from the world's, "Garrato").
+        public const string MapId = "Vale";
+
+        // The scenes of the second map (a cellar of one 20 x 20 cell) that the streamer loads on entering it.
+        static void RegisterCellarScenes()
+        {
+            Scenes.Register("map_Cellar", CellarMapIndex, BuildMapScene);
+            Scenes.Register("cell_Cellar_0_0", CellarCellIndex, () =>
+            {
+                Ground(20);
+                PortalDoor("cellar-door", new Vector3(10, 0, 8), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a04");
+            });
+        }
+
+        // A map's scene: the path manager (it loads the map's navigation data), the music manager and the weather manager (which
+        // wakes after the music manager, so on a map's first visit its initial music follows the region's playlist).
+        static void BuildMapScene()
+        {
+            new GameObject("AStarPathManager").AddComponent<Garrato.AI.AStarPathManager>();
+            new GameObject("MusicManager").AddComponent<MusicManager>();
+            // The weather a new game starts in, and a random weather of the region every 10 minutes.
+            var weather = new GameObject("WeatherManager").AddComponent<WeatherManager>();
+            weather.initialWeather = clearWeather;
+            weather.randomWeatherDelay = 600;
+        }
+
+        // A cell's ground: a flat box whose top is at y = 0 over the whole cell (size x size from the origin).
+        static void Ground(float size)
+        {
+            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            ground.transform.position = new Vector3(size / 2, -0.5f, size / 2);
+            ground.size = new Vector3(size, 1, size);
+        }
+
+        // A door that leads to another map (a 4 m wide gate): the portal end of its record, a blank leaf to look at and a fixed save id.
+        static Door PortalDoor(string record, Vector3 position, string guid)
+        {
+            var door = Saved(new GameObject("Door " + record), guid).AddComponent<Door>();
+            door.transform.position = position;
+            door.enablePortal = true;
+            door.recordReference = new RecordReference(new RecordID(record, "instances", "portals"));
+            door.openSounds = new List<RaltadexAudioClip>();
+            door.closeSounds = new List<RaltadexAudioClip>();
+            var leaf = new GameObject("Leaf");
+            leaf.transform.SetParent(door.transform, false);
+            leaf.AddComponent<MeshRenderer>();
+            var box = leaf.AddComponent<BoxCollider>();
+            box.center = new Vector3(0, 1.1f, 0);
+            box.size = new Vector3(4, 2.2f, 0.2f);
+            return door;
+        }
+
+        // The maps' content: the navigation data, the region every cell is in (its one weather), the first visit's weather and music
+        // (clear in the vale, still in the cellar); and the cellar map, its cell and the two portal records that join a gate in the
+        // first cell to a door in the cellar.
+        static Weather clearWeather;
+
+        static void AddMapAssets(WorldData world, CellData garratoCell)
+        {
+            var cellar = Assets.Create<MapData>(null, m => { m.id = "Cellar"; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
+                m.mapSettings = Assets.Create<MapSettings>(null, s => s.cellSize = 20);
+            });
+            world.maps.Add(cellar);
+            var cellarCell = Assets.Create<CellData>(null, c =>
+            {
+                c.id = "Cellar_0_0";
+                c.map = cellar;
+                c.recordTable = Assets.Create<CellRecordTableAsset>(null, t => Set(t, "recordTable", new RecordTable<InstanceRecord>()));
+            });
+            Assets.Create<GeneratedMapAssets>("generatedassets_" + cellar.id, g => g.runtimeCellList = new List<CellData> { cellarCell });
+            clearWeather = MapSetup(world.maps[0], "clear", 20, "vale-theme");
+            MapSetup(cellar, "still", 12, "cellar-theme");
+            // Each portal record is where the player arrives through the door at the other end.
+            Portal(garratoCell, "garrato-door", "cellar-door", new Vector3(80, 0, 50), MapId);
+            Portal(cellarCell, "cellar-door", "garrato-door", new Vector3(10, 0, 6.5f), "Cellar");
+        }
+
+        static Weather MapSetup(MapData map, string weatherName, float temperature, string musicName)
+        {
+            // A weather of one sky all day.
+            var sky = Assets.Create<SkyTimeOfDay>(null, s => Param(s.temperature, temperature));
+            var weather = Ship(Assets.Create<Weather>(null, w =>
+            {
+                w.name = weatherName;
+                Param(w.times, new List<Weather.TimeOfDayContainer> { new Weather.TimeOfDayContainer { sky = sky, time = 0 } });
+                Param(w.elementType, new Garrato.ChemistryEngine.ElementType(null, 0));
+            }));
+            map.mapSettings.defaultRegion = Assets.Create<Region>(null, r => Param(r.weathers, new List<Region.WeatherContainer> { new Region.WeatherContainer { weather = weather } }));
+            map.mapSettings.initialWeather = weather;
+            map.mapSettings.initialMusic = Assets.Create<RaltadexAudioClip>(null, m => { m.name = musicName; m.clip = AudioClip.Create(musicName, 44100 * 120, 1, 44100, false); });
+            // The baked navmesh: a recast graph over the static layers.
+            var navigation = new Pathfinding.AstarData();
+            ((Pathfinding.RecastGraph)navigation.AddGraph(typeof(Pathfinding.RecastGraph))).mask = GarratoGame.GetStaticLayers();
+            ((GeneratedMapAssets)Assets.Find("generatedassets_" + map.id, typeof(GeneratedMapAssets))).navigationData = new TextAsset(navigation.SerializeGraphs());
+            return weather;
+        }
+
+        static void Portal(CellData cell, string id, string connected, Vector3 arrival, string mapID)
+        {
+            var portals = new SubRecordTable<InstanceRecord>("portals");
+            portals.AddRecord(id, new PortalRecord
+            {
+                id = new RecordID(id, "instances", "portals"),
+                connectedPortal = new RecordReference(new RecordID(connected, "instances", "portals")),
+                transform = new InstanceTransform { position = arrival, rotation = Quaternion.identity, scale = Vector3.one, mapID = mapID },
+            });
+            var table = cell.recordTable.GetStoredRecordTable();
+            if (table.GetAllSubTables() == null) Set(table, "subTables", new List<SubRecordTable<InstanceRecord>>());
+            table.GetAllSubTables().Add(portals);
         }
 
         // A scene object saved by its static save component, under the id the editor gave its GuidComponent.

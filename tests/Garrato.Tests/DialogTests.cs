@@ -15,7 +15,7 @@ namespace Garrato.Tests
     public class DialogTests : GameTest
     {
 
-        static SpeakFlowNode Speak(DialogFlowGraph graph, string text)
+        internal static SpeakFlowNode Speak(DialogFlowGraph graph, string text)
         {
             SpeakFlowNode node = graph.AddNode<SpeakFlowNode>();
             node.statement = new Statement(text);
@@ -74,7 +74,7 @@ namespace Garrato.Tests
             Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
         }
 
-        static void Click(DialogUI dialog)
+        internal static void Click(DialogUI dialog)
         {
             dialog.OnPointerClick(null);
             PlayerLoop.Run(0.5f);

@@ -60,7 +60,7 @@ namespace Garrato.Tests
             return data;
         }
 
-        private static StaticContainer Chest(string name, params CountedItemData[] items)
+        internal static StaticContainer Chest(string name, params CountedItemData[] items)
         {
             StaticContainer chest = new GameObject(name).AddComponent<StaticContainer>();
             chest.containerName = name;

@@ -25,7 +25,7 @@ namespace Garrato.Tests
                 GameContent.Param(data.stateGraph, graph);
                 setup?.Invoke(data);
             };
-            var record = new NPCRecord(GameContent.NewCharacterData(withAI), at ?? new Vector3(50, 0, 53), "Garrato");
+            var record = new NPCRecord(GameContent.NewCharacterData(withAI), at ?? new Vector3(50, 0, 53), GameContent.MapId);
             // It faces the player's spawn.
             record.transform.rotation = Quaternion.Euler(0, 180, 0);
             GameContent.AddCharacterRecord("npc", record);

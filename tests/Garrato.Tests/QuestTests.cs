@@ -50,7 +50,7 @@ namespace Garrato.Tests
             return SerializationUtility.DeserializeValue<ObjectSave>(bytes, DataFormat.Binary, context);
         }
 
-        private static QuestData MakeQuest(string id)
+        internal static QuestData MakeQuest(string id)
         {
             QuestData quest = ScriptableObject.CreateInstance<QuestData>();
             quest.questID = id;

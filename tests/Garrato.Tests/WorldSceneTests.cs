@@ -1,6 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Garrato.AI;
+using Garrato.Dialog;
+using Garrato.Dialog.Nodes;
+using Garrato.Item;
+using Garrato.Nodes;
+using Garrato.Questing;
+using Garrato.Questing.Nodes;
+using Garrato.Sky;
 using Garrato.Player;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -56,8 +63,75 @@ namespace Garrato.Tests
             PlayerCharacter player = PlayerCharacter.instance;
             npc.Relationships.ModifyCharacterRelationship.RegisterMod((value, other) => other == player ? -10f : value);
             PlayerLoop.Run(6f);
+            var rich = npc.GetComponent<Pathfinding.RichAI>();
+            var st = (npc.aiController.GraphInstance.currentState as AIStateNode).InstancedState;
+            Console.WriteLine($"DBG target={npc.aiController.Targetter.CurrentTarget} dest={rich?.destination} has={rich?.hasPath} stopped={rich?.isStopped} pos={npc.transform.position} ppos={player.transform.position} cost={(npc.characterData.attacks.Get()[0].attack).GetCost(npc, player)} flee={npc.aiController.BlackboardWrapper.GetValue<bool>("alwaysFlee")}");
             NoErrors();
             Assert.True(Vector3.Distance(player.transform.position, npc.transform.position) < 2f, npc.transform.position.ToString());
+        }
+
+        [Fact]
+        public void AnNPCOfAFactionWithBountiesRunsItsAIAndSeeingThePlayerStealRaisesTheBounty()
+        {
+            Faction guard = null;
+            NonPlayerCharacter npc = StartWithState(ScriptableObject.CreateInstance<IdleStackAIState>, data =>
+            {
+                guard = GameContent.Ship(ScriptableObject.CreateInstance<Faction>());
+                guard.id = "guard";
+                guard.enableBounty = true;
+                GameContent.ListParam(data.startingFactions, new List<Faction> { guard });
+            }, () =>
+            {
+                CharacterBackgroundAIState watch = ScriptableObject.CreateInstance<CharacterBackgroundAIState>();
+                watch.attackOnSteal = true;
+                return watch;
+            });
+            PlayerLoop.Run(2f);
+            NoErrors();
+            Assert.Same(guard, npc.Relationships.Factions[0]);
+
+            // The guards' chest, between the player and the NPC that faces it.
+            ItemData coin = ItemTests.Stackable("coin");
+            GameContent.Param(coin.moneyValue, 25);
+            StaticContainer chest = ItemTests.Chest("chest", new CountedItemData(coin, 1));
+            chest.transform.position = new Vector3(50, 0, 51.5f);
+            chest.owner = new OwnedObject { factionOwners = new List<Faction> { guard } };
+            IQuickLootable loot = chest;
+            Console.WriteLine($"DBG see={npc.sensorsController.CanSeeLocation(chest.transform.position + new Vector3(0,0.5f,0), false)} dist={npc.sensorsController.GetViewDistance(false)} illegal={chest.owner.IsIlligal(PlayerCharacter.instance)} owned={chest.owner.IsOwnedBy(npc)} can={npc.aiController.CanTargetOthers.RunStack()} npcs={CharacterManager.Instance.GetCharacters().Count} pf={PlayerCharacter.instance.Relationships.Factions.Count}");
+            loot.OnItemSelectAction(loot.QuickLootInventory.Stacks[0]);
+            PlayerLoop.Run(1f);
+            NoErrors();
+            Assert.Equal(25, guard.GetBounty(PlayerCharacter.instance.Record));
+        }
+
+        [Fact]
+        public void EachMapStartsInItsWeatherAndMusicAndTheGateLeadsToTheCellarAndBack()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(2f);
+            // A new game starts in the weather manager's weather, its sky's temperature read.
+            Assert.Equal("clear", WeatherManager.instance.GetCurrentWeather().weatherData.name);
+            Assert.Equal(20f, WeatherManager.instance.temperature);
+
+            // The gate is 30 m to the right; through it the streamer loads the cellar, its first visit's weather and music.
+            Program.Run("hold D 1.85");
+            Program.Run("press E");
+            PlayerLoop.Run(3f);
+            Assert.Equal("Cellar", WorldManager.instance.loadedMap.id);
+            Assert.Equal(new Vector3(10, 0, 6.5f), PlayerCharacter.instance.transform.position);
+            Assert.Equal("still", WeatherManager.instance.GetCurrentWeather().weatherData.name);
+            Assert.Equal("cellar-theme", MusicManager.Instance.CurrentMusicClip.name);
+
+            // The cellar's door leads back in front of the gate, into the vale's weather and music.
+            Program.Run("press E");
+            PlayerLoop.Run(3f);
+            Assert.Equal(GameContent.MapId, WorldManager.instance.loadedMap.id);
+            Assert.Equal(new Vector3(80, 0, 50), PlayerCharacter.instance.transform.position);
+            Assert.Equal("clear", WeatherManager.instance.GetCurrentWeather().weatherData.name);
+            Assert.Equal("vale-theme", MusicManager.Instance.CurrentMusicClip.name);
+            NoErrors();
         }
     }
 }

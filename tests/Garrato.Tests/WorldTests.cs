@@ -27,7 +27,7 @@ namespace Garrato.Tests
                     graph.AddNode<AIStateNode>();
                     GameContent.Param(d.stateGraph, graph);
                 });
-                GameContent.AddCharacterRecord(id, new NPCRecord(data, position, "Garrato"));
+                GameContent.AddCharacterRecord(id, new NPCRecord(data, position, GameContent.MapId));
             }
             PlayerLoop.Run(1f);
             Program.Run("click Play");

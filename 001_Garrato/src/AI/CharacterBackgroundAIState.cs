@@ -49,7 +49,7 @@ namespace Garrato.AI
         /// </summary>
         private void CharacterOwner_OnDetectSound(float strength, Vector3 position, CharacterBase owner, AIMessage data)
         {
-            if (!base.Character.aiController.CanTargetOthers.RunStack())
+            if (!base.Character.aiController.CanTargetOthers.RunStack(true))
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace Garrato.AI
         /// </summary>
         private void CharacterOwner_OnDamage(float damage, DamageContext context)
         {
-            if (!base.Character.aiController.CanTargetOthers.RunStack())
+            if (!base.Character.aiController.CanTargetOthers.RunStack(true))
             {
                 return;
             }
@@ -149,7 +149,7 @@ namespace Garrato.AI
         /// </summary>
         private void CharacterOwner_OnPickpocketFail(BaseItem item, CharacterBase thief)
         {
-            if (!base.Character.aiController.CanTargetOthers.RunStack())
+            if (!base.Character.aiController.CanTargetOthers.RunStack(true))
             {
                 return;
             }
@@ -218,7 +218,7 @@ namespace Garrato.AI
 
         private void CharacterOwner_OnVisualMessage(CharacterBase sender, Vector3 position, AIMessage messageData)
         {
-            if (!base.Character.aiController.CanTargetOthers.RunStack())
+            if (!base.Character.aiController.CanTargetOthers.RunStack(true))
             {
                 return;
             }
