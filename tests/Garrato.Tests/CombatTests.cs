@@ -6,7 +6,6 @@ using Garrato.Animation;
 using Garrato.Item;
 using Garrato.Player;
 using Garrato.UI;
-using Garrato.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -17,7 +16,7 @@ namespace Garrato.Tests
     {
 
         // Sets a private [SerializeField] field, as the editor does.
-        static void Set(object target, string field, object value)
+        internal static void Set(object target, string field, object value)
         {
             FieldInfo f = null;
             for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)
@@ -41,14 +40,26 @@ namespace Garrato.Tests
             return stat;
         }
 
+        // A status effect for 5 s, as a spell effect lists it.
+        static LeveledLeveledStatusEffect ForFiveSeconds(StatusEffectData data)
+        {
+            var leveled = new LeveledLeveledStatusEffect();
+            Set(leveled, "statusEffect", data);
+            Set(leveled, "lifetime", new LeveledFloat(5f, 0));
+            return leveled;
+        }
+
         // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
         static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
         {
             var effect = new SelfStatusEffectSpellEffect();
-            var leveled = new LeveledLeveledStatusEffect();
-            Set(leveled, "statusEffect", buff);
-            Set(leveled, "lifetime", new LeveledFloat(5f, 0));
-            Set(effect, "statusEffect", leveled);
+            Set(effect, "statusEffect", ForFiveSeconds(buff));
+            return Slate(effect, manaCost);
+        }
+
+        // A slate of a spell of one effect: level 1, costs manaCost mana, quick-use cooldown 3 s.
+        static SlateSpellItemData Slate(SpellEffect effect, float manaCost)
+        {
             SpellData spell = ScriptableObject.CreateInstance<SpellData>();
             spell.spellName = "ward";
             spell.statType = Stat(CoreStats.alterationMagic);
@@ -73,7 +84,6 @@ namespace Garrato.Tests
             RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
             sheet.manaCostPerSpellLvl = 1f;
             sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
-            InputMappingAsset.Instance.InputMappings.Add(new InputMappingAsset.InputMapping { inputID = "quickslot0", keyCodes = new List<KeyCode> { KeyCode.Alpha1 } });
             StatusEffectData ward = ScriptableObject.CreateInstance<StatusEffectData>();
             ward.name = ward.statusEffectName = "ward";
             ward.blacklistStatusEffects = new List<StatusEffectData>();
@@ -111,6 +121,100 @@ namespace Garrato.Tests
             Assert.True(told);
             Assert.Null(player.GetCurrentStatusEffect(ward));
             Assert.Equal(5f, mana.Value, 3);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ATargetSpellCastFromAQuickslotCharmsTheNPCInFrontIntoTheCastersCompanion()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
+            sheet.manaCostPerSpellLvl = 1f;
+            sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
+            StatusEffectData charm = ScriptableObject.CreateInstance<StatusEffectData>();
+            charm.name = charm.statusEffectName = "charm";
+            charm.blacklistStatusEffects = new List<StatusEffectData>();
+            charm.weakenStatusEffects = new List<StatusEffectData>();
+            charm.effects = new List<Effect> { new TemporaryCompanionEffect() };
+            var effect = new TargetStatusEffectSpellEffect { targetDistance = new LeveledFloat(5f) };
+            effect.statusEffects.Add(ForFiveSeconds(charm));
+            BaseItem slate = player.Inventory.AddItemData(Slate(effect, 10f))[0];
+            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
+            player.Stats.mana = new CharMaxedStatValue(25f, 100f);
+
+            Program.Run("press Alpha1");
+            Assert.Equal(15f, player.Stats.mana.Value, 3);
+            Assert.NotNull(npc.GetCurrentStatusEffect(charm));
+            Assert.Equal(CompanionType.Undefined, player.Relationships.Companions[npc.Record.GetReference()]);
+            NoErrors();
+        }
+
+        // Sends a clip event to the character's animation receiver, as the animator does when a playing clip reaches it.
+        static void ClipEvent(CharacterBase character, string id)
+        {
+            object clip = new AnimatorClipInfo();
+            typeof(AnimatorClipInfo).GetField("m_Weight", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clip, 1f);
+            AnimationEvent clipEvent = new AnimationEvent { functionName = "Event", stringParameter = id };
+            typeof(AnimationEvent).GetProperty("animatorClipInfo").SetValue(clipEvent, clip);
+            character.avatar.characterAnimator.Event(clipEvent);
+        }
+
+        // A sword: 10 damage, a blade 1 m long from the hand whose swing strikes what it sweeps through.
+        static MeleeItemData Sword()
+        {
+            MeleeItemData data = ScriptableObject.CreateInstance<MeleeItemData>();
+            GameContent.Param(data.itemName, "sword");
+            GameContent.Param(data.damageMin, 10f);
+            GameContent.Param(data.damageMax, 10f);
+            GameContent.Param(data.attributeType, Stat(CoreStats.strength));
+            GameContent.Param(data.statType, Stat(CoreStats.lightWeapon));
+            GameContent.Param(data.handStateHander, ScriptableObject.CreateInstance<MeleeHandStateHandler>());
+            GameContent.Param(data.attachToRighthand, true);
+            GameContent.Param(data.onAttackSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.handMesh, Prefabs.Build("sword", blade =>
+            {
+                MeleeDamageComponent damage = blade.AddComponent<MeleeDamageComponent>();
+                GameObject tip = new GameObject("tip");
+                tip.transform.SetParent(blade.transform, false);
+                tip.transform.localPosition = new Vector3(0, 0, 1);
+                // The start point is the tip: the range extension lengthens the blade past it.
+                Set(damage, "startPoint", tip.transform);
+                Set(damage, "endPoint", blade.transform);
+            }));
+            return data;
+        }
+
+        [Fact]
+        public void ThePlayerSwingsADrawnSwordAtTheNPCInFront()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            // Damage = the sword's x (skill x 0 + 1) x (attribute x 0 + 1).
+            RPGBalanceSheet.Instance.meleeDamageSkillAdd = RPGBalanceSheet.Instance.meleeDamageAttributeAdd = 1f;
+            MeleeItem sword = (MeleeItem)player.Inventory.AddItemData(Sword())[0];
+            Assert.True(sword.OnInventorySelect(0));
+            Program.Run("press Mouse0");
+            ClipEvent(player, "unsheathvisual");
+            Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
+            Program.Run("press Mouse0");
+            NoErrors();
+            Assert.Equal(ItemHandStateHandler.State.QuickAttacking, sword.stateHandler.state);
+            // The NPC stands within the blade's reach.
+            npc.transform.position = player.transform.position + player.transform.forward * 1.4f;
+            float health = npc.Stats.health.Value;
+            // The clip thrusts the hand forward at chest height through the damage window.
+            Transform hand = player.avatar.FindBoneFromList("righthand");
+            hand.localPosition = new Vector3(0, 1.2f, 0);
+            ClipEvent(player, "attacktrigger");
+            ClipEvent(player, "damagestart");
+            hand.localPosition = new Vector3(0, 1.2f, 0.6f);
+            PlayerLoop.Run(0.1f);
+            ClipEvent(player, "damagestop");
+            Assert.Equal(health - 10f, npc.Stats.health.Value, 3);
+            ClipEvent(player, "attackcomplete");
+            Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
             NoErrors();
         }
 
