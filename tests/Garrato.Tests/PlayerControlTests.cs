@@ -129,6 +129,8 @@ namespace Garrato.Tests
             ladder.AddComponent<BoxCollider>().size = new Vector3(1, 20, 0.2f);
             Ladder rungs = ladder.AddComponent<Ladder>();
             CombatTests.Set(rungs, "topLocation", new Vector3(0, 10, 0));
+            // The player looks at it a frame before pressing (the look-at and the input update in no set order).
+            PlayerLoop.Step();
             Program.Run("press E");
             Assert.True(player.IsClimbing);
 

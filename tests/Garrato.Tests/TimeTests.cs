@@ -66,6 +66,8 @@ namespace Garrato.Tests
             sleep.wellRestedLevel = 1f;
             sleep.wellRestedHours = 8f;
 
+            // The player looks at it a frame before pressing (the look-at and the input update in no set order).
+            PlayerLoop.Step();
             Program.Run("press E");
             PlayerLoop.Run(6f);
             Assert.Equal(6, TimeManager.Instance.currentDate.time.hours);
