@@ -46,6 +46,7 @@ namespace Garrato.Player
             boot.sceneIndex = MainMenuIndex;
             boot.loadingBarRoot = new GameObject("LoadingBar", typeof(RectTransform));
             boot.loadingBar = boot.loadingBarRoot.AddComponent<Image>();
+            BuildBootServices();
         }
 
         static void BuildMainMenu()

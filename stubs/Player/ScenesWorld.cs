@@ -69,6 +69,14 @@ namespace Garrato.Player
             Param(race.physicsOffset, new Vector3(0, 1, 0));
         }
 
+        // The boot scene's services: analytics (its events are sent from then on) and the Steam client (kept across scenes; Steam
+        // never runs here, so its start fails and is logged).
+        static void BuildBootServices()
+        {
+            new GameObject("Analytics").AddComponent<AnalyticsInitializer>();
+            new GameObject("Steamworks").AddComponent<Garrato.Utility.SteamworksInitializer>();
+        }
+
         // ---- map scenes and the second map ----
 
         public const int CellarMapIndex = 5, CellarCellIndex = 6;

@@ -23,6 +23,8 @@ namespace Garrato.Tests
 
         private void OnLog(string message, string stackTrace, LogType type)
         {
+            // Steam never runs here: its failed start is logged at each boot.
+            if (message.StartsWith("Failed to intialize Steam Client")) return;
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 errors.Add(message + "\n" + stackTrace);
         }

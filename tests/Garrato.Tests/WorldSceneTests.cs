@@ -133,5 +133,19 @@ namespace Garrato.Tests
             Assert.Equal("vale-theme", MusicManager.Instance.CurrentMusicClip.name);
             NoErrors();
         }
+    
+        [Fact]
+        public void TheBootStartsAnalyticsAndLogsSteamsFailedStart()
+        {
+            var logged = new List<string>();
+            Application.LogCallback log = (message, trace, type) => logged.Add(type + " " + message);
+            Application.logMessageReceived += log;
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(0.5f);
+            Application.logMessageReceived -= log;
+            Assert.Equal(Application.version, GameAnalyticsSDK.GameAnalytics.Build);
+            Assert.Contains(logged, m => m.StartsWith("Error Failed to intialize Steam Client"));
+            Assert.False(Garrato.Utility.SteamworksInitializer.Initialized);
+        }
     }
 }
