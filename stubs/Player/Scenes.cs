@@ -33,6 +33,7 @@ namespace Garrato.Player
             Scenes.Register("map_" + MapId, MapIndex, BuildMap);
             Scenes.Register("cell_0_0", CellIndex, BuildCell);
             RegisterCellarScenes();
+            RegisterEndingScenes();
             AddAssets();
             UnityEngine.SceneManagement.SceneManager.LoadScene(BootIndex);
             Scenes.ProcessPending();
@@ -127,11 +128,12 @@ namespace Garrato.Player
             BuildMapScene();
         }
 
-        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin), and the gate to the cellar 30 m to the right of the player's spawn, facing it.
+        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin), the gate to the cellar 30 m to the right of the player's spawn and the retire boundary 30 m to its left, both facing it.
         static void BuildCell()
         {
             Ground(100);
             PortalDoor("garrato-door", new Vector3(80, 0, 52), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a03");
+            RetireBoundary(new Vector3(20, 0, 52));
         }
 
         // ---- assets ----

@@ -6,6 +6,7 @@ using Garrato.Questing;
 using Garrato.RecordSystem;
 using Garrato.Sky;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -75,6 +76,92 @@ namespace Garrato.Player
         {
             new GameObject("Analytics").AddComponent<AnalyticsInitializer>();
             new GameObject("Steamworks").AddComponent<Garrato.Utility.SteamworksInitializer>();
+        }
+
+        // ---- the ending ----
+
+        public const int EndingIndex = 7, CreditsIndex = 8;
+
+        // The scenes the retire boundary leads to, loaded by name: the ending slides, then the credits.
+        static void RegisterEndingScenes()
+        {
+            Scenes.Register("Ending", EndingIndex, BuildEnding);
+            Scenes.Register("Credits", CreditsIndex, BuildCredits);
+        }
+
+        static Sprite BlankSprite() => Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.one / 2);
+
+        // The ending: the chosen slidesets' slides shown one by one on a full-screen image, then the credits.
+        static void BuildEnding()
+        {
+            var canvas = new GameObject("Ending", typeof(RectTransform), typeof(Canvas));
+            var ending = canvas.AddComponent<EndingSlideComponentUI>();
+            ending.slideShowImage = Child<Image>(canvas, "Slide");
+            Set(ending, "fadeSpeed", 1f);
+            Set(ending, "startDelay", 1f);
+            Set(ending, "inBetweenDelay", 0.5f);
+        }
+
+        // The credits: groups (title and names) and special messages made from their text assets, scrolled up until the end mark
+        // is a third up the screen; then, after the end hold, back to the main menu. A slide show runs behind them.
+        static void BuildCredits()
+        {
+            var canvas = new GameObject("Credits", typeof(RectTransform), typeof(Canvas));
+            var credits = canvas.AddComponent<CreditsUI>();
+            credits.textAsset = new TextAsset("Design\nthe team\n:Thanks\nyou, for playing\n");
+            credits.specialMessageTextAsset = new TextAsset("tester: for finding the bugs\n");
+            credits.scrollingObject = Child<RectTransform>(canvas, "Scroll");
+            credits.groupParent = Child<VerticalLayoutGroup>(credits.scrollingObject.gameObject, "Groups").transform;
+            credits.specialMessageParent = Child<VerticalLayoutGroup>(credits.scrollingObject.gameObject, "Messages").transform;
+            credits.groupPrefab = Prefabs.Build("CreditGroup", TwoTexts);
+            credits.specialMessagePrefab = Prefabs.Build("SpecialMessage", TwoTexts);
+            credits.endTransform = Child<RectTransform>(credits.scrollingObject.gameObject, "End");
+            credits.endTransform.localPosition = new Vector3(0, -Screen.height, 0);
+            credits.scrollingImageObject = Child<RectTransform>(canvas, "Images");
+            credits.scrolling = new Vector3(0, Screen.height / 4f, 0);
+            credits.waitTime = 1;
+            credits.endTime = 2;
+            credits.onComplete = new UnityEvent();
+            var menu = canvas.AddComponent<LoadScene>();
+            menu.sceneName = "MainMenu";
+            menu.enabled = false;
+            UnityEngine.StandIn.Events.AddPersistentListener(credits.onComplete, (UnityAction)menu.OpenSceneByName);
+            var slides = Child<CreditsSlideShowUI>(canvas, "SlideShow");
+            slides.slideShowImage = slides.gameObject.AddComponent<Image>();
+            Set(slides, "slideShows", new List<Sprite> { BlankSprite() });
+            Set(slides, "fadeSpeed", 1f);
+            Set(slides, "slideTime", 2f);
+        }
+
+        static void TwoTexts(GameObject group)
+        {
+            group.AddComponent<RectTransform>();
+            Child<TMPro.TextMeshProUGUI>(group, "Title");
+            Child<TMPro.TextMeshProUGUI>(group, "Text");
+        }
+
+        // The retire boundary, a post 30 m to the left of the player's spawn: it asks, then ends the game in one slideset of one slide.
+        static void RetireBoundary(Vector3 position)
+        {
+            var post = new GameObject("RetireBoundary").AddComponent<DemoRetireBoundry>();
+            post.transform.position = position;
+            var slideset = Assets.Create<SlidesetAsset>(null, a =>
+            {
+                a.conditionAssets = new List<SlidesetConditionAsset.SlidesetConditionAssetContainer>();
+                a.conditions = new List<SlidesetAsset.SlidesetCondition>();
+                a.slides = new List<SlidesetAsset.SlidesetSlide> { new SlidesetAsset.SlidesetSlide { slide = BlankSprite(), slideTime = 2 } };
+            });
+            Set(post, "slidesets", new List<SlidesetAsset> { slideset });
+            Set(post, "interactName", "Boundary");
+            Set(post, "interaction", "Retire");
+            Set(post, "fadeSpeed", 1f);
+            Set(post, "loadSceneDelay", 1.5f);
+            Set(post, "loadSceneName", "Ending");
+            Set(post, "onRetireSounds", new List<RaltadexAudioClip>());
+            Set(post, "onCancelSounds", new List<RaltadexAudioClip>());
+            var box = post.gameObject.AddComponent<BoxCollider>();
+            box.center = new Vector3(0, 1.1f, 0);
+            box.size = new Vector3(4, 2.2f, 0.2f);
         }
 
         // ---- map scenes and the second map ----

@@ -10,6 +10,7 @@ using Garrato.Questing.Nodes;
 using Garrato.Sky;
 using Garrato.Player;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -146,6 +147,31 @@ namespace Garrato.Tests
             Assert.Equal(Application.version, GameAnalyticsSDK.GameAnalytics.Build);
             Assert.Contains(logged, m => m.StartsWith("Error Failed to intialize Steam Client"));
             Assert.False(Garrato.Utility.SteamworksInitializer.Initialized);
+        }
+    
+        [Fact]
+        public void RetiringAtTheBoundaryEndsInTheSlidesAndTheCreditsThenTheMenu()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(2f);
+            // The boundary is 30 m to the left; it asks first.
+            Program.Run("hold A 1.85");
+            Program.Run("press E");
+            Assert.True(Garrato.UI.DialogMessageUI.isOpen);
+            Assert.True(GarratoGame.instance.isPaused);
+            Program.Run("click Ok");
+            PlayerLoop.Run(3f);
+            Assert.Equal("Ending", SceneManager.GetActiveScene().name);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<EndingSlideComponentUI>().slideShowImage.sprite);
+            PlayerLoop.Run(8f);
+            Assert.Equal("Credits", SceneManager.GetActiveScene().name);
+            Garrato.UI.CreditsUI credits = UnityEngine.Object.FindObjectOfType<Garrato.UI.CreditsUI>();
+            Assert.Equal(new[] { "Design", "the team", "Thanks", "you, for playing" }, Array.ConvertAll(credits.groupParent.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text));
+            PlayerLoop.Run(9f);
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            NoErrors();
         }
     }
 }
