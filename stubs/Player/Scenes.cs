@@ -20,6 +20,8 @@ namespace Garrato.Player
         // Registers the scenes and assets, then loads the boot scene (build index 0) as the player does.
         public static void Start(string persistentDataPath)
         {
+            // A world still running goes away with the old process: its objects' OnDestroy sees the world reloading.
+            WorldManager.isReloading = true;
             PlayerLoop.Reset();
             Assets.Clear();
             // The game's statics start clean, as in a new player process.
@@ -153,6 +155,8 @@ namespace Garrato.Player
             {
                 Set(d, "selectableGraphicSettings", new List<GraphicSettingsLevel> { level });
                 d.advancedGraphicOptions = Assets.Create<AdvancedGraphicsOptions>(null, null);
+                // The cameras' field of view.
+                d.defaultGameSettings.FOV = 70;
             });
         }
 
@@ -350,6 +354,7 @@ namespace Garrato.Player
                 new KeyboundLayerUI { layer = inventory, activateKeys = new List<string> { "inventory" }, deactivateKeys = new List<string> { "inventory" }, onlyActivateOnBaseLayer = true },
             };
             gui.keyboundLayers.AddRange(QuestAndMapScreens(root, gui));
+            BuildHUD(gui, inventory);
         }
 
         static PauseMenuUI PauseMenu(GameObject root)

@@ -50,7 +50,7 @@ namespace Garrato.Tests
         }
 
         // A slate of a self-buff spell: level 1, costs manaCost mana, applies a 5 s status effect to its caster, quick-use cooldown 3 s.
-        static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
+        internal static SlateSpellItemData BuffSlate(StatusEffectData buff, float manaCost)
         {
             var effect = new SelfStatusEffectSpellEffect();
             Set(effect, "statusEffect", ForFiveSeconds(buff));
