@@ -139,6 +139,7 @@ namespace Garrato
             OnActiveSceneChange?.Invoke();
             Time.timeScale = 1;
             Time.fixedDeltaTime = fixedDeltaTime;
+            WorldManager.isReloading = true;
         }
     }
 }
