@@ -103,6 +103,15 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             NoErrors();
             Assert.Equal(25, guard.GetBounty(PlayerCharacter.instance.Record));
+
+            // The faction manager is saved with the world: a quicksave (F5 refuses with the NPC hostile now) loads the bounty back.
+            GlobalSaveManager.Instance.QuickSave();
+            PlayerLoop.Run(0.5f);
+            guard.SetBounty(PlayerCharacter.instance.Record, 0);
+            Program.Run("press F9");
+            PlayerLoop.Run(1f);
+            Assert.Equal(25, guard.GetBounty(PlayerCharacter.instance.Record));
+            NoErrors();
         }
 
         [Fact]
