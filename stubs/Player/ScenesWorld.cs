@@ -24,8 +24,6 @@ namespace Garrato.Player
             Saved(new GameObject("QuestManager"), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a02").AddComponent<QuestManager>();
             // Autosaves when the first load screen closes on a new or loaded game, at each later load screen and every 300 s of play.
             new GameObject("AutoSaver").AddComponent<AutoSaver>();
-            // The path manager: its AstarPath answers the NPC navigators' path and nearest-point queries.
-            new GameObject("AStarPathManager").AddComponent<Garrato.AI.AStarPathManager>();
             // The UI's event system: the selected object the game's keys check (EventSystem.current).
             new GameObject("EventSystem").AddComponent<EventSystem>();
         }
@@ -122,6 +120,7 @@ namespace Garrato.Player
             credits.waitTime = 1;
             credits.endTime = 2;
             credits.onComplete = new UnityEvent();
+            // The end calls a scene loader's OpenSceneByName; the loader is disabled, so its Start loads nothing by index.
             var menu = canvas.AddComponent<LoadScene>();
             menu.sceneName = "MainMenu";
             menu.enabled = false;
@@ -181,7 +180,8 @@ namespace Garrato.Player
             });
         }
 
-        // A map's scene: the path manager (it loads the map's navigation data), the music manager and the weather manager (which
+        // A map's scene: the path manager (its AstarPath answers the NPC navigators' path and nearest-point queries over the map's
+        // navigation data, which it loads at start), the music manager and the weather manager (which
         // wakes after the music manager, so on a map's first visit its initial music follows the region's playlist).
         static void BuildMapScene()
         {
