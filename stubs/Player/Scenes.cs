@@ -32,8 +32,10 @@ namespace Garrato.Player
             Scenes.Register("MainMenu", MainMenuIndex, BuildMainMenu);
             Scenes.Register("world_Garrato", WorldIndex, BuildWorld);
             // The world's streamer loads its map and cell scenes additively (LoadMapTask, LoadCellTask).
-            Scenes.Register("map_Garrato", MapIndex, BuildMap);
+            Scenes.Register("map_" + MapId, MapIndex, BuildMap);
             Scenes.Register("cell_0_0", CellIndex, BuildCell);
+            RegisterCellarScenes();
+            RegisterEndingScenes();
             AddAssets();
             UnityEngine.SceneManagement.SceneManager.LoadScene(BootIndex);
             Scenes.ProcessPending();
@@ -47,6 +49,7 @@ namespace Garrato.Player
             boot.sceneIndex = MainMenuIndex;
             boot.loadingBarRoot = new GameObject("LoadingBar", typeof(RectTransform));
             boot.loadingBar = boot.loadingBarRoot.AddComponent<Image>();
+            BuildBootServices();
         }
 
         static void BuildMainMenu()
@@ -123,17 +126,18 @@ namespace Garrato.Player
             new GameObject("WorldStreamer").AddComponent<WorldStreamer>();
         }
 
-        // The map scene: nothing the streamer needs (weather, sky and map art are left out).
+        // The map scene: its path manager, weather and music (the map's art is left out).
         static void BuildMap()
         {
+            BuildMapScene();
         }
 
-        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin).
+        // The one cell: its ground, a flat box whose top is at y = 0 over the whole cell (100 x 100 from the origin), the gate to the cellar 30 m to the right of the player's spawn and the retire boundary 30 m to its left, both facing it.
         static void BuildCell()
         {
-            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-            ground.transform.position = new Vector3(50, -0.5f, 50);
-            ground.size = new Vector3(100, 1, 100);
+            Ground(100);
+            PortalDoor("garrato-door", new Vector3(80, 0, 52), "5a1c3f0e-0b7e-4d51-9a0c-1f6b2e7d0a03");
+            RetireBoundary(new Vector3(20, 0, 52));
         }
 
         // ---- assets ----
@@ -163,7 +167,7 @@ namespace Garrato.Player
         static void AddWorldAssets()
         {
             var world = Assets.Create<WorldData>(null, w => w.id = "Garrato");
-            var map = Assets.Create<MapData>(null, m => { m.id = "Garrato"; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
+            var map = Assets.Create<MapData>(null, m => { m.id = MapId; m.worldData = world; m.gridSize = new Vector2Int(1, 1);
                 m.mapSettings = Assets.Create<MapSettings>(null, s => s.cellSize = 100);
             });
             world.maps.Add(map);
@@ -177,8 +181,8 @@ namespace Garrato.Player
                 Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
                 // NPCs of the race are made from its character prefab.
                 Param(r.characterPrefab, Prefabs.Build("NPC", BuildNPC));
-                // Each NPC gets its own copy of the race's navigator, which walks its character controller.
-                Param(r.defaultNavigator, Assets.Create<Garrato.AI.CharControllerNavigator>(null, null));
+                // Each NPC gets its own copy of the race's navigator, which walks its character controller along A* paths.
+                NPCNavigator(r);
             });
             lookupTable = Assets.Create<BuiltLookupTable>("lookup-table", null);
             var playerData = NewCharacterData(PlayerName);
@@ -196,6 +200,7 @@ namespace Garrato.Player
                 c.recordTable = Assets.Create<CellRecordTableAsset>(null, t => Set(t, "recordTable", records));
             });
             Assets.Create<GeneratedMapAssets>("generatedassets_" + map.id, g => g.runtimeCellList = new List<CellData> { cell });
+            AddMapAssets(world, cell);
 
             var instances = new InstanceCellRecordTableWrapper();
             Set(instances, "worldData", world);

@@ -65,7 +65,7 @@ namespace Garrato.Tests
             sleep.wellRestedLevel = 1f;
             sleep.wellRestedHours = 8f;
 
-            // A frame to look at it.
+            // The player looks at it a frame before pressing (the look-at and the input update in no set order).
             PlayerLoop.Step();
             Program.Run("press E");
             PlayerLoop.Run(6f);
