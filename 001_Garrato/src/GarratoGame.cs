@@ -640,4 +640,3 @@ namespace Garrato
         }
     }
 }
-

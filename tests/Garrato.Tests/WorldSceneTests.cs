@@ -115,6 +115,33 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void AQuestStartedFromDialogRuns()
+        {
+            QuestData quest = null;
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data =>
+            {
+                quest = GameContent.Ship(QuestTests.MakeQuest("rats"));
+                DialogFlowGraph graph = GameContent.Ship(ScriptableObject.CreateInstance<DialogFlowGraph>());
+                graph.AttachedQuest = quest;
+                GreetingFlowNode greeting = graph.AddNode<GreetingFlowNode>();
+                greeting.EditorGetStatement().text = "Rats in the cellar.";
+                SetQuestStateNode start = graph.AddNode<SetQuestStateNode>();
+                start.state = QuestState.started;
+                graph.ConnectPorts(greeting, "Out", start, "In");
+                GameContent.ListParam(data.characterGraphs, new List<CharacterGraphContainer> { new CharacterGraphContainer { graph = graph } });
+            });
+            QuestInstance rats = QuestManager.Instance.GetQuestInstance("rats");
+            Assert.NotEqual(QuestState.started, rats.GetQuestState());
+            Program.Run("press E");
+            PlayerLoop.Run(2f);
+            DialogTests.Click(GarratoGame.instance.gameUI.dialogPanel);
+            PlayerLoop.Run(2f);
+            NoErrors();
+            Assert.Equal(QuestState.started, rats.GetQuestState());
+            Assert.Equal(new[] { "rats" }, QuestManager.Instance.QuestOrder);
+        }
+
+        [Fact]
         public void EachMapStartsInItsWeatherAndMusicAndTheGateLeadsToTheCellarAndBack()
         {
             GameContent.Start(dataPath);
