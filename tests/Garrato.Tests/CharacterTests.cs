@@ -11,9 +11,7 @@ namespace Garrato.Tests
         [Fact]
         public void DamageRunsThroughTheModifiersAndALethalHitKills()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             PlayerCharacter player = PlayerCharacter.instance;
             CharacterStatsController stats = player.Stats;
             stats.health.Value = stats.health.MaximumValue.Value;

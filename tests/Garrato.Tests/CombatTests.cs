@@ -24,14 +24,6 @@ namespace Garrato.Tests
             f.SetValue(target, value);
         }
 
-        PlayerCharacter Boot()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return PlayerCharacter.instance;
-        }
-
         static StatType Stat(string id)
         {
             StatType stat = ScriptableObject.CreateInstance<StatType>();
@@ -78,7 +70,7 @@ namespace Garrato.Tests
         [Fact]
         public void ThePlayerCastsASelfSpellFromAQuickslotSpendingManaUnderItsCooldown()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             // Mana = spell level x the spell's cost; the spell level is the slate's at skill and intelligence multipliers of 1.
             RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
             sheet.manaCostPerSpellLvl = 1f;
@@ -257,7 +249,7 @@ namespace Garrato.Tests
         [Fact]
         public void ExperienceGainsRoundUpThroughTheirModifiersBankOneLevelAtATimeAndStopAtTheCap()
         {
-            CharacterStatsController stats = Boot().Stats;
+            CharacterStatsController stats = Play().Stats;
             int level = stats.Level;
             RPGBalance.Instance.characterXPRequirement = AnimationCurve.Linear(0, 100, 10, 1100);
             int need = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level);

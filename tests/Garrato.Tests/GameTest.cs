@@ -41,6 +41,22 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
         }
 
+        /// <summary>Boots the start in this test's data folder and starts a new game; returns the spawned player.</summary>
+        protected PlayerCharacter Play()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            PlayNewGame();
+            return PlayerCharacter.instance;
+        }
+
+        /// <summary>Starts a new game as <see cref="Play"/> does; returns the game's UI.</summary>
+        protected GameGUIManager PlayUI()
+        {
+            Play();
+            return GarratoGame.instance.gameUI;
+        }
+
         protected void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
         public void Dispose()

@@ -14,21 +14,13 @@ namespace Garrato.Tests
 {
     public class HUDTests : GameTest
     {
-        GameGUIManager Play()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return GarratoGame.instance.gameUI;
-        }
-
         // The text of a HUD entry's child text object.
         static string Text(Component entry, string child) => entry.transform.Find(child).GetComponent<TMP_Text>().text;
 
         [Fact]
         public void AQuickSlotKeyOverTheHoveredItemSlotsItTheHUDShowsItAndTheWheelSelectsAFavourite()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             PlayerCharacter player = PlayerCharacter.instance;
             SlateSpellItemData data = CombatTests.BuffSlate(ItemTests.Effect("ward"), 10f);
             Sprite icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
@@ -200,7 +192,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheOpenLayersKeyHintsAreListedAndALayerWithoutHintsClearsThem()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             HintedLayer layer = new GameObject("Hinted", typeof(RectTransform)).AddComponent<HintedLayer>();
             layer.transform.SetParent(gui.transform, false);
             gui.OpenLayer(layer);
@@ -220,7 +212,7 @@ namespace Garrato.Tests
         [Fact]
         public void LookingAtAPickupShowsItsTooltipAndLookingAwayHidesIt()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             ItemData data = ItemTests.Stackable("apple");
             ItemTests.Param(data.itemName, "apple");
             ItemTests.Param(data.description, "Crisp and red.");

@@ -12,9 +12,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheDebugScreenLaysOutItsTabsInAnImGuiFrameEachFrame()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             // The debug screen, open, and the General tab's debugger.
             var screenObject = new GameObject("DebugTools");
             screenObject.SetActive(false);

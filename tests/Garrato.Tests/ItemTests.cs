@@ -15,13 +15,11 @@ namespace Garrato.Tests
 
         private PlayerCharacter Boot()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            PlayerCharacter player = Play();
             // Armour rating = rolled rating x (1 + skill x 0) x 1.
             RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
             RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
-            return PlayerCharacter.instance;
+            return player;
         }
 
         // A parameter's value as the editor stores it in the asset.

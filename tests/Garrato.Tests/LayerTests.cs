@@ -17,14 +17,6 @@ namespace Garrato.Tests
     /// <summary>The in-game layers a job opens from the player's input: containers, trade, training, notes, rest, level-up, creation, messages.</summary>
     public class LayerTests : GameTest
     {
-        GameGUIManager Play()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return GarratoGame.instance.gameUI;
-        }
-
         // A chest 1.5 m in front of the player's spawn, holding the items.
         static StaticContainer Chest(params CountedItemData[] items)
         {
@@ -75,7 +67,7 @@ namespace Garrato.Tests
         [Fact]
         public void LookingAtAChestListsItAndTheAltInteractKeyOpensItToTakeAnItem()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             ItemData arrow = Item("arrow");
             StaticContainer chest = Chest(new CountedItemData(arrow, 3));
             PlayerLoop.Run(0.5f);
@@ -157,7 +149,7 @@ namespace Garrato.Tests
         [Fact]
         public void ANoteSelectedInTheInventoryOpensAsABookWhosePagesTurn()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             NoteItemData data = ScriptableObject.CreateInstance<NoteItemData>();
             ItemTests.Param(data.pickupSounds, new List<RaltadexAudioClip>());
             ItemTests.Param(data.notePrefab, GarratoMasterData.Instance.baseBookItem.notePrefab.Get());
@@ -187,7 +179,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheRestKeyOpensTheRestLayerWhoseClockWaitsTheChosenHoursUntilTheRestStops()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             PlayerCharacter player = PlayerCharacter.instance;
             Program.Run("press T");
             Assert.True(player.IsResting);
@@ -207,7 +199,7 @@ namespace Garrato.Tests
         [Fact]
         public void ABankedLevelUpOpensOnTheHUDAndTakingItNeedsEveryPointSpent()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             CharacterStatsController stats = PlayerCharacter.instance.Stats;
             int level = stats.Level;
             float skills = stats.skills.statList.Sum(s => s.BaseValue);
@@ -234,7 +226,7 @@ namespace Garrato.Tests
         [Fact]
         public void ATutorialShowsOnceAndTheQuicksaveMessageShows()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             PlayerLoop.Run(3f);
             TutorialInfoUI tutorial = gui.GetComponentInChildren<TutorialInfoUI>(true);
             GameObject panel = tutorial.transform.GetChild(0).gameObject;
@@ -257,7 +249,7 @@ namespace Garrato.Tests
         [Fact]
         public void HoveringAnItemInTheInventoryShowsItsInfoUntilThePointerLeaves()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             ItemData coin = Item("coin", 5);
             PlayerCharacter.instance.Inventory.AddItemData(coin, 3);
             Program.Run("press Tab");
@@ -309,7 +301,7 @@ namespace Garrato.Tests
         [Fact]
         public void ClickingASavedGameInTheSaveLayerOverwritesItOnlyAfterTheConfirm()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             GlobalSaveManager.Instance.SaveGameAsync("slot", "Old", false);
             PlayerLoop.Run(0.5f);
             Program.Run("press Escape");

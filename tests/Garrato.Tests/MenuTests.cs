@@ -18,9 +18,7 @@ namespace Garrato.Tests
         // Plays a new game, walks a little and saves it from the pause menu under a new name; returns where the player stood.
         Vector3 PlayAndSave(string name)
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             Program.Run("hold W 1");
             Vector3 saved = PlayerCharacter.instance.transform.position;
             GameGUIManager gui = GarratoGame.instance.gameUI;

@@ -14,14 +14,6 @@ namespace Garrato.Tests
     // The player's keys and the host's player, rig and balance assets they rest on.
     public class PlayerControlTests : GameTest
     {
-        PlayerCharacter Play()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return PlayerCharacter.instance;
-        }
-
         // How far the player gets holding W (with the keys already down) for a second.
         static float Walk(PlayerCharacter player)
         {

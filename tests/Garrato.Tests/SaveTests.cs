@@ -49,9 +49,7 @@ namespace Garrato.Tests
         [Fact]
         public void APlayedGameIsSavedAndLoadedBack()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             Program.Run("hold W 1");
             Vector3 savedPosition = PlayerCharacter.instance.transform.position;
 
@@ -74,9 +72,7 @@ namespace Garrato.Tests
         [Fact]
         public void EachBugReportIsAFileOfItsOwn()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             string first = BugReporter.SaveReportFile("stuck", "in a wall").filePath;
             string second = BugReporter.SaveReportFile("stuck again", "").filePath;
             Assert.NotEqual(first, second);

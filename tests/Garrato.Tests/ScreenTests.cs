@@ -17,14 +17,6 @@ namespace Garrato.Tests
     // The game's screens from the start: photo mode and screenshots, the debug tools, options, the main menu, the journal, the map and fast travel.
     public class ScreenTests : GameTest
     {
-        GameGUIManager Play()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return GarratoGame.instance.gameUI;
-        }
-
         static void Click(Component target)
         {
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -34,7 +26,7 @@ namespace Garrato.Tests
         [Fact]
         public void F12WritesAScreenshotAndPhotoModesControlsChangeItsEffectsUntilEscapeClosesIt()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press F12");
             Assert.Single(Directory.GetFiles(Path.Combine(dataPath, "Screenshots"), "*.png"));
             // F1 opens nothing outside a debug build.
@@ -84,7 +76,7 @@ namespace Garrato.Tests
             {
                 Directory.CreateDirectory(Application.streamingAssetsPath);
                 File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "buildsettings.json"), "{\"enableDebugTools\": true}");
-                GameGUIManager gui = Play();
+                GameGUIManager gui = PlayUI();
                 Program.Run("press F1");
                 Assert.Same(gui.debugToolsScreen, gui.CurrentLayer);
                 Assert.False(gui.canvas.enabled);
@@ -108,7 +100,7 @@ namespace Garrato.Tests
         [Fact]
         public void AKeyReboundInOptionsIsSavedReadOnTheNextBootAndUsed()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press Escape");
             Program.Run("click Options");
             Program.Run("click Controls");
@@ -120,7 +112,7 @@ namespace Garrato.Tests
             Assert.True(options.applyButton.interactable);
             Program.Run("click Apply");
 
-            gui = Play();
+            gui = PlayUI();
             Program.Run("press Tab");
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Program.Run("press I");
@@ -131,7 +123,7 @@ namespace Garrato.Tests
         [Fact]
         public void AToggleAloneEnablesApplyAndApplyKeepsEachDropdownsChoice()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             GarratoSettings.currentGameSettings.retroEffect = GameSettings.PixelizeEffect.Extreme;
             GarratoSettings.currentGameSettings.cameraShakeStrength = GameSettings.CameraShakeStrength.Low;
             Program.Run("press Escape");
@@ -176,7 +168,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheMapShowsTheEnteredLocationsAndMarkersAndFastTravelTakesThePlayerToTheChosenOne()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press M");
             PlayerWorldMapUI map = gui.CurrentLayer.GetComponentInChildren<PlayerWorldMapUI>();
             FastTravelUILayer travel = gui.fastTravelLayer;

@@ -44,9 +44,7 @@ namespace Garrato.Tests
         [Fact]
         public void SleepingInTheOwnBedWakesAfterItsRangeWellRestedForTheGameHoursGiven()
         {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
+            Play();
             PlayerCharacter player = PlayerCharacter.instance;
             TimeManager.Instance.SetTime(new WorldTime(22, 0, 0));
             StatusEffectData rested = ScriptableObject.CreateInstance<StatusEffectData>();

@@ -11,14 +11,6 @@ namespace Garrato.Tests
     // Trigger volumes the player walks into, and the physics messages they rest on.
     public class TriggerTests : GameTest
     {
-        PlayerCharacter Boot()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            return PlayerCharacter.instance;
-        }
-
         // A trigger box placed in the world with a component of the game on it.
         static T Volume<T>(Vector3 position, Vector3 size) where T : Component
         {
@@ -32,7 +24,7 @@ namespace Garrato.Tests
         [Fact]
         public void WalkingThroughASavePointQuicksavesOnce()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             Volume<SavePoint>(player.transform.position + player.transform.forward * 4f + Vector3.up, new Vector3(4f, 2f, 1f));
             Program.Run("hold W 1");
             PlayerLoop.Run(0.5f);
@@ -46,7 +38,7 @@ namespace Garrato.Tests
         [Fact]
         public void ADamageTriggerHurtsThePlayerStandingInItOnce()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             float health = player.Stats.health.Value;
             DamageTrigger trap = Volume<DamageTrigger>(player.transform.position + Vector3.up, new Vector3(2f, 2f, 2f));
             trap.damage = 10f;
@@ -62,7 +54,7 @@ namespace Garrato.Tests
         [Fact]
         public void AnInteriorVolumeIsKnownToTheInteriorManagerWhileEnabled()
         {
-            Boot();
+            Play();
             var box = new GameObject("Interior").AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 1f, 0f);
             box.size = new Vector3(4f, 2f, 6f);

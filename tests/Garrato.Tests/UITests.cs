@@ -16,20 +16,10 @@ namespace Garrato.Tests
     public class UITests : GameTest
     {
 
-        GameGUIManager Play()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            PlayNewGame();
-            GameGUIManager gui = GarratoGame.instance.gameUI;
-            Assert.IsType<GameHUD>(gui.CurrentLayer);
-            return gui;
-        }
-
         [Fact]
         public void EscapeOpensThePauseMenuAndPausesEscapeAgainResumesAndQuitGoesToTheMainMenu()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press Escape");
             Assert.Same(gui.pausePanel, gui.CurrentLayer);
             Assert.True(gui.pausePanel.gameObject.activeSelf);
@@ -59,7 +49,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheInventoryKeyListsThePlayersItemsByCategoryAndClickingArmourEquipsIt()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             PlayerCharacter player = PlayerCharacter.instance;
             PlayerInventoryAttacher screen = gui.GetComponentInChildren<PlayerInventoryAttacher>(true);
             InventoryUI list = screen.playerInventory;
@@ -98,7 +88,7 @@ namespace Garrato.Tests
         [Fact]
         public void AnOptionChangedAndAppliedIsTheCurrentSettingAndIsSavedToGameJson()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press Escape");
             Program.Run("click Options");
             OptionsMenuUI options = gui.optionsPanel;
@@ -124,7 +114,7 @@ namespace Garrato.Tests
         [Fact]
         public void ALayerOpenedOverAnotherHidesItAndClosingShowsItAgain()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             Program.Run("press Escape");
             Program.Run("click Options");
             // The pause menu stays on the stack, open but hidden, under the options.
@@ -149,7 +139,7 @@ namespace Garrato.Tests
         [Fact]
         public void KeysOpenNoLayerOverALayerThatLocksThemNorWhileTheKeyboardIsDisabled()
         {
-            GameGUIManager gui = Play();
+            GameGUIManager gui = PlayUI();
             // The inventory key opens only from the HUD: not over the pause menu.
             Program.Run("press Escape");
             Program.Run("press Tab");
