@@ -227,7 +227,7 @@ namespace Garrato.Player
         static readonly List<(string, KeyCode)> Bindings = new List<(string, KeyCode)>
         {
             ("moveForward", KeyCode.W), ("moveBackward", KeyCode.S), ("moveLeft", KeyCode.A), ("moveRight", KeyCode.D),
-            ("jump", KeyCode.Space), ("crouch", KeyCode.C), ("run", KeyCode.LeftShift), ("toggleCamera", KeyCode.V),
+            ("jump", KeyCode.Space), ("crouch", KeyCode.C), ("run", KeyCode.LeftShift), ("toggleCamera", KeyCode.H),
             ("interact", KeyCode.E), ("altInteract", KeyCode.F), ("dropItem", KeyCode.X), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab),
             ("quicksave", KeyCode.F5), ("quickload", KeyCode.F9),
             ("quickslot0", KeyCode.Alpha1), ("quickslot1", KeyCode.Alpha2), ("quickslot2", KeyCode.Alpha3), ("quickslot3", KeyCode.Alpha4), ("quickslot4", KeyCode.Alpha5),
