@@ -214,9 +214,9 @@ namespace Garrato.Tests
         {
             GameGUIManager gui = PlayUI();
             ItemData data = ItemTests.Stackable("apple");
-            ItemTests.Param(data.itemName, "apple");
-            ItemTests.Param(data.description, "Crisp and red.");
-            ItemTests.Param(data.pickupMeshList, new List<GameObject> { Prefabs.Build("apple", null) });
+            GameContent.Param(data.itemName, "apple");
+            GameContent.Param(data.description, "Crisp and red.");
+            GameContent.Param(data.pickupMeshList, new List<GameObject> { Prefabs.Build("apple", null) });
             Transform camera = CameraManager.CurrentCamera.transform;
             ItemPickup pickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(data), null, false);
             pickup.transform.position = camera.position + camera.forward * 1.5f;

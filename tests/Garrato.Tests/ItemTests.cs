@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Garrato.Item;
 using Garrato.Player;
 using UnityEngine;
@@ -22,28 +21,17 @@ namespace Garrato.Tests
             return player;
         }
 
-        // A parameter's value as the editor stores it in the asset.
-        internal static void Param(Parameter p, object value)
-        {
-            for (Type t = p.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField("value", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(p, value); break; }
-            }
-            typeof(Parameter).GetField("isSet", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, true);
-        }
-
         internal static ArmorItemData Armor(string name, float rating, params ItemSlotType[] slots)
         {
             ArmorItemData data = ScriptableObject.CreateInstance<ArmorItemData>();
             data.name = name;
-            Param(data.itemName, name);
-            Param(data.armorRatingMin, rating);
-            Param(data.armorRatingMax, rating);
-            Param(data.usableSlots, new List<ItemSlotType>(slots));
-            Param(data.useMultipleSlots, slots.Length > 1);
-            Param(data.onEquipSound, new List<RaltadexAudioClip>());
-            Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.itemName, name);
+            GameContent.Param(data.armorRatingMin, rating);
+            GameContent.Param(data.armorRatingMax, rating);
+            GameContent.Param(data.usableSlots, new List<ItemSlotType>(slots));
+            GameContent.Param(data.useMultipleSlots, slots.Length > 1);
+            GameContent.Param(data.onEquipSound, new List<RaltadexAudioClip>());
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
             return data;
         }
 
@@ -71,8 +59,8 @@ namespace Garrato.Tests
         {
             ItemData data = ScriptableObject.CreateInstance<ItemData>();
             data.name = name;
-            Param(data.stackable, true);
-            Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.stackable, true);
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
             return data;
         }
 
@@ -219,7 +207,7 @@ namespace Garrato.Tests
             Assert.Empty(player.equippedItems.GetAllItems());
 
             ArmorItemData ringData = Armor("ring", 1f, ItemSlotType.LeftHandRing, ItemSlotType.RightHandRing);
-            Param(ringData.useMultipleSlots, false);
+            GameContent.Param(ringData.useMultipleSlots, false);
             List<BaseItem> rings = player.Inventory.AddItemData(ringData, 3);
             foreach (BaseItem ring in rings) ((EquipItem)ring).Equip();
             Assert.Same(rings[2], player.equippedItems.GetItem(ItemSlotType.LeftHandRing));
@@ -235,8 +223,8 @@ namespace Garrato.Tests
             StatType heavy = ScriptableObject.CreateInstance<StatType>();
             heavy.id = CoreStats.heavyArmor;
             ArmorItemData data = Armor("plate", 10f, ItemSlotType.ChestArmor);
-            Param(data.statType, heavy);
-            Param(data.minimumSkill, player.Stats.GetStat(CoreStats.heavyArmor).Value + 1);
+            GameContent.Param(data.statType, heavy);
+            GameContent.Param(data.minimumSkill, player.Stats.GetStat(CoreStats.heavyArmor).Value + 1);
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(data)[0];
             plate.Equip();
             Assert.False(plate.PassesMinimumStat());
@@ -253,7 +241,7 @@ namespace Garrato.Tests
         {
             PlayerCharacter player = Boot();
             ArmorItemData data = Armor("breastplate", 1f, ItemSlotType.ChestArmor);
-            Param(data.armorRatingMax, 1000f);
+            GameContent.Param(data.armorRatingMax, 1000f);
             // Saves name assets by their GUID in the build's lookup table.
             BuiltLookupTable.Instance.guids.Add("breastplate");
             BuiltLookupTable.Instance.assets.Add(data);

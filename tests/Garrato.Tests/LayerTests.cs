@@ -33,8 +33,8 @@ namespace Garrato.Tests
         static ItemData Item(string name, int value = 0)
         {
             ItemData data = ItemTests.Stackable(name);
-            ItemTests.Param(data.itemName, name);
-            ItemTests.Param(data.moneyValue, value);
+            GameContent.Param(data.itemName, name);
+            GameContent.Param(data.moneyValue, value);
             return data;
         }
 
@@ -151,9 +151,9 @@ namespace Garrato.Tests
         {
             GameGUIManager gui = PlayUI();
             NoteItemData data = ScriptableObject.CreateInstance<NoteItemData>();
-            ItemTests.Param(data.pickupSounds, new List<RaltadexAudioClip>());
-            ItemTests.Param(data.notePrefab, GarratoMasterData.Instance.baseBookItem.notePrefab.Get());
-            ItemTests.Param(data.noteContents, new NoteItem.NoteContents { sections = new List<NoteItem.NoteSection>
+            GameContent.Param(data.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(data.notePrefab, GarratoMasterData.Instance.baseBookItem.notePrefab.Get());
+            GameContent.Param(data.noteContents, new NoteItem.NoteContents { sections = new List<NoteItem.NoteSection>
             {
                 new NoteItem.NoteSection { textContent = "One", separator = true }, new NoteItem.NoteSection { textContent = "Two", separator = true }, new NoteItem.NoteSection { textContent = "Three" },
             } });

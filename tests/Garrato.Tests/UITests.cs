@@ -54,10 +54,10 @@ namespace Garrato.Tests
             PlayerInventoryAttacher screen = gui.GetComponentInChildren<PlayerInventoryAttacher>(true);
             InventoryUI list = screen.playerInventory;
             ArmorItemData plateData = ItemTests.Armor("breastplate", 10f, ItemSlotType.ChestArmor);
-            ItemTests.Param(plateData.category, list.categories[1]);
+            GameContent.Param(plateData.category, list.categories[1]);
             ItemData coinData = ItemTests.Stackable("coin");
-            ItemTests.Param(coinData.itemName, "coin");
-            ItemTests.Param(coinData.category, list.categories[2]);
+            GameContent.Param(coinData.itemName, "coin");
+            GameContent.Param(coinData.category, list.categories[2]);
             BaseItem plate = player.Inventory.AddItemData(plateData)[0];
             player.Inventory.AddItemData(coinData, 3);
 
