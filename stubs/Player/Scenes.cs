@@ -448,6 +448,8 @@ namespace Garrato.Player
         {
             var layer = Child<LayerUI>(root, "Inventory");
             var list = ItemList<InventoryUI>(layer.gameObject, "PlayerInventory", null);
+            // Its hovered item lists its own key hints (Equip, Quickslot, Favorite).
+            list.showItemContext = true;
             layer.gameObject.AddComponent<PlayerInventoryAttacher>().playerInventory = list;
             layer.gameObject.SetActive(false);
             return layer;

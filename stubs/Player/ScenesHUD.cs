@@ -1,4 +1,4 @@
-// Stand-in for the editor's HUD content in the in-game UI prefab: quick-slot, ability and companion bars, compass, favourites wheel, NPC stealth marks, check/XP pop-ups, dialog reputation, pickup tooltip and the layers' key hints.
+// Stand-in for the editor's HUD content in the in-game UI prefab: quick-slot, ability and companion bars, compass, favourites wheel, NPC stealth marks, check/XP/lock/faction/journal/level/item pop-ups, dialog reputation, pickup tooltip, the layers' and the hovered item's key hints.
 using System.Collections.Generic;
 using Garrato.UI;
 using TMPro;
@@ -90,7 +90,7 @@ namespace Garrato.Player
             tooltip.listParent = Child<RectTransform>(tooltip.gameObject, "Rows");
             tooltip.tooltipStringPrefab = Prefabs.Build("TooltipRow", r => { r.AddComponent<RectTransform>(); r.AddComponent<TextMeshProUGUI>(); });
 
-            // The check and XP pop-ups, initialized once the player loads.
+            // The info pop-ups, initialized once the player loads: checks and XP.
             var popups = Child<InitializeManagerUI>(root, "Popups").gameObject;
             var check = Popup<SkillCheckInfoUI>(popups, "SkillCheck", out GameObject panel);
             Set(check, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
@@ -105,6 +105,47 @@ namespace Garrato.Player
             var xp = Popup<XPInfoUI>(popups, "XP", out panel);
             Set(xp, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
             Set(xp, "contentString", "+{0} XP");
+            // The lock pop-ups: {0} is the lock's object, {1} its level.
+            var lockpick = Popup<LockpickInfoUI>(popups, "Lockpick", out panel);
+            Set(lockpick, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
+            Set(lockpick, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(lockpick, "successHeaderText", "Lock picked");
+            Set(lockpick, "failHeaderText", "Lockpick broken");
+            Set(lockpick, "noPickHeaderText", "No lockpick");
+            Set(lockpick, "successContentText", "{0} (level {1})");
+            Set(lockpick, "failContentText", "{0} (level {1})");
+            Set(lockpick, "noPickContentText", "You need a lockpick for {0}.");
+            var breakLock = Popup<BreakLockInfoUI>(popups, "BreakLock", out panel);
+            Set(breakLock, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
+            Set(breakLock, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(breakLock, "successHeaderText", "Lock broken");
+            Set(breakLock, "failHeaderText", "Lock held");
+            Set(breakLock, "successContentText", "{0} (level {1})");
+            Set(breakLock, "failContentText", "{0} (level {1})");
+            // The faction pop-ups: a bounty change ({0} the amount, {1} the faction), and a standing that moves into another of the seven steps.
+            var bounty = Popup<BountyInfoUI>(popups, "Bounty", out panel);
+            Set(bounty, "headerText", Child<TextMeshProUGUI>(panel, "Header"));
+            Set(bounty, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(bounty, "bountyGainHeader", "Bounty +{0}");
+            Set(bounty, "bountyLossHeader", "Bounty {0}");
+            Set(bounty, "bountySetHeader", "Bounty set to {0}");
+            var faction = Popup<FactionInfoUI>(popups, "Faction", out panel);
+            Set(faction, "factionNameText", Child<TextMeshProUGUI>(panel, "Name"));
+            Set(faction, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            var steps = new List<FactionInfoUI.RelationshipCategory>();
+            foreach (string step in new[] { "Vilified", "Hated", "Disliked", "Neutral", "Accepted", "Liked", "Idolized" })
+                steps.Add(new FactionInfoUI.RelationshipCategory { relationshipString = step, upBlurb = "{0} think better of you.", downBlurb = "{0} think less of you." });
+            Set(faction, "relationshipCategories", steps);
+            Set(faction, "upColor", Color.green);
+            Set(faction, "downColor", Color.red);
+            // The journal's newest entry, the level gained and the items given or taken.
+            var journal = Popup<JournalInfoUI>(popups, "Journal", out panel);
+            Set(journal, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            var levelUp = Popup<LevelUpInfoUI>(popups, "LevelUp", out panel);
+            Set(levelUp, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
+            Set(levelUp, "contentString", "Level {0}");
+            var items = Popup<InventoryChangeInfoUI>(popups, "InventoryChange", out panel);
+            Set(items, "contentText", Child<TextMeshProUGUI>(panel, "Content"));
 
             // The open layer's key hints: a row per hint (name and key) in the list.
             gui.keybindUI = Child<LayerKeybindUI>(root, "Keybinds");
@@ -117,6 +158,20 @@ namespace Garrato.Player
                 item.keybindName = Child<TextMeshProUGUI>(item.enableContainer, "Name");
                 item.keybindCode = Child<TextMeshProUGUI>(item.enableContainer, "Key");
             });
+
+            // The hovered item's key hints (Equip, Quickslot, Favorite, Drop...): a row per hint, its label and key, on a background shown while there are hints.
+            var inputPanel = Child<InputPanelUI>(root, "InputPanel");
+            Set(inputPanel, "listRoot", Child<RectTransform>(inputPanel.gameObject, "List"));
+            Set(inputPanel, "imageIfVisible", inputPanel.gameObject.AddComponent<Image>());
+            Set(inputPanel, "prefab", Prefabs.Build("InputPanelOption", o =>
+            {
+                o.AddComponent<RectTransform>();
+                var option = o.AddComponent<InputPanelOptionUI>();
+                Set(option, "labelText", Child<TextMeshProUGUI>(o, "Label"));
+                var key = Child<InputKeyDisplayUI>(o, "Key");
+                key.keyText = Child<TextMeshProUGUI>(key.gameObject, "Text");
+                Set(option, "keyDisplay", key);
+            }));
 
             // The dialog's reputation mark: an icon coloured by how the speaker stands with the player (seven steps, hated to loved), its tooltip a row per standing.
             var colors = new List<Color>();

@@ -3,6 +3,7 @@ using System.Linq;
 using Garrato.Nodes;
 using Garrato.Item;
 using Garrato.Player;
+using Garrato.Questing;
 using Garrato.UI;
 using TMPro;
 using UnityEngine.UI;
@@ -176,6 +177,51 @@ namespace Garrato.Tests
             Assert.Equal("+" + kill + " XP", Text(xpPanel.transform, "Content"));
             MessagingSystem.SendLegacyMessage(new ShowXPGivenMessage { xp = 5 });
             Assert.Equal("+" + (kill + 5) + " XP", Text(xpPanel.transform, "Content"));
+            NoErrors();
+        }
+
+        // The texts a pop-up shows on its panel, which it shows.
+        static string[] Shown<T>(GameGUIManager gui) where T : Component
+        {
+            Transform panel = gui.GetComponentInChildren<T>(true).transform.Find("Panel");
+            Assert.True(panel.gameObject.activeSelf);
+            return panel.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
+        }
+
+        [Fact]
+        public void LockTriesBountiesStandingsJournalEntriesLevelsAndItemsGivenPopUp()
+        {
+            GameContent.Start(dataPath);
+            Faction guard = GameContent.Ship(ScriptableObject.CreateInstance<Faction>());
+            guard.title = "Guards";
+            guard.enableBounty = guard.enableReputation = true;
+            PlayerLoop.Run(1f);
+            PlayNewGame();
+            GameGUIManager gui = GarratoGame.instance.gameUI;
+            PlayerCharacter player = PlayerCharacter.instance;
+
+            // F on a locked chest with no lockpick; then its lock broken or held.
+            StaticContainer chest = PlayerControlTests.Chest(player);
+            Program.Run("press F");
+            Assert.Equal(new[] { "No lockpick", "You need a lockpick for Container." }, Shown<LockpickInfoUI>(gui));
+            bool broken = chest.containerLock.TryBreak(player, "Container");
+            Assert.Equal(new[] { broken ? "Lock broken" : "Lock held", "Container (level 1)" }, Shown<BreakLockInfoUI>(gui));
+
+            guard.AddBounty(player.Record, 50);
+            Assert.Equal(new[] { "Bounty +50", "Guards" }, Shown<BountyInfoUI>(gui));
+            guard.AddRelationship(player.Record, 1.5f);
+            Assert.Equal(new[] { "Guards - <color=#00FF00>Accepted</color>", "Guards think better of you." }, Shown<FactionInfoUI>(gui));
+
+            QuestManager.Instance.AddJournalEntry(new JournalEntry("rats", null, "Rats", "The cellar is full of rats.", TimeManager.Instance.GetWorldDate()), true);
+            Assert.Equal(new[] { "The cellar is full of rats." }, Shown<JournalInfoUI>(gui));
+            CharacterStatsController stats = player.Stats;
+            int level = stats.Level;
+            stats.AddExperiencePoints((int)RPGBalance.Instance.characterXPRequirement.Evaluate(level) - stats.ExperiencePoints);
+            Assert.Equal(new[] { "Level " + (level + 1) }, Shown<LevelUpInfoUI>(gui));
+            ItemData apple = ItemTests.Stackable("apple");
+            GameContent.Param(apple.itemName, "apple");
+            player.Inventory.AddItemData(apple, 3, itemUIAnim: true);
+            Assert.Equal(new[] { "Added 3x apple" }, Shown<InventoryChangeInfoUI>(gui));
             NoErrors();
         }
 

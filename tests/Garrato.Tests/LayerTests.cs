@@ -299,6 +299,27 @@ namespace Garrato.Tests
         }
     
         [Fact]
+        public void AMessageAfterAnOkOnlyMessageShowsToo()
+        {
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Program.Run("click Play");
+            PlayerLoop.Run(1f);
+            CharacterCreateUILayer creation = GarratoGame.instance.gameUI.characterCreationPanel;
+            Transform dialog = Object.FindObjectOfType<DialogMessageUI>(true).transform;
+            creation.GetComponentInChildren<TMP_InputField>().text = " ";
+            Program.Run("click Create");
+            Assert.Equal("Missing Name", dialog.Find("Title").GetComponent<TMP_Text>().text);
+            Program.Run("click Ok");
+            creation.GetComponentInChildren<TMP_InputField>().text = new string('a', 45);
+            Program.Run("click Create");
+            Assert.True(DialogMessageUI.isOpen);
+            Assert.Equal("Name Invalid", dialog.Find("Title").GetComponent<TMP_Text>().text);
+            Assert.False(dialog.Find("Cancel").gameObject.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
         public void ClickingASavedGameInTheSaveLayerOverwritesItOnlyAfterTheConfirm()
         {
             GameGUIManager gui = PlayUI();

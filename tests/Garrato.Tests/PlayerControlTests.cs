@@ -24,7 +24,7 @@ namespace Garrato.Tests
 
         // A locked chest of level 1, opened by the given keys, 1.5 m ahead of the player at its eye line; its collider is a
         // trigger, which the player's look-at finds and which hides the chest from no one's sight.
-        static StaticContainer Chest(PlayerCharacter player, params ItemData[] keys)
+        internal static StaticContainer Chest(PlayerCharacter player, params ItemData[] keys)
         {
             StaticContainer chest = new GameObject("Chest").AddComponent<StaticContainer>();
             chest.gameObject.AddComponent<BoxCollider>().isTrigger = true;

@@ -86,6 +86,27 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void TheHoveredInventoryItemShowsItsKeyHintsAndLeavingItClearsThem()
+        {
+            GameGUIManager gui = PlayUI();
+            PlayerCharacter.instance.Inventory.AddItemData(CombatTests.BuffSlate(ItemTests.Effect("ward"), 10f));
+            Program.Run("press Tab");
+            InventorySlotUI slot = gui.GetComponentInChildren<PlayerInventoryAttacher>().playerInventory.visibleUISlots[0];
+            InputPanelUI panel = gui.GetComponentInChildren<InputPanelUI>();
+            slot.OnPointerEnter(null);
+            PlayerLoop.Step();
+            InputPanelOptionUI[] hints = panel.GetComponentsInChildren<InputPanelOptionUI>();
+            Assert.Equal(new[] { "Equip", "Quickslot", "Favorite", "Drop Item" }, hints.Select(h => h.transform.Find("Label").GetComponent<TMPro.TMP_Text>().text));
+            Assert.Equal(new[] { "LMB", "", "Q", "X" }, hints.Select(h => h.GetComponentInChildren<InputKeyDisplayUI>().keyText.text));
+            Assert.True(panel.GetComponent<UnityEngine.UI.Image>().enabled);
+            slot.OnPointerExit(null);
+            PlayerLoop.Step();
+            Assert.Empty(panel.GetComponentsInChildren<InputPanelOptionUI>());
+            Assert.False(panel.GetComponent<UnityEngine.UI.Image>().enabled);
+            NoErrors();
+        }
+
+        [Fact]
         public void AnOptionChangedAndAppliedIsTheCurrentSettingAndIsSavedToGameJson()
         {
             GameGUIManager gui = PlayUI();

@@ -118,13 +118,13 @@ namespace Garrato.UI
 
             if (defaultCancel == null)
             {
-                defaultCancel = cancelButton.GetComponentInChildren<TMP_Text>().text;
+                defaultCancel = cancelButton.GetComponentInChildren<TMP_Text>(true).text;
             }
 
             this.onOk = onOk;
             this.onCancel = onCancel;
             okButton.GetComponentInChildren<TMP_Text>().text = customOk != null ? customOk : defaultOk;
-            cancelButton.GetComponentInChildren<TMP_Text>().text = customCancel != null ? customCancel : defaultCancel;
+            cancelButton.GetComponentInChildren<TMP_Text>(true).text = customCancel != null ? customCancel : defaultCancel;
             cancelButton.gameObject.SetActive(cancelable);
 
             SoundManager.PlayAudio(onOpenSounds, MixerGroup.ui);
