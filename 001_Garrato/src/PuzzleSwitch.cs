@@ -42,7 +42,7 @@ namespace Garrato
             {
                 enabled = true,
                 onInteract = OnInteract,
-                value = isEnabled ? toggleOnString : toggleOffString
+                value = isEnabled ? toggleOffString : toggleOnString
             };
         }
 

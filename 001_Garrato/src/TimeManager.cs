@@ -79,11 +79,10 @@ namespace Garrato
 
             if (!GarratoSettings.currentGameSettings.militaryTime)
             {
+                // Hours are shown on a 12-hour clock, midnight and noon as 12.
+                hours = ((worldDate.time.hours + 11) % 12 + 1).ToString("D2");
                 if (worldDate.time.hours >= 12)
                 {
-                    // Afternoon hours are shown on a 12-hour clock, noon as 12; midnight to 11
-                    // shows as AM with unchanged hours.
-                    hours = ((worldDate.time.hours - 1) % 12 + 1).ToString("D2");
                     postfix = " PM";
                 }
                 else

@@ -147,6 +147,27 @@ namespace Garrato.Tests
         }
     
         [Fact]
+        public void ATrainingThatLeavesTooLittleGoldForTheNextLevelDisablesItsRow()
+        {
+            StatType blade = null;
+            PlayerCharacter player = null;
+            TalkTo<OpenTrainUINode>(dataPath, data =>
+                GameContent.Param(data.trainingStats, new List<StatType> { (blade = GarratoMasterData.Instance.GetStatTypeById(CoreStats.lightWeapon)) }), trainer =>
+            {
+                player = PlayerCharacter.instance;
+                // Twice this level's cost buys the next level before paying, not after.
+                player.AddMoney(2 * TrainLayerUI.GetTrainingCost(blade, player) - player.Money);
+                trainer.Stats.skills.GetStat(blade.id).BaseValue = player.Stats.skills.GetStat(blade.id).BaseValue + 5;
+            });
+            TrainLayerUI train = GarratoGame.instance.gameUI.trainPanel;
+            ExecuteEvents.Execute(train.GetComponentInChildren<TrainItemUI>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            PlayerLoop.Run(2f);
+            Assert.True(player.Money < TrainLayerUI.GetTrainingCost(blade, player));
+            Assert.False(train.GetComponentInChildren<TrainItemUI>().GetComponent<UnityEngine.UI.Button>().interactable);
+            NoErrors();
+        }
+    
+        [Fact]
         public void ANoteSelectedInTheInventoryOpensAsABookWhosePagesTurn()
         {
             GameGUIManager gui = PlayUI();

@@ -133,6 +133,31 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void ALeverOffersEnableWhileOffAndDisableWhileOnAndTogglesItsTarget()
+        {
+            PlayerCharacter player = Play();
+            GameObject gate = new GameObject("Gate");
+            gate.SetActive(false);
+            PuzzleVisibility target = new GameObject("Target").AddComponent<PuzzleVisibility>();
+            target.enableObjectsOnEnable = new List<GameObject> { gate };
+            target.disableObjectsOnEnable = new List<GameObject>();
+            // A lever 1.5 m ahead at the player's eye line.
+            GameObject lever = new GameObject("Lever");
+            lever.AddComponent<BoxCollider>().isTrigger = true;
+            lever.transform.position = player.transform.position + player.transform.forward * 1.5f + Vector3.up * 1.6f;
+            PuzzleSwitch puzzleSwitch = lever.AddComponent<PuzzleSwitch>();
+            puzzleSwitch.objectsToSwitch = new List<PuzzleObject> { target };
+            puzzleSwitch.onToggleOnSounds = puzzleSwitch.onToggleOffSounds = new List<RaltadexAudioClip>();
+            PlayerLoop.Run(0.1f);
+            LookatUI lookAt = GarratoGame.instance.gameUI.hudLayer.lookAtUI;
+            Assert.Equal("Enable", lookAt.interactText.text);
+            Program.Run("press E");
+            Assert.True(target.isEnabled && gate.activeSelf);
+            Assert.Equal("Disable", lookAt.interactText.text);
+            NoErrors();
+        }
+
+        [Fact]
         public void TheInventoryListsAPotionAndAnEnchantedItemAndAQuickslotKeyDrinksThePotion()
         {
             PlayerCharacter player = Play();

@@ -68,6 +68,26 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void PhotoModesResetShowsThePlayerItsToggleHidAndLeavingKeepsItShown()
+        {
+            GameGUIManager gui = PlayUI();
+            Program.Run("press Escape");
+            Program.Run("click Photo");
+            FreeCameraLayerUI photo = gui.freeCameraLayer;
+            photo.showPlayer.isOn = false;
+            PlayerLoop.Step();
+            Assert.True(PlayerCharacter.instance.avatar.isHidden);
+            // E opens the effects panel, whose Reset turns Show Player back on.
+            Program.Run("press E");
+            Program.Run("click Reset");
+            Assert.False(PlayerCharacter.instance.avatar.isHidden);
+            Program.Run("press Escape");
+            Assert.Same(gui.hudLayer, gui.CurrentLayer);
+            Assert.False(PlayerCharacter.instance.avatar.isHidden);
+            NoErrors();
+        }
+
+        [Fact]
         public void InADebugBuildF1OpensTheDebugToolsOverTheUIAndClosesThem()
         {
             string appData = App.dataPath;
@@ -224,6 +244,8 @@ namespace Garrato.Tests
             Assert.Equal(new[] { "Rats" }, journal.questUI.GetComponentsInChildren<QuestSlotUI>().Select(q => q.GetComponentInChildren<TMPro.TMP_Text>().text));
             Assert.Equal(new[] { "Rats", "In Progress", "Clear the cellar" }, journal.questUI.GetComponentInChildren<SelectedQuestUI>().GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
             Assert.Contains("The cellar is full of rats.", journal.leftPage.text);
+            // A new game starts at midnight, 12 AM on the 12-hour clock.
+            Assert.Contains(" 12:0", journal.timeText.text);
             Program.Run("press J");
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
             Assert.Empty(errors);

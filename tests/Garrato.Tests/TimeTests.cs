@@ -80,6 +80,7 @@ namespace Garrato.Tests
             WorldDate date = new WorldDate(1200, 3, 2, new WorldTime(13, 5, 0));
             Assert.Equal("02/03/1200 01:05 PM", TimeManager.FormatDate(date));
             Assert.Equal("02/03/1200 12:30 PM", TimeManager.FormatDate(new WorldDate(1200, 3, 2, new WorldTime(12, 30, 0))));
+            Assert.Equal("02/03/1200 12:08 AM", TimeManager.FormatDate(new WorldDate(1200, 3, 2, new WorldTime(0, 8, 0))));
             // A date turned into days and back keeps its minute.
             date = new WorldDate(date.TotalDays);
             GarratoSettings.currentGameSettings.militaryTime = true;

@@ -132,7 +132,6 @@ namespace Garrato.UI
 			speedSlider.value = CameraManager.CurrentCamera.GetComponent<FreeCamera>().SpeedMultiplier;
 
             showPlayer.isOn = true;
-            playerShown = true;
 
             // Setting currentLut and the dropdown together means UpdateEffectsInterface sees no
             // change, so the LUT overrides are cleared directly below.

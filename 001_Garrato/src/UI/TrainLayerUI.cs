@@ -84,16 +84,15 @@ namespace Garrato.UI
 				PlayerCharacter.instance.Stats.skills.GetStat(stat.id).BaseValue += 1;
 			}
 
-			// The list is rebuilt while the screen is black, so the new prices and levels show
-			// when it fades out.
+			PlayerCharacter.instance.RemoveMoney(cost);
+			currentTrainer.AddMoney(cost);
+
+			// The list is rebuilt while the screen is black, after the gold moves, so the new
+			// prices, levels and affordable rows show when it fades out.
 			UpdateListing();
 
 			GarratoGame.instance.gameUI.FadeOutFromBlack(fadeSpeed);
 			yield return new WaitForSecondsRealtime(1f / fadeSpeed);
-
-			// Gold moves only after the fade-out completes.
-			PlayerCharacter.instance.RemoveMoney(cost);
-			currentTrainer.AddMoney(cost);
 			isFading = false;
 		}
 
