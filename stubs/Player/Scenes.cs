@@ -178,6 +178,8 @@ namespace Garrato.Player
             {
                 Param(r.bodySkin, BodySkin());
                 Param(r.avatarScale, Vector3.one);
+                // The eyes sit at the height the cameras look from; the AI aims and paths by it.
+                Param(r.eyeHeight, 1.6f);
                 Param(r.animator, new RuntimeAnimatorController { name = "race-animator" });
                 // NPCs of the race are made from its character prefab.
                 Param(r.characterPrefab, Prefabs.Build("NPC", BuildNPC));

@@ -142,7 +142,7 @@ namespace Garrato.Tests
         }
 
         // Sends a clip event to the character's animation receiver, as the animator does when a playing clip reaches it.
-        static void ClipEvent(CharacterBase character, string id)
+        internal static void ClipEvent(CharacterBase character, string id)
         {
             object clip = new AnimatorClipInfo();
             typeof(AnimatorClipInfo).GetField("m_Weight", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clip, 1f);
@@ -152,7 +152,7 @@ namespace Garrato.Tests
         }
 
         // A sword: 10 damage, a blade 1 m long from the hand whose swing strikes what it sweeps through.
-        static MeleeItemData Sword()
+        internal static MeleeItemData Sword()
         {
             MeleeItemData data = ScriptableObject.CreateInstance<MeleeItemData>();
             GameContent.Param(data.itemName, "sword");

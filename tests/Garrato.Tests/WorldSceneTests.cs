@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Garrato.AI;
+using Garrato.Animation;
 using Garrato.Dialog;
 using Garrato.Dialog.Nodes;
 using Garrato.Item;
@@ -72,6 +73,35 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void AnArmedHostileNPCWalksIntoReachAndSwingsItsSword()
+        {
+            NonPlayerCharacter npc = StartWithState(ScriptableObject.CreateInstance<AttackAIState>, data =>
+            {
+                GameContent.Param(data.hero, 0.5f);
+                GameContent.ListParam(data.attacks, new List<CharacterAttackContainer> { new CharacterAttackContainer { attack = GameContent.Ship(ScriptableObject.CreateInstance<MeleeAttack>()) } });
+            }, null, new Vector3(50, 0, 55));
+            PlayerCharacter player = PlayerCharacter.instance;
+            // The sword's AI: it swings from within 1.5 m, 0.2 s after it stops there, turning 360 degrees a second.
+            MeleeItemData data = CombatTests.Sword();
+            MeleeItemAIBehavior ai = ScriptableObject.CreateInstance<MeleeItemAIBehavior>();
+            ai.maxAttackDistance = 1.5f;
+            ai.attackDelayMin = ai.attackDelayMax = 0.2f;
+            ai.rotateSpeed = 360;
+            ai.attackTime = 1;
+            GameContent.Param(data.itemAIBehavior, ai);
+            MeleeItem sword = (MeleeItem)npc.Inventory.AddItemData(data)[0];
+            npc.Relationships.ModifyCharacterRelationship.RegisterMod((value, other) => other == player ? -10f : value);
+            // It targets the player, draws the sword (the clip's event ends the draw) and walks up to it.
+            PlayerLoop.Run(3f);
+            Assert.Equal(ItemHandStateHandler.State.IsUnsheathing, sword.stateHandler.state);
+            CombatTests.ClipEvent(npc, "unsheathvisual");
+            PlayerLoop.Run(2f);
+            Assert.InRange(Vector3.Distance(player.transform.position, npc.transform.position), 1f, 1.5f);
+            Assert.Equal(ItemHandStateHandler.State.QuickAttacking, sword.stateHandler.state);
+            NoErrors();
+        }
+
+        [Fact]
         public void AnNPCOfAFactionWithBountiesRunsItsAIAndSeeingThePlayerStealRaisesTheBounty()
         {
             Faction guard = null;
@@ -96,6 +126,8 @@ namespace Garrato.Tests
             GameContent.Param(coin.moneyValue, 25);
             StaticContainer chest = ItemTests.Chest("chest", new CountedItemData(coin, 1));
             chest.transform.position = new Vector3(50, 0, 51.5f);
+            // Its lid, where the NPC's eyes look for a hand in it.
+            chest.sightOffset = new Vector3(0, 0.5f, 0);
             chest.owner = new OwnedObject { factionOwners = new List<Faction> { guard } };
             IQuickLootable loot = chest;
             Console.WriteLine($"DBG see={npc.sensorsController.CanSeeLocation(chest.transform.position + new Vector3(0,0.5f,0), false)} dist={npc.sensorsController.GetViewDistance(false)} illegal={chest.owner.IsIlligal(PlayerCharacter.instance)} owned={chest.owner.IsOwnedBy(npc)} can={npc.aiController.CanTargetOthers.RunStack()} npcs={CharacterManager.Instance.GetCharacters().Count} pf={PlayerCharacter.instance.Relationships.Factions.Count}");
