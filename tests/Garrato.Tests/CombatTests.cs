@@ -209,6 +209,80 @@ namespace Garrato.Tests
             NoErrors();
         }
 
+        // A flight of 30 m/s straight ahead, over in 2 s.
+        static ProjectileSettings Flight() => new ProjectileSettings { speed = 30, radius = 0.05f, lifetime = 2, onDestroyVisualEffect = new VisualEffect() };
+
+        // Draws the aiming item in hand, aims, looses and lets the shot fly for 0.2 s, sending the clips' events as the animator would.
+        static void Loose(PlayerCharacter player)
+        {
+            Program.Run("press Mouse0");
+            ClipEvent(player, "unsheathvisual");
+            Program.Run("down Mouse0");
+            ClipEvent(player, "aimready");
+            Program.Run("up Mouse0");
+            ClipEvent(player, "attacktrigger");
+            PlayerLoop.Run(0.2f);
+        }
+
+        [Fact]
+        public void ThePlayerShootsItsLastArrowIntoTheHeadOfTheNPCInFront()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
+            // Damage = the bow's x (skill x 0 + 1) x (attribute x 0 + 1) + the arrow's, scaled alike.
+            sheet.bowDamageSkillAdd = sheet.bowDamageAttributeAdd = sheet.arrowDamageSkillAdd = sheet.arrowDamageAttributeAdd = 1f;
+            BowItemData bow = ScriptableObject.CreateInstance<BowItemData>();
+            GameContent.Param(bow.damageMin, 10f);
+            GameContent.Param(bow.damageMax, 10f);
+            GameContent.Param(bow.projectileSlot, ItemSlotType.Arrow);
+            GameContent.Param(bow.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
+            GameContent.Param(bow.aimSound, new List<RaltadexAudioClip>());
+            GameContent.Param(bow.onAttackSound, new List<RaltadexAudioClip>());
+            ArrowItemData arrow = ScriptableObject.CreateInstance<ArrowItemData>();
+            GameContent.Param(arrow.damage, 4f);
+            GameContent.Param(arrow.usableSlots, new List<ItemSlotType> { ItemSlotType.Arrow });
+            GameContent.Param(arrow.projectileSettings, Flight());
+            GameContent.Param(arrow.projectilePrefab, Prefabs.Build("arrow", null));
+            GameContent.Param(arrow.pickupMeshList, new List<GameObject> { Prefabs.Build("arrow-mesh", null) });
+            Assert.True(player.Inventory.AddItemData(bow)[0].OnInventorySelect(0));
+            Assert.True(player.Inventory.AddItemData(arrow)[0].OnInventorySelect(0));
+            float health = npc.Stats.health.Value;
+
+            // Shot from the eyes, it strikes the head: the bow's and the shot arrow's damage, doubled for a projectile's head hit, with no melee hit-pause.
+            Loose(player);
+            Assert.Null(player.Inventory.GetStack(arrow));
+            Assert.Equal(health - (10f + 4f) * 2, npc.Stats.health.Value, 3);
+            Assert.Equal(1f, Time.timeScale);
+            NoErrors();
+        }
+
+        [Fact]
+        public void ThePlayerThrowsItsLastKnifeIntoTheHeadOfTheNPCInFront()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            // Damage = the knife's x (skill x 0 + 2) x (attribute x 0 + 1), the thrower's skill scaling.
+            RPGBalanceSheet.Instance.throwingDamageSkillAdd = 2f;
+            RPGBalanceSheet.Instance.throwingDamageAttributeAdd = 1f;
+            ThrowingItemData knife = ScriptableObject.CreateInstance<ThrowingItemData>();
+            GameContent.Param(knife.damage, 6f);
+            GameContent.Param(knife.stackable, true);
+            GameContent.Param(knife.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
+            GameContent.Param(knife.missilePrefab, Prefabs.Build("knife", null));
+            GameContent.Param(knife.missileSettings, Flight());
+            GameContent.Param(knife.onShootSounds, new List<RaltadexAudioClip>());
+            Assert.True(player.Inventory.AddItemData(knife)[0].OnInventorySelect(0));
+            float health = npc.Stats.health.Value;
+
+            // The thrown knife leaves the inventory; its head hit deals double, with no melee hit-pause.
+            Loose(player);
+            Assert.Null(player.Inventory.GetStack(knife));
+            Assert.Equal(health - 6f * 2 * 2, npc.Stats.health.Value, 3);
+            Assert.Equal(1f, Time.timeScale);
+            NoErrors();
+        }
+
         [Fact]
         public void KillingAnNPCGivesExperienceAndEnoughOfItBanksALevelUpThePlayerThenTakes()
         {

@@ -291,7 +291,7 @@ namespace Garrato.Item
 		/// Order matters: skill and attribute scaling apply to the bow only, then arrow damage is
 		/// added, and every later multiplier affects both.
 		/// </summary>
-		float CalculateDamage(DamageContext context)
+		float CalculateDamage(DamageContext context, ArrowItem projectileItem)
 		{
 			float agility = context.attacker.Stats.attributes.stats[CoreStats.agility].Value;
 			float marksman = context.attacker.Stats.skills.stats[CoreStats.marksman].Value;
@@ -304,7 +304,7 @@ namespace Garrato.Item
 				damage *= agility * RPGBalanceSheet.Instance.bowDamageAttributeMult + RPGBalanceSheet.Instance.bowDamageAttributeAdd;
 			}
 
-			float ammoDmg =  GetProjItemInstance()?.CalculateDamage(context) ?? 0;
+			float ammoDmg =  projectileItem?.CalculateDamage(context) ?? 0;
             damage += ammoDmg;
 
 			if(context.attacker is NonPlayerCharacter && context.victim is PlayerCharacter)
@@ -448,7 +448,7 @@ namespace Garrato.Item
 				return;
             }
 
-			DamageContext context = new DamageContext();
+			DamageContext context = new DamageContext { isProjectile = true };
 
 			if (damagable != null)
 			{
@@ -460,7 +460,7 @@ namespace Garrato.Item
 
 				context.criticalHitDamageMultiplier = itemData.critDamageMult.Get();
 				context.allowStealthHit = true;
-				var damage = CalculateDamage(context);
+				var damage = CalculateDamage(context, projectileItem);
 				// Stun and bleed only roll when the target actually took damage after its own
 				// reduction.
 				if (damage > 0) damage = damagable.DamagePoint(damage, position, context);

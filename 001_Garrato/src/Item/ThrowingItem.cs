@@ -166,34 +166,34 @@ namespace Garrato.Item
             float damage = damageStat;
 
             // Player stat related
-            if (Character != null && Character is PlayerCharacter)
+            if (context.attacker != null && context.attacker is PlayerCharacter)
             {
-                float attribute = Character.Stats.attributes.stats[CoreStats.agility].Value;
-                float stat = Character.Stats.skills.stats[CoreStats.marksman].Value;
+                float attribute = context.attacker.Stats.attributes.stats[CoreStats.agility].Value;
+                float stat = context.attacker.Stats.skills.stats[CoreStats.marksman].Value;
                 // Players only: skill and agility each scale damage linearly, e.g. 20 damage with
                 // factors 1.2 and 1.1 gives 26.4.
                 damage *= stat * RPGBalanceSheet.Instance.throwingDamageSkillMult + RPGBalanceSheet.Instance.throwingDamageSkillAdd;
                 damage *= attribute * RPGBalanceSheet.Instance.throwingDamageAttributeMult + RPGBalanceSheet.Instance.throwingDamageAttributeAdd;
             }
 
-            damage *= PassesMinimumStat(Character) ? 1 : RPGBalanceSheet.Instance.throwingDamageMinimumSkillMultiplier;
+            damage *= PassesMinimumStat(context.attacker) ? 1 : RPGBalanceSheet.Instance.throwingDamageMinimumSkillMultiplier;
             damage = ModifyDamageOut.RunStack(damage, context);
             damage = ModifyDamageOutSimple.RunStack(damage);
 
             // Falloff applies only to players and skips a zero damage position, which is treated
             // as unknown.
-            if (Character != null && Character is PlayerCharacter && context.DamagePosition != Vector3.zero)
+            if (context.attacker != null && context.attacker is PlayerCharacter && context.DamagePosition != Vector3.zero)
             {
                 // Apply damage falloff
                 Vector3 point = context.DamagePosition;
-                float distance = Vector3.Distance(Character.transform.position, point);
+                float distance = Vector3.Distance(context.attacker.transform.position, point);
                 damage = ProjectileSettings.CalculateDamageFalloff(damage, distance, itemData.damageFalloffDistance.Get(), itemData.damageFalloff.Get());
             }
 
-            if (Character != null)
+            if (context.attacker != null)
             {
                 // Every holder's starting attribute damage multiplier is applied last.
-                damage *= Character.characterData.startingAttributes.Get().damageMultiplier;
+                damage *= context.attacker.characterData.startingAttributes.Get().damageMultiplier;
             }
 
             return damage;
@@ -288,11 +288,11 @@ namespace Garrato.Item
             }
             foreach (var enchantment in projectileEnchantmentInstances)
             {
-                enchantment.OnProjectileCreate(Character, projectile.gameObject);
+                enchantment.OnProjectileCreate(projectile.owner, projectile.gameObject);
                 enchantment.ApplyToVisual(projectile.gameObject);
             }
             // Remove and pool visual
-            inventory.OwnerChar.RemoveAvatarObject(attachedObject, false);
+            projectile.owner.RemoveAvatarObject(attachedObject, false);
             // The held visual is removed and despawned once the projectile exists.
             DespawnItem();
         }
@@ -303,10 +303,11 @@ namespace Garrato.Item
             // below.
             if (damagable == null) return;
             DamageContext context = new DamageContext();
-            context.attackerPosition = Character.transform.position;
-            context.attacker = Character;
+            context.attackerPosition = projectile.owner.transform.position;
+            context.attacker = projectile.owner;
             context.attackingItem = this;
             context.damageForm = DamageForm.physical;
+            context.isProjectile = true;
             context.criticalHitChanceMultiplier = ModifyCritChance.RunStack(itemData.critChance.Get());
             context.criticalHitDamageMultiplier = itemData.critDamageMult.Get();
             float damage = CalculateDamage(context);
