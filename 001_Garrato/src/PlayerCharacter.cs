@@ -1171,6 +1171,9 @@ namespace Garrato
 		private void OnSettingsChange()
 		{
 			cameraController.UpdateCameraCullDist(cameraController.currentCamera);
+			GameSettings settings = GarratoSettings.currentGameSettings;
+			inputManager.mouseLook.XSensitivity = settings.invertMouseX ? -settings.mouseSensitivity : settings.mouseSensitivity;
+			inputManager.mouseLook.YSensitivity = settings.invertMouseY ? -settings.mouseSensitivity : settings.mouseSensitivity;
 		}
 
 		public void TriggerOnPickpocket(BaseItem item, bool isAdded, CharacterBase target, ItemTakeEventType eventType)

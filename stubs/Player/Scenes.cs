@@ -153,13 +153,19 @@ namespace Garrato.Player
             Assets.Add("player", Prefabs.Build("Player", BuildPlayer));
             // Project settings: the render pipeline is URP.
             UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
+            // Project settings: the layer interiors turn their volumes solid on stops the weather's particles, not bodies.
+            for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(GarratoGame.weatherCollisionLayer, layer);
             var level = Assets.Create<GraphicSettingsLevel>(null, l => l.settingName = "Default");
             Assets.Create<DefaultGameSettingsAsset>("default-settings", d =>
             {
                 Set(d, "selectableGraphicSettings", new List<GraphicSettingsLevel> { level });
                 d.advancedGraphicOptions = Assets.Create<AdvancedGraphicsOptions>(null, null);
-                // The cameras' field of view.
+                // The cameras' field of view; the look's sensitivity (Standard Assets' MouseLook default).
                 d.defaultGameSettings.FOV = 70;
+                d.defaultGameSettings.mouseSensitivity = 2;
+                // The game's mixer, with the rain low-pass cutoff exposed (open: the weather manager's disabled value).
+                d.mixer = new UnityEngine.Audio.AudioMixer("GameMixer");
+                d.mixer.ExposeParameter("rain_weather_lowpass", 22000);
             });
         }
 

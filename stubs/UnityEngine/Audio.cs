@@ -295,12 +295,14 @@ namespace UnityEngine.Audio
     public enum AudioMixerUpdateMode { Normal = 0, UnscaledTime = 1 }
 
     /// <summary>
-    /// Exposed parameters are stored by name; groups form a tree under "Master" (add more with
-    /// CreateGroup, as the editor would); snapshots are made on first lookup.
+    /// Exposed parameters are stored by name (expose them with ExposeParameter, as the editor
+    /// would; SetFloat and GetFloat fail on any other name, as in Unity); groups form a tree under
+    /// "Master" (add more with CreateGroup, as the editor would); snapshots are made on first lookup.
     /// </summary>
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
+        readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
         readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
         readonly Dictionary<string, AudioMixerSnapshot> snapshots = new Dictionary<string, AudioMixerSnapshot>();
 
@@ -311,8 +313,17 @@ namespace UnityEngine.Audio
         public AudioMixerUpdateMode updateMode { get; set; }
         public AudioMixerSnapshot currentSnapshot { get; internal set; }
 
-        public bool SetFloat(string name, float value) { if (name == null) return false; values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { value = 0f; return name != null && values.TryGetValue(name, out value); }
+        /// <summary>Stand-in only: exposes a parameter with the value the snapshot gives it.</summary>
+        public void ExposeParameter(string name, float value) { exposed[name] = value; }
+
+        public bool SetFloat(string name, float value) { if (name == null || !exposed.ContainsKey(name)) return false; values[name] = value; return true; }
+        public bool GetFloat(string name, out float value)
+        {
+            value = 0f;
+            if (name == null || !exposed.TryGetValue(name, out value)) return false;
+            if (values.TryGetValue(name, out float set)) value = set;
+            return true;
+        }
         public bool ClearFloat(string name) => name != null && values.Remove(name);
 
         /// <summary>Stand-in only: adds a group (path "Master/.../name") under parent (Master when null).</summary>

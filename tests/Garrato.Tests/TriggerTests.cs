@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Garrato.Player;
+using Garrato.Sky;
 using Garrato.Utility;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -68,6 +69,24 @@ namespace Garrato.Tests
             Assert.Equal(new Vector4(8f, 2f, 6f, 0f), Shader.GetGlobalVectorArray("_SnowVolumeSize")[0]);
             volume.enabled = false;
             Assert.Equal(0f, Shader.GetGlobalFloat("_SnowVolumeCount"));
+            NoErrors();
+        }
+
+        [Fact]
+        public void WalkingIntoAnInteriorVolumeClosesTheRainLowPassOnTheGamesMixer()
+        {
+            PlayerCharacter player = Play();
+            var box = new GameObject("Interior").AddComponent<BoxCollider>();
+            box.size = new Vector3(20f, 10f, 20f);
+            box.transform.position = player.transform.position + player.transform.forward * 12f;
+            box.gameObject.AddComponent<InteriorVolume>();
+            WeatherManager weather = WeatherManager.instance;
+            float Cutoff() { Assert.True(DefaultGameSettingsAsset.Instance.mixer.GetFloat(weather.weatherLowpassParameterID, out float f)); return f; }
+            PlayerLoop.Run(0.5f);
+            Assert.Equal(weather.weatherLowpassDisabled, Cutoff());
+            Program.Run("hold W 1");
+            PlayerLoop.Run(1.5f);
+            Assert.Equal(weather.weatherLowpassEnabled, Cutoff());
             NoErrors();
         }
 
