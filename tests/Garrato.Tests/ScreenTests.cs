@@ -98,7 +98,7 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void AKeyReboundInOptionsIsSavedReadOnTheNextBootAndUsed()
+        public void AKeyReboundInOptionsIsSavedReadOnTheNextBootAndUsedAndEscapeOnlyStopsTheListening()
         {
             GameGUIManager gui = PlayUI();
             Program.Run("press Escape");
@@ -106,6 +106,12 @@ namespace Garrato.Tests
             Program.Run("click Controls");
             OptionsMenuUI options = gui.optionsPanel;
             InputEditUI row = options.controlsPanel.GetComponentsInChildren<InputEditUI>().Single(r => r.Mapping.inputID == "inventory");
+            // Escape while the slot listens ends the listening only: Options stays open.
+            Click(row.GetComponentInChildren<Button>());
+            Program.Run("press Escape");
+            Assert.False(InputEditUI.IsListening);
+            Assert.Same(options, gui.CurrentLayer);
+            Assert.Equal("Tab", row.GetComponentInChildren<Button>().GetComponentInChildren<TMPro.TMP_Text>().text);
             Click(row.GetComponentInChildren<Button>());
             Program.Run("press I");
             Assert.Equal("I", row.GetComponentInChildren<Button>().GetComponentInChildren<TMPro.TMP_Text>().text);

@@ -92,12 +92,12 @@ namespace Garrato.UI
         }
 
         /// <summary>
-        /// Blocks all hotkeys, including escape, while a dialog message is open, the keyboard is
-        /// disabled or the player is dead.
+        /// Blocks all hotkeys, including escape, while a dialog message is open, a key slot of the
+        /// options listens for its key, the keyboard is disabled or the player is dead.
         /// </summary>
         protected virtual bool CanTriggerKeyboundLayer()
         {
-            if (DialogMessageUI.isOpen)
+            if (DialogMessageUI.isOpen || InputEditUI.IsListening)
             {
                 return false;
             }
