@@ -236,8 +236,8 @@ namespace Garrato.Player
             ("jump", KeyCode.Space), ("crouch", KeyCode.C), ("run", KeyCode.LeftShift), ("toggleCamera", KeyCode.H),
             ("interact", KeyCode.E), ("altInteract", KeyCode.F), ("dropItem", KeyCode.X), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab),
             ("quicksave", KeyCode.F5), ("quickload", KeyCode.F9),
-            ("quickslot0", KeyCode.Alpha1), ("quickslot1", KeyCode.Alpha2), ("quickslot2", KeyCode.Alpha3), ("quickslot3", KeyCode.Alpha4), ("quickslot4", KeyCode.Alpha5),
-            ("quickslot5", KeyCode.Alpha6), ("quickslot6", KeyCode.Alpha7), ("quickslot7", KeyCode.Alpha8), ("quickslot8", KeyCode.Alpha9), ("quickslot9", KeyCode.Alpha0),
+            ("quickslot0", KeyCode.Alpha0), ("quickslot1", KeyCode.Alpha1), ("quickslot2", KeyCode.Alpha2), ("quickslot3", KeyCode.Alpha3), ("quickslot4", KeyCode.Alpha4),
+            ("quickslot5", KeyCode.Alpha5), ("quickslot6", KeyCode.Alpha6), ("quickslot7", KeyCode.Alpha7), ("quickslot8", KeyCode.Alpha8), ("quickslot9", KeyCode.Alpha9),
             ("mousePrimary", KeyCode.Mouse0), ("mouseSecondary", KeyCode.Mouse1), ("mousePivot", KeyCode.Mouse2),
             ("freeCamera", KeyCode.P), ("toggleUI", KeyCode.F10), ("favoriteMenu", KeyCode.Q), ("followmode", KeyCode.B), ("rest", KeyCode.T), ("journal", KeyCode.J), ("map", KeyCode.M),
         };

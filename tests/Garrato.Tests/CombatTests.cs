@@ -82,7 +82,7 @@ namespace Garrato.Tests
             ward.effects = new List<Effect>();
             BaseItem slate = player.Inventory.AddItemData(BuffSlate(ward, 10f))[0];
             Assert.Equal("Slate of ward I", slate.GetFullItemName());
-            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
+            Assert.True(player.QuickSlotController.AddShortcut(1, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
             CharMaxedStatValue mana = player.Stats.mana;
             player.Stats.mana = mana = new CharMaxedStatValue(25f, 100f);
 
@@ -131,7 +131,7 @@ namespace Garrato.Tests
             var effect = new TargetStatusEffectSpellEffect { targetDistance = new LeveledFloat(5f) };
             effect.statusEffects.Add(ForFiveSeconds(charm));
             BaseItem slate = player.Inventory.AddItemData(Slate(effect, 10f))[0];
-            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
+            Assert.True(player.QuickSlotController.AddShortcut(1, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
             player.Stats.mana = new CharMaxedStatValue(25f, 100f);
 
             Program.Run("press Alpha1");

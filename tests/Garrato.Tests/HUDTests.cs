@@ -32,18 +32,18 @@ namespace Garrato.Tests
             Program.Run("press Tab");
             InventoryUI list = gui.GetComponentInChildren<PlayerInventoryAttacher>().playerInventory;
             list.visibleUISlots[0].OnPointerEnter(null);
-            // quickslot2 is bound to key 3; the bar shows the slot's key and the item's icon.
+            // quickslot3 is bound to key 3; the bar shows the slot's key and the item's icon.
             Program.Run("press Alpha3");
-            Assert.Same(stack, player.QuickSlotController.GetShortcut(2).Stack);
+            Assert.Same(stack, player.QuickSlotController.GetShortcut(3).Stack);
             HUDQuickSlotItemUI entry = Assert.Single(bar.GetComponentsInChildren<HUDQuickSlotItemUI>());
             Assert.Equal("3", Text(entry, "Key"));
             Assert.Same(icon, entry.transform.Find("Icon").GetComponent<Image>().sprite);
             // Another key moves it; the slot's own key takes it out again.
             Program.Run("press Alpha5");
-            Assert.Null(player.QuickSlotController.GetShortcut(2));
+            Assert.Null(player.QuickSlotController.GetShortcut(3));
             Assert.Equal("5", Text(Assert.Single(bar.GetComponentsInChildren<HUDQuickSlotItemUI>()), "Key"));
             Program.Run("press Alpha5");
-            Assert.Null(player.QuickSlotController.GetShortcut(4));
+            Assert.Null(player.QuickSlotController.GetShortcut(5));
             Assert.Empty(bar.GetComponentsInChildren<HUDQuickSlotItemUI>());
 
             // The favourites key makes it a favourite; held on the HUD it shows the wheel, and releasing it on the entry equips it.
@@ -59,6 +59,30 @@ namespace Garrato.Tests
             Program.Run("up Q");
             Assert.False(wheel.gameObject.activeSelf);
             Assert.True(((EquipItem)slate).equipped);
+            NoErrors();
+        }
+
+        [Fact]
+        public void KeysOneToNineThenZeroFillTheBarInItsOrderAndKeyZeroUsesTheLastEntry()
+        {
+            GameGUIManager gui = PlayUI();
+            PlayerCharacter player = PlayerCharacter.instance;
+            foreach (string name in new[] { "a", "b", "c" })
+                player.Inventory.AddItemData(CombatTests.BuffSlate(ItemTests.Effect(name), 10f));
+            Program.Run("press Tab");
+            InventoryUI list = gui.GetComponentInChildren<PlayerInventoryAttacher>().playerInventory;
+            string[] keys = { "Alpha0", "Alpha2", "Alpha1" };
+            for (int i = 0; i < keys.Length; i++)
+            {
+                list.visibleUISlots[i].OnPointerEnter(null);
+                Program.Run("press " + keys[i]);
+            }
+            Program.Run("press Tab");
+            HUDQuickSlotItemUI[] bar = gui.GetComponentInChildren<HUDQuickslotUI>(true).listRoot.GetComponentsInChildren<HUDQuickSlotItemUI>();
+            Assert.Equal(new[] { "1", "2", "0" }, bar.Select(e => Text(e, "Key")));
+            Program.Run("press Alpha0");
+            Assert.True(player.QuickSlotController.GetShortcut(0).QuickUseCooldown > 0f);
+            Assert.Equal(0f, player.QuickSlotController.GetShortcut(1).QuickUseCooldown);
             NoErrors();
         }
 

@@ -164,7 +164,7 @@ namespace Garrato.Tests
             Assert.Equal(new[] { "potion", "ring" }, UITests.Names(list));
             Program.Run("press Tab");
 
-            Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(potion))));
+            Assert.True(player.QuickSlotController.AddShortcut(1, new QuickSlot(player.Inventory.GetStack(potion))));
             Program.Run("press Alpha1");
             Assert.NotNull(player.GetCurrentStatusEffect(vigour));
             Assert.Null(player.Inventory.GetStack(potionData));

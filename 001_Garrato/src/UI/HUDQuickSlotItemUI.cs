@@ -30,7 +30,7 @@ namespace Garrato.UI
         {
             this.index = index;
             this.slot = slot;
-            if (keyText != null) keyText.text = ((index + 1) % 10).ToString();
+            if (keyText != null) keyText.text = index.ToString();
 
             var item = slot?.Stack?.Item;
             if (item != null)
