@@ -153,13 +153,19 @@ namespace Garrato.Player
             Assets.Add("player", Prefabs.Build("Player", BuildPlayer));
             // Project settings: the render pipeline is URP.
             UnityEngine.Rendering.GraphicsSettings.renderPipelineAsset = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
+            // Project settings: the layer interiors turn their volumes solid on stops the weather's particles, not bodies.
+            for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(GarratoGame.weatherCollisionLayer, layer);
             var level = Assets.Create<GraphicSettingsLevel>(null, l => l.settingName = "Default");
             Assets.Create<DefaultGameSettingsAsset>("default-settings", d =>
             {
                 Set(d, "selectableGraphicSettings", new List<GraphicSettingsLevel> { level });
                 d.advancedGraphicOptions = Assets.Create<AdvancedGraphicsOptions>(null, null);
-                // The cameras' field of view.
+                // The cameras' field of view; the look's sensitivity (Standard Assets' MouseLook default).
                 d.defaultGameSettings.FOV = 70;
+                d.defaultGameSettings.mouseSensitivity = 2;
+                // The game's mixer, with the rain low-pass cutoff exposed (open: the weather manager's disabled value).
+                d.mixer = new UnityEngine.Audio.AudioMixer("GameMixer");
+                d.mixer.ExposeParameter("rain_weather_lowpass", 22000);
             });
         }
 
@@ -232,8 +238,8 @@ namespace Garrato.Player
             ("jump", KeyCode.Space), ("crouch", KeyCode.C), ("run", KeyCode.LeftShift), ("toggleCamera", KeyCode.H),
             ("interact", KeyCode.E), ("altInteract", KeyCode.F), ("dropItem", KeyCode.X), ("menuEscape", KeyCode.Escape), ("inventory", KeyCode.Tab),
             ("quicksave", KeyCode.F5), ("quickload", KeyCode.F9),
-            ("quickslot0", KeyCode.Alpha1), ("quickslot1", KeyCode.Alpha2), ("quickslot2", KeyCode.Alpha3), ("quickslot3", KeyCode.Alpha4), ("quickslot4", KeyCode.Alpha5),
-            ("quickslot5", KeyCode.Alpha6), ("quickslot6", KeyCode.Alpha7), ("quickslot7", KeyCode.Alpha8), ("quickslot8", KeyCode.Alpha9), ("quickslot9", KeyCode.Alpha0),
+            ("quickslot0", KeyCode.Alpha0), ("quickslot1", KeyCode.Alpha1), ("quickslot2", KeyCode.Alpha2), ("quickslot3", KeyCode.Alpha3), ("quickslot4", KeyCode.Alpha4),
+            ("quickslot5", KeyCode.Alpha5), ("quickslot6", KeyCode.Alpha6), ("quickslot7", KeyCode.Alpha7), ("quickslot8", KeyCode.Alpha8), ("quickslot9", KeyCode.Alpha9),
             ("mousePrimary", KeyCode.Mouse0), ("mouseSecondary", KeyCode.Mouse1), ("mousePivot", KeyCode.Mouse2),
             ("freeCamera", KeyCode.P), ("toggleUI", KeyCode.F10), ("favoriteMenu", KeyCode.Q), ("followmode", KeyCode.B), ("rest", KeyCode.T), ("journal", KeyCode.J), ("map", KeyCode.M),
         };
