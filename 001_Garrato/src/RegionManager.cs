@@ -365,9 +365,9 @@ namespace Garrato
                 currentReverb.transform.position = CameraManager.CurrentListener.transform.position;
             }
             
-            // Region tracking runs only while the map is unchanged since the last region, or
-            // before any region has been recorded.
-            if(WorldManager.instance.currentMap == currentRegionMap || currentRegionMap == null)
+            // Region tracking runs only while the map is unchanged since the last region; the first
+            // map's region, like a new map's, comes when its scene has loaded (LoadMapTask).
+            if(WorldManager.instance.currentMap == currentRegionMap)
             {
                 UpdateCurrentRegion();
             }

@@ -254,9 +254,15 @@ namespace Garrato.Player
                 Param(w.times, new List<Weather.TimeOfDayContainer> { new Weather.TimeOfDayContainer { sky = sky, time = 0 } });
                 Param(w.elementType, new Garrato.ChemistryEngine.ElementType(null, 0));
             }));
-            map.mapSettings.defaultRegion = Assets.Create<Region>(null, r => Param(r.weathers, new List<Region.WeatherContainer> { new Region.WeatherContainer { weather = weather } }));
+            var music = Assets.Create<RaltadexAudioClip>(null, m => { m.name = musicName; m.clip = AudioClip.Create(musicName, 44100 * 120, 1, 44100, false); });
+            // The map's region: its weathers and its playlist (the map's theme, heard again on each later visit).
+            map.mapSettings.defaultRegion = Assets.Create<Region>(null, r =>
+            {
+                Param(r.weathers, new List<Region.WeatherContainer> { new Region.WeatherContainer { weather = weather } });
+                Param(r.mainSongs, new List<RaltadexAudioClip> { music });
+            });
             map.mapSettings.initialWeather = weather;
-            map.mapSettings.initialMusic = Assets.Create<RaltadexAudioClip>(null, m => { m.name = musicName; m.clip = AudioClip.Create(musicName, 44100 * 120, 1, 44100, false); });
+            map.mapSettings.initialMusic = music;
             // The baked navmesh: a recast graph over the static layers.
             var navigation = new Pathfinding.AstarData();
             ((Pathfinding.RecastGraph)navigation.AddGraph(typeof(Pathfinding.RecastGraph))).mask = GarratoGame.GetStaticLayers();

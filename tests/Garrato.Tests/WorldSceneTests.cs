@@ -148,9 +148,10 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             PlayNewGame();
             PlayerLoop.Run(1f);
-            // A new game starts in the weather manager's weather, its sky's temperature read.
+            // A new game starts in the first map's weather and music, its sky's temperature read.
             Assert.Equal("clear", WeatherManager.instance.GetCurrentWeather().weatherData.name);
             Assert.Equal(20f, WeatherManager.instance.temperature);
+            Assert.Equal("vale-theme", MusicManager.Instance.CurrentMusicClip.name);
 
             // The gate is 30 m to the right; through it the streamer loads the cellar, its first visit's weather and music.
             Program.Run("hold D 1.85");
