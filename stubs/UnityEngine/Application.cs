@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application, ThreadPriority, RuntimePlatform and SystemInfo, with host settings in UnityEngine.StandIn.App.
+// Stand-in for Unity's Application (and the player's log, Player.log), ThreadPriority, RuntimePlatform and SystemInfo, with host settings in UnityEngine.StandIn.App.
 using System;
 using System.IO;
 
@@ -14,6 +14,9 @@ namespace UnityEngine
     {
         internal static string s_PersistentDataPath;
         internal static string s_DataPath;
+        // The player's log, Player.log in the persistent data folder, as Unity's player writes it on Windows and Linux.
+        static StreamWriter s_Log;
+        static readonly object s_LogLock = new object();
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -41,7 +44,7 @@ namespace UnityEngine
         public static string dataPath => s_DataPath ?? (s_DataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data"));
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), productName);
-        public static string consoleLogPath => "";
+        public static string consoleLogPath => s_Log != null ? Path.Combine(s_PersistentDataPath, "Player.log") : "";
         public static string absoluteURL => "";
 
         public static bool isEditor => false;
@@ -91,6 +94,23 @@ namespace UnityEngine
         public static bool CanStreamedLevelBeLoaded(int levelIndex) => SceneRegistry.EntryByIndex(levelIndex) != null;
         public static bool HasProLicense() => true;
 
+        // A player started in this data folder begins its log there. The game reads it as player.log, as on Windows, whose
+        // file names ignore case; where the file system tells case apart, that name is a link to the log.
+        internal static void StartLog(string folder)
+        {
+            lock (s_LogLock)
+            {
+                s_Log?.Dispose();
+                Directory.CreateDirectory(folder);
+                s_Log = new StreamWriter(new FileStream(Path.Combine(folder, "Player.log"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
+                if (!File.Exists(Path.Combine(folder, "player.log"))) File.CreateSymbolicLink(Path.Combine(folder, "player.log"), "Player.log");
+            }
+        }
+        internal static void WriteLog(string msg, string stack)
+        {
+            lock (s_LogLock) s_Log?.Write(msg + "\n" + (stack.Length > 0 ? stack + "\n" : "") + "\n");
+        }
+
         internal static void Reset()
         {
             isQuitting = false;
@@ -106,7 +126,7 @@ namespace UnityEngine.StandIn
     // Host settings for Application.
     public static class App
     {
-        public static string persistentDataPath { get => Application.persistentDataPath; set => Application.s_PersistentDataPath = value; }
+        public static string persistentDataPath { get => Application.persistentDataPath; set { Application.s_PersistentDataPath = value; Application.StartLog(value); } }
         public static string dataPath { get => Application.dataPath; set => Application.s_DataPath = value; }
         // Whether Application.Quit was called, and with which exit code.
         public static bool quitRequested => Application.isQuitting;

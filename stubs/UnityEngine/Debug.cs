@@ -25,7 +25,7 @@ namespace UnityEngine
         void LogFormat(LogType logType, string format, params object[] args);
     }
 
-    // Writes to the console and raises Application.logMessageReceived.
+    // Writes to the console and the player's log, and raises Application.logMessageReceived.
     internal sealed class ConsoleLogHandler : ILogHandler
     {
         public void LogFormat(LogType logType, Object context, string format, params object[] args)
@@ -42,6 +42,7 @@ namespace UnityEngine
             var w = type == LogType.Log ? Console.Out : Console.Error;
             string prefix = type == LogType.Log ? "" : "[" + type + "] ";
             w.WriteLine(prefix + msg + (type == LogType.Exception && stack.Length > 0 ? "\n" + stack : ""));
+            Application.WriteLog(msg, stack);
             Application.RaiseLog(msg, stack, type);
         }
     }

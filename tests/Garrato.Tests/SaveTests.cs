@@ -70,11 +70,14 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void EachBugReportIsAFileOfItsOwn()
+        public void EachBugReportIsAFileOfItsOwnAndHoldsThePlayersLog()
         {
             Play();
-            string first = BugReporter.SaveReportFile("stuck", "in a wall").filePath;
+            var (report, first) = BugReporter.SaveReportFile("stuck", "in a wall");
             string second = BugReporter.SaveReportFile("stuck again", "").filePath;
+            // The player's log so far: from the boot's Steam failure to the new game's autosave.
+            Assert.Contains("Failed to intialize Steam Client", report.logDump);
+            Assert.Contains("autosave_Tester.sav", report.logDump);
             Assert.NotEqual(first, second);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(dataPath, "Reports")).Length);
             NoErrors();
