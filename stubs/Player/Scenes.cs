@@ -303,9 +303,19 @@ namespace Garrato.Player
                 b.rigFBX = rig;
                 Set(b, "colliderList", BodyColliders());
                 Set(b, "boneList", new BoneList { bones = new List<BoneList.BoneEntry> { new BoneList.BoneEntry { id = "righthand", bone = "RightHand" }, new BoneList.BoneEntry { id = "lefthand", bone = "LeftHand" } } });
+                Set(b, "bodySlotList", new BodySlotList { slots = { new BodySlot { id = "body" } } });
             });
             var bodyType = Assets.Create<BodyType>(null, t => t.rigBase = rigBase);
-            return Assets.Create<BodySkin>(null, s => s.bodyType = bodyType);
+            // The body slot's mesh (blank: one triangle) and its material; worn clothing is combined with it into one renderer.
+            var body = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+            var material = new AvatarMaterial();
+            Set(material, "material", new Material(Shader.Find("Standard")));
+            return Assets.Create<BodySkin>(null, s =>
+            {
+                s.bodyType = bodyType;
+                s.bodySlotMeshes.Add(new BodySlotMesh { slotId = "body", mesh = body });
+                s.MaterialList.materials.Add(material);
+            });
         }
 
         // The in-game UI manager prefab: the HUD layer and the load screen.

@@ -26,7 +26,8 @@ namespace Garrato.Player
         // The player's name (saves are named after it).
         static void PlayerName(CharacterData data) => Param((Parameter)Get(data, "charName"), new CharacterRandomName("Player"));
 
-        // The rig's spine and head (with the eyes) and its CharacterRig with the face parts: expressions, blinking, lip sync and eye movement.
+        // The rig's spine and head (with the eyes), its CharacterRig with the face parts (expressions, blinking, lip sync and eye movement)
+        // and the blend-shape merger that feeds them.
         static void RigParts(GameObject rig, Transform root)
         {
             var spine = new GameObject("Spine").transform;
@@ -53,6 +54,8 @@ namespace Garrato.Player
             parts.avatarBlinking = head.gameObject.AddComponent<AvatarBlinking>();
             JsonUtility.FromJsonOverwrite("{\"blendShapeKey\":\"blink\",\"blinkDelayMin\":2,\"blinkDelayMax\":6,\"blinkSpeed\":10}", parts.avatarBlinking);
             parts.lipSyncAnimator = head.gameObject.AddComponent<LipsyncAnimator>();
+            // Merges the worn meshes' blend shapes into the avatar's combined mesh and tells the face parts (expressions, blinking).
+            rig.AddComponent<AvatarBlendShapeComponent>();
         }
 
         // The rig's colliders: a solid capsule for the body on the spine and one for the head, each made a CharacterBodyPart that blades and projectiles hit.

@@ -218,5 +218,33 @@ namespace Garrato.Tests
             Assert.Equal(ExpressionAnimator.Expression.angry, npc.avatar.GetExpression());
             NoErrors();
         }
+
+        [Fact]
+        public void AnExpressionAndABlinkReachTheShapesOfAWornShirt()
+        {
+            PlayerCharacter player = Play();
+            // A shirt whose mesh has a happy and a blink shape, worn: the avatar combines it with the body and merges its shapes.
+            var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+            foreach (string shape in new[] { "happy", "blink" }) mesh.AddBlendShapeFrame(shape, 100f, new[] { Vector3.up, Vector3.up, Vector3.up }, null, null);
+            var type = ScriptableObject.CreateInstance<ClothingType>();
+            type.clothingSlots = new List<ClothingType.ClothingSlot> { new ClothingType.ClothingSlot { id = "torso" } };
+            type.hideBodySlots = type.hideClothingSlots = type.showDisabledByDefaultClothingSlots = new List<string>();
+            var asset = ScriptableObject.CreateInstance<ClothingAsset>();
+            asset.clothingType = type;
+            var clothingMesh = new ClothingMesh { mesh = mesh, material = new Material(Shader.Find("Standard")), enableBlendMorphs = true, asset = asset, clothingSlots = 1 };
+            asset.clothingAssetTypes = new List<ClothingAssetType> { new ClothingAssetType { bodyTypes = new List<BodyType> { player.avatar.bodySkin.bodyType }, clothingMeshes = new List<ClothingMesh> { clothingMesh } } };
+            ArmorItemData shirt = ItemTests.Armor("shirt", 1f, ItemSlotType.ChestArmor);
+            GameContent.Param(shirt.clothingAsset, asset);
+            Assert.True(((ArmorItem)player.Inventory.AddItemData(shirt)[0]).OnInventorySelect(0));
+            PlayerLoop.Run(0.5f);
+
+            player.avatar.SetExpression(ExpressionAnimator.Expression.happy);
+            player.avatar.SetEyesOpen(false);
+            PlayerLoop.Run(0.5f);
+            SkinnedMeshRenderer worn = player.avatar.GetSkinnedMeshRenderers()[0];
+            Assert.Equal(1f, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("happy")));
+            Assert.Equal(1f, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("blink")));
+            NoErrors();
+        }
     }
 }

@@ -141,10 +141,10 @@ namespace Garrato.Avatar
             }
 
             // A rigObject assigned beforehand is reused and only reparented, so no second rig is
-            // instantiated.
+            // instantiated. A new rig is made under this avatar, so its parts find it as they wake.
             if (rigObject == null)
             {
-                rigObject = Instantiate(prefab);
+                rigObject = Instantiate(prefab, transform);
             }
 
             rigObject.name = name + "_rig";
