@@ -161,9 +161,9 @@ namespace Garrato
             float fail = sheet.pickpocketAdd + (sheet.pickpocketTargetAdd + enemyLevel * sheet.pickpocketTargetMult);
             fail *= (sheet.pickpocketItemWeightAdd + weight * sheet.pickpocketItemWeightMult);
             fail *= (sheet.pickpocketItemValueAdd + value * sheet.pickpocketItemValueMult);
-            // The fail chance is divided by the skill term and multiplied by the attribute term. A
-            // larger skill term lowers the chance and a larger attribute term raises it.
-            fail /= (sheet.pickpocketSkillAdd + thievery * sheet.pickpocketSkillMult) / (sheet.pickpocketAttributeAdd + agility * sheet.pickpocketAttributeMult);
+            // The fail chance is divided by the skill term and by the attribute term, so more
+            // thievery or agility lowers it.
+            fail /= (sheet.pickpocketSkillAdd + thievery * sheet.pickpocketSkillMult) * (sheet.pickpocketAttributeAdd + agility * sheet.pickpocketAttributeMult);
             
             // Random.value lies in [0, 1], so a fail value of 1 or more always fails. For example,
             // a fail value of 0.3 succeeds about 70% of the time.

@@ -71,10 +71,6 @@ namespace Garrato.Tests
         public void ThePlayerCastsASelfSpellFromAQuickslotSpendingManaUnderItsCooldown()
         {
             PlayerCharacter player = Play();
-            // Mana = spell level x the spell's cost; the spell level is the slate's at skill and intelligence multipliers of 1.
-            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
-            sheet.manaCostPerSpellLvl = 1f;
-            sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
             StatusEffectData ward = ScriptableObject.CreateInstance<StatusEffectData>();
             ward.name = ward.statusEffectName = "ward";
             ward.blacklistStatusEffects = new List<StatusEffectData>();
@@ -84,11 +80,13 @@ namespace Garrato.Tests
             Assert.Equal("Slate of ward I", slate.GetFullItemName());
             Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
             CharMaxedStatValue mana = player.Stats.mana;
-            player.Stats.mana = mana = new CharMaxedStatValue(25f, 100f);
+            // The spell works at the slate's level 1 x the alteration and intelligence factors (1.4 x 1.48) and costs
+            // 5 + 5 x that level + that level x its 10: 36.08 of the full 190 (the press's two frames regrow 0.2).
+            float cost = 5f + 1.4f * 1.48f * 15f, full = mana.Value;
 
             Program.Run("press Alpha1");
             NoErrors();
-            Assert.Equal(15f, mana.Value, 3);
+            Assert.Equal(full - cost, mana.Value, 0.5f);
             StatusEffectInstance applied = player.GetCurrentStatusEffect(ward);
             Assert.NotNull(applied);
             Assert.Equal(5f, applied.GetRemainingLifetime(), 1);
@@ -97,21 +95,21 @@ namespace Garrato.Tests
             player.RemoveEffect(ward);
             Program.Run("press Alpha1");
             Assert.Null(player.GetCurrentStatusEffect(ward));
-            Assert.Equal(15f, mana.Value, 3);
+            Assert.Equal(full - cost, mana.Value, 0.5f);
 
-            PlayerLoop.Run(3f);
-            Program.Run("press Alpha1");
-            Assert.NotNull(player.GetCurrentStatusEffect(ward));
-            Assert.Equal(5f, mana.Value, 3);
-            // Without the mana for it the spell is refused and tells the player so.
-            player.RemoveEffect(ward);
+            // Short of the cost the spell is refused and tells the player so; with it, it casts.
             PlayerLoop.Run(3f);
             bool told = false;
             player.Stats.OnNotEnoughManaEvent += () => told = true;
+            mana.Value = cost - 1f;
             Program.Run("press Alpha1");
             Assert.True(told);
             Assert.Null(player.GetCurrentStatusEffect(ward));
-            Assert.Equal(5f, mana.Value, 3);
+            Assert.Equal(cost - 1f, mana.Value, 0.5f);
+            mana.Value = cost + 0.1f;
+            Program.Run("press Alpha1");
+            Assert.NotNull(player.GetCurrentStatusEffect(ward));
+            Assert.Equal(0.1f, mana.Value, 0.5f);
             NoErrors();
         }
 
@@ -120,9 +118,6 @@ namespace Garrato.Tests
         {
             NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
             PlayerCharacter player = PlayerCharacter.instance;
-            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
-            sheet.manaCostPerSpellLvl = 1f;
-            sheet.spellLevelSkillAdd = sheet.spellLevelAttributeAdd = 1f;
             StatusEffectData charm = ScriptableObject.CreateInstance<StatusEffectData>();
             charm.name = charm.statusEffectName = "charm";
             charm.blacklistStatusEffects = new List<StatusEffectData>();
@@ -132,10 +127,10 @@ namespace Garrato.Tests
             effect.statusEffects.Add(ForFiveSeconds(charm));
             BaseItem slate = player.Inventory.AddItemData(Slate(effect, 10f))[0];
             Assert.True(player.QuickSlotController.AddShortcut(0, new QuickSlot(player.Inventory.GetStack(slate.itemData))));
-            player.Stats.mana = new CharMaxedStatValue(25f, 100f);
+            float full = player.Stats.mana.Value;
 
             Program.Run("press Alpha1");
-            Assert.Equal(15f, player.Stats.mana.Value, 3);
+            Assert.Equal(full - (5f + 1.4f * 1.48f * 15f), player.Stats.mana.Value, 0.5f);
             Assert.NotNull(npc.GetCurrentStatusEffect(charm));
             Assert.Equal(CompanionType.Undefined, player.Relationships.Companions[npc.Record.GetReference()]);
             NoErrors();
@@ -182,8 +177,10 @@ namespace Garrato.Tests
         {
             NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
             PlayerCharacter player = PlayerCharacter.instance;
-            // Damage = the sword's x (skill x 0 + 1) x (attribute x 0 + 1).
-            RPGBalanceSheet.Instance.meleeDamageSkillAdd = RPGBalanceSheet.Instance.meleeDamageAttributeAdd = 1f;
+            // The NPC wears light armour of rating 10.
+            ArmorItemData mail = ItemTests.Armor("mail", 10f, ItemSlotType.ChestArmor);
+            GameContent.Param(mail.statType, Stat(CoreStats.lightArmor));
+            ((ArmorItem)npc.Inventory.AddItemData(mail)[0]).Equip();
             MeleeItem sword = (MeleeItem)player.Inventory.AddItemData(Sword())[0];
             Assert.True(sword.OnInventorySelect(0));
             Program.Run("press Mouse0");
@@ -203,7 +200,8 @@ namespace Garrato.Tests
             hand.localPosition = new Vector3(0, 1.2f, 0.6f);
             PlayerLoop.Run(0.1f);
             ClipEvent(player, "damagestop");
-            Assert.Equal(health - 10f, npc.Stats.health.Value, 3);
+            // The sword's 10 x the light weapon and strength factors (1 + 0.02 x 20, 1 + 0.02 x 24), less the mail's 10 x the NPC's light armour factor (1 + 0.02 x 3).
+            Assert.Equal(health - (10f * 1.4f * 1.48f - 10f * 1.06f), npc.Stats.health.Value, 3);
             ClipEvent(player, "attackcomplete");
             Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
             NoErrors();
@@ -217,9 +215,9 @@ namespace Garrato.Tests
             PlayerCharacter player = PlayerCharacter.instance;
             CharacterStatsController stats = player.Stats;
             int start = stats.ExperiencePoints, level = stats.Level;
-            // Experience needed at each level: 100 + 100 per level.
-            RPGBalance.Instance.characterXPRequirement = AnimationCurve.Linear(0, 100, 10, 1100);
+            // The next level takes 100 XP a level: 2000 at the start's level 20.
             int need = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level);
+            Assert.Equal(2000, need);
 
             npc.Stats.Damage(npc.Stats.health.MaximumValue.Value * 4, new DamageContext(npc) { attacker = player, criticalHitChanceMultiplier = -1 });
             Assert.True(npc.Dead);
@@ -251,7 +249,6 @@ namespace Garrato.Tests
         {
             CharacterStatsController stats = Play().Stats;
             int level = stats.Level;
-            RPGBalance.Instance.characterXPRequirement = AnimationCurve.Linear(0, 100, 10, 1100);
             int need = (int)RPGBalance.Instance.characterXPRequirement.Evaluate(level);
             Func<float, float> bonus = xp => xp * 1.5f;
             stats.ModifyExperienceGain.RegisterMod(bonus);

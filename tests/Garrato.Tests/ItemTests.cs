@@ -12,15 +12,6 @@ namespace Garrato.Tests
     public class ItemTests : GameTest
     {
 
-        private PlayerCharacter Boot()
-        {
-            PlayerCharacter player = Play();
-            // Armour rating = rolled rating x (1 + skill x 0) x 1.
-            RPGBalanceSheet.Instance.armorRatingSkillAdd = 1f;
-            RPGBalanceSheet.Instance.armorRatingMultiplier = 1f;
-            return player;
-        }
-
         internal static ArmorItemData Armor(string name, float rating, params ItemSlotType[] slots)
         {
             ArmorItemData data = ScriptableObject.CreateInstance<ArmorItemData>();
@@ -73,7 +64,7 @@ namespace Garrato.Tests
         [Fact]
         public void ThePlayerEquipsArmourFromItsInventoryAndItsRatingTakesOffDamage()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
             BaseItem equipped = null, unequipped = null;
             player.OnEquip += item => equipped = item;
@@ -100,7 +91,7 @@ namespace Garrato.Tests
         [Fact]
         public void AHealingEffectRunsOverItsLifetimeThenEnds()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             CharMaxedStatValue health = player.Stats.health;
             health.Value = health.MaximumValue.Value - 50f;
             float start = health.Value;
@@ -122,7 +113,7 @@ namespace Garrato.Tests
         [Fact]
         public void AHealNeverGivesMoreThanTheRoomItStartedWithAndAFullBarEndsIt()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             CharMaxedStatValue health = player.Stats.health;
             float max = health.MaximumValue.Value;
             health.Value = max - 15f;
@@ -148,7 +139,7 @@ namespace Garrato.Tests
         [Fact]
         public void AWeakeningEffectLowersTheLevelOfTheOneItWeakensButLeavesLevelOne()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             StatusEffectData curse = Effect("curse");
             StatusEffectData ward = Effect("ward");
             ward.weakenStatusEffects.Add(curse);
@@ -169,7 +160,7 @@ namespace Garrato.Tests
         [Fact]
         public void ThePlayerQuickLootsAContainersStack()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             ItemData arrow = Stackable("arrow");
             StaticContainer chest = Chest("Chest", new CountedItemData(arrow, 3));
             IQuickLootable loot = chest;
@@ -192,7 +183,7 @@ namespace Garrato.Tests
         [Fact]
         public void MultiSlotArmourForcesOutWhatItCoversAndRingsFillFreeSlotsFirst()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             ArmorItem plate = (ArmorItem)player.Inventory.AddItemData(Armor("breastplate", 10f, ItemSlotType.ChestArmor))[0];
             ArmorItem robe = (ArmorItem)player.Inventory.AddItemData(Armor("robe", 4f, ItemSlotType.ChestArmor, ItemSlotType.LegsArmor))[0];
             plate.Equip();
@@ -218,8 +209,7 @@ namespace Garrato.Tests
         [Fact]
         public void EquippedItemsLeaveTheirSlotsWhenDroppedAndUnskilledArmourIsWeaker()
         {
-            PlayerCharacter player = Boot();
-            RPGBalanceSheet.Instance.armorRatingMinimumSkillMultiplier = 0.5f;
+            PlayerCharacter player = Play();
             StatType heavy = ScriptableObject.CreateInstance<StatType>();
             heavy.id = CoreStats.heavyArmor;
             ArmorItemData data = Armor("plate", 10f, ItemSlotType.ChestArmor);
@@ -239,7 +229,7 @@ namespace Garrato.Tests
         [Fact]
         public void TheEquippedArmourIsWornAgainAfterASavedGameIsLoaded()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             ArmorItemData data = Armor("breastplate", 1f, ItemSlotType.ChestArmor);
             GameContent.Param(data.armorRatingMax, 1000f);
             // Saves name assets by their GUID in the build's lookup table.
@@ -266,7 +256,7 @@ namespace Garrato.Tests
         [Fact]
         public void ReapplyingAnEffectStacksByItsModeAndDoesNotAddASecondInstance()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             StatusEffectData poison = Effect("poison");
             StatusEffectInstance first = player.ApplyEffect(new LeveledStatusEffect(poison, 1f, 10f));
             PlayerLoop.Run(4f);
@@ -286,7 +276,7 @@ namespace Garrato.Tests
         [Fact]
         public void EffectsAreRefusedByLifeModeAndStrippedByABlacklistingEffect()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             StatType strength = ScriptableObject.CreateInstance<StatType>();
             strength.id = CoreStats.strength;
             strength.isAttribute = true;
@@ -311,7 +301,7 @@ namespace Garrato.Tests
         [Fact]
         public void LootFromAnOwnedContainerIsStolenAndTheLootedContainerSavesItsInventory()
         {
-            PlayerCharacter player = Boot();
+            PlayerCharacter player = Play();
             ItemData coin = Stackable("coin");
             Faction guild = ScriptableObject.CreateInstance<Faction>();
             StaticContainer chest = Chest("chest", new CountedItemData(coin, 2));

@@ -58,7 +58,7 @@ namespace Garrato.Tests
             return npc;
         }
 
-        static void Click(GameObject target, ExecuteEvents.EventFunction<IPointerDownHandler> handler)
+        internal static void Click(GameObject target, ExecuteEvents.EventFunction<IPointerDownHandler> handler)
         {
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, handler);
             PlayerLoop.Step();

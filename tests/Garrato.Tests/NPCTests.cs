@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Garrato.AI;
+using Garrato.Item;
 using Garrato.Player;
 using Garrato.RecordSystem;
+using Garrato.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -68,6 +70,33 @@ namespace Garrato.Tests
             PlayerLoop.Run(3f);
             Assert.True(npc == null);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        [Fact]
+        public void ACrouchingPlayerPicksTheBackOfAnNPCAndTakesAnItem()
+        {
+            // The NPC may be pickpocketed; it turns its back on the player and carries a 40 kg sack.
+            NonPlayerCharacter npc = StartWithNPC(dataPath, data => GameContent.Param(data.canBePickpocketed, true));
+            npc.transform.rotation = Quaternion.identity;
+            ItemData sack = ItemTests.Stackable("sack");
+            GameContent.Param(sack.weight, 40f);
+            npc.Inventory.AddItemData(sack);
+            PlayerCharacter player = PlayerCharacter.instance;
+            player.Stats.attributes.GetStat(CoreStats.agility).BaseValue = 100;
+            // Crouched behind it, E would take the look-at's listed item; F opens its pockets.
+            Program.Run("press C");
+            PlayerLoop.Run(0.5f);
+            Program.Run("press F");
+            DuelInventoryUI duel = GarratoGame.instance.gameUI.duelInventoryUI;
+            Assert.Same(duel, GarratoGame.instance.gameUI.CurrentLayer);
+
+            // It fails with (0.1 + 0.02 x the NPC's level 1) x (1 + 0.1 x 40) / (the thievery factor 1.4 x the agility factor 3) = 0.14,
+            // so the draw of 0.58 takes it.
+            UnityEngine.Random.InitState(0);
+            LayerTests.Click(duel.externalInventoryUI.visibleUISlots[0].gameObject, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            Assert.NotNull(player.Inventory.GetStack(sack));
+            Assert.Null(npc.Inventory.GetStack(sack));
+            NoErrors();
         }
     }
 }

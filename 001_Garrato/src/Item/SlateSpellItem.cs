@@ -426,7 +426,7 @@ namespace Garrato.Item
             // Scroll casts apply the balance multiplier, matching the multiplier set on scroll
             // spell instances.
             float manaMult = itemData.isSpellScroll.Get() ? RPGBalance.Instance.scrollManaCostMultiplier : 1;
-            return itemData.spellData.Get().spellData.CalculateManaUse(itemData.spellData.Get().level, manaMult);
+            return itemData.spellData.Get().spellData.CalculateManaUse(GetSpellInstanceLevel(), manaMult);
         }
 
         public void AimStart()
