@@ -75,7 +75,7 @@ namespace Garrato.Player
             balance.trainingSkillCostPerLevel = AnimationCurve.Linear(0, 0, 100, 1000);
         }
 
-        // The balance sheet: stamina (about 100 at the start, refilled in 20 s, a sprint spends 10 a second and a little more each level),
+        // The balance sheet: stamina (about 100 at level 1 and 190 at the start's level 20, refilled in 20 s, a sprint spends 10 a second and a little more each level),
         // prices that scale with the level of spells, effects and enchantments, and lock picking (a lock's level against the thievery skill).
         // Each skill or attribute factor below is 1 + 0.02 x its value (2 at 50, 3 at 100); a skill under an item's minimum halves it.
         static void BalanceSheet(RPGBalanceSheet sheet)
