@@ -207,6 +207,10 @@ namespace Garrato.Tests
             NoErrors();
         }
 
+        // The host's ranged factors: 1 + 0.02 x the marksman skill, times 1 + 0.02 x agility.
+        static float Factors(PlayerCharacter player) =>
+            (1 + 0.02f * player.Stats.skills.stats[CoreStats.marksman].Value) * (1 + 0.02f * player.Stats.attributes.stats[CoreStats.agility].Value);
+
         // A flight of 30 m/s straight ahead, over in 2 s.
         static ProjectileSettings Flight() => new ProjectileSettings { speed = 30, radius = 0.05f, lifetime = 2, onDestroyVisualEffect = new VisualEffect() };
 
@@ -227,9 +231,8 @@ namespace Garrato.Tests
         {
             NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
             PlayerCharacter player = PlayerCharacter.instance;
-            RPGBalanceSheet sheet = RPGBalanceSheet.Instance;
-            // Damage = the bow's x (skill x 0 + 1) x (attribute x 0 + 1) + the arrow's, scaled alike.
-            sheet.bowDamageSkillAdd = sheet.bowDamageAttributeAdd = sheet.arrowDamageSkillAdd = sheet.arrowDamageAttributeAdd = 1f;
+            // Damage = the bow's + the arrow's, each x the marksman and agility factors (1 + 0.02 x each).
+            float factor = Factors(player);
             BowItemData bow = ScriptableObject.CreateInstance<BowItemData>();
             GameContent.Param(bow.damageMin, 10f);
             GameContent.Param(bow.damageMax, 10f);
@@ -250,7 +253,7 @@ namespace Garrato.Tests
             // Shot from the eyes, it strikes the head: the bow's and the shot arrow's damage, doubled for a projectile's head hit, with no melee hit-pause.
             Loose(player);
             Assert.Null(player.Inventory.GetStack(arrow));
-            Assert.Equal(health - (10f + 4f) * 2, npc.Stats.health.Value, 3);
+            Assert.Equal(health - (10f + 4f) * factor * 2, npc.Stats.health.Value, 3);
             Assert.Equal(1f, Time.timeScale);
             NoErrors();
         }
@@ -260,9 +263,8 @@ namespace Garrato.Tests
         {
             NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
             PlayerCharacter player = PlayerCharacter.instance;
-            // Damage = the knife's x (skill x 0 + 2) x (attribute x 0 + 1), the thrower's skill scaling.
-            RPGBalanceSheet.Instance.throwingDamageSkillAdd = 2f;
-            RPGBalanceSheet.Instance.throwingDamageAttributeAdd = 1f;
+            // Damage = the knife's x the thrower's marksman and agility factors.
+            float factor = Factors(player);
             ThrowingItemData knife = ScriptableObject.CreateInstance<ThrowingItemData>();
             GameContent.Param(knife.damage, 6f);
             GameContent.Param(knife.stackable, true);
@@ -276,7 +278,7 @@ namespace Garrato.Tests
             // The thrown knife leaves the inventory; its head hit deals double, with no melee hit-pause.
             Loose(player);
             Assert.Null(player.Inventory.GetStack(knife));
-            Assert.Equal(health - 6f * 2 * 2, npc.Stats.health.Value, 3);
+            Assert.Equal(health - 6f * factor * 2, npc.Stats.health.Value, 3);
             Assert.Equal(1f, Time.timeScale);
             NoErrors();
         }
