@@ -61,6 +61,7 @@ namespace Garrato
             {
                 DontDestroyOnLoad(gameObject);
             }
+            GarratoSettings.AddToSettingsInstantChange(ApplyVolumeSettings);
         }
 
         private void OnApplicationQuit()
@@ -71,8 +72,25 @@ namespace Garrato
         private void OnDestroy()
         {
             if (instance != this) return;
+            GarratoSettings.RemoveFromInstantChange(ApplyVolumeSettings);
             StopAll();
             instance = null;
+        }
+
+        /// <summary>
+        /// Sets the game mixer's volumes, exposed under the settings' names, to the live settings'
+        /// attenuations in dB: at once, on every instant change (Options' sliders, before Apply) and
+        /// on every full change (the settings read at boot, Apply, Cancel).
+        /// </summary>
+        private void ApplyVolumeSettings()
+        {
+            GameSettings settings = GarratoSettings.currentGameSettings;
+            DefaultGameSettingsAsset defaults = DefaultGameSettingsAsset.Instance;
+            if (settings == null || defaults == null || defaults.mixer == null) return;
+            defaults.mixer.SetFloat("audio_master", settings.audio_master);
+            defaults.mixer.SetFloat("audio_music", settings.audio_music);
+            defaults.mixer.SetFloat("audio_ambient", settings.audio_ambient);
+            defaults.mixer.SetFloat("audio_sfx", settings.audio_sfx);
         }
 
         private void Update()

@@ -160,12 +160,24 @@ namespace Garrato.Player
             {
                 Set(d, "selectableGraphicSettings", new List<GraphicSettingsLevel> { level });
                 d.advancedGraphicOptions = Assets.Create<AdvancedGraphicsOptions>(null, null);
-                // The cameras' field of view; the look's sensitivity (Standard Assets' MouseLook default).
+                // The cameras' field of view; the look's sensitivity (Standard Assets' MouseLook default); full volumes (0 dB).
                 d.defaultGameSettings.FOV = 70;
                 d.defaultGameSettings.mouseSensitivity = 2;
-                // The game's mixer, with the rain low-pass cutoff exposed (open: the weather manager's disabled value).
+                d.defaultGameSettings.audio_master = d.defaultGameSettings.audio_music = d.defaultGameSettings.audio_ambient = d.defaultGameSettings.audio_sfx = 0;
+                // The game's mixer, with the rain low-pass cutoff exposed (open: the weather manager's disabled value)
+                // and the volume of Master and of its Music, Ambient and SFX groups in dB, named as the settings (0: full).
                 d.mixer = new UnityEngine.Audio.AudioMixer("GameMixer");
                 d.mixer.ExposeParameter("rain_weather_lowpass", 22000);
+                foreach (string volume in new[] { "audio_master", "audio_music", "audio_ambient", "audio_sfx" }) d.mixer.ExposeParameter(volume, 0);
+                // Each sound type's group: music in Music, ambience and rain in Ambient, every other sound in SFX.
+                var master = d.mixer.FindMatchingGroups("Master")[0];
+                var music = d.mixer.CreateGroup("Music", master);
+                var ambient = d.mixer.CreateGroup("Ambient", master);
+                var sfx = d.mixer.CreateGroup("SFX", master);
+                d.mixerGroups = new List<DefaultGameSettingsAsset.AudioMixerGroupSelection>();
+                foreach (MixerGroup type in Enum.GetValues(typeof(MixerGroup)))
+                    d.mixerGroups.Add(new DefaultGameSettingsAsset.AudioMixerGroupSelection { type = type,
+                        group = type == MixerGroup.master ? master : type == MixerGroup.music ? music : type == MixerGroup.ambient || type == MixerGroup.rainWeather ? ambient : sfx });
             });
         }
 

@@ -74,6 +74,8 @@ namespace Garrato.Player
         {
             new GameObject("Analytics").AddComponent<AnalyticsInitializer>();
             new GameObject("Steamworks").AddComponent<Garrato.Utility.SteamworksInitializer>();
+            // Kept across scene loads: the mixer's volumes follow the settings from the boot on, the menu's Options too.
+            new GameObject("SoundManager").AddComponent<SoundManager>();
         }
 
         // ---- the ending ----

@@ -245,12 +245,12 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void AnExpressionAndABlinkReachTheShapesOfAWornShirt()
+        public void AnExpressionABlinkAndTheLipSyncReachTheShapesOfAWornShirt()
         {
             PlayerCharacter player = Play();
-            // A shirt whose mesh has a happy and a blink shape, worn: the avatar combines it with the body and merges its shapes.
+            // A shirt whose mesh has a happy, a blink and a mouth shape, worn: the avatar combines it with the body and merges its shapes.
             var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
-            foreach (string shape in new[] { "happy", "blink" }) mesh.AddBlendShapeFrame(shape, 100f, new[] { Vector3.up, Vector3.up, Vector3.up }, null, null);
+            foreach (string shape in new[] { "happy", "blink", "mouth_open" }) mesh.AddBlendShapeFrame(shape, 100f, new[] { Vector3.up, Vector3.up, Vector3.up }, null, null);
             var type = ScriptableObject.CreateInstance<ClothingType>();
             type.clothingSlots = new List<ClothingType.ClothingSlot> { new ClothingType.ClothingSlot { id = "torso" } };
             type.hideBodySlots = type.hideClothingSlots = type.showDisabledByDefaultClothingSlots = new List<string>();
@@ -269,6 +269,20 @@ namespace Garrato.Tests
             SkinnedMeshRenderer worn = player.avatar.GetSkinnedMeshRenderers()[0];
             Assert.Equal(1f, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("happy")));
             Assert.Equal(1f, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("blink")));
+
+            // A 1 s voice opens the mouth at most to the merged frame's full weight, and closes it at the end.
+            RaltadexAudioClip voice = ScriptableObject.CreateInstance<RaltadexAudioClip>();
+            voice.clip = AudioClip.Create("voice", 44100, 1, 44100, false);
+            player.Voice.PlayVoice(new List<RaltadexAudioClip> { voice });
+            float widest = 0f;
+            for (int frame = 0; frame < 60; frame++)
+            {
+                PlayerLoop.Step();
+                widest = Mathf.Max(widest, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("mouth_open")));
+            }
+            Assert.InRange(widest, 0.9f, 1f);
+            PlayerLoop.Run(0.5f);
+            Assert.Equal(0f, worn.GetBlendShapeWeight(worn.sharedMesh.GetBlendShapeIndex("mouth_open")));
             NoErrors();
         }
     }

@@ -10,7 +10,10 @@ namespace Garrato.Avatar
     public class LipsyncAnimator : MonoBehaviour
     {
         public string mouthBlendShape = "mouth_open";
-        public float maxWeight = 70f;
+        /// <summary>
+        /// The mouth's widest opening: 1 is the merged shape's full frame.
+        /// </summary>
+        public float maxWeight = 1f;
         /// <summary>
         /// Mouth openings per second.
         /// </summary>
