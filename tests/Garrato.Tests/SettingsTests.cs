@@ -28,33 +28,6 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void TheOptionsVolumeSlidersSetTheGameMixerAtOnceAndAgainAtBootAndEachSoundPlaysThroughItsGroup()
-        {
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            float Volume(string name) { Assert.True(DefaultGameSettingsAsset.Instance.mixer.GetFloat(name, out float dB)); return dB; }
-            Program.Run("click Options");
-            OptionsGamePanel panel = UnityEngine.Object.FindObjectOfType<OptionsGamePanel>();
-            panel.masterAudioSlider.value = 5f;
-            panel.musicAudioSlider.value = 0f;
-            Assert.Equal(-40f, Volume("audio_master"));
-            Assert.Equal(-80f, Volume("audio_music"));
-            Assert.Equal(0f, Volume("audio_sfx"));
-            Program.Run("click Apply");
-
-            GameContent.Start(dataPath);
-            PlayerLoop.Run(1f);
-            Assert.Equal(-40f, Volume("audio_master"));
-            Assert.Equal(-80f, Volume("audio_music"));
-            RaltadexAudioClip clip = ScriptableObject.CreateInstance<RaltadexAudioClip>();
-            clip.clip = AudioClip.Create("sound", 44100, 1, 44100, false);
-            Assert.Equal("Music", SoundManager.PlayAudio(clip, MixerGroup.music).audioSource.outputAudioMixerGroup.name);
-            Assert.Equal("Ambient", SoundManager.PlayAudio(clip, MixerGroup.rainWeather).audioSource.outputAudioMixerGroup.name);
-            Assert.Equal("SFX", SoundManager.PlayAudio(clip, MixerGroup.voice).audioSource.outputAudioMixerGroup.name);
-            NoErrors();
-        }
-
-        [Fact]
         public void TheOptionsMouseSensitivityAndInvertTurnThePlayersLook()
         {
             Play();

@@ -107,17 +107,22 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void AnOptionChangedAndAppliedIsTheCurrentSettingAndIsSavedToGameJson()
+        public void AnOptionChangedAndAppliedIsTheCurrentSettingAndIsSavedToGameJsonAndTheVolumesReachTheMixer()
         {
             GameGUIManager gui = PlayUI();
+            float Volume(string name) { Assert.True(DefaultGameSettingsAsset.Instance.mixer.GetFloat(name, out float dB)); return dB; }
             Program.Run("press Escape");
             Program.Run("click Options");
             OptionsMenuUI options = gui.optionsPanel;
             Assert.Same(options, gui.CurrentLayer);
             // The player drags the sliders: the volume is heard at once, the sensitivity waits for Apply.
             options.gamePanel.masterAudioSlider.value = 5f;
+            options.gamePanel.musicAudioSlider.value = 0f;
             options.gamePanel.mouseSensitivity.value = 4.5f;
             Assert.Equal(-40f, GarratoSettings.currentGameSettings.audio_master, 3);
+            Assert.Equal(-40f, Volume("audio_master"));
+            Assert.Equal(-80f, Volume("audio_music"));
+            Assert.Equal(0f, Volume("audio_sfx"));
             Assert.True(options.applyButton.interactable);
             Program.Run("click Apply");
             Assert.Equal(4.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
@@ -125,11 +130,19 @@ namespace Garrato.Tests
             Assert.True(File.Exists(Path.Combine(dataPath, "game.json")));
             Assert.Empty(errors);
 
-            // The next boot reads them back from game.json.
+            // The next boot reads them back from game.json, and its menu's mixer has the volumes.
             GameContent.Start(dataPath);
             PlayerLoop.Run(1f);
             Assert.Equal(4.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
             Assert.Equal(-40f, GarratoSettings.currentGameSettings.audio_master, 3);
+            Assert.Equal(-40f, Volume("audio_master"));
+            Assert.Equal(-80f, Volume("audio_music"));
+            // Each sound plays through its type's group.
+            RaltadexAudioClip clip = ScriptableObject.CreateInstance<RaltadexAudioClip>();
+            clip.clip = AudioClip.Create("sound", 44100, 1, 44100, false);
+            Assert.Equal("Music", SoundManager.PlayAudio(clip, MixerGroup.music).audioSource.outputAudioMixerGroup.name);
+            Assert.Equal("Ambient", SoundManager.PlayAudio(clip, MixerGroup.rainWeather).audioSource.outputAudioMixerGroup.name);
+            Assert.Equal("SFX", SoundManager.PlayAudio(clip, MixerGroup.voice).audioSource.outputAudioMixerGroup.name);
         }
 
         [Fact]
