@@ -160,7 +160,7 @@ namespace Garrato.AI
                 isScanning = false;
             }
 
-            DestroyImmediate(gameObject.GetComponent<AstarPath>());
+            DestroyImmediate(gameObject.GetComponentInChildren<AstarPath>().gameObject);
         }
         /// <summary>
         /// The foreach drains the ScanAsync enumerator, so the scan is finished when this method
@@ -199,7 +199,7 @@ namespace Garrato.AI
                 isScanning = false;
             }
 
-            DestroyImmediate(gameObject.GetComponent<AstarPath>());
+            DestroyImmediate(gameObject.GetComponentInChildren<AstarPath>().gameObject);
         }
 
         private string GetLengthMessage()
