@@ -158,7 +158,7 @@ namespace Garrato.AI
             graph.cellSize = cellSize;
             graph.editorTileSize = tileSize;
             graph.minRegionSize = minRegionSize;
-            graph.maxEdgeLength = 20;
+            graph.maxEdgeLength = maxBorderEdgeLength;
             graph.contourMaxError = maxEdgeError;
             graph.mask = layerMask;
             graph.rasterizeMeshes = rasterizeMeshes;
