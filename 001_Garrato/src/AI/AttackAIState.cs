@@ -93,7 +93,11 @@ namespace Garrato.AI
 			
 			if (currentAttack != null)
 			{
+				// The cancel's completion callback destroys and clears the attack; the full
+				// counter keeps it from choosing a new one while the state is left.
+				ranBestAttackThisFrame = 2;
 				currentAttack.CancelAttack();
+				ranBestAttackThisFrame = 0;
 			}
 			Character.avatar.DisableLookAt();
 			
