@@ -133,7 +133,7 @@ namespace Garrato.AI
             }
 
             //Check if the agent is grounded 
-            Vector3 grounderPosition = character.transform.position -
+            Vector3 grounderPosition = gameObject.transform.position -
                                        new Vector3(0.0f, groundedOffset - (groundedDistance / 2f), 0.0f);
             Vector3 grounderSize = new Vector3(groundedRadius, groundedDistance, groundedRadius);
             
