@@ -87,6 +87,8 @@ public static class CharacterAIUtility {
         // order the cast reports them.
         foreach(var hit in Physics.SphereCastAll(center, radius, Vector3.forward, 0.1f, GarratoGame.DamagableLayers())) {
             var bodyPart = hit.collider.gameObject.GetComponent<CharacterBodyPart>();
+            // Colliders already overlapping at the start of the sweep report a zero point.
+            var hitPoint = hit.distance == 0f && hit.point == Vector3.zero ? hit.collider.ClosestPoint(center) : hit.point;
 
             // If the body part or the owner of the it is null discard the hit
             if(bodyPart == null || bodyPart.Avatar.TryGetCharacter() == null) {
@@ -109,7 +111,7 @@ public static class CharacterAIUtility {
                 case (true, true, true) : {
                     var hitInfo = new CharacterHit {
                         character = bodyPart.Avatar.TryGetCharacter(),
-                        hitPosition = hit.point,
+                        hitPosition = hitPoint,
                         bodyPart = bodyPart,
                     };
 
@@ -128,7 +130,7 @@ public static class CharacterAIUtility {
                     if(attacker.AllowedToDamage(bodyPart.Avatar.TryGetCharacter())) {
                         var hitInfo = new CharacterHit {
                             character = bodyPart.Avatar.TryGetCharacter(),
-                            hitPosition = hit.point,
+                            hitPosition = hitPoint,
                             bodyPart = bodyPart,
                         };
 
@@ -147,7 +149,7 @@ public static class CharacterAIUtility {
                 case (false, true, true) : {
                     var hitInfo = new CharacterHit {
                         character = bodyPart.Avatar.TryGetCharacter(),
-                        hitPosition = hit.point,
+                        hitPosition = hitPoint,
                         bodyPart = bodyPart,
                     };
 
@@ -165,7 +167,7 @@ public static class CharacterAIUtility {
                 case (false, false, true) : {
                     var hitInfo = new CharacterHit {
                         character = bodyPart.Avatar.TryGetCharacter(),
-                        hitPosition = hit.point,
+                        hitPosition = hitPoint,
                         bodyPart = bodyPart,
                     };
 
@@ -228,7 +230,7 @@ public static class CharacterAIUtility {
             if(distance == 0f || hit.distance < distance) {
                 distance = hit.distance;
                 bodyPart = part;
-                hitPosition = hit.point;
+                hitPosition = hit.distance == 0f && hit.point == Vector3.zero ? hit.collider.ClosestPoint(center) : hit.point;
             }
         }
 
@@ -570,9 +572,9 @@ public static class CharacterAIUtility {
 
             var toTarget = targetCharacter.transform.position - owner.transform.position;
 
-            // Moves back only when at least moveBackDistanceDesire away, and rolls the chance per
+            // Moves back only when closer than moveBackDistanceDesire, and rolls the chance per
             // second scaled by frame time.
-            if(Random.value > moveBackChance * Time.deltaTime || toTarget.magnitude < moveBackDistanceDesire) {
+            if(Random.value > moveBackChance * Time.deltaTime || toTarget.magnitude >= moveBackDistanceDesire) {
                 return;
             }
 
