@@ -76,9 +76,9 @@ namespace Garrato.AI
             {
                 rigidBody.MovePosition(Vector3.MoveTowards(Transform.position, targetPosition, Speed * Time.deltaTime));
 
-                // The look vector runs from target to fish and is flattened to the horizontal
+                // The look vector runs from fish to target and is flattened to the horizontal
                 // plane, so turning is yaw only.
-                Vector3 lookVec = Transform.position - targetPosition;
+                Vector3 lookVec = targetPosition - Transform.position;
                 lookVec.y = 0;
 
                 // When the fish is directly above or below the target the flattened vector is
@@ -136,12 +136,12 @@ namespace Garrato.AI
             }
 
             // If something on hitLayerMask blocks the path, the point is moved back toward the
-            // fish, scaled by the full fish-to-point vector and not a unit vector.
+            // fish, along the unit vector from the point toward the fish.
             if (Physics.Linecast(Transform.position, position, out RaycastHit stopHit, hitLayerMask, QueryTriggerInteraction.Ignore))
             {
                 Debug.DrawLine(position, stopHit.point, Color.red);
 
-                Vector3 direction = (Transform.position - position);
+                Vector3 direction = (Transform.position - position).normalized;
                 position = stopHit.point + direction * waterTopDistance;
             }
 
