@@ -12,7 +12,7 @@ namespace Garrato.AI
         public float keepDistance = 1f;
         public bool enableCollision = true;
         public LayerMask collisionLayer;
-        bool isStopped = true;
+        bool isStopped = false;
         Vector3 target;
         float baseSpeed;
         Vector3 steering;
@@ -27,6 +27,8 @@ namespace Garrato.AI
 
         public override void Update()
         {
+            if (isStopped)
+                return;
             // Inside keepDistance velocity is left as it is, but the creature does not move, so it
             // resumes with that velocity once it is farther away.
             if (Vector3.Distance(target, Transform.position) <= keepDistance)
@@ -61,18 +63,17 @@ namespace Garrato.AI
 
             if (enableCollision)
             {
-                // This ray points from the requested point toward the fish and beyond, not toward
-                // the requested point, and it has unbounded length.
-                Ray ray = new Ray(Transform.position, Transform.position - position);
-                if (Physics.Raycast(ray.origin, ray.direction, out RaycastHit rayHit, Mathf.Infinity, collisionLayer.value))
+                // This ray points from the fish toward the requested point and ends there.
+                Ray ray = new Ray(Transform.position, position - Transform.position);
+                if (Physics.Raycast(ray.origin, ray.direction, out RaycastHit rayHit, Vector3.Distance(Transform.position, position), collisionLayer.value))
                 {
                     // A maxPosition of zero rejects any sample whose ray hits the collision layer.
                     if (maxPosition == 0f)
                         return false;
 
-                    // ray.direction is normalized, so its magnitude is 1; the test fails only when
-                    // maxPosition is below 1 minus the hit distance.
-                    if (ray.direction.magnitude - rayHit.distance > maxPosition)
+                    // The sample is rejected when the hit point falls short of the requested point
+                    // by more than maxPosition.
+                    if (Vector3.Distance(Transform.position, position) - rayHit.distance > maxPosition)
                         return false;
 
                     hit.position = rayHit.point;
