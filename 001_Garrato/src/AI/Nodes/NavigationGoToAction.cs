@@ -32,14 +32,18 @@ namespace Garrato.AI.Nodes
         /// </summary>
         INavigatorOwner Owner => agent as INavigatorOwner;
 
+        bool pathPending;
+
         protected override void OnExecute()
         {
             // Sample path in background
             if (requireSamplePath)
             {
-                // The path result arrives later in OnPathComplete, so the destination may not be
-                // set yet when the check below runs.
+                // The path result arrives later in OnPathComplete, which sets the destination
+                // and ends the action when not waiting.
+                pathPending = true;
                 Owner.Navigator.SamplePathAsync(position.value, maxSampleDistance, OnPathComplete, allowPartialPath);
+                return;
             }
             else if (requireSamplePosition)
             {
@@ -64,6 +68,7 @@ namespace Garrato.AI.Nodes
 
         void OnPathComplete(bool success, NavigatorHit hit)
         {
+            pathPending = false;
             if (!success)
             {
                 EndAction(false);
@@ -77,10 +82,13 @@ namespace Garrato.AI.Nodes
 
         /// <summary>
         /// This compares against the navigator's current destination, not the requested position.
-        /// Until an async path sets a new one, the old destination can end the action early.
+        /// While an async path is pending, the check waits for the new destination.
         /// </summary>
         protected override void OnUpdate()
         {
+            if (pathPending)
+                return;
+
             if (Vector3.Distance(agent.transform.position, Owner.Navigator.Destination) <= detectionDistance)
             {
                 EndAction(true);
