@@ -60,7 +60,6 @@ namespace Garrato.AI
         public float rescanIfFailureTime = 2f;
 
         [Header("Disable")]
-        [Range(0.0f, 1.0f)]
         public bool goToRandomPointIfNoObjects = true;
         public float randomPointWaitTime = 10f;
 
@@ -245,9 +244,14 @@ namespace Garrato.AI
             targetedAIObject = null;
             if (interactingAIObject != null)
             {
-                // interactingAIObject is not cleared here, so later code still treats the
+                // interactingAIObject is cleared here, so later code no longer treats the
                 // character as interacting.
                 interactingAIObject.AttachedAIObject.Exit(Character);
+            }
+            interactingAIObject = null;
+            if (closeEyes)
+            {
+                Character.avatar.SetEyesOpen(true);
             }
             Blackboard.SetValue<bool>("DisableIdleRotation", false);
             Blackboard.SetValue<bool>("DisableGreeting", false);
@@ -321,8 +325,9 @@ namespace Garrato.AI
             while (objectsInArea.Count > 0)
             {
                 AIObjectComponent randomObject = objectsInArea[UnityEngine.Random.Range(0, objectsInArea.Count)];
-                // A failed chance roll does not remove the object, so the loop rolls again until
-                // some object passes. For example, a chance of 0.25 passes about one roll in four.
+                // A failed chance roll does not remove the object unless its chance is zero or
+                // less, so the loop rolls again until some object passes. For example, a chance
+                // of 0.25 passes about one roll in four.
                 if (randomObject.selectionChance != 1f && UnityEngine.Random.value > randomObject.selectionChance)
                 {
                     if (BuildSettingsFile.Instance.enableDebugTools)
@@ -330,10 +335,15 @@ namespace Garrato.AI
                         var o = debugAIObjects.Single(d => d.component == randomObject);
                         o.status = DebugAIObjectStatus.ChanceFail;
                     }
+                    if (randomObject.selectionChance <= 0f)
+                    {
+                        objectsInArea.Remove(randomObject);
+                    }
                     continue;
                 }
                 if (randomObject == null || randomObject.AttachedAIObject == null)
                 {
+                    objectsInArea.Remove(randomObject);
                     continue;
                 }
 
@@ -530,11 +540,12 @@ namespace Garrato.AI
             }
             if (interactingAIObject != null)
             {
-                interactingAIObject.AttachedAIObject.Exit(Character);
+                StartWaitToSearchAgain();
             }
             interactingAIObject = null;
 
             targetedAIObject = aiObject;
+            currentEnterIndex = positionIndex;
             // The target is claimed before moving, so other characters with cancelWhenOtherTargets
             // avoid it.
             targetedAIObject.AttachedAIObject.StartTargeting(Character);
@@ -666,6 +677,14 @@ namespace Garrato.AI
             if (interactingAIObject != null)
             {
                 interactingAIObject.AttachedAIObject.Exit(Character);
+                if (disableHearing)
+                {
+                    Character.sensorsController.HearDistanceMultiplier.UnregisterMod(ReturnZero);
+                }
+                if (disableVision)
+                {
+                    Character.sensorsController.ViewDistanceMultiplier.UnregisterMod(ReturnZero);
+                }
             }
             interactingAIObject = null;
             Character.Navigator.SlowWhenNotFacingTarget = true;
