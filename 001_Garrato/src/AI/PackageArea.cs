@@ -46,13 +46,11 @@ namespace Garrato.AI
             }
 
             public override Vector3 RandomPointInside() {
-                // Samples from -1 to 1 on each axis, which is twice the unit cube used by InArea;
-                // after the transform a point can land up to one full scale from the centre, so
-                // InArea may reject it.
+                // Samples from -0.5 to 0.5 on each axis, matching the unit cube used by InArea.
                 Vector3 position = new Vector3(
-                    UnityEngine.Random.Range( -1f, 1f ),
-                    UnityEngine.Random.Range( -1f, 1f ),
-                    UnityEngine.Random.Range( -1f, 1f )
+                    UnityEngine.Random.Range( -0.5f, 0.5f ),
+                    UnityEngine.Random.Range( -0.5f, 0.5f ),
+                    UnityEngine.Random.Range( -0.5f, 0.5f )
                 );
 
                 Matrix4x4 matrix = Matrix4x4.TRS( this.position, Quaternion.Euler( this.rotation ), this.scale );
@@ -180,11 +178,11 @@ namespace Garrato.AI
                         default:
                             return null;
                     }
-                // Centred on the stored position field, not the spawn point. The radius comes from
+                // Centred on the spawn point. The radius comes from
                 // live instance data in play mode and from stored data in the editor.
                 case ( PackageAreaPositionType.IdleRadius ):
                     PackageAreaCylinder cylider = new PackageAreaCylinder();
-                    cylider.position = this.position;
+                    cylider.position = spawnPosition;
                     cylider.radius = Application.isPlaying
                         ? characterRecord.InstancedCharacterData.idleRadius.Get()
                         : characterRecord.StoredCharacterData.idleRadius.Get();
