@@ -372,18 +372,17 @@ public class RichAINavigator : Navigator
 		// Flight time is taken as twice the launch vertical speed over the scaled gravity, the
 		// time for a symmetric arc to return to its launch height. The value is then multiplied by
 		// jumpMass rather than divided by it, so it only matches the arc when jumpMass is 1.
-		float duration = 2f * (0f - impulse.y) / (0f - Physics.gravity.y) * jumpMass;
+		float duration = 2f * impulse.y / (0f - Physics.gravity.y) * jumpMass;
 		float startTime = Time.time;
 		while (true)
 		{
 			Vector3 acceleration = Physics.gravity * jumpMass;
 			float deltaTime = Time.deltaTime;
 			Vector3 previousPosition = base.Transform.position;
-			// Each step adds the launch velocity times dt plus acceleration times dt squared. The
-			// launch velocity itself is never updated, so the path is driven by elapsed time
-			// rather than by integrated velocity. The loop ends on the timer, not on reaching
-			// link.second.
-			Vector3 nextPosition = (base.Transform.position = previousPosition + impulse * deltaTime + acceleration * deltaTime * deltaTime);
+			// Each step adds acceleration times dt to the velocity, then moves by that velocity
+			// times dt. The loop ends on the timer, not on reaching link.second.
+			impulse += acceleration * deltaTime;
+			Vector3 nextPosition = (base.Transform.position = previousPosition + impulse * deltaTime);
 			Debug.DrawLine(previousPosition, nextPosition, Color.blue, 3f);
 			if (nextPosition != previousPosition)
 			{
@@ -504,7 +503,7 @@ public class RichAINavigator : Navigator
 	public override void Update()
 	{
 		base.Update();
-		if (enablePhysics)
+		if (enablePhysics && richAI != null)
 		{
 			CharacterBase characterBase = owner as CharacterBase;
 			if (characterBase != null)
@@ -694,8 +693,8 @@ public class RichAINavigator : Navigator
 	{
 		if (minPosition <= 0f)
 		{
-			// The partial flag and the position override are not passed on to this overload.
-			return SamplePath(position, maxPosition, out hit);
+			// The partial flag and the position override are passed on to this overload.
+			return SamplePath(position, maxPosition, out hit, allowPartial, overrideCurrentPosition);
 		}
 		if (!SamplePosition(position, minPosition, maxPosition, out hit))
 		{
