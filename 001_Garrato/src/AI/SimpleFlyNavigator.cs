@@ -34,7 +34,7 @@ namespace Garrato.AI
         public override void Init(INavigatorOwner owner, GameObject gameObject)
         {
             base.Init(owner, gameObject);
-            isStopped = true;
+            isStopped = false;
         }
 
         public override bool IsStopped
@@ -54,7 +54,7 @@ namespace Garrato.AI
         public override void Update()
         {
             // dont do anything if no target
-            if (!hasTarget)
+            if (!hasTarget || isStopped)
                 return;
 
             // move towards to target position smoothly
@@ -68,10 +68,9 @@ namespace Garrato.AI
                 pos = Vector3.MoveTowards(pos, hit.point + new Vector3(0, minHeightFromFloor + 0.1f, 0), speedMultiplier * Speed * Time.deltaTime);
             }
 
-            // Starting again from Transform.position discards the floor lift computed above, so
-            // the lift only takes effect on frames where the target is within keepDistance.
+            // Continuing from pos keeps the floor lift computed above.
             if (Vector3.Distance(target, Transform.position) > keepDistance)
-                pos = Vector3.MoveTowards(Transform.position, target, speedMultiplier * Speed * Time.deltaTime);
+                pos = Vector3.MoveTowards(pos, target, speedMultiplier * Speed * Time.deltaTime);
 
             Transform.position = pos;
 
@@ -91,18 +90,16 @@ namespace Garrato.AI
             hit = new();
             if (enableCollision)
             {
-                // The direction runs from the destination toward this object, so the ray is cast
-                // away from the requested position.
-                var ray = new Ray(Transform.position, Transform.position - position);
-                if (Physics.Raycast(ray.origin, ray.direction, out var h, Mathf.Infinity, collisionLayer.value))
+                // The direction runs from this object toward the requested position.
+                var ray = new Ray(Transform.position, position - Transform.position);
+                if (Physics.Raycast(ray.origin, ray.direction, out var h, Vector3.Distance(Transform.position, position), collisionLayer.value))
                 {
                     // A maxPosition of zero means any collider hit rejects the sample.
                     if (maxPosition == 0)
                         return false;
-                    // ray.direction is normalised by Ray, so its magnitude is 1. For example, with
-                    // maxPosition 0.5 a hit at distance 0.3 passes and is returned as the sample
-                    // point.
-                    if (ray.direction.magnitude - h.distance > maxPosition)
+                    // A hit that falls short of the requested position by more than maxPosition
+                    // rejects the sample; a nearer one is returned as the sample point.
+                    if (Vector3.Distance(Transform.position, position) - h.distance > maxPosition)
                         return false;
                     hit.position = h.point;
                     hit.distance = h.distance;
