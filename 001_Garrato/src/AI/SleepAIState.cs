@@ -24,6 +24,7 @@ namespace Garrato.AI
         [SerializeField] private bool disableGravity = false;
 
         private float originalVisionRequirement;
+        private CharacterBase pendingWakeTarget;
 
         public override void OnEnter()
         {
@@ -55,6 +56,7 @@ namespace Garrato.AI
 
         public override void OnLeave(bool destroyed)
         {
+            pendingWakeTarget = null;
             // On destruction the animator and targetter are not touched.
             if (destroyed) return;
             
@@ -74,13 +76,15 @@ namespace Garrato.AI
         }
 
         /// <summary>
-        /// Runs on an external coroutine runner, so it keeps going after this state is left; it
-        /// does not check whether the target still exists.
+        /// Runs on an external coroutine runner; after the delay it does nothing if this state was
+        /// left, the target is gone, or a newer target took its place.
         /// </summary>
         private IEnumerator PrepareToLeave(CharacterBase newTarget)
         {
             Character.avatar.characterAnimator.SetBoolProperty(sleepAnimBool, false);
             yield return new WaitForSeconds(wakeDelay);
+            if (newTarget == null || pendingWakeTarget != newTarget) yield break;
+            pendingWakeTarget = null;
             // "detected" is set before the position and character, within the same frame, so
             // readers see all three together.
             Blackboard.SetValue("detected", true);
@@ -93,7 +97,8 @@ namespace Garrato.AI
             if (newTarget != null)
             {
                 // Fires once per target change; several quick changes start several wake
-                // coroutines.
+                // coroutines, but only the one for the latest target acts.
+                pendingWakeTarget = newTarget;
                 CoroutineManager.RunExternalCoroutine(PrepareToLeave(newTarget));
             }
         }
