@@ -57,8 +57,14 @@ namespace Garrato.AI
             // from the chosen spot.
             if (owner.Navigator != null)
                 owner.Navigator.IsStopped = true;
-            // This reads targetCharacter before the null check on the next line, so a null target
-            // fails here already.
+            // A missing target ends the attack before anything reads it.
+            if (targetCharacter == null)
+            {
+                hasStartedTeleport = false;
+                hasTeleported = false;
+                OnAttackComplete();
+                return;
+            }
             float targetDistance = Vector3.Distance(targetCharacter.transform.position, owner.transform.position);
             if (enableLookat && targetCharacter != null && targetDistance < lookAtDistance && !owner.IsStunned)
             {
