@@ -220,10 +220,10 @@ namespace Garrato
             }
             if (requireLineOfSight)
             {
-                // Sight is traced from the attack owner's eyes, not from the npc argument, and
-                // only static layers can block it.
-                Vector3 dir = target.EyePosition - owner.EyePosition;
-                if (Physics.Raycast(owner.EyePosition, dir, dir.magnitude, GarratoGame.GetStaticLayers()))
+                // Sight is traced from the npc argument's eyes, and only static layers can
+                // block it.
+                Vector3 dir = target.EyePosition - npc.EyePosition;
+                if (Physics.Raycast(npc.EyePosition, dir, dir.magnitude, GarratoGame.GetStaticLayers()))
                 {
                     return false;
                 }
