@@ -293,11 +293,6 @@ namespace Garrato.Animation
                 aimFinishReady = false;
                 OnUnsheathEvent?.Invoke();
 
-                if (aim)
-                {
-                    OnAimStartEvent?.Invoke();
-                }
-
                 // An instant draw with aim goes straight into aiming, with the button treated as
                 // held.
                 if(aim)
