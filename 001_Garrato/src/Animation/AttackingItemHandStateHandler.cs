@@ -121,9 +121,9 @@ namespace Garrato.Animation
         public void HoldEnd(bool attackSuccess)
         {
             aimFinishReady = false;
-            // Set even when the hold is cancelled; it is cleared only after an attack trigger uses
+            // Set only when the hold ends in an attack; it is cleared after an attack trigger uses
             // it.
-            isHardAttacking = true;
+            isHardAttacking = attackSuccess;
             if (aimingDoesEquipmentShuffle && !attackSuccess)
             {
                 character.PlayEquipmentShuffle(1f);
@@ -374,6 +374,7 @@ namespace Garrato.Animation
             }
             if (state == State.QuickAttacking || state == State.HardAttacking)
             {
+                queueingHardAttack = false;
                 OnAttackComplete();
                 state = State.Unsheathed;
             }
