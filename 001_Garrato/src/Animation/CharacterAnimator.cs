@@ -27,6 +27,7 @@ namespace Garrato.Animation
 		/// </summary>
 		private AnimationClipSelection overridingAnimation; // The current override animation that is playing
 		private bool isPaused;
+		private Coroutine stunRoutine;
 
 		public void Init(CharacterBase character)
 		{
@@ -71,7 +72,9 @@ namespace Garrato.Animation
 		/// <param name="stunTime">How long to be in this state in seconds</param>
 		public void StartStun(float stunTime)
 		{
-			StartCoroutine (StunTimer (stunTime));
+			if (stunRoutine != null)
+				StopCoroutine (stunRoutine);
+			stunRoutine = StartCoroutine (StunTimer (stunTime));
 		}
 
 		/// <summary>
