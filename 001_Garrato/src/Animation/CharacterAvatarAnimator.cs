@@ -235,10 +235,13 @@ namespace Garrato.Animation
             animancer.Layers[overrideLayerIndex].StartFade(1, fadeDuration);
             // A null mask removes any mask left on the override layer by an earlier call.
             animancer.Layers[overrideLayerIndex].SetMask(mask);
+            // This clip replaces a spawn clip too, whose cleared end handler no longer ends it.
+            overridingState.Events.OnEnd = null;
+            IsPlayingSpawnAnimation = false;
             if (stopOnFinish)
             {
-                // Handlers added to OnEnd on earlier calls also fire, so the previous override's
-                // onStop can run when a later clip ends.
+                // Handlers added to OnEnd on earlier calls are cleared above, so only this
+                // override's onStop runs when its clip ends.
                 overridingState.Events.OnEnd += () =>
                 {
                     StopOverridingAnimation(fadeDuration);
