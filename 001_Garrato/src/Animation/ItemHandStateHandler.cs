@@ -315,11 +315,12 @@ namespace Garrato.Animation
         public virtual bool InstantUnsheath(bool aim)
         {
             if (state != State.Sheathed) return false;
-            state = aim ? State.Aiming : State.Unsheathed;
+            state = State.IsUnsheathing;
             EnableController(0);
             item.Unsheath();
             OnUnsheathEvent?.Invoke();
             AnimUnSheathComplete(null); //manually fire event. Uses null animEvent which is perfectly fine to pass to the event
+            if (aim) state = State.Aiming;
             return true;
         }
 
