@@ -254,7 +254,7 @@ namespace Garrato.Animation
         IEnumerator BlockTimer()
         {
             yield return new WaitForSeconds(parryWindowTime);
-            if (isBlocking)
+            if (isBlocking && isParrying)
             {
                 isParrying = false;
                 OnParryEndEvent?.Invoke();
@@ -262,6 +262,11 @@ namespace Garrato.Animation
 
             yield return new WaitForSeconds(blockTime * AttackSpeedMultipler - parryWindowTime);
 
+            if (isParrying)
+            {
+                isParrying = false;
+                OnParryEndEvent?.Invoke();
+            }
             isSecondaryDown = false;
             damageBlocking = false;
             isBlocking = false;
@@ -281,6 +286,7 @@ namespace Garrato.Animation
                 state == State.IsUnsheathing ||
                 isBlocking) return false;
             OnSecondaryDown();
+            if (forceParryCoroutine != null) CoroutineManager.StopACoroutine(forceParryCoroutine);
             forceParryCoroutine = CoroutineManager.RunExternalCoroutine(ForceParryTimer(time,onComplete));
             return true;
         }
