@@ -51,7 +51,7 @@ namespace Garrato.Audio
         /// </summary>
         public override void AttachToAudioClip(PooledAudioSource source)
         {
-            if (source.audioSource.GetComponent<AudioLowPassFilter>()) return;
+            if (source.audioSource.GetComponent<AudioReverbFilter>()) return;
 
             // Add a reverb filter component
             AudioReverbFilter filter = source.audioSource.gameObject.AddComponent<AudioReverbFilter>();
