@@ -30,34 +30,35 @@ namespace Garrato.Avatar
         }
 
         /// <summary>
-        /// The first call builds a child with a mesh renderer using the same material and layer and
-        /// hides the skinned renderer; later calls only re-bake the current pose into the same
-        /// mesh.
+        /// The first call builds a child with a mesh renderer using the same material and layer;
+        /// each call hides the skinned renderer, shows the child and bakes the current pose into
+        /// the same mesh.
         /// </summary>
         public void Bake()
         {
+            renderer.enabled = false;
             if (bakedMeshRenderer == null)
             {
-                renderer.enabled = false;
                 var bakedMeshObj = new GameObject("Baked Mesh");
                 bakedMeshObj.transform.parent = renderer.transform;
                 bakedMeshObj.transform.localPosition = Vector3.zero;
                 bakedMeshObj.transform.localRotation = Quaternion.identity;
                 bakedMeshObj.layer = renderer.gameObject.layer;
 
-                var meshRenderer = bakedMeshObj.AddComponent<MeshRenderer>();
+                var meshRenderer = bakedMeshRenderer = bakedMeshObj.AddComponent<MeshRenderer>();
                 bakedMeshFilter = bakedMeshObj.AddComponent<MeshFilter>();
 
                 meshRenderer.sharedMaterial = renderer.sharedMaterial;
                 bakedMeshFilter.sharedMesh = new Mesh();
             }
+            bakedMeshFilter.gameObject.SetActive(true);
 
             renderer.BakeMesh(bakedMeshFilter.sharedMesh);
         }
 
         /// <summary>
-        /// Needs a prior Bake, since bakedMeshFilter is null until then. A later Bake does not
-        /// reactivate the baked object or hide the skinned renderer again.
+        /// Needs a prior Bake, since bakedMeshFilter is null until then. A later Bake shows the
+        /// baked object again.
         /// </summary>
         public void Unbake()
         {
