@@ -65,7 +65,7 @@ namespace Garrato.Avatar
         protected virtual void LateUpdate()
         {
             // Several changes in one frame collapse into a single rebuild at the end of the frame.
-            if (willRefreshMeshes)
+            if (willRefreshMeshes && !isHidden)
             {
                 RefreshSkinnedMeshes();
                 willRefreshMeshes = false;
@@ -304,8 +304,8 @@ namespace Garrato.Avatar
                     {
                         // Value assumes the pose stored a position, rotation and scale for every
                         // bone it lists.
-                        rigidbody.position = bonePose.GetPosition().Value + bone.transform.parent.position;
-                        rigidbody.rotation = bonePose.GetRotation().Value * bone.transform.parent.rotation;
+                        rigidbody.position = bone.transform.parent.TransformPoint(bonePose.GetPosition().Value);
+                        rigidbody.rotation = bone.transform.parent.rotation * bonePose.GetRotation().Value;
                         bone.localScale = bonePose.GetScale().Value;
                     }
                     else
@@ -577,6 +577,10 @@ namespace Garrato.Avatar
                         {
                             Destroy(skinnedMesh.renderer.sharedMesh);
                         }
+                    }
+                    else if (skinnedMesh.renderer.sharedMesh != null && skinnedMesh.renderer.sharedMesh.name == "Avatar Combined Renderer")
+                    {
+                        Destroy(skinnedMesh.renderer.sharedMesh);
                     }
                 }
                 Destroy(skinnedMesh.renderer.gameObject);
