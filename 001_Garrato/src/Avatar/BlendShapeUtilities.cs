@@ -20,13 +20,14 @@ namespace Garrato.Avatar
         private static readonly ProfilerMarker clearArrayMarker = new ProfilerMarker("ClearArray");
         /// <summary>
         /// Same as CombineBlendShapes but yields one frame after each shape is added. onComplete is
-        /// not invoked when no shapes are found, because of the early yield break.
+        /// invoked once all shapes are added, or straight away when no shapes are found.
         /// </summary>
         public static IEnumerator CombineBlendShapesCoroutine(Mesh[] meshes, Mesh combineIntoMesh, bool[] enableBlendShapes = null, Action onComplete = null)
         {
             var blendShapes = CollectBlendShapes(meshes, enableBlendShapes);
             if (blendShapes.Count == 0)
             {
+                onComplete?.Invoke();
                 yield break;
             }
 
