@@ -135,6 +135,11 @@ namespace Garrato.Avatar
         {
             var meshes = new Dictionary<EquipItem, Mesh>();
 
+            if(avatarOwner.EquippedSlots == null)
+            {
+                return meshes;
+            }
+
             foreach(var item in avatarOwner.EquippedSlots.GetAllItems())
             {
                 if(item is IAvatarClothingItem clothingItem)
@@ -969,11 +974,15 @@ namespace Garrato.Avatar
 
             ragdollEnabled = false;
 
-            // Only the simple animator is re-enabled here. The character animator that
-            // EnableRagdoll disabled stays off.
+            // Both animators that EnableRagdoll disabled are re-enabled here.
             if(animator != null)
             {
                 animator.enabled = true;
+            }
+
+            if(characterAnimator != null && characterAnimator.animator != null)
+            {
+                characterAnimator.animator.enabled = true;
             }
         }
 
