@@ -110,8 +110,8 @@ namespace Garrato.Avatar
 			{
 				if (results[i].collider == null)
 				{
-					// If all weights are zero, totalWeight is zero and this division yields NaN.
-					visibilityResult += visibilityTransforms[i].importanceWeight / totalWeight;
+					// If all weights are zero, totalWeight is zero and each point counts equally.
+					visibilityResult += totalWeight != 0 ? visibilityTransforms[i].importanceWeight / totalWeight : 1f / visibilityTransforms.Count;
 				}
 			}
 
