@@ -69,6 +69,8 @@ namespace Garrato.Behavior
 
         public override void OnLeave(bool destroyed)
         {
+            Character.aiController.Targetter.OnTargetChange -= OnTargetterChange;
+
             // When the state is destroyed the character flags are left as they are.
             if (destroyed)
                 return;
