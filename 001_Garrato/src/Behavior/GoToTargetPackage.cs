@@ -82,6 +82,7 @@ namespace Garrato.Behavior
         /// </summary>
         public override void OnLeave()
         {
+            Character.IsSprinting = false;
             Character.IsRunning = false;
             Character.IsCrouching = false;
             Character.Navigator.StoppingDistance = 0;
