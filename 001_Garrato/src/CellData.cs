@@ -277,13 +277,13 @@ namespace Garrato
 		{
 			var pos = GetWorldPosition();
 
-			if (pos.x < bounds.center.x + bounds.extents.x && pos.z < bounds.center.z + bounds.extents.z)
-				return true;
+			if (pos.x >= bounds.center.x + bounds.extents.x || pos.x + map.mapSettings.cellSize <= bounds.center.x - bounds.extents.x)
+				return false;
 
-			if (pos.x > bounds.center.x - bounds.extents.x && pos.z < bounds.center.z - bounds.extents.z)
-				return true;
+			if (pos.z >= bounds.center.z + bounds.extents.z || pos.z + map.mapSettings.cellSize <= bounds.center.z - bounds.extents.z)
+				return false;
 
-			return false;
+			return true;
 		}
 
 		public bool Overlaps2D(Rect rect)
