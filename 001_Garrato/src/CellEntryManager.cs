@@ -101,8 +101,12 @@ namespace Garrato
 				if (!discoveredCellIds.ContainsKey(map))
 					discoveredCellIds[map] = new System.Collections.Generic.List<string>();
 
-				// Reads cell.id before the null check below, so the current cell must not be null
-				// here.
+				// Reads cell.id below, so a null current cell is recorded and skipped here first.
+				if (cell == null)
+				{
+					currentCell = null;
+					return;
+				}
 				bool completelyNew = !discoveredCellIds[map].Contains(cell.id);
 				if (completelyNew)
 					discoveredCellIds[map].Add(cell.id);
