@@ -192,11 +192,11 @@ namespace Garrato
         }
 
         /// <summary>
-        /// The name is rerolled only when it differs from the last generated one.
+        /// The name is rerolled only when it still matches the last generated one.
         /// </summary>
         public void GenerateRandomNameIfNotModified()
         {
-            if (name != originalName)
+            if (name == originalName)
             {
                 GenerateRandomName();
             }
@@ -327,11 +327,11 @@ namespace Garrato
         }
 
         /// <summary>
-        /// Only indices at or above count are corrected. Negative values are left as they are.
+        /// Indices at or above count, and negative indices, are corrected.
         /// </summary>
         void UpdateIndex(ref int value, int count)
         {
-            if (value >= count)
+            if (value >= count || value < 0)
             {
                 if (count == 0)
                 {
