@@ -101,7 +101,7 @@ namespace Garrato
                 {
                     charName = new CharacterRandomNameParameter();
                 }
-                if (Application.isPlaying && charName.Get().name == "")
+                if (Application.isPlaying && charName.Get()?.name == "")
                 {
                     charName.Set(new CharacterRandomName(Race, true));
                 }
