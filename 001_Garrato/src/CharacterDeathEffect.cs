@@ -84,7 +84,10 @@ namespace Garrato
                 {
                     // The value keeps rising past 1 after the animation ends, and a zero
                     // animateTime divides by zero.
-                    skinnedMesh.sharedMaterial.SetFloat(shaderProperty, (value - delay) / animateTime);
+                    var block = new MaterialPropertyBlock();
+                    skinnedMesh.GetPropertyBlock(block);
+                    block.SetFloat(shaderProperty, (value - delay) / animateTime);
+                    skinnedMesh.SetPropertyBlock(block);
                 }
             }
         }
