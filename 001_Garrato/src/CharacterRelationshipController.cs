@@ -884,6 +884,7 @@ namespace Garrato
         }
 
         // whitelist call
+        badCheck = !mod.Value.requireAllWhitelist && mod.Value.whitelistFactions.Count > 0;
         foreach (Faction faction in mod.Value.whitelistFactions)
         {
           if (ownerFactions == null)
@@ -895,6 +896,7 @@ namespace Garrato
           {
             if (!mod.Value.requireAllWhitelist)
             {
+              badCheck = false;
               break;
             }
           }
