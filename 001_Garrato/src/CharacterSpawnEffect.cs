@@ -12,15 +12,16 @@ namespace Garrato
 
     private float value;
     private NonPlayerCharacter npc;
+    private MaterialPropertyBlock block;
     void Start()
     {
       npc = GetComponentInParent<NonPlayerCharacter>();
+      block = new MaterialPropertyBlock();
     }
 
     /// <summary>
-    /// The value rises by elapsed seconds until it reaches 1, then writes stop. The shader receives
-    /// (1 - value) / animateTime, so animateTime scales the amount written, not how long the fade
-    /// lasts.
+    /// The value rises by elapsed seconds divided by animateTime until it reaches 1, then writes stop.
+    /// The shader receives 1 - value, so animateTime sets how long the fade lasts.
     /// </summary>
     void Update()
     {
@@ -28,11 +29,13 @@ namespace Garrato
       {
         if (value < 1)
         {
-          value += Time.deltaTime;
+          value += Time.deltaTime / animateTime;
           foreach (SkinnedMeshRenderer skin in npc.avatar.GetSkinnedMeshRenderers())
           {
-            // This writes to sharedMaterial, so every renderer using that material sees the value.
-            skin.sharedMaterial.SetFloat(shaderProperty, (1 - value) / animateTime);
+            // This writes to the renderer's property block, so only this renderer sees the value.
+            skin.GetPropertyBlock(block);
+            block.SetFloat(shaderProperty, 1 - value);
+            skin.SetPropertyBlock(block);
           }
         }
       }
