@@ -62,6 +62,8 @@ namespace Garrato
             // showTime.
             if (currentStatusEffect == statusEffect)
             {
+                if (moveQueueTimer != null)
+                    moveQueueTimer.Cancel();
                 ContinueQueue();
             }
             else
@@ -77,13 +79,17 @@ namespace Garrato
             if (markerInstance != null)
             {
                 Questing.QuestManager.Instance.RemoveMarker(markerInstance);
+                if (moveQueueTimer != null)
+                    moveQueueTimer.Cancel();
                 moveQueueTimer = null;
+                currentStatusEffect = null;
                 markerInstance = null;
             }
         }
 
         void ShowStatusEffect(StatusEffectInstance statusEffect)
         {
+            currentStatusEffect = statusEffect;
             markerInstance = sceneMarker.CreateMarkerInstance();
             markerInstance.SetTarget(character, offset);
             markerInstance.sprite = statusEffect.statusEffect.statusEffectIcon;
@@ -101,6 +107,7 @@ namespace Garrato
             if (queuedStatusEffects.Count == 0)
             {
                 moveQueueTimer = null;
+                currentStatusEffect = null;
                 markerInstance = null;
                 return;
             }
