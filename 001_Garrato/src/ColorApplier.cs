@@ -16,6 +16,11 @@ namespace Garrato
         /// </summary>
         private Dictionary<Color, Dictionary<Material, Material>> overrideMaterials = new Dictionary<Color, Dictionary<Material, Material>>();
 
+        /// <summary>
+        /// Maps each coloured copy back to the material it was built from.
+        /// </summary>
+        private Dictionary<Material, Material> sourceMaterials = new Dictionary<Material, Material>();
+
         public bool multiplyColor = false;
         public bool enableOverrideMaterial = false;
         public Material meshOverrideMaterial;
@@ -44,6 +49,10 @@ namespace Garrato
             if (material == null)
                 return null;
 
+            Material source;
+            if (sourceMaterials.TryGetValue(material, out source))
+                material = source;
+
             if (!overrideMaterials.ContainsKey(color))
                 overrideMaterials[color] = new Dictionary<Material, Material>();
 
@@ -58,6 +67,7 @@ namespace Garrato
                 }
 
                 overrideMaterials[color][material] = mat;
+                sourceMaterials[mat] = material;
             }
 
             return overrideMaterials[color][material];
@@ -194,35 +204,40 @@ namespace Garrato
 
             Gradient gradient = new Gradient();
             gradient.mode = oldGradient.mode;
-            gradient.colorKeys = new GradientColorKey[oldGradient.colorKeys.Length];
-            gradient.alphaKeys = new GradientAlphaKey[oldGradient.alphaKeys.Length];
+            var oldColorKeys = oldGradient.colorKeys;
+            var oldAlphaKeys = oldGradient.alphaKeys;
+            var colorKeys = new GradientColorKey[oldColorKeys.Length];
+            var alphaKeys = new GradientAlphaKey[oldAlphaKeys.Length];
 
             // With multiplyColor true here, the else branches below are never taken.
-            for (int i = 0; i < gradient.colorKeys.Length; i++)
+            for (int i = 0; i < colorKeys.Length; i++)
             {
                 if (multiplyColor)
                 {
-                    gradient.colorKeys[i] = oldGradient.colorKeys[i];
-                    gradient.colorKeys[i].color *= newColor;
+                    colorKeys[i] = oldColorKeys[i];
+                    colorKeys[i].color *= newColor;
                 }
                 else
                 {
-                    gradient.colorKeys[i].color = newColor;
+                    colorKeys[i].color = newColor;
                 }
             }
 
-            for (int i = 0; i < gradient.alphaKeys.Length; i++)
+            for (int i = 0; i < alphaKeys.Length; i++)
             {
                 if (multiplyColor)
                 {
-                    gradient.alphaKeys[i] = oldGradient.alphaKeys[i];
-                    if (applyAlpha) gradient.alphaKeys[i].alpha *= newColor.a;
+                    alphaKeys[i] = oldAlphaKeys[i];
+                    if (applyAlpha) alphaKeys[i].alpha *= newColor.a;
                 }
                 else
                 {
-                    gradient.alphaKeys[i].alpha = newColor.a;
+                    alphaKeys[i].alpha = newColor.a;
                 }
             }
+
+            gradient.colorKeys = colorKeys;
+            gradient.alphaKeys = alphaKeys;
 
             return gradient;
         }
