@@ -389,13 +389,13 @@ public abstract class Container : MonoBehaviour, IInteractable, IComponentSaver,
     }
 
     /// <summary>
-    /// An empty take-all does nothing. Otherwise each item goes through the theft check
-    /// immediately.
+    /// An empty take-all does nothing. Otherwise each item's theft check is handled later in
+    /// OnInventoryClose.
     /// </summary>
     protected virtual void OnTakeAll(List<BaseItem> items) {
         if (items.Count == 0) return;
         foreach (BaseItem item in items) {
-            OnItemRemove(item, PlayerCharacter.instance, false, true);
+            OnItemRemove(item, PlayerCharacter.instance, false, false);
         }
     }
 
@@ -451,7 +451,8 @@ public abstract class Container : MonoBehaviour, IInteractable, IComponentSaver,
 
     public virtual void OnItemRemove(BaseItem item, CharacterBase remover, bool isQuickslot, bool checkIllegal) {
         modifiedInventory = true;
-        if (checkIllegal) {
+        bool cancelsAdd = playerAddedItems.Contains(item);
+        if (checkIllegal && !cancelsAdd) {
             if (IsIllegal(remover)) {
                 item.isStolen = true;
                 StealAIMessage message = new StealAIMessage();
@@ -470,7 +471,7 @@ public abstract class Container : MonoBehaviour, IInteractable, IComponentSaver,
         CharacterBase.ItemTakeEventType itemEvent = isQuickslot ? CharacterBase.ItemTakeEventType.notifyColorLast : CharacterBase.ItemTakeEventType.notifyImmediate;
         // The theft flag repeats the legality check, so it is false whenever checkIllegal is
         // false.
-        PlayerCharacter.instance.TriggerOnContainerItem(item, false, this, itemEvent, checkIllegal && IsIllegal(remover));
+        PlayerCharacter.instance.TriggerOnContainerItem(item, false, this, itemEvent, checkIllegal && !cancelsAdd && IsIllegal(remover));
     }
     public virtual void OnItemAdd(BaseItem item, CharacterBase adder, bool isQuickslot) {
         modifiedInventory = true;
