@@ -94,11 +94,11 @@ namespace Garrato
                     return;
                 }
 
-                if(navigator != null)
+                if(navigator != null && animator != null)
                 {
-                    // Scale multiplies each axis separately. Velocity (2,0,0) facing (1,0,0) gives
+                    // Dot projects velocity onto the facing direction. Velocity (2,0,0) facing (1,0,0) gives
                     // 2, and facing (0,0,1) gives 0.
-                    animator.SetFloat("forwardvelocity", Vector3.Scale(navigator.Velocity, transform.forward).magnitude);
+                    animator.SetFloat("forwardvelocity", Vector3.Dot(navigator.Velocity, transform.forward));
                 }
 
                 // The animator still gets velocity while loading or while time is stopped, but the
@@ -127,7 +127,10 @@ namespace Garrato
 
                 health -= damage;
 
-                animator.SetTrigger("flinch");
+                if (animator != null)
+                {
+                    animator.SetTrigger("flinch");
+                }
 
                 SoundManager.PlayAudioAtPoint(creatureData.hitSounds.Get(), transform.position, MixerGroup.sfx, 1, false, null);
 
@@ -147,7 +150,10 @@ namespace Garrato
             private void OnDeath()
             {
                 isDead = true;
-                animator.SetBool("dead", true);
+                if (animator != null)
+                {
+                    animator.SetBool("dead", true);
+                }
                 SoundManager.PlayAudioAtPoint(creatureData.deathSounds.Get(), transform.position, MixerGroup.sfx, 1, false, null);
 
                 if(behaviourTreeInstance != null)
