@@ -102,10 +102,11 @@ namespace Garrato
 
                 if (leveledStatusEffects.Count > 0 && applyLeveledDamage)
                 {
+                    float effectLevel = level == -1 ? WorldManager.instance.currentMap.GetClosestCellByGlobalPosition(transform.position).cellSettings.level : level;
                     foreach(var e in leveledStatusEffects)
                     {
-                        // Passes the stored level, which is still -1 if SetLevel never ran.
-                        character.ApplyEffect(e.GetLeveledStatusEffect(level), ownedObject.GetSingleOwner());
+                        // Uses the same level as the leveled damage above.
+                        character.ApplyEffect(e.GetLeveledStatusEffect(effectLevel), ownedObject.GetSingleOwner());
                     }
                 }
 
