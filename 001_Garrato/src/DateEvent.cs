@@ -35,7 +35,11 @@ namespace Garrato
             if(date > lastDate && date <= currentDate) {
                 onTrigger();
                 if(repeatEvery != null) {
-                    date += repeatEvery;
+                    while(date <= currentDate) {
+                        WorldDate previous = date;
+                        date += repeatEvery;
+                        if(!(date > previous)) break;
+                    }
                 } else {
                     return true;
                 }
