@@ -78,6 +78,7 @@ public class DeadBodyContainer : Container, ICharacterAvatarOwner {
     public override void LoadState(ComponentState saveData, SaveReason reason) {
         DeadBodyContainerState state = (DeadBodyContainerState)saveData;
         instanceData = state.instanceData;
+        saveWorldTime = state.saveWorldTime;
         if (!state.record.IsNull()) {
             record = state.record;
             Record r = WorldManager.instance.worldData.masterRecordTable.GetRecord(record.id, record.table, record.subtable);
