@@ -136,6 +136,9 @@ namespace Garrato
                         if (clearDefaultOutfit && item.item as ArmorItemData != null)
                             continue;
 
+                        if (clearDefaultNonOutfitItems && item.item as ArmorItemData == null)
+                            continue;
+
                         items.Add(item);
                     }
                 }
@@ -147,6 +150,9 @@ namespace Garrato
                     continue;
 
                 if (clearDefaultOutfit && item.item as ArmorItemData != null)
+                    continue;
+
+                if (clearDefaultNonOutfitItems && item.item as ArmorItemData == null)
                     continue;
 
                 items.Add(item);
