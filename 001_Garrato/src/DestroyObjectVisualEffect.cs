@@ -24,11 +24,13 @@ namespace Garrato
         private bool fadeIn = default;
 
         private float value;
+        private MaterialPropertyBlock block;
         private Avatar.CharacterAvatar avatar;
         private DeadBodyContainer deadBody;
 
         private void Start()
         {
+            block = new MaterialPropertyBlock();
             var character = GetComponentInParent<CharacterBase>();
             if(character != null)
             {
@@ -79,14 +81,16 @@ namespace Garrato
         {
             if(avatar != null && value < 1f && enableAnimation)
             {
-                // value rises by one per second and the animation stops once it reaches 1, about
-                // one second after start.
-                value += Time.deltaTime;
+                // value rises from 0 to 1 over animateTime seconds and the animation stops once it
+                // reaches 1.
+                value += Time.deltaTime / animateTime;
                 foreach(var renderer in avatar.GetSkinnedMeshRenderers())
                 {
-                    // This sets the float on the shared material, so every renderer using that
-                    // material changes too.
-                    renderer.sharedMaterial.SetFloat(shaderProperty, fadeIn ? value : (1f - value) / animateTime);
+                    // This writes to the renderer's property block, so only this avatar's
+                    // renderers change.
+                    renderer.GetPropertyBlock(block);
+                    block.SetFloat(shaderProperty, fadeIn ? value : 1f - value);
+                    renderer.SetPropertyBlock(block);
                 }
             }
         }
