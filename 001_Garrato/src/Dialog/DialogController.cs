@@ -274,9 +274,9 @@ namespace Garrato.Dialog
                 }
             }
 
-            // The goodbye is always the last entry, so any index below total-1 is a topic. This
-            // relies on exactly one goodbye entry being present.
-            if (index < innerCounter - 1)
+            // The goodbye, when present, is always the last entry, so any index whose outer index
+            // falls within orderedTopicNodes is a topic.
+            if (statementOuterIndex != -1 && statementOuterIndex < orderedTopicNodes.Count)
             {
                 currentFocusedTopic = orderedTopicNodes[statementOuterIndex];
 
