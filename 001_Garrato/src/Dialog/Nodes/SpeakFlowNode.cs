@@ -73,13 +73,13 @@ namespace Garrato.Dialog.Nodes
             NonPlayerCharacter character = graphAgent as NonPlayerCharacter;
             if (character != null && playClip != null && playClip.GetClip(character.avatar) != null)
             {
-                // With loopClip both the looped call and the plain play call run, one after the
-                // other.
+                // With loopClip the looped call runs; otherwise the plain play call runs.
                 if (loopClip)
                 {
                     character.animator.PlayLoopedOverridingAnimation(playClip, 0.1f, true);
                 }
-                character.animator.PlayOverridingAnimation(playClip, 0.1f, true);
+                else
+                    character.animator.PlayOverridingAnimation(playClip, 0.1f, true);
                 
             }
             
