@@ -93,7 +93,11 @@ namespace Garrato.Dialog
                     return "<" + input + ">";
                 // The left side is passed through name lookup first. Both sides are lowercased so
                 // the comparison ignores case.
-                string equalityValueA = SingleNameReplace(flowGraph, equalityBreakup[0].Trim().Trim('"')).ToLower().Trim();
+                string nameA = equalityBreakup[0].Trim().Trim('"');
+                string replacedA = SingleNameReplace(flowGraph, nameA);
+                if (replacedA == "[" + nameA + "]")
+                    return "<" + input + ">";
+                string equalityValueA = (replacedA ?? "").ToLower().Trim();
                 string equalityValueB = equalityBreakup[1].Trim().Trim('"').ToLower();
                 bool condition = false;
                 // "||" checks several values: <npc_race=elf||dwarf?x:y> is true if any of them
@@ -170,7 +174,7 @@ namespace Garrato.Dialog
                     condition = comparison == (int)v;
                 }
                 else
-                    condition = equalityValueB == v.ToString();
+                    condition = equalityValueB == v.ToString().ToLower();
                 if (inverseMode)
                     condition = !condition;
                 if (condition)
