@@ -101,12 +101,12 @@ namespace Garrato
                 }
             }
 
-            // Needs lineOfSightStart assigned. The ray is limited to distance and returns true
-            // when it hits static geometry.
+            // Needs lineOfSightStart assigned. The ray ends at the character's eyes and the check
+            // fails when it hits static geometry.
             if (requiresLineOfSight)
             {
                 var Direction = character.EyePosition - lineOfSightStart.position;
-                return Physics.Raycast(lineOfSightStart.transform.position, Direction, distance, GarratoGame.GetStaticLayers(), QueryTriggerInteraction.Ignore);
+                return !Physics.Raycast(lineOfSightStart.transform.position, Direction, Direction.magnitude, GarratoGame.GetStaticLayers(), QueryTriggerInteraction.Ignore);
             }
 
             return true;
