@@ -45,7 +45,7 @@ namespace Garrato
                 var meshRenderer = transform.GetComponent<MeshRenderer>();
                 var meshFilter = transform.GetComponent<MeshFilter>();
 
-                // Only the materials are copied; no mesh is assigned here.
+                // The materials are copied and the mesh is stored through MeshSerializer.
                 if (meshRenderer != null && meshFilter != null)
                 {
                     var newRenderer = distantObject.AddComponent<MeshRenderer>();
@@ -57,6 +57,7 @@ namespace Garrato
                     }
                     newRenderer.sharedMaterials = meshRenderer.sharedMaterials;
                     SetupRenderer(newRenderer);
+                    AddSerializedMesh(meshFilter.sharedMesh, distantObject);
                 }
             }
 
@@ -101,6 +102,7 @@ namespace Garrato
                     var childRender = new GameObject() { name = "Distant Renderer", transform = { parent = distantObject.transform, position = child.gameObject.transform.position, rotation = child.gameObject.transform.rotation, localScale = child.gameObject.transform.localScale } }.AddComponent<MeshRenderer>();
                     childRender.sharedMaterials = child.sharedMaterials;
                     SetupRenderer(childRender);
+                    AddSerializedMesh(child.gameObject.GetComponent<MeshFilter>().sharedMesh, childRender.gameObject);
                 }
             }
             return distantObject;
