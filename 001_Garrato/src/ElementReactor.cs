@@ -39,6 +39,7 @@ namespace Garrato
                 tickUpdateWait = new WaitForSeconds(tickUpdate);
                 while(true)
                 {
+                    interactingElements.RemoveAll(element => element == null);
                     for(int i = 0; i < interactingElements.Count; i++)
                     {
                         OnElementTick(interactingElements[i]);
