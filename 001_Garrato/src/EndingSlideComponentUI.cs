@@ -79,9 +79,8 @@ namespace Garrato {
         }
 
         private IEnumerator PlayVoice(SlidesetAsset.SlidesetSlide slide) {
-            // Yielding a number does not wait for that many seconds; Unity resumes after one
-            // frame.
-            yield return slide.voiceStartDelay;
+            // Waits the configured number of seconds before the voice starts.
+            yield return new WaitForSeconds(slide.voiceStartDelay);
             voiceInstance = SoundManager.PlayAudio(slide.voiceClip, MixerGroup.ui, 1, false);
         }
 
