@@ -156,6 +156,7 @@ namespace Garrato
             characterBounties = new Dictionary<RecordReference, BountyState>();
             variables = new Dictionary<RecordReference, Dictionary<string, object>>();
             modifiedFactionRelationships = new Dictionary<Faction, InterFactionRelationship>();
+            usedBountyHashes = new List<int>();
         }
 
         /// <summary>
@@ -168,6 +169,7 @@ namespace Garrato
             characterRelationships = state.characterRelationships;
             characterBounties = state.characterBounties;
             variables = state.variables;
+            usedBountyHashes = new List<int>();
         }
 
         /// <summary>
