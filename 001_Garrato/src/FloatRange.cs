@@ -17,15 +17,15 @@ namespace Garrato
     public class FloatRange
     {
         /// <summary>
-        /// The bounds are ints, so Random.Range uses its int overload, which excludes the end, and
-        /// returns whole numbers.
+        /// The bounds are ints, but are passed to Random.Range as floats, so its float overload is used,
+        /// which includes the end and returns fractional values.
         /// </summary>
         public int rangeStart;
         public int rangeEnd;
 
         float GetRandomValue()
         {
-            return Random.Range(rangeStart, rangeEnd);
+            return Random.Range((float)rangeStart, (float)rangeEnd);
         }
 
         /// <summary>
