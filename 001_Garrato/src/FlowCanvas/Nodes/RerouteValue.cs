@@ -71,6 +71,10 @@ namespace FlowCanvas.Nodes {
         }
 
         public void SetTarget(SetRerouteValue<T> target) {
+            if (_targetLabel == null) {
+                _targetLabel = new NodeReference<SetRerouteValue<T>>(target);
+                return;
+            }
             _targetLabel.Set(target);
         }
     }
