@@ -49,6 +49,7 @@ namespace Garrato.FoliageV2
 
       if (Application.isPlaying)
       {
+        CameraManager.OnCameraChange -= OnCurrentCameraChange;
         CameraManager.OnCameraChange += OnCurrentCameraChange;
         // The camera comes from CameraManager and is kept current by the change event, so auto
         // selection is turned off.
@@ -76,6 +77,11 @@ namespace Garrato.FoliageV2
 
     private void OnCurrentCameraChange()
     {
+      if (this == null)
+      {
+        CameraManager.OnCameraChange -= OnCurrentCameraChange;
+        return;
+      }
       SetCamera(CameraManager.CurrentCamera);
     }
 
