@@ -286,9 +286,9 @@ namespace Garrato
 
                         GraphicSettings graphicsSettings = (GraphicSettings)JsonUtility.FromJson(graphicsContent, typeof(GraphicSettings));
 
-                        // Level 0 is passed even for custom settings loaded from file, so after
-                        // loading the game reports preset 0 rather than -1.
-                        UpdateSettings(gameSettings, graphicsSettings, 0);
+                        // Custom settings loaded from file keep level -1, so they are still
+                        // treated as custom after loading.
+                        UpdateSettings(gameSettings, graphicsSettings, -1);
                     }
                 }
             }
