@@ -44,6 +44,13 @@ namespace Garrato
 
 		private void OnEnable()
 		{
+			// Colliders removed on an earlier enable leave only their cached shapes, so keep those.
+			if (boxColliders != null && GetComponent<Collider>() == null)
+			{
+				InteriorManager.Instance.RegisterVolume(this);
+				return;
+			}
+
 			boxColliders = new List<System.Tuple<Vector3, Vector3>>();
 			sphereColliders = new List<System.Tuple<Vector3, float>>();
 			foreach (Collider col in GetComponents<Collider>())
