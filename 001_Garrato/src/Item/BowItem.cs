@@ -399,7 +399,9 @@ namespace Garrato.Item
 			obj.AddComponent<Rigidbody>();
 
 			Projectile projectile = obj.AddComponent<Projectile>();
-			projectile.settings = projectileData.projectileSettings.Get();
+			var shotSettings = (ProjectileSettings)SerializationUtility.CreateCopy(projectileData.projectileSettings.Get());
+			shotSettings.mass *= itemData.ammoMassMultiplier.Get();
+			projectile.settings = shotSettings;
 			var collider = obj.AddComponent<BoxCollider>();
 			collider.isTrigger = true;
 
