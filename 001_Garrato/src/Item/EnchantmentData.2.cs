@@ -51,9 +51,9 @@ namespace Garrato.Item
                 return new List<LeveledEnchantmentData>();
 
             var list = new List<LeveledEnchantmentData>();
-            // Weights are not used here; every entry is equally likely.
-            int index = Random.Range(0, enchantments.Count);
-            list.AddRange(enchantments[index].GetEnchantments(requester));
+            // Weights are not used here; every entry is included.
+            foreach (var enchantment in enchantments)
+                list.AddRange(enchantment.GetEnchantments(requester));
             return list;
         }
         /// <summary>
