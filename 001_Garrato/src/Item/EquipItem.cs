@@ -246,6 +246,10 @@ namespace Garrato.Item
 
         private void RemoveEnchantmentInstances()
         {
+            if (enchantmentInstances == null)
+            {
+                return;
+            }
             foreach (EnchantmentInstance instance in enchantmentInstances)
             {
                 instance.OnUnEquip();
