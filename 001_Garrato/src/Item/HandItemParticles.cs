@@ -49,13 +49,11 @@ namespace Garrato.Item
         private void Awake()
         {
             CharacterBase character = GetComponentInParent<CharacterBase>();
-            if (character == null)
-            {
-                return;
-            }
-
             // Only set when the component sits under a character; otherwise faceUp never rotates.
-            characterAvatarTransform = character.avatar.transform;
+            if (character != null)
+            {
+                characterAvatarTransform = character.avatar.transform;
+            }
 
             // followPointToFixScaling requires makeFollowPoint to be assigned, or this throws.
             if (followPointToFixScaling)
@@ -91,6 +89,15 @@ namespace Garrato.Item
                 // The scale copies this object's local scale, not its world scale, times the
                 // multiplier; a multiplier of 0 collapses it.
                 makeFollowPoint.transform.localScale = transform.localScale * scaleMultiplication;
+            }
+
+            if (characterAvatarTransform == null)
+            {
+                CharacterBase character = GetComponentInParent<CharacterBase>();
+                if (character != null)
+                {
+                    characterAvatarTransform = character.avatar.transform;
+                }
             }
 
             if (characterAvatarTransform != null && faceUp != null)
