@@ -43,7 +43,7 @@ namespace Garrato.Item
                 new InteractionBaseData()
                 {
                     enabled = !tookItems,
-                    outlineRenderer = hideWhenTaken.GetComponentInChildren<MeshRenderer>(),
+                    outlineRenderer = hideWhenTaken != null ? hideWhenTaken.GetComponentInChildren<MeshRenderer>() : null,
                     outlineColor = InteractionOutlineColor.white,
                     name = objectName,
                 };
