@@ -13,6 +13,11 @@ namespace Garrato.Item
         public LeveledFloat knockbackStrength = new LeveledFloat(500f, 0f);
         public LeveledFloat successChance = new LeveledFloat(1f, 0f);
 
+        [NonSerialized]
+        private bool isEquipped;
+        [NonSerialized]
+        private int liveProjectiles;
+
         EquipItem EquippedItem
         {
             get => EnchantmentInstance.EquipItem;
@@ -20,35 +25,41 @@ namespace Garrato.Item
 
         public override void OnEquip()
         {
+            isEquipped = true;
             if(EquippedItem != null)
             {
+                EquippedItem.OnDamageTarget -= OnDamageTarget;
                 EquippedItem.OnDamageTarget += OnDamageTarget;
             }
         }
 
         public override void OnUnequip()
         {
-            if (EquippedItem != null)
+            isEquipped = false;
+            if (EquippedItem != null && liveProjectiles == 0)
             {
                 EquippedItem.OnDamageTarget -= OnDamageTarget;
             }
         }
 
         /// <summary>
-        /// Projectiles subscribe to the same item event, so each live projectile adds one more
-        /// handler until it is destroyed.
+        /// Projectiles share a single handler on the item event, which stays subscribed while
+        /// any projectile is alive or the item is equipped.
         /// </summary>
         public override void OnProjectileCreate(GameObject projectile)
         {
+            liveProjectiles++;
             if (EquippedItem != null)
             {
+                EquippedItem.OnDamageTarget -= OnDamageTarget;
                 EquippedItem.OnDamageTarget += OnDamageTarget;
             }
         }
 
         public override void OnProjectileDestroy(GameObject projectile)
         {
-            if (EquippedItem != null)
+            liveProjectiles = Math.Max(0, liveProjectiles - 1);
+            if (EquippedItem != null && !isEquipped && liveProjectiles == 0)
             {
                 EquippedItem.OnDamageTarget -= OnDamageTarget;
             }
