@@ -192,7 +192,7 @@ namespace Garrato.Item
 
                         Vector3 damageDirection = hit.point;
                         if (damageDirection == Vector3.zero)
-                            damageDirection = (curPoints[i] - lastPoints[i]) / 2;
+                            damageDirection = direction;
 
                         meleeItem.DamageIDamagable(damagable, damageDirection);
                     }
