@@ -470,12 +470,14 @@ namespace Garrato.Item
                 }
             }
 
-            // Killed victims get a ragdoll force of the normal knockback strength on the X and Z
-            // axes.
+            // Killed victims get a ragdoll force of the normal knockback strength away from the
+            // attacker on the X and Z axes.
             if (bodyPart.Character.Dead)
             {
                 var forceStrength = itemData.knockbackStrength.Get();
-                var force = new Vector3(forceStrength, 0, forceStrength);
+                var direction = bodyPart.Character.transform.position - Character.transform.position;
+                direction.y = 0;
+                var force = direction.normalized * forceStrength;
                 bodyPart.Character.avatar.ApplyForceToRagdoll(hitLocation, force);
             }
         }
