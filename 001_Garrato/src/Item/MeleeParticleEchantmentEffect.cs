@@ -136,14 +136,15 @@ namespace Garrato.Item
         }
 
         /// <summary>
-        /// Leaves the field pointing at the destroyed object, which Unity's null comparison then
-        /// treats as null, so CreateParticles can run again.
+        /// Clears the field at once, since Destroy only takes effect at the end of the frame, so
+        /// CreateParticles can run again.
         /// </summary>
         private void DestroyParticles()
         {
             if (particleInstance != null)
             {
                 GameObject.Destroy(particleInstance);
+                particleInstance = null;
             }
         }
 
