@@ -91,8 +91,7 @@ namespace Garrato.Item
             stateHandler.SetItem(this);
             stateHandler.Enable();
 
-            // Registers the handler's update loop; every equip adds one more registration of this
-            // callback.
+            // Registers the handler's update loop; OnUnEquip removes it again.
             CoroutineManager.RegisterUpdateLoop(stateHandler.Update);
 
             Character.TriggerHandStateHandlerChange(stateHandler);
@@ -130,7 +129,7 @@ namespace Garrato.Item
 
             if (stateHandler != null)
             {
-                CoroutineManager.RegisterUpdateLoop(stateHandler.Update);
+                CoroutineManager.UnregisterUpdateLoop(stateHandler.Update);
                 stateHandler.Disable();
             }
 
