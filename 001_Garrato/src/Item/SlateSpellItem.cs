@@ -126,12 +126,12 @@ namespace Garrato.Item
                 spellEffect.OnHoverStateChange(hoverState, itemData.spellData.Get().level);
             }
 
-            // Previews the mana cost on the player's mana bar while hovered; the same cost is sent
+            // Previews the mana cost on the player's mana bar while hovered; a zero delta is sent
             // when hover ends.
             MessagingSystem.SendLegacyMessage(new PlayerBarsUI.HoverModifyMaxedStatMessage()
             {
                 stat = PlayerCharacter.instance.Stats.mana,
-                delta = -GetManaCost(),
+                delta = hoverState ? -GetManaCost() : 0,
             });
         }
 
@@ -210,7 +210,7 @@ namespace Garrato.Item
                         {
                             return 0;
                         }
-                        return GetManaCost();
+                        return it.GetManaCost();
                     },
                     "Mana Usage").Indent(-1).LargeText();
             stats.Add(manaUsage);
@@ -383,13 +383,7 @@ namespace Garrato.Item
             }
             else if (sheathOnComplete)
             {
-                spellInstance.OnUnsheath();
-            }
-            // Scrolls are removed from the inventory here on every quick cast, before the removal
-            // that follows in TriggerQuickUse.
-            if (itemData.isSpellScroll.Get())
-            {
-                Character.Inventory.RemoveItem(this, 1, true, true);
+                spellInstance.OnSheath();
             }
         }
 
