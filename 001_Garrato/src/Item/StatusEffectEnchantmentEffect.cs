@@ -49,6 +49,9 @@ namespace Garrato.Item
         /// </summary>
         private StatusEffectInstance selfStatusEffectInstance;
 
+        private int liveProjectileCount;
+        private bool isEquipped;
+
         EquipItem EquippedItem
         {
             get => EnchantmentInstance.EquipItem;
@@ -103,6 +106,8 @@ namespace Garrato.Item
 
         public override void OnEquip()
         {
+            isEquipped = true;
+
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnEquip)
             {
                 ApplyStatusEffectToSelf();
@@ -110,6 +115,7 @@ namespace Garrato.Item
 
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnDamage && EquippedItem != null)
             {
+                EquippedItem.OnDamageTarget -= OnDamageTarget;
                 EquippedItem.OnDamageTarget += OnDamageTarget;
             }
 
@@ -138,6 +144,8 @@ namespace Garrato.Item
 
         public override void OnUnequip()
         {
+            isEquipped = false;
+
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnEquip)
             {
                 RemoveStatusEffectFromSelf();
@@ -145,9 +153,9 @@ namespace Garrato.Item
 
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnDamage && EquippedItem != null)
             {
-                // The handler stays subscribed while a bow is throwing, presumably so that
-                // projectiles still in flight can apply effects after unequip.
-                if (!(EquippedItem is BowItem bow && bow.IsThrowing))
+                // The handler stays subscribed while a projectile is alive or a bow is throwing,
+                // so that projectiles still in flight can apply effects after unequip.
+                if (liveProjectileCount == 0 && !(EquippedItem is BowItem bow && bow.IsThrowing))
                 {
                     EquippedItem.OnDamageTarget -= OnDamageTarget;
                 }
@@ -182,12 +190,14 @@ namespace Garrato.Item
         }
 
         /// <summary>
-        /// Each projectile adds another subscription, which OnProjectileDestroy balances.
+        /// Each projectile keeps the single subscription alive until the last one is destroyed.
         /// </summary>
         public override void OnProjectileCreate(GameObject projectile)
         {
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnDamage && EquippedItem != null)
             {
+                liveProjectileCount++;
+                EquippedItem.OnDamageTarget -= OnDamageTarget;
                 EquippedItem.OnDamageTarget += OnDamageTarget;
             }
         }
@@ -196,7 +206,15 @@ namespace Garrato.Item
         {
             if (triggerEvent == StatusEffectEnchantmentEffectEvent.OnDamage && EquippedItem != null)
             {
-                EquippedItem.OnDamageTarget -= OnDamageTarget;
+                if (liveProjectileCount > 0)
+                {
+                    liveProjectileCount--;
+                }
+
+                if (liveProjectileCount == 0 && !isEquipped)
+                {
+                    EquippedItem.OnDamageTarget -= OnDamageTarget;
+                }
             }
         }
 
