@@ -148,7 +148,7 @@ namespace Garrato.Item
                 }
 
                 // Use the last weight after the last level
-                if(level > cachedLevelWeights[cachedLevelWeights.Count - 1].rangeEnd)
+                if(level >= cachedLevelWeights[cachedLevelWeights.Count - 1].rangeEnd)
                 {
                     return cachedLevelWeights[cachedLevelWeights.Count - 1].rangeWeight;
                 }
@@ -160,11 +160,11 @@ namespace Garrato.Item
                     if (level >= cachedLevelWeights[i].rangeEnd)
                         continue;
 
-                    // Each range is matched by its end boundary and the previous range's start, so
+                    // Each range is matched by its end boundary and its own start, so
                     // a level equal to a shared boundary like 10 falls into the later range.
-                    if (level > cachedLevelWeights[i - 1].rangeStart)
+                    if (level >= cachedLevelWeights[i].rangeStart)
                     {
-                        return cachedLevelWeights[i - 1].rangeWeight;
+                        return cachedLevelWeights[i].rangeWeight;
                     }
                 }
 
