@@ -69,7 +69,7 @@ namespace Garrato
             {
                 if (cell == null)
                 {
-                    return 1 + addValue;
+                    return Math.Max(1, 1 + addValue);
                 }
 
                 realValue = cell.cellSettings.level + addValue;
