@@ -44,12 +44,12 @@ namespace Garrato
 
                 if (doShadows)
                 {
-                    if (Physics.Raycast(new Ray(position, position - lights[i].transform.position), dist,
+                    if (Physics.Raycast(new Ray(position, lights[i].transform.position - position), dist,
                             GarratoGame.GetStaticLayers(), queryTriggerInteraction: QueryTriggerInteraction.Ignore)) continue;
                 }
 
                 float lumin = GetLumin(lights[i].color) * lights[i].intensity;
-                brightnessAdd += dist / lights[i].range * lumin * RPGBalance.Instance.aiPerLightIntensity;
+                brightnessAdd += (1f - dist / lights[i].range) * lumin * RPGBalance.Instance.aiPerLightIntensity;
             }
 
             return brightnessAdd;
