@@ -379,7 +379,7 @@ namespace Garrato
                     // check if any cell behind the current cell is still in bounds, 
                     // and check if any cell in front of it is also out of bounds (in the negative)
                     // and check if the current cell is behind cells that are appart of the size of the cell array
-                    if (localX * gridSize.y + localY < cells.Count && localX * gridSize.y + localY >= 0)
+                    if (localY >= 0 && localY < gridSize.y && localX * gridSize.y + localY < cells.Count && localX * gridSize.y + localY >= 0)
                     {
                         float distance = Mathf.Sqrt(Mathf.Pow(x - position.x, 2) + Mathf.Pow(y - position.y, 2));
 
@@ -422,9 +422,8 @@ namespace Garrato
             {
                 for (int y = start.y; y < start.y + size.y; y++)
                 {
-                    // There is no bounds check, so a box reaching past the map throws or wraps
-                    // into another column.
-                    output.Add(cells[(x * gridSize.y) + y]);
+                    // Positions past the map edge add null entries.
+                    output.Add(GetCellByGridPosition(new Vector2Int(x, y)));
                 }
             }
 
@@ -850,14 +849,20 @@ namespace Garrato
 
         public void SaveCellState(CellData cell, SaveReason reason)
         {
-            // Cells whose state has no static or dynamic objects are not stored, so any entry
-            // saved earlier for that cell keeps its old value.
+            // Cells whose state has no static or dynamic objects are not stored, and any entry
+            // saved earlier for that cell is removed.
             SceneState cellState = cell.SaveState(reason);
             if (cellState != null)
             {
                 // if cells has no state, skip it
                 if (cellState.staticObjects.Count > 0 || cellState.dynamicObjects.Count > 0)
                     savedData.AddCell(cellState);
+                else
+                {
+                    int index = savedData.GetCellStateIndexByID(cellState.id);
+                    if (index != -1)
+                        savedData.cells.RemoveAt(index);
+                }
             }
         }
 
@@ -870,6 +875,12 @@ namespace Garrato
                     // if cells has no state, skip it
                     if (cellState.staticObjects.Count > 0 || cellState.dynamicObjects.Count > 0)
                         savedData.AddCell(cellState);
+                    else
+                    {
+                        int index = savedData.GetCellStateIndexByID(cellState.id);
+                        if (index != -1)
+                            savedData.cells.RemoveAt(index);
+                    }
                 }
 
                 // onComplete is given the state even when it was not stored, and it may be null.
