@@ -47,8 +47,12 @@ namespace Garrato
                 OnAttackComplete();
                 return;
             }
-            // targetCharacter is dereferenced here before the later null check, so a target must
-            // be set while updating.
+            // Distance is only read once targetCharacter is known to be non-null.
+            if (targetCharacter == null)
+            {
+                owner.DisableHeadLookat();
+                return;
+            }
             float dist = Vector3.Distance(targetCharacter.transform.position, owner.transform.position);
             bool isTooFar = dist > maxPlayDistance * aiScale;
             bool isTooClose = dist < minPlayDistance * aiScale;

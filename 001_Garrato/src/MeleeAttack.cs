@@ -199,8 +199,12 @@ namespace Garrato
                 return;
             }
             
-            // Distance is read before the null check below, so targetCharacter must be non-null
-            // here.
+            // Distance is only read once targetCharacter is known to be non-null.
+            if (targetCharacter == null)
+            {
+                owner.DisableHeadLookat();
+                return;
+            }
             var dist = Vector3.Distance(targetCharacter.transform.position, owner.transform.position);
             if (targetCharacter != null && dist < lookAtDistance && !owner.IsStunned)
             {
