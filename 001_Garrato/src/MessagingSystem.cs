@@ -65,7 +65,8 @@ namespace Garrato
             // subclasses.
             if (registeredLegacyListeners.ContainsKey(message.GetType()))
             {
-                foreach (var i in registeredLegacyListeners[message.GetType()])
+                foreach (var i in new List<KeyValuePair<object, System.Action<object>>>(
+                             registeredLegacyListeners[message.GetType()]))
                 {
                     i.Value?.Invoke(message);
                 }
@@ -81,7 +82,7 @@ namespace Garrato
             
             if (registeredListeners.ContainsKey(typeof(T)))
             {
-                foreach (var i in registeredListeners[typeof(T)])
+                foreach (var i in new List<object>(registeredListeners[typeof(T)]))
                 {
                     if (i is System.Action action)
                     {
@@ -108,7 +109,7 @@ namespace Garrato
             
             if (registeredListeners.ContainsKey(messageType))
             {
-                foreach (var i in registeredListeners[messageType])
+                foreach (var i in new List<object>(registeredListeners[messageType]))
                 {
                     if (i is System.Action<TParam0> onData)
                     {
@@ -143,7 +144,7 @@ namespace Garrato
             
             if (registeredListeners.ContainsKey(messageType))
             {
-                foreach (var i in registeredListeners[messageType])
+                foreach (var i in new List<object>(registeredListeners[messageType]))
                 {
                     if (i is System.Action<TParam0, TParam1> onData)
                     {
@@ -179,7 +180,7 @@ namespace Garrato
             
             if (registeredListeners.ContainsKey(messageType))
             {
-                foreach (var i in registeredListeners[messageType])
+                foreach (var i in new List<object>(registeredListeners[messageType]))
                 {
                     if (i is System.Action<TParam0, TParam1, TParam2> onData)
                     {
