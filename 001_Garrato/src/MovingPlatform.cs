@@ -85,7 +85,7 @@ namespace Garrato
             // insert fake zero point at the beginning
             PlatformPoint zeroPoint = new PlatformPoint();
             zeroPoint.targetPosition = Vector3.zero;
-            zeroPoint.targetRotation = transform.rotation.eulerAngles;
+            zeroPoint.targetRotation = Vector3.zero;
             points.Insert(0, zeroPoint);
             // A zero point is prepended so index 0 is the starting pose; movement therefore begins
             // toward the first authored point.
