@@ -95,7 +95,7 @@ namespace Garrato
         {
             SpawnVolumeSave data = (SpawnVolumeSave) saveData;
 
-            spawnedReferences = data.spawnedCharacters;
+            spawnedReferences = data.spawnedCharacters ?? new List<RecordReference>();
             lastSpawnTime = data.lastRespawn;
             lastCountReset = data.lastCountReset;
             
@@ -110,8 +110,8 @@ namespace Garrato
                 // If the count timer has also run out, every previously spawned slot counts as
                 // alive, so the refill is at full size. Otherwise only references whose record
                 // still resolves are counted, so characters that are gone lower the next spawn
-                // count. This comparison uses respawnTimer, not countResetTimer.
-                if (lastCountReset + SpawnList.respawnTimer < totalHours)
+                // count. This comparison uses countResetTimer.
+                if (lastCountReset + SpawnList.countResetTimer < totalHours)
                 {
                     current = spawnedReferences.Count;
                     lastCountReset = totalHours;
@@ -214,14 +214,7 @@ namespace Garrato
                 }
 
                 Faction spawnFaction = spawnContainerFaction;
-                // perGroup also creates only one faction per container in this loop, because all
-                // of a container's positions are collected under one dictionary entry.
-                if (container.enableFaction && container.factionAsset != null && container.factionType == NPCSpawnContainer.SpawnFactionType.perGroup)
-                {
-                    spawnFaction = Instantiate(container.factionAsset);
-                    spawnFaction.id += Guid.NewGuid().ToString();
-                    FactionManager.Instance.RegisterRuntimeFaction(spawnFaction);
-                }
+                int currentGroup = -1;
                 
                 for (int i = 0; i < positions.positions.Count; i++)
                 {
@@ -230,6 +223,16 @@ namespace Garrato
                     // check.
                     if (positions.characterIndices[i] < container.npcs.Count)
                     {
+                        // perGroup creates a new faction whenever the group changes, because all
+                        // of a container's positions are collected under one dictionary entry.
+                        if (container.enableFaction && container.factionAsset != null && container.factionType == NPCSpawnContainer.SpawnFactionType.perGroup && positions.groupIndices[i] != currentGroup)
+                        {
+                            currentGroup = positions.groupIndices[i];
+                            spawnFaction = Instantiate(container.factionAsset);
+                            spawnFaction.id += Guid.NewGuid().ToString();
+                            FactionManager.Instance.RegisterRuntimeFaction(spawnFaction);
+                        }
+                        
                         CharacterData characterData = container.npcs[positions.characterIndices[i]].characterData;
                         var statusEffects = new List<LeveledStatusEffect>();
 
@@ -352,6 +355,7 @@ namespace Garrato
                             yield return null;
                             toSpawn[data].characterIndices.Add(data.npcs.IndexOf(character));
                             toSpawn[data].positions.Add(position);
+                            toSpawn[data].groupIndices.Add(spawnedGroupPoints.Count - 1);
                             spawnedSelections.Add(character);
                         }
                     }
@@ -710,6 +714,7 @@ namespace Garrato
         {
             public List<Vector3> positions = new List<Vector3>();
             public List<int> characterIndices = new List<int>();
+            public List<int> groupIndices = new List<int>();
         }
 
         public List<NPCSelection> npcs;
