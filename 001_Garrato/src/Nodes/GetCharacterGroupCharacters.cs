@@ -114,13 +114,13 @@ namespace Garrato.Nodes
                 {
                     foreach (var cell in map.cells)
                     {
-                        // Only unspawned records are gathered by the scan, and only those whose
+                        // For the unspawned output only unspawned records are gathered by the scan, and only those whose
                         // stored data passes the group filter. With
                         // onlyScanDespawnedCharactersIfSpawnedOnce set, records with no cached
                         // state are skipped.
                         foreach (NPCRecord rec in cell.recordTable.RecordTable.GetRecords(typeof(NPCRecord)))
                         {
-                            if (unspawned && rec.SpawnedCharacter == null)
+                            if (!unspawned || rec.SpawnedCharacter == null)
                             {
                                 if (!unspawned || (!onlyScanDespawnedCharactersIfSpawnedOnce || rec.CachedCharacterState != null))
                                 {
