@@ -94,6 +94,9 @@ namespace Garrato.Nodes
 
 		public override void OnGraphStarted()
 		{
+			if (string.IsNullOrEmpty(message.messageName))
+				return;
+
 			Type messageType = Type.GetType(message.messageName);
 			if (messageType == null) 
 				return;
@@ -103,6 +106,9 @@ namespace Garrato.Nodes
 
 		public override void OnGraphStoped()
 		{
+			if (string.IsNullOrEmpty(message.messageName))
+				return;
+
 			Type messageType = Type.GetType(message.messageName);
 			if (messageType == null)
 				return;
