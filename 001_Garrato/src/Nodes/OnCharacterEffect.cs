@@ -63,6 +63,11 @@ namespace Garrato.Nodes
             if (record != null)
             {
                 record.OnCharacterSpawn -= OnSpawn;
+                if (record.SpawnedCharacter != null)
+                {
+                    record.SpawnedCharacter.OnStatusEffectAdd -= OnStatusEffectAdd;
+                    record.SpawnedCharacter.OnStatusEffectRemove -= OnStatusEffectRemove;
+                }
             }
         }
 
