@@ -59,6 +59,7 @@ namespace Garrato.Nodes
 
         public override void OnGraphStoped()
         {
+            GarratoGame.OnPlayerLoad -= OnPlayerLoad;
             if (PlayerCharacter.instance != null)
             {
                 PlayerCharacter.instance.OnContainerItem -= OnContainerItem;

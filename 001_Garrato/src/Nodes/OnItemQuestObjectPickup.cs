@@ -91,6 +91,7 @@ namespace Garrato.Nodes
                 return;
             }
 
+            GarratoGame.OnPlayerLoad -= OnPlayerLoad;
             if (PlayerCharacter.instance != null)
             {
                 PlayerCharacter.instance.OnPickup -= OnPickup;
