@@ -59,6 +59,7 @@ namespace Garrato.Nodes
 
             // Records that are missing or already dead count as dead at start, so a group partly
             // killed before the graph started still reaches its count.
+            currentCount = 0;
             for (int i = 0; i < questObject.characterRecords.Count; i++)
             {
                 var record = questObject.characterRecords[i].record.GetRecord<CharacterRecord>();
@@ -69,6 +70,29 @@ namespace Garrato.Nodes
                 else
                 {
                     currentCount++;
+                }
+            }
+        }
+
+        public override void OnGraphStoped()
+        {
+            if (questObject == null)
+            {
+                return;
+            }
+
+            if (!questObject.recordListMode)
+            {
+                WorldSingleton<CharacterManager>.Instance.OnDeath -= OnAnyCharacterDeath;
+                return;
+            }
+
+            for (int i = 0; i < questObject.characterRecords.Count; i++)
+            {
+                var record = questObject.characterRecords[i].record.GetRecord<CharacterRecord>();
+                if (record != null)
+                {
+                    record.OnCharacterDeath -= OnCharacterDeath;
                 }
             }
         }
