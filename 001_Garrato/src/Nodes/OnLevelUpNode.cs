@@ -38,12 +38,14 @@ namespace Garrato.Nodes
             else
             {
                 // Before the player exists, subscription waits for the player to load.
+                GarratoGame.OnPlayerLoad -= OnPlayerLoad;
                 GarratoGame.OnPlayerLoad += OnPlayerLoad;
             }
         }
 
         public override void OnGraphStoped()
         {
+            GarratoGame.OnPlayerLoad -= OnPlayerLoad;
             if (PlayerCharacter.instance != null)
             {
                 PlayerCharacter.instance.Stats.OnLevelUp -= OnLevelUp;
