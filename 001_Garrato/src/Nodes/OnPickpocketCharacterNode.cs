@@ -52,12 +52,14 @@ namespace Garrato.Nodes
             }
             else
             {
+                GarratoGame.OnPlayerLoad -= OnPlayerLoad;
                 GarratoGame.OnPlayerLoad += OnPlayerLoad;
             }
         }
 
         public override void OnGraphStoped()
         {
+            GarratoGame.OnPlayerLoad -= OnPlayerLoad;
             if (PlayerCharacter.instance != null)
             {
                 PlayerCharacter.instance.OnPickpocketItem -= OnPickpocketItem;
