@@ -45,13 +45,10 @@ namespace Garrato.Nodes
             {
                 return;
             }
-            // The input is written before the read below, so any operation combines the input with
-            // itself.
-            faction.SetVariable(character, variableID, value);
             if (operation != OperationMethod.Set)
             {
-                object currentValue = faction.GetVariable(character, variableID);
-                // Because of the earlier write, Multiply with input 3 stores 3 × 3 = 9.
+                float currentValue = faction.GetVariable<float>(character, variableID);
+                // The stored value is combined with the input, e.g. Multiply of 2 with input 3 stores 6.
                 faction.SetVariable(character, variableID, (float)OperationTools.Operate((float)currentValue, (float)value, operation));
             }
             else
