@@ -45,15 +45,11 @@ namespace Garrato.Nodes
             {
                 return;
             }
-            // This write happens first, so the value read back below is the input itself, not the
-            // earlier stored value.
-            faction.SetVariable(character, variableID, value);
             if (operation != OperationMethod.Set)
             {
-                object currentValue = faction.GetVariable(character, variableID);
-                // Because of the earlier write, Add with input 5 stores 5 + 5 = 10 whatever was
-                // there before.
-                faction.SetVariable(character, variableID, OperationTools.Operate((int)currentValue, value, operation));
+                int currentValue = faction.GetVariable<int>(character, variableID);
+                // Add with input 5 stores the earlier stored value plus 5.
+                faction.SetVariable(character, variableID, OperationTools.Operate(currentValue, value, operation));
             }
             else
             {
