@@ -26,6 +26,7 @@ namespace Garrato.Nodes
 
             if (character != null)
             {
+                character.Record.OnCharacterSpawn += OnCharacterSpawn;
                 OnCharacterSpawn(character);
                 return;
             }
@@ -37,11 +38,15 @@ namespace Garrato.Nodes
         }
 
         /// <summary>
-        /// Only the spawned character's handlers are removed here; the record's spawn subscription
-        /// stays.
+        /// Removes the spawned character's handlers and the record's spawn subscription.
         /// </summary>
         public override void OnGraphStoped()
         {
+            if (targetCharacter.GetRecord(this) != null)
+            {
+                targetCharacter.GetRecord(this).OnCharacterSpawn -= OnCharacterSpawn;
+            }
+
             character = targetCharacter.GetCharacter(this);
             if (character != null)
             {
