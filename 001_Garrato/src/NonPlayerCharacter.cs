@@ -65,7 +65,7 @@ namespace Garrato
 		{
 			get
 			{
-				if (aiController.Targetter.CurrentTarget != null)
+				if (aiController != null && aiController.Targetter.CurrentTarget != null)
 				{
 					return true;
 				}
@@ -790,7 +790,8 @@ namespace Garrato
 		{
 			OnDialogEnd?.Invoke(PlayerCharacter.instance);
 			var ai = aiController;
-			ai.Targetter.RecalculateTarget();
+			if (ai != null)
+				ai.Targetter.RecalculateTarget();
 		}
 
 		#region IQuicklootable
