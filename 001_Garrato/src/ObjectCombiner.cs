@@ -69,6 +69,7 @@ namespace Garrato
 			// The merge runs on a clone, so the source stays untouched until the merge succeeds.
 			// The clone is reset to an identity local transform under the source's parent.
 			GameObject resultObject = GameObject.Instantiate(gameObject);
+			resultObject.GetComponent<ObjectCombiner>().mergeOnPlay = false;
 
 			if (gameObject.transform.parent != null)
 			{
@@ -265,7 +266,10 @@ namespace Garrato
 					newC = newCol;
 				}
 
-				newC.isTrigger = collider.isTrigger;
+				if (newC != null)
+				{
+					newC.isTrigger = collider.isTrigger;
+				}
 
 				newCollider.transform.parent = newObject.transform;
 				// World position and rotation are copied, but the source's local scale is used as
@@ -293,9 +297,9 @@ namespace Garrato
 
 			foreach (Collider collider in colliders)
 			{
-				// Euler difference from the root. For example, a child at (0,90,0) under a root at
+				// Rotation relative to the root. For example, a child at (0,90,0) under a root at
 				// (0,30,0) gives (0,60,0).
-				Quaternion rotation = Quaternion.Euler(collider.gameObject.transform.rotation.eulerAngles - gameObject.transform.rotation.eulerAngles);
+				Quaternion rotation = Quaternion.Inverse(gameObject.transform.rotation) * collider.gameObject.transform.rotation;
 
 				GameObject rotObj = null;
 
