@@ -70,14 +70,14 @@ namespace Garrato
         {
             PlayerCharacter player = PlayerCharacter.instance;
 
-            if (!PickpocketSuccess(player, slotUI.item, slotUI.stack.Count))
+            if (!PickpocketSuccess(player, slotUI.item, 1))
             {
                 TriggerOnPickpocketFailure(slotUI.item, player);
                 player.CloseDuelInventory();
                 return;
             }
             
-            // Only one item is moved, though the odds were weighed on the whole stack count.
+            // Only one item is moved, and the odds are weighed on that single item.
             player.Inventory.RemoveItem(slotUI.item, 1, false);
             character.Inventory.AddItem(slotUI.item);
             
