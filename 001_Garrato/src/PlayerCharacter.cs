@@ -141,6 +141,8 @@ namespace Garrato
 
 		private const float updateLOSCharactersDelay = 1f;
 
+		private Coroutine npcLineOfSightRoutine;
+
 		private bool cheatMode;
 
 		private float previousSlopeLimit;
@@ -508,9 +510,9 @@ namespace Garrato
 			currentController.loadMode = true;
 			currentController.OnSwitch();
 			GarratoSettings.AddToSettingsChange(OnSettingsChange);
-			// Detection polling runs from Init for the player's lifetime and stops once Dead is
-			// true.
-			StartCoroutine(UpdateNPCLineOfSight());
+			// Detection polling starts in Init, stops once Dead is true and is started again by
+			// Revive.
+			npcLineOfSightRoutine = StartCoroutine(UpdateNPCLineOfSight());
 			EnemyTracker.OnBattleModeChange += TriggerBattleAngryFace;
 		}
 
@@ -1121,6 +1123,11 @@ namespace Garrato
 			}
 			avatar.DisableRagdoll();
 			GameUI.deathLayer.CloseLayer();
+			if (npcLineOfSightRoutine != null)
+			{
+				StopCoroutine(npcLineOfSightRoutine);
+			}
+			npcLineOfSightRoutine = StartCoroutine(UpdateNPCLineOfSight());
 		}
 
 		public static PlayerCharacter SpawnPlayer(Vector3 position, Quaternion rotation, MapData map, CharacterData characterData, CharacterInstanceData instanceData = null)
