@@ -304,6 +304,11 @@ namespace Garrato
 		/// </summary>
 		public void ForceLookAt(IInteractable lookAt, bool enableOutline)
 		{
+			if (currentLookAt != lookAt)
+			{
+				ClearLookAt();
+			}
+
 			SetLookAt(lookAt, enableOutline);
 			lookAtForced = true;
 		}
