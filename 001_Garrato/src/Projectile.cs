@@ -440,9 +440,10 @@ namespace Garrato
 			TryToStickToObject(collider, position, true);
 
 			if(settings.knockbackForce > 0 && character != null && character.Navigator != null) {
-				// Velocity stays zero on a kinematic body, so this direction is a normalized zero
-				// vector.
-				var dir = rigidBodyComp.velocity.normalized;
+				// Velocity stays zero on a kinematic body, so the direction comes from the
+				// displacement of the current step.
+				var dir = (transform.position - lastPosition).normalized;
+				if (dir == Vector3.zero) dir = shootDirection;
 				character.Navigator?.Knockback(dir, settings.knockbackForce);
 			}
 
