@@ -316,12 +316,22 @@ namespace Garrato
             missile.onHitSounds = onHitSounds;
 
             missile.owner = Owner;
-            // The closure captures this projectile's damage share so each hit uses the multiplier
-            // it was fired with.
+            bool firedAsHardAttack = isHardAttack;
+            // The closure captures this projectile's damage share and attack kind so each hit uses
+            // the values it was fired with.
             missile.OnHit +=
                 (pos, dam, hit) =>
                 {
-                    OnSpellHit(missile.owner, pos, dam, hit, damageMultiplier);
+                    bool currentHardAttack = isHardAttack;
+                    isHardAttack = firedAsHardAttack;
+                    try
+                    {
+                        OnSpellHit(missile.owner, pos, dam, hit, damageMultiplier);
+                    }
+                    finally
+                    {
+                        isHardAttack = currentHardAttack;
+                    }
                 };
 
             if (attachShootSoundToProjectile)
