@@ -37,6 +37,7 @@ namespace Garrato.Questing
 
             // Pickups are only learned about when their GuidComponent enables, so an item that was
             // already enabled before this subscription is not tracked until it enables again.
+            GuidComponentRegistrar.OnGUIDComponentEnable -= OnGUIDComponentEnable;
             GuidComponentRegistrar.OnGUIDComponentEnable += OnGUIDComponentEnable;
         }
         public override SceneMarkerData[] CreateMarkerInstances(SceneMarkerData marker, QuestData questData)
