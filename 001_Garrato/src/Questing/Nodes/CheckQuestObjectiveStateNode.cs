@@ -41,7 +41,7 @@ namespace Garrato.Questing.Nodes
             if (phase == null || objective == null)
                 return false;
 
-            return instance.GetObjectiveState(phase, phase.questObjectives.IndexOf(objective)) == state;
+            return (instance.GetObjectiveState(phase, phase.questObjectives.IndexOf(objective)) == state) != inverse;
         }
     }
 }
