@@ -71,6 +71,9 @@ namespace Garrato.Questing.Nodes
             object value = GetValue();
             System.Type t = GetVariableType();
 
+            if (value == null && (t == typeof(float) || t == typeof(int)))
+                return false;
+
             // value and compareValue must both hold the variable's type here, or the casts throw.
             if (t == typeof(float))
             {
@@ -99,7 +102,7 @@ namespace Garrato.Questing.Nodes
                 object value = q.GetInstance().GetVariable(customVariableName);
                 // Bool values come back XOR-ed with invert: stored true with invert false gives
                 // true, and with invert true gives false.
-                if(value.GetType() == typeof(bool)) {
+                if(value != null && value.GetType() == typeof(bool)) {
                     return (bool)value == invert ? false : true;
                 }
                 else
@@ -115,7 +118,7 @@ namespace Garrato.Questing.Nodes
             // The stored value is read by the variable's friendlyID from the quest that
             // variableRef points at.
             object val = (variableRef.GetQuest().GetInstance().GetVariable(qv.friendlyID));
-            if (val.GetType() == typeof(bool))
+            if (val != null && val.GetType() == typeof(bool))
             {
                 return (bool)val == invert ? false : true;
             }
