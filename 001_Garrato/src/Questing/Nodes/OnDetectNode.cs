@@ -55,13 +55,15 @@ namespace Garrato.Questing.Nodes
 
 		public override void OnGraphStoped()
 		{
-			// Handlers are removed only while a player instance exists.
+			GarratoGame.OnPlayerLoad -= RegisterEvents;
+			// Detect handlers are removed only while a player instance exists.
 			if (PlayerCharacter.instance != null)
 				UnRegisterEvents();
 		}
 
 		void RegisterEvents()
 		{
+			UnRegisterEvents();
 			PlayerCharacter.instance.OnNPCDetectStart += OnNPCDetectStart;
 			PlayerCharacter.instance.OnNPCDetectStop += OnNPCDetectStop;
 		}
