@@ -12,6 +12,7 @@ namespace Garrato.Questing.Nodes
 	{
 		public QuestEventGraphRef questEvent = new QuestEventGraphRef();
 		private FlowOutput output;
+		private QuestEvent subscribedEvent;
 		protected override void RegisterPorts()
 		{
 			output = AddFlowOutput("On Trigger", "");
@@ -22,7 +23,19 @@ namespace Garrato.Questing.Nodes
 			QuestEvent e = questEvent.GetEvent(this);
 			// An unresolved event means no subscription, so the node never fires.
 			if (e != null)
+			{
 				e.onTrigger += OnTrigger;
+				subscribedEvent = e;
+			}
+		}
+
+		public override void OnGraphStoped()
+		{
+			if (subscribedEvent != null)
+			{
+				subscribedEvent.onTrigger -= OnTrigger;
+				subscribedEvent = null;
+			}
 		}
 
 		private void OnTrigger()
