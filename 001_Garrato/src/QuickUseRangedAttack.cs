@@ -42,6 +42,7 @@ namespace Garrato
         {
             base.Init(owner, OnAttackComplete);
             owner.DisableHeadLookat();
+            startedTime = Time.time;
 
             item = GetBestItem(owner);
         }
