@@ -28,6 +28,12 @@ namespace Garrato
             ammoItem = ((EquipItem)item).itemData;
             if (ammoItem == null) return;
 
+            if (owningCharacter != null && owningCharacter.Inventory != null)
+            {
+                owningCharacter.Inventory.OnInventoryChange -= UpdateArrowCount;
+                owningCharacter.Inventory.OnInventoryChange += UpdateArrowCount;
+            }
+
             UpdateArrowCount();
         }
 
@@ -38,8 +44,8 @@ namespace Garrato
         }
 
         /// <summary>
-        /// Detaches from OnInventoryChange on the owner's inventory; this component never
-        /// subscribes in its own code.
+        /// Detaches from OnInventoryChange on the owner's inventory; this component
+        /// subscribes in Init.
         /// </summary>
         private void OnDestroy()
         {
