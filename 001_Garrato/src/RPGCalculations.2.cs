@@ -63,7 +63,7 @@ public class CharSkillsDataList {
 }
 
 /// <summary>
-/// Each flag maps to a CoreStats id. heavyWeapon is not part of GetMajorSkills or SetMajorSkills.
+/// Each flag maps to a CoreStats id. heavyWeapon is part of GetMajorSkills and SetMajorSkills.
 /// </summary>
 [Serializable]
 public class CharMajorSkillsDataList {
@@ -93,6 +93,7 @@ public class CharMajorSkillsDataList {
 		if (lightArmor) skills.Add(CoreStats.lightArmor);
 		if (lightWeapon) skills.Add(CoreStats.lightWeapon);
 		if (fineWeapon) skills.Add(CoreStats.fineWeapon);
+		if (heavyWeapon) skills.Add(CoreStats.heavyWeapon);
 		if (alchemy) skills.Add(CoreStats.alchemy);
 		if (stealth) skills.Add(CoreStats.stealth);
 		if (thievery) skills.Add(CoreStats.thievery);
@@ -116,6 +117,7 @@ public class CharMajorSkillsDataList {
 			if (skill == CoreStats.lightArmor) lightArmor = true;
 			if (skill == CoreStats.lightWeapon) lightWeapon = true;
 			if (skill == CoreStats.fineWeapon) fineWeapon = true;
+			if (skill == CoreStats.heavyWeapon) heavyWeapon = true;
 			if (skill == CoreStats.alchemy) alchemy = true;
 			if (skill == CoreStats.stealth) stealth = true;
 			if (skill == CoreStats.thievery) thievery = true;
