@@ -9,9 +9,10 @@ namespace Garrato
         bool IRangedSpellEffect.GetAimDirection(Vector3 startPosition, Vector3 targetPosition, CharacterBase caster,
             float spellLevel, out Vector3 direction)
         {
-            // Only the vertical component comes from the level; x and z are fixed at 1 before
-            // normalizing.
-            direction = new Vector3(1f, verticalHeight.GetValue(spellLevel), 1f).normalized;
+            // Only the vertical component comes from the level; x and z point from the start toward
+            // the target before normalizing.
+            Vector3 horizontal = Vector3.ProjectOnPlane(targetPosition - startPosition, Vector3.up).normalized;
+            direction = new Vector3(horizontal.x, verticalHeight.GetValue(spellLevel), horizontal.z).normalized;
 
             // Succeeds only while the target is within the leveled distance.
             return Vector3.Distance(startPosition, targetPosition) <= distance.GetValue(spellLevel);
