@@ -46,9 +46,13 @@ namespace Garrato.RecordSystem
         /// </summary>
         public override List<Record> GetRecordsSlow(System.Type filter = null)
         {
+            if (table == null)
+            {
+                return new List<Record>();
+            }
             if (filter != null)
             {
-                if (table.GetType().GetGenericArguments()[0] != filter)
+                if (typeof(SORecord) != filter)
                 {
                     return new List<Record>();
                 }
