@@ -55,8 +55,8 @@ namespace Garrato.RecordSystem
                 return;
             }
             
-            // loadingCoroutine is never assigned here, so unloading cannot stop this task.
-            CoroutineManager.RunExternalCoroutine(LoadTask(reason, onComplete));
+            // loadingCoroutine is stored here so unloading can stop this task.
+            loadingCoroutine = CoroutineManager.RunExternalCoroutine(LoadTask(reason, onComplete));
         }
 
         public void OnCellUnloadScene()
