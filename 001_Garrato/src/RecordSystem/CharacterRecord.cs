@@ -268,7 +268,7 @@ namespace Garrato.RecordSystem
 
         /// <summary>
         /// A live character is captured into a fresh state. A despawned one reuses the state cached
-        /// at despawn or death, without touching base or transform data.
+        /// at despawn or death, alongside its base and transform data.
         /// </summary>
         public override RecordState SaveRecord()
         {
@@ -282,7 +282,7 @@ namespace Garrato.RecordSystem
             else
             {
                 state.characterState = cachedState;
-                return state;
+                return SaveRecord(state);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Garrato.RecordSystem
             }
             else if (StoredCharacterData == null)
             {
-                characterRecordState.unspawnedCharacterDataParameter = instancedCharacterData.Save();
+                characterRecordState.unspawnedCharacterDataParameter = instancedCharacterData?.Save();
             }
 
             return state;
@@ -419,9 +419,8 @@ namespace Garrato.RecordSystem
             newRecord.characterData = this.characterData?.Copy();
             newRecord.characterInstanceData = this.characterInstanceData?.Copy();
             newRecord.customFriendlyID = this.customFriendlyID;
-            // The list is shared with the copy, not cloned, so ownership edits affect both
-            // records.
-            newRecord.ownedVolumes = ownedVolumes;
+            // The list is cloned for the copy, so each record keeps its own home index aligned.
+            newRecord.ownedVolumes = ownedVolumes == null ? null : new List<RecordID>(ownedVolumes);
             newRecord.homeOwnedVolume = homeOwnedVolume;
 
             return newRecord;

@@ -61,7 +61,7 @@ namespace Garrato.RecordSystem
             else
             {
                 state.characterState = cachedState;
-                return state;
+                return SaveRecord(state);
             }
         }
 
