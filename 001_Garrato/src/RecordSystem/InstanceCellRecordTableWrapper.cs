@@ -63,8 +63,15 @@ namespace Garrato.RecordSystem
 
             Vector3 position = instanceRecord.GetPosition();
 
-            // GetMapById returning null for an unknown mapID would throw here.
-            CellData cellData = worldData.GetMapById(instanceRecord.transform.mapID).GetClosestCellByGlobalPosition(position, false);
+            // GetMapById returns null for an unknown mapID.
+            MapData map = worldData.GetMapById(instanceRecord.transform.mapID);
+
+            if (map == null)
+            {
+                return false;
+            }
+
+            CellData cellData = map.GetClosestCellByGlobalPosition(position, false);
 
             if (cellData == null)
             {
