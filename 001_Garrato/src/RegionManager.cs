@@ -85,7 +85,7 @@ namespace Garrato
                 }
                 else
                 {
-                    ambientLightingSettings.effectStrength = Mathf.Clamp(volumeTransitionAmount, 1.0f, 0.0f);
+                    ambientLightingSettings.effectStrength = Mathf.Clamp(volumeTransitionAmount, 0.0f, 1.0f);
                 }
                 
                 hasColorA = true;
@@ -153,7 +153,7 @@ namespace Garrato
                 }
                 else
                 {
-                    fogSettings.effectStrength = Mathf.Clamp(volumeTransitionAmount, 1.0f, 0.0f);
+                    fogSettings.effectStrength = Mathf.Clamp(volumeTransitionAmount, 0.0f, 1.0f);
                 }
                 
                 hasColorA = true;
@@ -231,6 +231,8 @@ namespace Garrato
                                 DestroyVolume(volumeB);
                             }
                     
+                            volumeB = null;
+                            regionB = null;
                             volumeA = CreateVolume(newRegion);
                             regionA = newRegion;
                         }
@@ -315,11 +317,20 @@ namespace Garrato
                     regionB = null;
                 }
             }
+            else if (regionB != null)
+            {
+                // Without two volumes to fade, the ambient and fog blend still runs its course.
+                volumeTransitionAmount += Time.deltaTime * manager.postProcessTransitionSpeed;
+                if (volumeTransitionAmount >= 1)
+                {
+                    regionB = null;
+                }
+            }
         }
 
         /// <summary>
-        /// Weighted pick. With weights 1 and 3, selectNumber lies in 0..4. Cumulative sums are 1
-        /// and 4, so 0–1 selects the first event and 2–4 the second. The chosen event then rolls
+        /// Weighted pick. With weights 1 and 3, selectNumber lies in 0..3. Cumulative sums are 1
+        /// and 4, so 0 selects the first event and 1–3 the second. The chosen event then rolls
         /// its own chance. At most one event is tried per call.
         /// </summary>
         private void TryTriggerRandomEvent()
@@ -332,7 +343,7 @@ namespace Garrato
                 weightSum += randomEvents[i].weight;
             }
 
-            int selectNumber = UnityEngine.Random.Range(0, weightSum + 1);
+            int selectNumber = UnityEngine.Random.Range(0, weightSum);
 
             weightSum = 0;
 
@@ -340,7 +351,7 @@ namespace Garrato
             {
                 weightSum += randomEvents[i].weight;
 
-                if (weightSum >= selectNumber)
+                if (weightSum > selectNumber)
                 {
                     if (UnityEngine.Random.value < randomEvents[i].chance)
                     {
