@@ -312,8 +312,8 @@ namespace Garrato
 
         /// <summary>
         /// targetCharacter here is a flag that shadows the field: true aims at the recorded target
-        /// point, false continues past it. Original RichAI values are saved every call, so the
-        /// second call saves the rush values already set by the first.
+        /// point, false continues past it. Original RichAI values are saved only on the first call,
+        /// so the second call keeps them.
         /// </summary>
         private void CalculateDestination(bool targetCharacter)
         {
@@ -351,13 +351,15 @@ namespace Garrato
             if (owner.Navigator as RichAINavigator)
             {
                 RichAI richAI = (owner.Navigator as RichAINavigator).RichAI;
-                originalRotationSpeed = richAI.rotationSpeed;
+                if (targetCharacter)
+                {
+                    originalRotationSpeed = richAI.rotationSpeed;
+                    originalSlowWhenNotFacingTarget = richAI.slowWhenNotFacingTarget;
+                    originalSlowdownSpeed = richAI.slowdownTime;
+                }
+
                 richAI.rotationSpeed = rushRotationSpeed;
-
-                originalSlowWhenNotFacingTarget = richAI.slowWhenNotFacingTarget;
                 richAI.slowWhenNotFacingTarget = false;
-
-                originalSlowdownSpeed = richAI.slowdownTime;
                 richAI.slowdownTime = 0.0f;
             }
 
