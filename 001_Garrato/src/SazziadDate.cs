@@ -104,17 +104,16 @@ public class SazziadDate
 
         string ordunits = "";
 
-        // The empty loop divides the value down to its last digit once the tens word is chosen.
-        // That leaves the leading digit, not the units digit, e.g. 35 becomes 3, giving "thirty
-        // third".
-        if (((float)value / 90f) > 1) { ordunits += "ninety "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 80f) > 1) { ordunits += "eighty "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 70f) > 1) { ordunits += "seventy "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 60f) > 1) { ordunits += "sixty "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 50f) > 1) { ordunits += "fifty "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 40f) > 1) { ordunits += "forty "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 30f) > 1) { ordunits += "thirty "; for (; value >= 10; value /= 10) ; ; }
-        else if (((float)value / 20f) > 1) { ordunits += "twenty "; for (; value >= 10; value /= 10) ; ; }
+        // The value is reduced to its units digit once the tens word is chosen, e.g. 35 becomes 5,
+        // giving "thirty fifth".
+        if (((float)value / 90f) > 1) { ordunits += "ninety "; value %= 10; }
+        else if (((float)value / 80f) > 1) { ordunits += "eighty "; value %= 10; }
+        else if (((float)value / 70f) > 1) { ordunits += "seventy "; value %= 10; }
+        else if (((float)value / 60f) > 1) { ordunits += "sixty "; value %= 10; }
+        else if (((float)value / 50f) > 1) { ordunits += "fifty "; value %= 10; }
+        else if (((float)value / 40f) > 1) { ordunits += "forty "; value %= 10; }
+        else if (((float)value / 30f) > 1) { ordunits += "thirty "; value %= 10; }
+        else if (((float)value / 20f) > 1) { ordunits += "twenty "; value %= 10; }
 
         else if (((float)value / 10f) > 1)
         {
