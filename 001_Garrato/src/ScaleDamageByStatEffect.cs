@@ -29,11 +29,12 @@ namespace Garrato
 
         private float OnDamage(float damage, DamageContext context)
         {
-            // Without inversion the factor is minus the fill fraction, so damage changes sign;
+            // Without inversion the factor is the fill fraction;
             // inverted it is one minus fill, e.g. 25% health gives 0.75.
-            var effect = 0f + (invertStatValue?1:0) - GetStat(TargetCharacter).Percentage;
-            // Full scale only at an empty stat, e.g. scale 2 at 25% health with inversion gives
-            // 1.5 times damage.
+            var fill = GetStat(TargetCharacter).Percentage;
+            var effect = invertStatValue ? 1f - fill : fill;
+            // Full scale at a full stat, or with inversion at an empty one, e.g. scale 2 at 25%
+            // health with inversion gives 1.5 times damage.
             float scale = scaleDamage.GetValue(Level) * effect;
             damage *= scale;
             return damage;
