@@ -127,9 +127,9 @@ namespace Garrato
         {
             // In create and load mode the load callback fires; in save mode the collected state
             // goes to the save callback.
-            if (stackMode != StackMode.save && OnStackLoadComplete != null)
+            if (stackMode != StackMode.save)
             {
-                OnStackLoadComplete.Invoke();
+                OnStackLoadComplete?.Invoke();
                 return;
             }
             
