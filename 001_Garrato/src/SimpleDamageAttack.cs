@@ -385,7 +385,8 @@ namespace Garrato
                 {
                     shortestDistance = hit.distance;
                     target = bodyPart;
-                    hitLocation = hit.point;
+                    // Overlaps at the start of the cast report a zero point, so the collider's bounds centre is used instead.
+                    hitLocation = hit.distance == 0 && hit.point == Vector3.zero ? hit.collider.bounds.center : hit.point;
                 }
             }
 
@@ -456,7 +457,8 @@ namespace Garrato
             if (hasDisabledPhysics)
             {
                 hasDisabledPhysics = false;
-                owner.Navigator.EnablePhysics();
+                if (owner.Navigator != null)
+                    owner.Navigator.EnablePhysics();
             }
             
             owner.DisableHeadLookat();
