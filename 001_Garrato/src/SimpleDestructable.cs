@@ -42,6 +42,8 @@ namespace Garrato
 
         private float totalHealth;
 
+        private bool destructed;
+
         private List<RecordReference> ignoreCharacters = new List<RecordReference>();
 
         public void AddCharacterToIgnore(CharacterBase character)
@@ -121,11 +123,15 @@ namespace Garrato
             {
                 onDamageUnityEvent.Invoke();
             }
-            // Any hit that brings health to 0 or below destroys the prop, so further hits before
-            // removal call Destruct again.
+            // The first hit that brings health to 0 or below destroys the prop; further hits before
+            // removal do not call Destruct again.
             if (health <= 0f)
             {
-                Destruct(context);
+                if (!destructed)
+                {
+                    destructed = true;
+                    Destruct(context);
+                }
             }
             else
             {
