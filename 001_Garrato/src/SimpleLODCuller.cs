@@ -111,6 +111,7 @@ namespace Garrato
                         if (renderers[i].transform.IsChildOf(ignoreTransform))
                         {
                             renderers[i] = null;
+                            break;
                         }
                     }
                 }
