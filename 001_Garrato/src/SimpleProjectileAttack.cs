@@ -140,6 +140,12 @@ namespace Garrato
         {
             base.Init(owner, OnAttackComplete);
 
+            hasStartedAttack = false;
+            hasAttacked = false;
+            playedSound = false;
+            spawnedPrefab = false;
+            duplicateSpawnedCount = 0;
+            damagedEntities.Clear();
             startTime = Time.time;
             // Rolled once per attack; a chance of 0 never moves closer and 1 always does, since
             // Random.Range(0,1) never exceeds 1.
@@ -215,10 +221,13 @@ namespace Garrato
             else
             {
                 owner.DisableHeadLookat();
+                //attack was cancelled
+                OnAttackComplete();
+                return;
             }
 
-            // targetCharacter is dereferenced here without a check, so the head-lookat branch
-            // above does not make a null target usable.
+            // targetCharacter is dereferenced here; a null target has already ended the attack
+            // above.
             var dist = Vector3.Distance(owner.transform.position, targetCharacter.transform.position);
 
             if (moveCloser)
@@ -554,6 +563,7 @@ namespace Garrato
             // destination, which avoids calling SetDestination every frame.
             if (Vector3.Distance(targetCharacterPosition, dest) < 0.2f)
             {
+                owner.Navigator.IsStopped = false;
                 return;
             }
             // Snaps the target position onto the navmesh with unlimited search radius; if sampling
