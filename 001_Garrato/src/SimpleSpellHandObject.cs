@@ -37,20 +37,20 @@ namespace Garrato
                 return;
             }
             
-            // The instantiated object overwrites handPrefab, so a later CreateObjects clones the
-            // spawned object, and Destroy removes it.
-            handPrefab = GameObject.Instantiate(handPrefab, attachedTransform);
+            // The instantiated object is kept in handObject, so handPrefab stays the prefab, and
+            // Destroy removes the spawned object.
+            handObject = GameObject.Instantiate(handPrefab, attachedTransform);
 
             if (applySpellColor && color != null)
             {
-                ApplyStatusEffectColor(handPrefab, color);
+                ApplyStatusEffectColor(handObject, color);
             }
 
             // Hand item components are initialised only when both an owner and an attached item
             // exist.
             if (spellInstance?.Owner != null && spellInstance.AttachedItem != null)
             {
-                var items = handPrefab.GetComponentsInChildren<HandItemComponent>();
+                var items = handObject.GetComponentsInChildren<HandItemComponent>();
 
                 foreach (var item in items)
                 {
@@ -61,9 +61,9 @@ namespace Garrato
 
         public void Destroy()
         {
-            if (handPrefab != null)
+            if (handObject != null)
             {
-                UnityEngine.Object.Destroy(handPrefab);
+                UnityEngine.Object.Destroy(handObject);
             }
         }
 
