@@ -23,14 +23,14 @@ namespace Garrato
 		{
 			if (doOriginalRotation) return newPosition;
 
-			return InternalModifyMovement(newPosition, transform.forward);
+			return InternalModifyMovement(newPosition, transform.eulerAngles);
 		}
 
 		public override Vector3 ModifyMovementNoRotation(Vector3 newPosition, Vector3 oldPosition, Vector3 originalRotation)
 		{
-			// Here the previous position itself is passed as the Euler angles.
+			// The projectile passes its shooting direction here; its look rotation gives the Euler angles.
 			if (doOriginalRotation)
-				return InternalModifyMovement(newPosition, oldPosition);
+				return InternalModifyMovement(newPosition, Quaternion.LookRotation(originalRotation).eulerAngles);
 
 			return newPosition;
 		}
