@@ -31,7 +31,7 @@ namespace Garrato.Sky
         /// outside that window it follows the moon.
         /// </summary>
         [SerializeField]
-        public float sunStartTime = 0.45f;
+        public float sunStartTime = 0.22f;
 
         [SerializeField]
         public float sunEndTime = 0.77f;
