@@ -446,7 +446,7 @@ namespace Garrato.Sky
 
         /// <summary>
         /// Stores the weather for the current map only; the incoming weather B wins over A so a
-        /// save mid-transition keeps the target. A must not be null when B is.
+        /// save mid-transition keeps the target. With no weather, none is stored for the map.
         /// </summary>
         public WeatherState SaveState()
         {
@@ -455,7 +455,7 @@ namespace Garrato.Sky
             {
                 state.weatherID[WorldManager.instance.currentMap.id] = BuiltLookupTable.Instance.GetGuid(weatherB.weatherData);
             }
-            else
+            else if (weatherA != null)
             {
                 state.weatherID[WorldManager.instance.currentMap.id] = BuiltLookupTable.Instance.GetGuid(weatherA.weatherData);
             }
@@ -570,6 +570,7 @@ namespace Garrato.Sky
             if (weather == null)
             {
                 StopCurrentWeather(transitionTime, instant, CurrentRegion.instantParticleTransitionOnEnter.Get());
+                lastRandomWeatherChange = Time.time;
             }
             else
             {
@@ -615,6 +616,11 @@ namespace Garrato.Sky
             if (instant)
             {
                 WeatherInstance newInstance = weather.CreateWeatherInstance();
+                if (weatherB != null)
+                {
+                    weatherB.OnTransitionOutComplete();
+                    weatherB = null;
+                }
                 if (weatherA != null)
                 {
                     weatherA.OnTransitionOutComplete();
@@ -640,6 +646,10 @@ namespace Garrato.Sky
             {
                 // Fade path: B fades in while A fades out over the same time; music swap is not
                 // instant here.
+                if (weatherB != null)
+                {
+                    weatherB.OnTransitionOutComplete();
+                }
                 weatherB = weather.CreateWeatherInstance();
                 weatherTransitionSingle = false;
                 weatherTransitionEnabled = true;
