@@ -20,6 +20,7 @@ namespace Garrato
 		private bool completed;
 		private float startTime;
 		private bool spawnedPrefab;
+		private bool deathTriggered;
 
 		public override void Initialize(CharacterBase character)
 		{
@@ -40,6 +41,7 @@ namespace Garrato
 			character.Stats.OnDeathWaiting -= OnDeath;
 			deathContext = context;
 			startTime = Time.time;
+			deathTriggered = true;
 			character.animator.PlayOverridingAnimation(explosionClip, 0.1f, false, null, () =>
 			{
 				completed = true;
@@ -52,7 +54,7 @@ namespace Garrato
 			{
 				return false;
 			}
-			if(!spawnedPrefab)
+			if(!spawnedPrefab && deathTriggered)
 			{
 				// Spawns after prefabDelay seconds, or when the clip ends if spawnPrefabOnComplete
 				// is set.
@@ -73,11 +75,13 @@ namespace Garrato
 		public override void OnStop()
 		{
 			base.OnStop();
+			character.Stats.OnDeathWaiting -= OnDeath;
 		}
 
 		public override void ForceStopAction()
 		{
 			base.ForceStopAction();
+			character.Stats.OnDeathWaiting -= OnDeath;
 		}
 	}
 }
