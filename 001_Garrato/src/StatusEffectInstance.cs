@@ -228,9 +228,9 @@ namespace Garrato
             }
 
 
-            // Removes every later-applied instance while active, not only those in the blacklist
-            // list.
-            if (statusEffect.blacklistWhileActive)
+            // Removes later-applied instances in the blacklist list while active, except
+            // replacements created by this instance.
+            if (statusEffect.blacklistWhileActive && statusEffect.blacklistStatusEffects.Contains(instance.statusEffect) && !instancesWeakened.Contains(instance))
             {
                 target.RemoveEffect(instance);
             }
