@@ -355,6 +355,10 @@ namespace Garrato
                             completed = true;
                         });
                     }
+                    else
+                    {
+                        completed = true;
+                    }
                 });
             };
         }
@@ -405,8 +409,8 @@ namespace Garrato
             // Update record table manager
             SaveReason reason = (!WorldStreamer.instance.LoadedInitialCells ? SaveReason.StartGame : SaveReason.Loading);
 
-            // The same record-table dependency applies here: the cell is registered and its state
-            // loaded only when a record table exists.
+            // The cell is registered and its state loaded after the record table's load events run,
+            // or directly when no record table exists.
             if (cell.recordTable != null)
             {
                 cell.recordTable.OnCellLoadScene(reason, () =>
@@ -419,6 +423,15 @@ namespace Garrato
                     {
                         completed = true;
                     });
+                });
+            }
+            else
+            {
+                WorldManager.instance.AddCellToLoaded(cell, root);
+
+                cell.map.LoadCellStateAsync(cell, reason, () =>
+                {
+                    completed = true;
                 });
             }
         }
