@@ -1,6 +1,7 @@
 using Garrato.Reflection;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace Garrato
@@ -64,9 +65,9 @@ namespace Garrato
             if (variable.isLeveledValue)
             {
                 // Leveled values use the text "x,y" as x + y * level; example "2,0.5" at level 4
-                // gives 4. float.Parse uses the current culture.
+                // gives 4. float.Parse uses the invariant culture.
                 string[] split = variable.variableName.Split(new char[] { ',' });
-                value = float.Parse(split[0]) + float.Parse(split[1]) * level;
+                value = float.Parse(split[0], CultureInfo.InvariantCulture) + float.Parse(split[1], CultureInfo.InvariantCulture) * level;
             }
             else
             {
