@@ -57,9 +57,9 @@ namespace Garrato
 			// if so, apply gravity to the player
 			if (player.waterInteractor.transform.position.y > player.CurrentWaterVolume.GetSurfaceHeight() && moveDelta.y > 0)
 			{
-				// Above the surface, upward movement is reduced by 9.8 times the fixed step, which
+				// Above the surface, upward speed is reduced by 9.8 units per second, which
 				// stops the player rising out of the water.
-				moveDelta -= new Vector3(0, 9.8f * Time.fixedDeltaTime, 0);
+				moveDelta -= new Vector3(0, 9.8f, 0);
 			}
 
 			Navigator.Move(moveDelta * Time.fixedDeltaTime);
