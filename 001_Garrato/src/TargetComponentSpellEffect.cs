@@ -57,7 +57,7 @@ namespace Garrato
         protected override bool AllowTarget(Component target)
         {
             // True when the given type can be assigned from the target's own type.
-            return target.GetType().IsAssignableFrom(componentType);
+            return componentType.IsAssignableFrom(target.GetType());
         }
     }
 }
