@@ -302,8 +302,8 @@ namespace Garrato
                 CreateWater();
             }
 
-            // Assumes water exists by now whenever a prefab is set and the cell allows water.
-            if (settings.waterPrefab != null && !reference.cellData.cellSettings.disableWater)
+            // Water is positioned only when it exists, a prefab is set and the cell allows water.
+            if (settings.waterPrefab != null && water != null && !reference.cellData.cellSettings.disableWater)
             {
                 water.transform.localPosition = settings.waterOffset;
             }
