@@ -60,10 +60,13 @@ namespace Garrato.UI
 			isShowing = true;
 			isHiding = false;
 
-			// A repeated Show with autoHide starts another timer without stopping the previous
-			// one.
+			// A repeated Show with autoHide stops the previous timer before starting another.
 			if (autoHide)
 			{
+				if (hideStartTimer != null)
+				{
+					StopCoroutine(hideStartTimer);
+				}
 				hideStartTimer = StartCoroutine(HideTimer());
 			}
 			if (hideCompleteTimer != null)
@@ -89,15 +92,16 @@ namespace Garrato.UI
 		}
 
 		/// <summary>
-		/// Only restarts the timer while hiding; hideStartTimer is null if autoHide never started
+		/// Only restarts the timer while not hiding; hideStartTimer is null if autoHide never started
 		/// one.
 		/// </summary>
 		public void ResetHideTimer()
 		{
-			if (!isHiding)
+			if (isHiding)
 				return;
 
-			StopCoroutine(hideStartTimer);
+			if (hideStartTimer != null)
+				StopCoroutine(hideStartTimer);
 			hideStartTimer = StartCoroutine(HideTimer());
 		}
 
