@@ -107,7 +107,7 @@ namespace Garrato.UI
         {
             if (stat == null)
             {
-                return new List<string>();
+                return new List<string>() { customTooltip };
             }
             return new List<string>()
             {
