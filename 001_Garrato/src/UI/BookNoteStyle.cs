@@ -32,9 +32,9 @@ namespace Garrato.UI
 			int pageIndex = 0;
 			foreach (var section in contents.sections)
 			{
-				// Keeps one page list beyond the current index, so a trailing separator leaves an
-				// empty last page.
-				if (pages.Count <= pageIndex + 1)
+				// Adds a page list only when the current index has none yet, so no empty page is
+				// left at the end.
+				if (pages.Count <= pageIndex)
 				{
 					pages.Add(new List<NoteItem.NoteSection>());
 				}
@@ -74,7 +74,7 @@ namespace Garrato.UI
 		{
 			// Steps by two to keep currentPage even; with 3 pages the spread moves from 0 to 2,
 			// showing page 2 alone.
-			if (currentPage + 1 < pages.Count)
+			if (currentPage + 2 < pages.Count)
 			{
 				currentPage += 2;
 				RenderPages();
