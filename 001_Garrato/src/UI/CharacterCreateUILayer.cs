@@ -205,7 +205,12 @@ namespace Garrato.UI
 				BuildMorphSliders();
 			}
 			
+			isUpdating = true;
 			ApplyValuesToUI();
+			state.OnStateUpdate();
+			state.ApplyToCharacter(avatarScreen.CharacterLooks, avatarScreen.CharacterData);
+			avatarScreen.UpdateAvatar();
+			isUpdating = false;
 			BuildUI();
 
 			// Measures the time from Init until a character is created, for analytics.
@@ -796,7 +801,7 @@ namespace Garrato.UI
 
 			if (step <= 5 && enableMajorSkills)
 			{
-				if (skillsModifier.currentPoints > 0)
+				if (majorSkillsEditor.currentPoints > 0)
 				{
 					DialogMessageUI.OpenDialogMessage("Excess Major Skill Points",
 						$"You have more <b>Major Skill</b> points to spend.",
