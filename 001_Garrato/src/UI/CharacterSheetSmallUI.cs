@@ -122,11 +122,21 @@ namespace Garrato.UI
         }
 
         /// <summary>
-        /// Unlike GenerateAttributes, this does not clear existing skill rows. A rebuild after the
-        /// skills object is replaced adds a second set of rows.
+        /// Like GenerateAttributes, this clears existing skill rows before rebuilding them.
         /// </summary>
         void GenerateSkills()
         {
+            if(skillVisuals == null)
+            {
+                skillVisuals = new List<AttributeVisualPrefabUI>();
+            }
+
+            foreach(AttributeVisualPrefabUI visual in skillVisuals)
+            {
+                Destroy(visual.gameObject);
+            }
+            skillVisuals = new List<AttributeVisualPrefabUI>();
+
             var attributes = PlayerCharacter.instance.Stats.skills.statList;
 
             generatedSkillsRef = PlayerCharacter.instance.Stats.skills;
