@@ -502,6 +502,7 @@ namespace Garrato.UI
 
             if (mode == Mode.WayPoint)
             {
+                oldCameraPosition = CameraManager.CurrentCamera.transform.position;
                 trackedDolly.m_PathPosition = 0;
                 trackedDolly.m_PitchDamping = pitchDamping;
                 trackedDolly.m_YawDamping = yawDamping;
@@ -530,9 +531,8 @@ namespace Garrato.UI
             }
             else if (mode == Mode.MoveDirection)
             {
-                oldLookDirection = CameraManager.CurrentCamera.transform.forward * 2;
-                // Saved so StopPlay can put the camera back here; waypoint mode does not save it,
-                // so StopPlay uses whatever value is left from earlier.
+                oldLookDirection = Quaternion.Euler(startRotation) * Vector3.forward * 2;
+                // Saved so StopPlay can put the camera back here.
                 oldCameraPosition = CameraManager.CurrentCamera.transform.position;
 
                 CameraManager.CurrentCamera.transform.position = startPosition;
