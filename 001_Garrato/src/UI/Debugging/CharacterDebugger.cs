@@ -193,8 +193,8 @@ namespace Garrato.UI.Debugging
             }
 
             // TreeNode is only called while focused. When focus is lost, the last result is reused
-            // and the body still draws. The TreePop below must stay paired with a TreeNode that
-            // returned true in an earlier frame.
+            // and the body still draws. The TreePop below is only called in a frame where TreeNode
+            // was called and returned true.
             if (!lostFocus)
                 showStats = ImGui.TreeNode("Stats");
             if (showStats)
@@ -224,7 +224,8 @@ namespace Garrato.UI.Debugging
                 ImGui.Text("Carry Weight:" + character.Stats.GetMaxCarryWeight());
                 ImGui.Text("Move Sound Intensity: " + character.Stats.GetMoveSoundIntensity());
                 ImGui.Text("Stealth Mod: " + character.Stats.GetStealthMod());
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (!lostFocus)
@@ -457,7 +458,8 @@ namespace Garrato.UI.Debugging
                 {
                     ImGui.Text(entry.name + " (" + entry.id + ")");
                 }
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (!lostFocus)
@@ -468,7 +470,8 @@ namespace Garrato.UI.Debugging
                 {
                     ImGui.BulletText(item.Item.GetFullItemName() + "(" + item.Count + ")");
                 }
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (!lostFocus)
@@ -570,7 +573,8 @@ namespace Garrato.UI.Debugging
 
                 ImGui.Unindent();
 
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             // The tree node is only offered when a handler exists. The null check is repeated
@@ -583,7 +587,8 @@ namespace Garrato.UI.Debugging
                 ImGui.Indent();
                 handStateHandler.DrawDebug();
                 ImGui.Unindent();
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (!lostFocus)
@@ -623,7 +628,8 @@ namespace Garrato.UI.Debugging
                     ImGui.BulletText(enemy.Key.characterData.CharName);
                 }
                 ImGui.Unindent();
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (!lostFocus)
@@ -637,7 +643,8 @@ namespace Garrato.UI.Debugging
                     ImGui.Text(entry.Key + ": " + entry.Value.value);
                 }
                 ImGui.Unindent();
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             // The AI and Navigator nodes exist only for NPCs. The show flags are checked together
@@ -649,7 +656,8 @@ namespace Garrato.UI.Debugging
             {
                 nonPlayerCharacter.sensorsController.DrawDearDebugger();
                 nonPlayerCharacter.aiController.DrawDearDebugger();
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             if (nonPlayerCharacter != null && !lostFocus)
@@ -665,7 +673,8 @@ namespace Garrato.UI.Debugging
                     nonPlayerCharacter.Navigator.DrawDearDebugger();
                 }
 
-                ImGui.TreePop();
+                if (!lostFocus)
+                    ImGui.TreePop();
             }
 
             // Recomputed every frame the node is open. The player position is first snapped to the
@@ -678,7 +687,7 @@ namespace Garrato.UI.Debugging
                 bool canOnlyPartialPath = false;
                 Vector3 partialPathEnd = Vector3.zero;
                 Vector3 position = PlayerCharacter.instance.transform.position;
-                if(nonPlayerCharacter.Navigator.SamplePosition(position, 100, out NavigatorHit hit))
+                if(nonPlayerCharacter.Navigator != null && nonPlayerCharacter.Navigator.SamplePosition(position, 100, out NavigatorHit hit))
                 {
                     position = hit.position;
                     if (nonPlayerCharacter.Navigator.SamplePath(position, 1, out NavigatorHit hit2))
