@@ -250,12 +250,12 @@ namespace Garrato.UI.Debugging
                 }
             }
             ImGui.Separator();
-            // This call has no null check. If a padding slot is selected it would throw, but null
-            // slots get no button, so they can only be reached through the initial visibleTab of
+            // The null checks cover the padding slots. Null slots get no button, so they can only
+            // be reached through the initial visibleTab of
             // 0.
             if(visibleTab < debuggingTabs.Count && debuggingTabs.Count > 0)
             {
-                debuggingTabs[visibleTab].DrawGUILayout(allowLostFocus);
+                debuggingTabs[visibleTab]?.DrawGUILayout?.Invoke(allowLostFocus);
             }
             
 
