@@ -108,7 +108,7 @@ namespace Garrato.UI.Debugging
             foreach (QuestData qData in QuestManager.Instance.QuestDatas)
             {
                 // Gizmos are drawn only while the quest's header is expanded in the panel.
-                if(uiData[qData].visible)
+                if(qData != null && uiData[qData].visible)
                 {
                     foreach(QuestObject qObject in qData.objects)
                     {
@@ -133,6 +133,11 @@ namespace Garrato.UI.Debugging
             // A null instance or a null ToString is shown as "[FAILED TO INIT]" instead of a
             // state.
             ImGui.Text("State: " + (questInstance?.ToString() == null ? quest.name + " [FAILED TO INIT]" : questInstance.GetQuestState().ToString()));
+            if (questInstance == null)
+            {
+                ImGui.Unindent();
+                return;
+            }
             if (questInstance.GetCurrentPhaseID() != -1)
                 ImGui.Text($"Current Phase: {quest.GetPhase(questInstance.GetCurrentPhaseID()).phaseName}({quest.GetPhase(questInstance.GetCurrentPhaseID()).phaseID})");
             else
@@ -242,7 +247,7 @@ namespace Garrato.UI.Debugging
             ImGui.Text("Enabled Quests");
             // Quests are sorted by name on every draw, and the same sorted list is used for both
             // the enabled and disabled sections.
-            List<QuestData> quests = WorldSingleton<QuestManager>.Instance.QuestDatas.OrderBy(q => q.questName).ToList();
+            List<QuestData> quests = WorldSingleton<QuestManager>.Instance.QuestDatas.OrderBy(q => q?.questName).ToList();
             foreach (QuestData quest in quests)
             {
                 if (quest == null)
