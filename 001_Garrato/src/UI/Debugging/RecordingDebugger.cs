@@ -176,6 +176,8 @@ namespace Garrato.UI.Debugging
                     autoStopTimer = Timer.Register(autoStopTime, () => {
         
                         GameplayRecorder.StopCapture(recordingCamera);
+                        OnRecordStateChange?.Invoke(RecordState.Off);
+                        RecordingDebugger.StopTimerEnabled = false;
                         startedRecordTimer = false;
                         recording = false;
                     }, t => StopTimerTime = autoStopTime - t);
@@ -301,12 +303,12 @@ namespace Garrato.UI.Debugging
 
                                 // The non-short-circuit & still draws the Parent button when there
                                 // is no parent, but the parent is only read when it is not null.
-                                if (so.transform.parent != null & ImGui.Button("Parent"))
+                                if (so.transform.parent != null & ImGui.Button($"Parent##{j}"))
                                 {
                                     layer.selectedObjects[j] = so.transform.parent.gameObject;
                                 }
                                 ImGui.SameLine();
-                                if (ImGui.Button("Remove"))
+                                if (ImGui.Button($"Remove##{j}"))
                                 {
                                     // The entry is removed mid-loop, so j now points at the next
                                     // item, and that item is skipped on this frame.
@@ -396,9 +398,8 @@ namespace Garrato.UI.Debugging
                     return;
                 }
             }
-            // RECORD is still shown during the start delay, and pressing it starts a second timer
-            // without cancelling the first.
-            if (!recording && ImGui.Button("RECORD"))
+            // RECORD is hidden during the start delay, so a second timer cannot be started.
+            if (!recording && startedRecordTimer == false && ImGui.Button("RECORD"))
             {
                 StartRecording();
             }
