@@ -950,7 +950,8 @@ namespace Garrato.UI.Debugging
             {
                 // Spawned characters and pickups appear two units in front of the current camera.
                 Vector3 pos = CameraManager.CurrentCamera.transform.position + CameraManager.CurrentCamera.transform.forward * 2;
-                NPCSpawningUtility.SpawnNPC(characterDataList[selectedCharacterData], new CharacterInstanceData(), pos, new LevelValue(characterLevel));
+                if (selectedCharacterData < characterDataList.Length)
+                    NPCSpawningUtility.SpawnNPC(characterDataList[selectedCharacterData], new CharacterInstanceData(), pos, new LevelValue(characterLevel));
             }
             ImGuiNET.ImGui.Unindent();
             #endregion
@@ -962,7 +963,7 @@ namespace Garrato.UI.Debugging
 
 
 
-            if (ImGuiNET.ImGui.Button("Spawn Pickup"))
+            if (ImGuiNET.ImGui.Button("Spawn Pickup") && selectedItemData < allItemDataList.Length)
             {
                 Vector3 pos = CameraManager.CurrentCamera.transform.position + CameraManager.CurrentCamera.transform.forward * 2;
                 var temp = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(allItemDataList[selectedItemData]));
@@ -974,7 +975,7 @@ namespace Garrato.UI.Debugging
             ImGuiNET.ImGui.InputInt("Count", ref spawnItemCount);
             if (character != null)
             {
-                if (ImGuiNET.ImGui.Button("Give to " + character.characterData.CharName))
+                if (ImGuiNET.ImGui.Button("Give to " + character.characterData.CharName) && selectedItemData < allItemDataList.Length)
                 {
                     // Only the first stack that comes back is checked. If it is equipment, the NPC
                     // equips it right away.
@@ -983,7 +984,7 @@ namespace Garrato.UI.Debugging
                         character.AIEquipItem(temp, false);
                 }
             }
-            if (ImGuiNET.ImGui.Button("Add to Inventory"))
+            if (ImGuiNET.ImGui.Button("Add to Inventory") && selectedItemData < allItemDataList.Length)
             {
                 PlayerCharacter.instance.Inventory.AddItemData(allItemDataList[selectedItemData], spawnItemCount, false, true);
             }
