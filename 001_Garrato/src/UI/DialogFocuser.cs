@@ -248,7 +248,7 @@ namespace Garrato.UI
 
         private void AddDialogMember(AddDialogMemberMessage message)
         {
-            if (!additionalDialogs.Contains(message.target) && message.target != dialogUI.dialogOwner)
+            if (!additionalDialogs.Contains(message.target) && message.target.owner != dialogUI.dialogOwner)
             {
                 additionalDialogs.Add(message.target);
 
@@ -278,7 +278,7 @@ namespace Garrato.UI
             FocusOwner.owner?.SetDialogActive(true);
 
             // Check if we need to add focus
-            if (!message.clear && !additionalDialogs.Contains(message.target) && message.target != dialogUI.dialogOwner)
+            if (!message.clear && !additionalDialogs.Contains(message.target) && message.target.owner != dialogUI.dialogOwner)
             {
                 additionalDialogs.Add(message.target);
 
