@@ -100,7 +100,7 @@ namespace Garrato.UI
                 pausedGame = true;
                 GarratoGame.instance.PauseGame(true, true);
             }
-            else
+            else if (!isOpen)
             {
                 pausedGame = false;
             }
