@@ -66,15 +66,15 @@ namespace Garrato.UI
 			dropdownTemplate.GetComponent<Image>().sprite = backgroundSprite;
 			dropdownTemplate.GetComponent<ScrollRect>().scrollSensitivity = scrollSensitivity;
 
-			Toggle itemToggle = dropdownTemplate.GetComponentInChildren<Toggle>();
+			Toggle itemToggle = dropdownTemplate.GetComponentInChildren<Toggle>(true);
 			itemToggle.colors = optionColorBlock;
 
 			// White leaves the option sprite untinted, so only the toggle's ColorBlock colours it.
-			itemToggle.GetComponentInChildren<Image>().color = Color.white;
-			itemToggle.GetComponentInChildren<Image>().sprite = optionSprite;
+			itemToggle.GetComponentInChildren<Image>(true).color = Color.white;
+			itemToggle.GetComponentInChildren<Image>(true).sprite = optionSprite;
 
-			itemToggle.GetComponentInChildren<Text>().color = optionTextColor;
-			itemToggle.GetComponentInChildren<Text>().fontSize = optionTextSize;
+			itemToggle.GetComponentInChildren<Text>(true).color = optionTextColor;
+			itemToggle.GetComponentInChildren<Text>(true).fontSize = optionTextSize;
 
 			itemToggle.graphic.GetComponent<Image>().sprite = optionSelectedIcon;
 		}
