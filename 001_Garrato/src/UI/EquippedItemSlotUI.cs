@@ -39,8 +39,9 @@ namespace Garrato.UI
         {
             this.item = item;
             this.hudItem = item as IEquippedHUDItem;
-            // Needs the item in its owner's inventory as a stack; a count of 1 hides the number.
-            int count = item.inventory.OwnerChar.Inventory.GetStack(item).Count;
+            // Count comes from the item's stack in its owner's inventory; no stack or a count of 1 hides the number.
+            var stack = item.inventory.OwnerChar.Inventory.GetStack(item);
+            int count = stack != null ? stack.Count : 1;
             if (count == 1)
             {
                 countText.enabled = false;
