@@ -165,8 +165,8 @@ namespace Garrato.UI
         private void UpdateColumns(List<ItemCategory.CategoryColumn> columns)
         {
             // Column widgets are rebuilt when the column count changes. With the same count and
-            // the same item names, values update in place. If any name differs, nothing is
-            // refreshed.
+            // the same item names, values update in place. If any name differs, the widgets are
+            // rebuilt.
             if (currentColumns == null || currentColumns.Count != columns.Count)
             {
                 currentColumns = columns;
@@ -193,6 +193,15 @@ namespace Garrato.UI
                     for (int i = 0; i < columns.Count; i++)
                     {
                         UpdateColumn(visibleColumnTexts[i], columns[i]);
+                    }
+                }
+                else
+                {
+                    currentColumns = columns;
+                    ClearColumns();
+                    foreach (ItemCategory.CategoryColumn column in columns)
+                    {
+                        CreateColumn(column);
                     }
                 }
 
