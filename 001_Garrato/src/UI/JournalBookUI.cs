@@ -59,9 +59,9 @@ public class JournalBookUI : LayerUI
 	{
 		base.OnOpen();
 		BuildPageString();
-        // Opens on the last spread: with 5 pages the left page index is 3; fewer than 2 pages
-        // clamps to 0.
-        currentLeftPage = pageCount - 2;
+        // Opens on the last spread: with 5 pages the left page index is 4; fewer than 3 pages
+        // gives 0.
+        currentLeftPage = ((pageCount - 1) / 2) * 2;
         if (currentLeftPage < 0)
         {
 			currentLeftPage = 0;
@@ -181,7 +181,7 @@ public class JournalBookUI : LayerUI
 		mode = (JournalMode)index;
 		BuildPageString();
 
-        currentLeftPage = pageCount - 2;
+        currentLeftPage = ((pageCount - 1) / 2) * 2;
         if (currentLeftPage < 0)
         {
             currentLeftPage = 0;
