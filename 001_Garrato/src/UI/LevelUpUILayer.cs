@@ -97,6 +97,7 @@ public class LevelUpUILayer : LayerUI, IInitializeUI
         if (openWindowCoroutine != null)
         {
             CoroutineManager.StopACoroutine(openWindowCoroutine);
+            openWindowCoroutine = null;
         }
     }
 
