@@ -71,7 +71,7 @@ namespace Garrato.UI
             
             //If we get an error then the loadScreen will never close so do it here.
             player.errorReceived -= OnError;
-            loadScreen.OnMainLoadStart();
+            loadScreen.OnMainLoadEnd();
         }
 
         private void OnReady(VideoPlayer source)
