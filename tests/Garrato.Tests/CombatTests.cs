@@ -186,6 +186,9 @@ namespace Garrato.Tests
             Program.Run("press Mouse0");
             ClipEvent(player, "unsheathvisual");
             Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
+            // A hold let go before the aim is ready is cancelled: the next swing stays a quick one.
+            Program.Run("hold Mouse0 0.4");
+            Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
             Program.Run("press Mouse0");
             NoErrors();
             Assert.Equal(ItemHandStateHandler.State.QuickAttacking, sword.stateHandler.state);
