@@ -301,6 +301,10 @@ namespace Garrato.Tests
             Assert.True(DialogMessageUI.isOpen);
             Program.Run("click Ok");
             name.text = "Aldo";
+            // Switching the sex regenerates the looks but keeps the name the player typed.
+            TMP_Dropdown sex = creation.transform.Find("sexDropdown").GetComponent<TMP_Dropdown>();
+            sex.value = 1 - sex.value;
+            Assert.Equal("Aldo", name.text);
             Program.Run("click Create");
             PlayerLoop.Run(2f);
             gui = GarratoGame.instance.gameUI;
