@@ -207,6 +207,15 @@ namespace Garrato.Tests
             Assert.Equal(health - (10f * 1.4f * 1.48f - 10f * 1.06f), npc.Stats.health.Value, 3);
             ClipEvent(player, "attackcomplete");
             Assert.Equal(ItemHandStateHandler.State.Unsheathed, sword.stateHandler.state);
+            // A held block (no parry window) parries from the clip's block event until the block time (1 s) ends it; a later hit lands in full.
+            ((MeleeHandStateHandler)sword.stateHandler).enableRightMouseBlocking = true;
+            GameContent.Param(sword.itemData.canBeParried, true);
+            Program.Run("down Mouse1");
+            PlayerLoop.Run(0.1f);
+            ClipEvent(player, "blockstart");
+            PlayerLoop.Run(2.5f);
+            Program.Run("up Mouse1");
+            Assert.Equal(10f, player.Stats.Damage(10, new DamageContext(player, npc) { allowBlock = true, allowParry = true, criticalHitChanceMultiplier = -1 }), 3);
             NoErrors();
         }
 
