@@ -25,6 +25,19 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             Assert.Equal(3.5f, GarratoSettings.currentGameSettings.mouseSensitivity);
             Assert.True(GarratoSettings.currentGameSettings.militaryTime);
+
+            // Custom graphics (level -1) stay custom across boots, so saving again keeps them.
+            GarratoSettings.currentGraphicsSettings.shadowQuality = GraphicSettings.ShadowQuality.None;
+            GarratoSettings.UpdateSettings(GarratoSettings.currentGraphicsSettings, -1);
+            GarratoSettings.SaveGameSettings();
+            GarratoSettings.SaveGraphicSettings();
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Assert.Equal(-1, GarratoSettings.currentGameSettings.currentGraphicsSettingLevel);
+            GarratoSettings.SaveGameSettings();
+            GameContent.Start(dataPath);
+            PlayerLoop.Run(1f);
+            Assert.Equal(GraphicSettings.ShadowQuality.None, GarratoSettings.currentGraphicsSettings.shadowQuality);
         }
 
         [Fact]
