@@ -320,6 +320,16 @@ namespace Garrato.Tests
             StaticContainer reloaded = Chest("chest", new CountedItemData(coin, 5));
             reloaded.LoadState(saved, SaveReason.Loading);
             Assert.Equal(1, ((IQuickLootable)reloaded).QuickLootInventory.GetItemDataCount(coin));
+
+            // Taking all through its window (the chest 1.5 m ahead) reports each item stolen once.
+            chest.transform.position = new Vector3(50, 1, 51.5f);
+            chest.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+            PlayerLoop.Run(0.5f);
+            stolenReports = 0;
+            Program.Run("press F");
+            Program.Run("press E");
+            Assert.Equal(0, chest.inventory.GetItemDataCount(coin));
+            Assert.Equal(1, stolenReports);
         }
     }
 }
