@@ -110,6 +110,18 @@ namespace Garrato.Tests
             Program.Run("press Alpha1");
             Assert.NotNull(player.GetCurrentStatusEffect(ward));
             Assert.Equal(0.1f, mana.Value, 0.5f);
+
+            // A scroll of the spell is used up by its cast: one of a stack of three per cast.
+            player.RemoveEffect(ward);
+            SlateSpellItemData scrollData = BuffSlate(ward, 10f);
+            GameContent.Param(scrollData.isSpellScroll, true);
+            GameContent.Param(scrollData.stackable, true);
+            BaseItem scroll = player.Inventory.AddItemData(scrollData, 3)[0];
+            Assert.True(player.QuickSlotController.AddShortcut(2, new QuickSlot(player.Inventory.GetStack(scroll.itemData))));
+            mana.Value = full;
+            Program.Run("press Alpha2");
+            Assert.NotNull(player.GetCurrentStatusEffect(ward));
+            Assert.Equal(2, player.Inventory.GetStack(scrollData).Count);
             NoErrors();
         }
 
