@@ -270,7 +270,21 @@ namespace Garrato.Tests
             GameContent.Param(arrow.projectileSettings, Flight());
             GameContent.Param(arrow.projectilePrefab, Prefabs.Build("arrow", null));
             GameContent.Param(arrow.pickupMeshList, new List<GameObject> { Prefabs.Build("arrow-mesh", null) });
-            Assert.True(player.Inventory.AddItemData(bow)[0].OnInventorySelect(0));
+            // The bow is enchanted to give what it hits a 5 s mark, whose lifetime adds up when it is given again.
+            StatusEffectData mark = ItemTests.Effect("mark");
+            var markOnHit = new StatusEffectEnchantmentEffect();
+            Set(markOnHit, "triggerEvent", StatusEffectEnchantmentEffect.StatusEffectEnchantmentEffectEvent.OnDamage);
+            Set(markOnHit, "target", StatusEffectEnchantmentEffect.StatusEffectEnchantmentEffectTarget.Target);
+            LeveledLeveledStatusEffect markFor5s = ForFiveSeconds(mark);
+            Set(markFor5s, "stackMode", new StatusEffectData.StackMode { type = StatusEffectData.StackModeType.AddLifetime });
+            Set(markOnHit, "statusEffect", markFor5s);
+            EnchantmentData marking = ScriptableObject.CreateInstance<EnchantmentData>();
+            marking.effects.Add(markOnHit);
+            marking.baseItemDataFilterBlacklist = new List<ItemData>();
+            marking.baseItemDataFilterWhitelist = new List<ItemData>();
+            BaseItem bowItem = player.Inventory.AddItemData(bow)[0];
+            ((EquipItem)bowItem).AddEnchantment(marking, 1f);
+            Assert.True(bowItem.OnInventorySelect(0));
             Assert.True(player.Inventory.AddItemData(arrow)[0].OnInventorySelect(0));
             float health = npc.Stats.health.Value;
 
@@ -279,6 +293,8 @@ namespace Garrato.Tests
             Assert.Null(player.Inventory.GetStack(arrow));
             Assert.Equal(health - (10f + 4f) * factor * 2, npc.Stats.health.Value, 3);
             Assert.Equal(1f, Time.timeScale);
+            // The one hit gives the mark once.
+            Assert.Equal(5f, npc.GetCurrentStatusEffect(mark).GetRemainingLifetime(), 0.5f);
             NoErrors();
         }
 
