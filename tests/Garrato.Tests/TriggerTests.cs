@@ -79,12 +79,21 @@ namespace Garrato.Tests
             var box = new GameObject("Interior").AddComponent<BoxCollider>();
             box.size = new Vector3(20f, 10f, 20f);
             box.transform.position = player.transform.position + player.transform.forward * 12f;
-            box.gameObject.AddComponent<InteriorVolume>();
+            InteriorVolume volume = box.gameObject.AddComponent<InteriorVolume>();
             WeatherManager weather = WeatherManager.instance;
             float Cutoff() { Assert.True(DefaultGameSettingsAsset.Instance.mixer.GetFloat(weather.weatherLowpassParameterID, out float f)); return f; }
             PlayerLoop.Run(0.5f);
             Assert.Equal(weather.weatherLowpassDisabled, Cutoff());
             Program.Run("hold W 1");
+            PlayerLoop.Run(1.5f);
+            Assert.Equal(weather.weatherLowpassEnabled, Cutoff());
+            // A volume that lets the weather through (its collider removed) still holds the camera after it is turned off and on again.
+            volume.enableWeatherCollision = false;
+            volume.enabled = false;
+            volume.enabled = true;
+            PlayerLoop.Run(0.5f);
+            volume.enabled = false;
+            volume.enabled = true;
             PlayerLoop.Run(1.5f);
             Assert.Equal(weather.weatherLowpassEnabled, Cutoff());
             NoErrors();
