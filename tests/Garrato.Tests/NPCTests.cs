@@ -96,6 +96,18 @@ namespace Garrato.Tests
             LayerTests.Click(duel.externalInventoryUI.visibleUISlots[0].gameObject, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
             Assert.NotNull(player.Inventory.GetStack(sack));
             Assert.Null(npc.Inventory.GetStack(sack));
+
+            // Slipping one of 20 stones of 20 kg into its pockets is weighed on that one stone:
+            // 0.12 x (1 + 0.1 x 20) / 4.2 = 0.09, so the draw of 0.58 gives it (the whole stack would always fail).
+            ItemData stone = ItemTests.Stackable("stone");
+            GameContent.Param(stone.weight, 20f);
+            player.Inventory.AddItemData(stone, 20);
+            duel.UpdateInventories();
+            UnityEngine.Random.InitState(0);
+            LayerTests.Click(duel.playerInventoryUI.visibleUISlots.Find(slot => slot.item?.itemData == stone).gameObject, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            Assert.Equal(19, player.Inventory.GetStack(stone).Count);
+            Assert.Equal(1, npc.Inventory.GetStack(stone).Count);
+            Assert.Same(duel, GarratoGame.instance.gameUI.CurrentLayer);
             NoErrors();
         }
     }
