@@ -74,6 +74,30 @@ namespace Garrato.Tests
             Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
         }
 
+        [Fact]
+        public void TheDialogOfAnNPCWithoutAStateGraphEndsAsWell()
+        {
+            // Without a state graph the NPC has no AI controller.
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, data =>
+            {
+                GameContent.Param(data.stateGraph, null);
+                GameContent.ListParam(data.characterGraphs, new List<CharacterGraphContainer> { new CharacterGraphContainer { graph = BuildDialog() } });
+            });
+            Assert.Null(npc.aiController);
+            DialogUI dialog = GarratoGame.instance.gameUI.dialogPanel;
+            Program.Run("press E");
+            PlayerLoop.Run(2f);
+            Click(dialog);
+            Click(dialog);
+            dialog.optionsGroup.GetComponentsInChildren<DialogOptionUI>()[0].OnPointerClick(null);
+            PlayerLoop.Run(2f);
+            Assert.Equal("Then go through it.", dialog.speechText.text);
+            Click(dialog);
+            Assert.False(dialog.isOpen);
+            Assert.IsType<GameHUD>(GarratoGame.instance.gameUI.CurrentLayer);
+            NoErrors();
+        }
+
         internal static void Click(DialogUI dialog)
         {
             dialog.OnPointerClick(null);
