@@ -324,6 +324,29 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void AKnifeThrownWithKnockbackPushesTheNPCItHitsAway()
+        {
+            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
+            PlayerCharacter player = PlayerCharacter.instance;
+            ThrowingItemData knife = ScriptableObject.CreateInstance<ThrowingItemData>();
+            GameContent.Param(knife.damage, 1f);
+            GameContent.Param(knife.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
+            GameContent.Param(knife.missilePrefab, Prefabs.Build("knife", null));
+            ProjectileSettings settings = Flight();
+            settings.knockbackForce = 400;
+            GameContent.Param(knife.missileSettings, settings);
+            GameContent.Param(knife.onShootSounds, new List<RaltadexAudioClip>());
+            Assert.True(player.Inventory.AddItemData(knife)[0].OnInventorySelect(0));
+            float z = npc.transform.position.z;
+
+            // The push goes the way the knife flew, away from the player (10 m/s on the NPC's controller, fading).
+            Loose(player);
+            PlayerLoop.Run(0.5f);
+            Assert.True(npc.transform.position.z > z + 0.5f, $"{z} -> {npc.transform.position.z}");
+            NoErrors();
+        }
+
+        [Fact]
         public void KillingAnNPCGivesExperienceAndEnoughOfItBanksALevelUpThePlayerThenTakes()
         {
             // The editor sets the NPC's experience multiplier (an unset one gives no experience).
