@@ -196,11 +196,20 @@ namespace Garrato.Tests
             // The kill's experience pops up; another gain while it shows adds to it.
             GameObject xpPanel = gui.GetComponentInChildren<XPInfoUI>(true).transform.Find("Panel").gameObject;
             npc.Stats.Damage(npc.Stats.health.MaximumValue.Value * 4, new DamageContext(npc) { attacker = player, criticalHitChanceMultiplier = -1 });
+            float shown = Time.time;
             int kill = RPGBalance.Instance.killXpPerLevelBase + RPGBalance.Instance.killXpPerLevelMultiplier * npc.Stats.Level;
             Assert.True(xpPanel.activeSelf);
             Assert.Equal("+" + kill + " XP", Text(xpPanel.transform, "Content"));
             MessagingSystem.SendLegacyMessage(new ShowXPGivenMessage { xp = 5 });
             Assert.Equal("+" + (kill + 5) + " XP", Text(xpPanel.transform, "Content"));
+            // A gain late in its two seconds (game time) keeps it up for two more.
+            while (Time.time < shown + 1.5f) PlayerLoop.Step();
+            MessagingSystem.SendLegacyMessage(new ShowXPGivenMessage { xp = 5 });
+            while (Time.time < shown + 2.5f) PlayerLoop.Step();
+            Assert.True(xpPanel.activeSelf);
+            Assert.Equal("+" + (kill + 10) + " XP", Text(xpPanel.transform, "Content"));
+            while (Time.time < shown + 4f) PlayerLoop.Step();
+            Assert.False(xpPanel.activeSelf);
             NoErrors();
         }
 
