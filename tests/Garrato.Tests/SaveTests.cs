@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Garrato.Player;
+using Garrato.Sky;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -67,6 +68,16 @@ namespace Garrato.Tests
             PlayerLoop.Run(1f);
             Assert.Equal("world_Garrato", SceneManager.GetActiveScene().name);
             Assert.True(Vector3.Distance(savedPosition, PlayerCharacter.instance.transform.position) < 0.1f);
+
+            // With the weather stopped, the game still saves.
+            WeatherManager.instance.StopCurrentWeather(0.5f);
+            PlayerLoop.Run(1f);
+            Assert.Null(WeatherManager.instance.GetCurrentWeather());
+            saved = false;
+            GlobalSaveManager.Instance.SaveGameAsync("slot2", "No weather", false, false, () => saved = true);
+            PlayerLoop.Run(0.5f);
+            Assert.True(saved);
+            Assert.False(GlobalSaveManager.Instance.GetSaveHead("slot2").error);
         }
 
         [Fact]
