@@ -194,6 +194,23 @@ namespace Garrato.Tests
             Program.Run("press Escape");
             Assert.False(note.isOpen);
             Assert.Same(list.GetComponentInParent<LayerUI>(), gui.CurrentLayer);
+
+            // Two sections on one page make a one-page book: its next page turns to no blank spread.
+            NoteItemData single = ScriptableObject.CreateInstance<NoteItemData>();
+            GameContent.Param(single.pickupSounds, new List<RaltadexAudioClip>());
+            GameContent.Param(single.notePrefab, GarratoMasterData.Instance.baseBookItem.notePrefab.Get());
+            GameContent.Param(single.noteContents, new NoteItem.NoteContents { sections = new List<NoteItem.NoteSection>
+            {
+                new NoteItem.NoteSection { textContent = "Four" }, new NoteItem.NoteSection { textContent = "Five" },
+            } });
+            PlayerCharacter.instance.Inventory.AddItemData(single);
+            Program.Run("press Tab");
+            Program.Run("press Tab");
+            Click(list.visibleUISlots.Single(s => s.item.itemData == single).gameObject, ExecuteEvents.pointerDownHandler);
+            book = note.prefabPlacement.GetComponentInChildren<BookNoteStyle>();
+            Assert.Equal(new[] { "Four Five", "" }, Pages());
+            Program.Run("click NextPage");
+            Assert.Equal(new[] { "Four Five", "" }, Pages());
             NoErrors();
         }
     
