@@ -254,6 +254,15 @@ namespace Garrato.Tests
             Assert.Contains(" 12:0", journal.timeText.text);
             Program.Run("press J");
             Assert.Same(gui.hudLayer, gui.CurrentLayer);
+
+            // A history of three pages opens on its last spread, page 3 alone, and pages back to pages 1 and 2.
+            QuestManager.Instance.AddJournalEntry(new JournalEntry("rats", null, "Rats", string.Join("\n", Enumerable.Repeat("More rats.", 30)), TimeManager.Instance.GetWorldDate()), false);
+            Program.Run("press J");
+            Assert.Equal(3, journal.leftPage.textInfo.pageCount);
+            Assert.Equal(3, journal.leftPage.pageToDisplay);
+            Program.Run("click PreviousPage");
+            Assert.Equal(new[] { 1, 2 }, new[] { journal.leftPage.pageToDisplay, journal.rightPage.pageToDisplay });
+            Assert.False(journal.leftArrow.activeSelf);
             Assert.Empty(errors);
         }
 
