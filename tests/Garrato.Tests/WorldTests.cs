@@ -177,7 +177,7 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void ARecordCopyMovesApartButSharesItsOwnedVolumesWhoseHomeFollowsRemovals()
+        public void ARecordCopyMovesApartWithItsOwnOwnedVolumesWhoseHomeFollowsRemovals()
         {
             var record = new NPCRecord(null, new Vector3(5, 0, 5), "north");
             RecordID inn = new RecordID("inn", "instances", "volumes"), farm = new RecordID("farm", "instances", "volumes");
@@ -195,7 +195,8 @@ namespace Garrato.Tests
             // Removing a volume before the home keeps the home; removing the home clears it.
             copy.RemoveOwnedVolume(inn);
             Assert.Equal(farm, copy.GetHome());
-            Assert.Equal(new List<RecordID> { farm }, record.GetOwnedVolumes());
+            Assert.Equal(new List<RecordID> { inn, farm }, record.GetOwnedVolumes());
+            Assert.Equal(farm, record.GetHome());
             copy.RemoveOwnedVolume(farm);
             Assert.True(copy.GetHome().IsNull());
         }
