@@ -310,37 +310,19 @@ namespace Garrato.Tests
             GameContent.Param(knife.stackable, true);
             GameContent.Param(knife.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
             GameContent.Param(knife.missilePrefab, Prefabs.Build("knife", null));
-            GameContent.Param(knife.missileSettings, Flight());
+            ProjectileSettings settings = Flight();
+            settings.knockbackForce = 400;
+            GameContent.Param(knife.missileSettings, settings);
             GameContent.Param(knife.onShootSounds, new List<RaltadexAudioClip>());
             Assert.True(player.Inventory.AddItemData(knife)[0].OnInventorySelect(0));
-            float health = npc.Stats.health.Value;
+            float health = npc.Stats.health.Value, z = npc.transform.position.z;
 
             // The thrown knife leaves the inventory; its head hit deals double, with no melee hit-pause.
             Loose(player);
             Assert.Null(player.Inventory.GetStack(knife));
             Assert.Equal(health - 6f * factor * 2, npc.Stats.health.Value, 3);
             Assert.Equal(1f, Time.timeScale);
-            NoErrors();
-        }
-
-        [Fact]
-        public void AKnifeThrownWithKnockbackPushesTheNPCItHitsAway()
-        {
-            NonPlayerCharacter npc = NPCTests.StartWithNPC(dataPath, null);
-            PlayerCharacter player = PlayerCharacter.instance;
-            ThrowingItemData knife = ScriptableObject.CreateInstance<ThrowingItemData>();
-            GameContent.Param(knife.damage, 1f);
-            GameContent.Param(knife.handStateHander, ScriptableObject.CreateInstance<AimingItemHandStateHandler>());
-            GameContent.Param(knife.missilePrefab, Prefabs.Build("knife", null));
-            ProjectileSettings settings = Flight();
-            settings.knockbackForce = 400;
-            GameContent.Param(knife.missileSettings, settings);
-            GameContent.Param(knife.onShootSounds, new List<RaltadexAudioClip>());
-            Assert.True(player.Inventory.AddItemData(knife)[0].OnInventorySelect(0));
-            float z = npc.transform.position.z;
-
-            // The push goes the way the knife flew, away from the player (10 m/s on the NPC's controller, fading).
-            Loose(player);
+            // Its knockback pushes the NPC the way the knife flew, away from the player.
             PlayerLoop.Run(0.5f);
             Assert.True(npc.transform.position.z > z + 0.5f, $"{z} -> {npc.transform.position.z}");
             NoErrors();
