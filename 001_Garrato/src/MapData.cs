@@ -858,11 +858,7 @@ namespace Garrato
                 if (cellState.staticObjects.Count > 0 || cellState.dynamicObjects.Count > 0)
                     savedData.AddCell(cellState);
                 else
-                {
-                    int index = savedData.GetCellStateIndexByID(cellState.id);
-                    if (index != -1)
-                        savedData.cells.RemoveAt(index);
-                }
+                    savedData.RemoveCell(cellState.id);
             }
         }
 
@@ -876,11 +872,7 @@ namespace Garrato
                     if (cellState.staticObjects.Count > 0 || cellState.dynamicObjects.Count > 0)
                         savedData.AddCell(cellState);
                     else
-                    {
-                        int index = savedData.GetCellStateIndexByID(cellState.id);
-                        if (index != -1)
-                            savedData.cells.RemoveAt(index);
-                    }
+                        savedData.RemoveCell(cellState.id);
                 }
 
                 // onComplete is given the state even when it was not stored, and it may be null.
@@ -1002,6 +994,16 @@ namespace Garrato
                 return;
             }
             cells.Add(cell);
+        }
+
+        /// <summary>
+        /// Removes the entry with this id, if there is one.
+        /// </summary>
+        public void RemoveCell(string cellId)
+        {
+            int index = GetCellStateIndexByID(cellId);
+            if (index != -1)
+                cells.RemoveAt(index);
         }
     }
 

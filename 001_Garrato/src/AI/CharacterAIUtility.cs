@@ -71,6 +71,14 @@ public static class CharacterAIUtility {
     }
 
     /// <summary>
+    /// Colliders already overlapping at the start of a sweep report a zero point, so their point
+    /// closest to the centre stands in.
+    /// </summary>
+    static Vector3 SweepHitPoint(RaycastHit hit, Vector3 center) {
+        return hit.distance == 0f && hit.point == Vector3.zero ? hit.collider.ClosestPoint(center) : hit.point;
+    }
+
+    /// <summary>
     /// Gets all CharacterBase's inside a sphere and returns a list of those that are hit
     /// </summary>
     /// <param name="center"></param>
@@ -87,8 +95,7 @@ public static class CharacterAIUtility {
         // order the cast reports them.
         foreach(var hit in Physics.SphereCastAll(center, radius, Vector3.forward, 0.1f, GarratoGame.DamagableLayers())) {
             var bodyPart = hit.collider.gameObject.GetComponent<CharacterBodyPart>();
-            // Colliders already overlapping at the start of the sweep report a zero point.
-            var hitPoint = hit.distance == 0f && hit.point == Vector3.zero ? hit.collider.ClosestPoint(center) : hit.point;
+            var hitPoint = SweepHitPoint(hit, center);
 
             // If the body part or the owner of the it is null discard the hit
             if(bodyPart == null || bodyPart.Avatar.TryGetCharacter() == null) {
@@ -230,7 +237,7 @@ public static class CharacterAIUtility {
             if(distance == 0f || hit.distance < distance) {
                 distance = hit.distance;
                 bodyPart = part;
-                hitPosition = hit.distance == 0f && hit.point == Vector3.zero ? hit.collider.ClosestPoint(center) : hit.point;
+                hitPosition = SweepHitPoint(hit, center);
             }
         }
 
