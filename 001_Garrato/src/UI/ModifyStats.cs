@@ -67,7 +67,7 @@ namespace Garrato.UI
         /// </summary>
         public void Randomize()
         {
-            // Points remaining go to zero here whatever the random spend.
+            // Points remaining are cleared here and set from the random spend below.
             currentPoints = 0;
 
             for (int i = 0; i < listModifications.Length; i++)
@@ -104,6 +104,8 @@ namespace Garrato.UI
 
                 listModifications[listIndex] = increment;
             }
+
+            currentPoints = remainingPoints;
 
             UpdateUpgradeAndPreviewPrefabChanges();
 

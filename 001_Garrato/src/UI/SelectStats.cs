@@ -43,7 +43,7 @@ namespace Garrato.UI
 
         /// <summary>
         /// Each pass skips with about half chance, so fewer than startingPoints may be spent;
-        /// points remaining become zero anyway.
+        /// the points left stay to be spent.
         /// </summary>
         public void Randomize()
         {
@@ -79,6 +79,8 @@ namespace Garrato.UI
                 // running out.
                 if (remainingPoints == 0) break;
             }
+
+            currentPoints = remainingPoints;
 
             UpdatePreviews();
 
