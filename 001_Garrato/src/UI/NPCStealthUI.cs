@@ -17,12 +17,14 @@ namespace Garrato.UI
 
 		private SceneMarkerUI sceneMarkerUI;
 		private Dictionary<CharacterBase, SceneMarkerData> sceneMarkerInstances;
+		private CharacterManager characterManager;
 
 		private void Start()
 		{
 			sceneMarkerUI = GetComponent<SceneMarkerUI>();
 			sceneMarkerInstances = new Dictionary<CharacterBase, SceneMarkerData>();
 
+			characterManager = WorldSingleton<CharacterManager>.Instance;
 			WorldSingleton<CharacterManager>.Instance.OnSpawn += OnSpawn;
 			WorldSingleton<CharacterManager>.Instance.OnDespawn += OnDespawn;
 
@@ -31,6 +33,15 @@ namespace Garrato.UI
 			{
 				OnSpawn(character);
 			}
+		}
+
+		private void OnDestroy()
+		{
+			if(characterManager == null)
+				return;
+
+			characterManager.OnSpawn -= OnSpawn;
+			characterManager.OnDespawn -= OnDespawn;
 		}
 
 		private void Update()
