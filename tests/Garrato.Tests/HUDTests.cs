@@ -222,12 +222,15 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void LockTriesBountiesStandingsJournalEntriesLevelsAndItemsGivenPopUp()
+        public void LockTriesBountiesStandingsJournalEntriesLevelsItemsGivenAndQuestStepsPopUp()
         {
             GameContent.Start(dataPath);
             Faction guard = GameContent.Ship(ScriptableObject.CreateInstance<Faction>());
             guard.title = "Guards";
             guard.enableBounty = guard.enableReputation = true;
+            foreach (string id in new[] { "rats", "wolves" })
+                foreach (QuestPhase phase in GameContent.Ship(QuestTests.MakeQuest(id)).phases)
+                    phase.phaseName = id + " " + phase.phaseID;
             PlayerLoop.Run(1f);
             PlayNewGame();
             GameGUIManager gui = GarratoGame.instance.gameUI;
@@ -247,6 +250,15 @@ namespace Garrato.Tests
 
             QuestManager.Instance.AddJournalEntry(new JournalEntry("rats", null, "Rats", "The cellar is full of rats.", TimeManager.Instance.GetWorldDate()), true);
             Assert.Equal(new[] { "The cellar is full of rats." }, Shown<JournalInfoUI>(gui));
+
+            // A second quest's step waits for the first's to hide, and takes its newer step while it waits.
+            QuestManager.Instance.GetQuestInstance("rats").SetQuestState(QuestState.started);
+            QuestInstance wolves = QuestManager.Instance.GetQuestInstance("wolves");
+            wolves.SetQuestState(QuestState.started);
+            wolves.SetCurrentPhaseID(20);
+            Assert.Equal(new[] { "rats 10" }, Shown<QuestPhaseInfoUI>(gui));
+            PlayerLoop.Run(2.5f);
+            Assert.Equal(new[] { "wolves 20" }, Shown<QuestPhaseInfoUI>(gui));
             CharacterStatsController stats = player.Stats;
             int level = stats.Level;
             stats.AddExperiencePoints((int)RPGBalance.Instance.characterXPRequirement.Evaluate(level) - stats.ExperiencePoints);

@@ -41,12 +41,12 @@ namespace Garrato.UI
             }
 
             // If the same quest is already waiting in the queue, no new entry is added; the queued
-            // item keeps its older text and only the label is touched now.
+            // item takes the newer text instead.
             foreach (QuestPhaseData queued in queuedData)
             {
                 if (queued.quest == data.quest)
                 {
-                    phaseText.text = data.phaseText;
+                    queued.phaseText = data.phaseText;
                     return;
                 }
             }
