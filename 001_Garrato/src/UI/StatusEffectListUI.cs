@@ -76,7 +76,9 @@ namespace Garrato.UI
 			{
 				// OnDisable dropped these handlers, so they are added back for a character that
 				// was kept.
+				character.OnStatusEffectAdd -= OnStatusEffectChange;
 				character.OnStatusEffectAdd += OnStatusEffectChange;
+				character.OnStatusEffectRemove -= OnStatusEffectChange;
 				character.OnStatusEffectRemove += OnStatusEffectChange;
 				UpdateStatusEffectIcons();
 			}
