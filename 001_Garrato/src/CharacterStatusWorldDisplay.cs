@@ -93,7 +93,7 @@ namespace Garrato
             markerInstance = sceneMarker.CreateMarkerInstance();
             markerInstance.SetTarget(character, offset);
             markerInstance.sprite = statusEffect.statusEffect.statusEffectIcon;
-            markerInstance.color = statusEffect.statusEffect.Color.color;
+            markerInstance.color = statusEffect.statusEffect.Color != null ? statusEffect.statusEffect.Color.color : Color.white;
             Questing.QuestManager.Instance.AddMarker(markerInstance);
 
             // When the timer fires, the next queued effect replaces this marker, or the marker is

@@ -357,9 +357,9 @@ namespace Garrato
 
             if (aoe > 0f && aoeVisual != null)
             {
-                // The AOE visual takes its tint from the first on-hit status effect; with none, no
-                // color is passed.
-                AppliedColor appliedColor = effectsOnHit.Count > 0
+                // The AOE visual takes its tint from the first on-hit status effect; with none, or
+                // one without a color, no color is passed.
+                AppliedColor appliedColor = effectsOnHit.Count > 0 && effectsOnHit[0]?.StatusEffect.Color != null
                     ? new AppliedColor(effectsOnHit[0]?.StatusEffect.Color, applyColorToAoe)
                     : null;
 

@@ -87,7 +87,7 @@ namespace Garrato.Item
                 // The first status effect sets the slot color; alpha is forced to 1 so a
                 // translucent effect color still shows fully.
                 LeveledStatusEffect[] leveledStatusEffects = itemData.areaOfEffect.Get();
-                if (leveledStatusEffects.Length == 0 || leveledStatusEffects[0] == null || leveledStatusEffects[0].StatusEffect == null)
+                if (leveledStatusEffects.Length == 0 || leveledStatusEffects[0] == null || leveledStatusEffects[0].StatusEffect == null || leveledStatusEffects[0].StatusEffect.Color == null)
                     return Color.white;
 
                 Color color = leveledStatusEffects[0].StatusEffect.Color.color;

@@ -16,7 +16,7 @@ namespace Garrato.UI
 		public void SetStatusEffect(LeveledStatusEffect statusEffect, string tooltip)
 		{
 			iconImage.sprite = statusEffect.StatusEffect.statusEffectIcon;
-			Color color = statusEffect.StatusEffect.Color.color;
+			Color color = statusEffect.StatusEffect.Color != null ? statusEffect.StatusEffect.Color.color : Color.white;
 			// Alpha is forced to one so a transparent colour cannot hide the icon.
 			iconImage.color = new Color(color.r, color.g, color.b, 1);
 			// Pure black is shown as white, so an unset black colour does not blank the icon.
