@@ -67,6 +67,8 @@ namespace Garrato.UI
 
 		private bool initialized = false;
 
+		private bool listenersAdded = false;
+
 		public int CurrentTabIndex { get => currentValue; }
 
 		public void AddDisabledTab(int index)
@@ -115,8 +117,9 @@ namespace Garrato.UI
 		private void OnEnable()
 		{
 			// Click listeners are added only once, although OnEnable runs on every reopen.
-			if (!initialized)
+			if (!listenersAdded)
 			{
+				listenersAdded = true;
 				for (int i = 0; i < buttons.Count; i++)
 				{
 					// Copies the loop variable so each closure keeps its own index.
@@ -229,7 +232,7 @@ namespace Garrato.UI
 				// was just selected.
 				if (enableAnimation && buttons[i].interactable != newInteractable)
 				{
-					GetAnimation(buttons[i].transform).Play(buttons[i].interactable ? "unselect" : "select");
+					GetAnimation(buttons[i].transform).Play(buttons[i].interactable ? "select" : "unselect");
 				}
 
 				buttons[i].interactable = newInteractable;
