@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Garrato.Utility;
 using TMPro;
@@ -58,6 +59,7 @@ namespace Garrato.UI
         private void OnEnable()
         {
             done = false;
+            showWhenSkipping.gameObject.SetActive(false);
             startTime = Time.time;
             videoPlayer.Play();
 
@@ -90,8 +92,8 @@ namespace Garrato.UI
 
                     var sub = new Subtitle
                     {
-                        startTime = float.Parse(s[0]),
-                        time = float.Parse(s[1]),
+                        startTime = float.Parse(s[0], CultureInfo.InvariantCulture),
+                        time = float.Parse(s[1], CultureInfo.InvariantCulture),
                         subtitle = s[2],
                     };
 
