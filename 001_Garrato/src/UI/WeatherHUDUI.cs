@@ -29,6 +29,12 @@ namespace Garrato.UI {
             WeatherManager.instance.OnWeatherChangeComplete += OnWeatherChangeComplete;
         }
 
+        void OnDestroy() {
+            if (WeatherManager.instance != null) {
+                WeatherManager.instance.OnWeatherChangeComplete -= OnWeatherChangeComplete;
+            }
+        }
+
         private void Update() {
             Sprite timeSprite = null;
             // The first matching range wins, so overlapping ranges resolve in the order sunrise,
