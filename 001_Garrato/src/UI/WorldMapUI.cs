@@ -241,9 +241,9 @@ namespace Garrato.UI
             // scene spacing is treated as 1 to avoid dividing by zero.
             float scale = dist2.magnitude / (dist.magnitude == 0 ? 1 : dist.magnitude);
 
-            Vector3 distP = PlayerCharacter.instance.Transform.position - vec1.Item2;
+            Vector3 distP = PlayerCharacter.instance.Transform.position - vec1.Item1;
 
-            return vec2.Item2 + distP * scale;
+            return vec1.Item2 + distP * scale;
         }
 
         public void SetIcons(List<WorldMapIcon> icons)
@@ -370,7 +370,11 @@ namespace Garrato.UI
                 return;
             }
 
-            playerIcon.worldPosition = cenPos;
+            if (playerIcon.worldPosition != cenPos)
+            {
+                playerIcon.worldPosition = cenPos;
+                UpdateTransforms();
+            }
 
             Vector2 mousePosition = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 
