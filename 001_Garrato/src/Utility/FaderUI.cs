@@ -12,6 +12,7 @@ namespace Garrato.Utility
         bool fading;
         float[] waitingData;
         Coroutine fadingCoroutine;
+        int fadeSequence;
 
         FaderUIParent parentObject;
 
@@ -104,7 +105,7 @@ namespace Garrato.Utility
             {
                 if (fadingCoroutine != null)
                 {
-                    StopCoroutine(fadingCoroutine);
+                    CoroutineManager.StopACoroutine(fadingCoroutine);
                 }
 
                 CoroutineManager.RunExternalCoroutine(FadeInAndOut(data));
@@ -122,15 +123,22 @@ namespace Garrato.Utility
         IEnumerator FadeInAndOut(float[] data)
         {
             fading = true;
+            int sequence = ++fadeSequence;
+            // A fade-out left running by an earlier sequence would pull against this fade-in.
+            CoroutineManager.StopACoroutine(fadingCoroutine);
 
             CoroutineManager.RunExternalCoroutine(_FadeTextToFullAlpha(data[0]));
             // The fade-out starts only after fade-in time plus the hold delay.
             yield return new WaitForSecondsRealtime(data[0] + data[1]);
-            CoroutineManager.RunExternalCoroutine(_FadeTextToZeroAlpha(data[2]));
+            if (sequence != fadeSequence)
+                yield break;
+            fadingCoroutine = CoroutineManager.RunExternalCoroutine(_FadeTextToZeroAlpha(data[2]));
 
             // Waits in+delay+out seconds more, so the parent is hidden at about 2·in+2·delay+out
             // after the start, not when the fade-out ends.
             yield return new WaitForSecondsRealtime(data[0] + data[1] + data[2]);
+            if (sequence != fadeSequence)
+                yield break;
 
             if (disableParentOnComplete)
             {
