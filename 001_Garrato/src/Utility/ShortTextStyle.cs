@@ -10,8 +10,10 @@ namespace Garrato.Utility
 
 		void Start()
 		{
+			text = GetComponent<TMP_Text>();
 			// Turns closing tags into style closers and opening tags into style tags.
-			string convert = Regex.Replace(Regex.Replace(text.text, "<\\/(.*?)>", "<\\/style>"), "<(?!\\/)(.*?)>", "<style='$2'>");
+			string convert = Regex.Replace(Regex.Replace(text.text, "<\\/(.*?)>", "</style>"), "<(?!\\/)(.*?)>", "<style='$1'>");
+			text.text = convert;
 		}
 	}
 }
