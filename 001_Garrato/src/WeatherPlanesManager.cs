@@ -118,7 +118,7 @@ namespace Garrato
                 GameObject g6 = new GameObject("Collision Plane");
                 g6.transform.parent = transform;
                 g6.transform.position = atA + i.Item1 + new Vector3(0, -i.Item2.z, 0);
-                g6.transform.rotation = Quaternion.Euler(0, 180, 0);
+                g6.transform.rotation = Quaternion.Euler(180, 0, 0);
                 
                 transforms.Add(g1.transform);
                 transforms.Add(g2.transform);
