@@ -30,6 +30,13 @@ namespace Garrato
             WorldSingletonManager.onDestroy += onDestroy;
         }
 
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+        private static void SubscribeToQuit()
+        {
+            Application.quitting -= OnApplicationQuit;
+            Application.quitting += OnApplicationQuit;
+        }
+
         private static void OnApplicationQuit()
         {
             isQuitting = true;

@@ -37,8 +37,10 @@ namespace Garrato.Player
             RegisterCellarScenes();
             RegisterEndingScenes();
             AddAssets();
+            PlayerLoop.RunInitializeOnLoadMethods(false);
             UnityEngine.SceneManagement.SceneManager.LoadScene(BootIndex);
             Scenes.ProcessPending();
+            PlayerLoop.RunInitializeOnLoadMethods(true);
         }
 
         // ---- scenes ----

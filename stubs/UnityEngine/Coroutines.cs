@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -334,6 +335,31 @@ namespace UnityEngine.StandIn
             Time.Reset();
             Application.Reset();
             PlayerPrefs.Reset();
+        }
+
+        // Calls the static [RuntimeInitializeOnLoadMethod] methods of the script assemblies (those built against the
+        // engine), as the player does at start-up: before the first scene loads, in Unity's order of load types, or
+        // (afterSceneLoad) once it has.
+        public static void RunInitializeOnLoadMethods(bool afterSceneLoad)
+        {
+            var order = new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+                RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad };
+            string engine = typeof(PlayerLoop).Assembly.GetName().Name;
+            var methods = from assembly in AppDomain.CurrentDomain.GetAssemblies()
+                          where assembly.GetReferencedAssemblies().Any(a => a.Name == engine)
+                          from type in LoadableTypes(assembly)
+                          from method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                          let attr = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()
+                          where attr != null && (attr.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad
+                          orderby Array.IndexOf(order, attr.loadType)
+                          select method;
+            foreach (MethodInfo method in methods.ToList()) method.Invoke(null, null);
+        }
+
+        static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
         // Sends OnApplicationQuit to the running scripts.

@@ -104,6 +104,7 @@ namespace Garrato.Tests
             Program.Run("click Apply");
             Program.Run("click Quit");
             Assert.True(Application.isQuitting);
+            Assert.True(WorldSingletonManager.IsQuitting);
             // The next boot of the same data folder.
             GameContent.Start(dataPath);
             PlayerLoop.Run(3f);
