@@ -20,7 +20,9 @@ namespace Garrato
 
         public override int GetPriority()
         {
-            return -50;
+            // A tile of the map being left goes before the new map loads, as the new map's tiles
+            // may take the same grid positions.
+            return map == WorldManager.instance.loadedMap ? -50 : 1100;
         }
 
         public override void OnStart()

@@ -320,9 +320,10 @@ namespace Garrato {
             #region Unload Edge Tiles
 
             List<Vector2Int> edgeTileCellsToUnload = new List<Vector2Int>();
+            bool edgeTilesBelongToMap = map == WorldManager.instance.loadedMap;
 
             foreach(KeyValuePair<Vector2Int, GameObject> tile in WorldManager.instance.edgeTiles) {
-                if(!edgeTileCellsToLoad.Contains(tile.Key)) {
+                if(edgeTilesBelongToMap && !edgeTileCellsToLoad.Contains(tile.Key)) {
                     edgeTileCellsToUnload.Add(tile.Key);
                 }
             }
@@ -332,7 +333,7 @@ namespace Garrato {
             #region Skip Edge Tiles
 
             for(int i = 0; i < edgeTileCellsAmount; i++) {
-                if(WorldManager.instance.edgeTiles.ContainsKey(edgeTileCells[i]))
+                if(edgeTilesBelongToMap && WorldManager.instance.edgeTiles.ContainsKey(edgeTileCells[i]))
                     edgeTileCellsToLoad.Remove(edgeTileCells[i]);
             }
 
