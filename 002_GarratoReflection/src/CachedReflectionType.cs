@@ -113,7 +113,18 @@ namespace Garrato.Reflection {
                 return methodInfo;
             }
             // A missing method is cached as null, just as with fields.
-            methodInfo = this.type.GetMethod(method, BindingFlags);
+            try {
+                methodInfo = this.type.GetMethod(method, BindingFlags);
+            } catch (AmbiguousMatchException) {
+                // Several overloads share this name; the first one reflection lists is used.
+                methodInfo = null;
+                foreach (MethodInfo candidate in this.GetMethods()) {
+                    if (candidate.Name == method) {
+                        methodInfo = candidate;
+                        break;
+                    }
+                }
+            }
             this.methods.Add(method, methodInfo);
             return methodInfo;
         }
