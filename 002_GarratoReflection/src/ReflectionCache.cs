@@ -11,6 +11,7 @@ namespace Garrato.Reflection {
         /// A cache of previously reflected types, keyed by the original Type.
         /// </summary>
         private static Dictionary<System.Type, CachedReflectionType> cache;
+        private static readonly object cacheLock = new object();
         /// <summary>
         /// Gets the fields from the given type.
         /// </summary>
@@ -103,18 +104,20 @@ namespace Garrato.Reflection {
         private static CachedReflectionType GetReflectedType(System.Type type) {
             // Created on first use, so the static class needs no initializer. Entries are never
             // removed and live for the rest of the program.
-            if (cache == null) {
-                cache = new Dictionary<System.Type, CachedReflectionType>();
-            }
-            CachedReflectionType reflectedType;
-            // A null type throws ArgumentNullException here.
-            if (cache.TryGetValue(type, out reflectedType)) {
+            lock (cacheLock) {
+                if (cache == null) {
+                    cache = new Dictionary<System.Type, CachedReflectionType>();
+                }
+                CachedReflectionType reflectedType;
+                // A null type throws ArgumentNullException here.
+                if (cache.TryGetValue(type, out reflectedType)) {
+                    return reflectedType;
+                }
+                // A new wrapper starts empty and reflects each member only when it is first asked for.
+                reflectedType = new CachedReflectionType(type);
+                cache.Add(type, reflectedType);
                 return reflectedType;
             }
-            // A new wrapper starts empty and reflects each member only when it is first asked for.
-            reflectedType = new CachedReflectionType(type);
-            cache.Add(type, reflectedType);
-            return reflectedType;
         }
     }
 }
