@@ -259,7 +259,7 @@ namespace Garrato.UI
 
             // After the dialog an NPC gets an immediate AI update so it reacts without waiting for
             // its next tick.
-            if ((dialogOwner as NonPlayerCharacter) is NonPlayerCharacter npc && npc.aiController != null)
+            if (dialogOwner is NonPlayerCharacter npc && npc.aiController != null)
             {
                 npc.aiController.Targetter.ForceAIUpdate();
             }

@@ -153,8 +153,8 @@ namespace Garrato.UI {
             foliageShadows.value = (int) g.foliageShadows;
 
             //Distance
-            distanceTerrain.value = (float) g.distantTerrainDistance;
-            distanceTerrainObject.value = (float) g.distantTerrainObjectDistance / distantObjectDistanceMultiplier;
+            distanceTerrain.value = g.distantTerrainDistance;
+            distanceTerrainObject.value = g.distantTerrainObjectDistance / distantObjectDistanceMultiplier;
 
             //Effects
             antialiasingMode.value = (int) g.antialiasingMode;

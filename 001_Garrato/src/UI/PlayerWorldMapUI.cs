@@ -104,7 +104,7 @@ namespace Garrato.UI
                         if (connectedLocation == null) continue;
                         // Only portals whose connected location lies on the displayed map are
                         // shown, and hideOnMap suppresses individual ones.
-                        if (connectedLocation.mapdata == (displayedMap as MapData) && !(p as PortalRecord).hideOnMap)
+                        if (connectedLocation.mapdata == displayedMap && !(p as PortalRecord).hideOnMap)
                         {
                             var spawnedIcon = GameObject.Instantiate(locationPrefab);
 

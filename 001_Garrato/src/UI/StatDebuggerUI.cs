@@ -129,7 +129,7 @@ namespace Garrato.UI
                 }
             }
 
-            CharacterBase stats = (PlayerCharacter.instance as CharacterBase);
+            CharacterBase stats = PlayerCharacter.instance;
             if(!playerFocused)
                 stats = npcFocused;
             if(stats == null)

@@ -165,7 +165,7 @@ namespace Garrato.UI.Debugging
                 OnRecordStateChange?.Invoke(RecordState.Recording);
                 // The camera is read when the delay ends, not when the button is pressed, so
                 // camera switches during the delay are picked up.
-                recordingCamera = (Camera)CameraManager.CurrentCamera;
+                recordingCamera = CameraManager.CurrentCamera;
                 GameplayRecorder.EnableCapture(recordingCamera, settings);
                 recording = true;
                 CoroutineManager.RegisterUpdateLoop(UpdateLoop);
@@ -282,7 +282,7 @@ namespace Garrato.UI.Debugging
             if (ImGui.SliderFloat("Player Camera Smoothing", ref playerSmoothing, 0f, 5f))
             {
                 GarratoSettings.currentGameSettings.cameraSmoothing = playerSmoothing;
-                ((Component)CameraManager.CurrentCamera).GetComponent<CameraSettings>().SetSmoothing(playerSmoothing != 0, playerSmoothing);
+                CameraManager.CurrentCamera.GetComponent<CameraSettings>().SetSmoothing(playerSmoothing != 0, playerSmoothing);
             }
             if (ImGui.TreeNode("Screenshot Layering"))
             {
