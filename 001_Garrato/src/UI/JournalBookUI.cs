@@ -100,8 +100,7 @@ public class JournalBookUI : LayerUI
 				// Entries without a title use a separate format; both formats receive the date as
 				// {0} and the title as {1}.
 				string pageTitle = string.IsNullOrEmpty(entry.title) ? titleNoQuestTitleString : titleString;
-				string str = string.Format(pageTitle, datedString, entry.title);
-				content += str;
+				content += string.Format(pageTitle, datedString, entry.title);
 				content += "\n<#" + ColorUtility.ToHtmlStringRGB(contentColor) + ">" + entry.content.Trim('\n') + "</color>\n";
 
 				// The blank-line separator depends on the position in the full list, so a filtered

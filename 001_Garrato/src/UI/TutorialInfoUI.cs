@@ -46,9 +46,8 @@ namespace Garrato.UI
             MarkTutorialAsSeen(data.id);
 
             headerText.text = string.Format(headerTextString, data.title);
-            string TText = data.content;
             // Key code tokens in the content are replaced with input key sprites.
-            contentText.text = InputManager.ReplaceKeyCodeString(TText,keySpritesAsset);
+            contentText.text = InputManager.ReplaceKeyCodeString(data.content,keySpritesAsset);
             iconImage.sprite = data.customImage != null ? data.customImage : defaultIcon;
             return true;
         }

@@ -479,8 +479,7 @@ namespace Garrato.UI
 
             // World x/z relative to the centre, divided by worldMapDivision, shifted by the pan
             // and multiplied by zoom.
-            Vector2 retv = (new Vector2(posv.x / mapper.x, posv.y / mapper.y) + centerOffset) * zoom;
-            return retv;
+            return (new Vector2(posv.x / mapper.x, posv.y / mapper.y) + centerOffset) * zoom;
         }
 
         private bool IsMouseOverlap(Vector2 mousePosition)
