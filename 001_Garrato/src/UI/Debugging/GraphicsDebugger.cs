@@ -354,16 +354,16 @@ if (overrideMaterialIndex < 0) overrideMaterialIndex = 0;
                         rootCount++;
                         // Passing true counts only active transforms, which feeds "Active
                         // Transforms". Passing false on the next line feeds "All Transforms".
-                        transformCount += GetTransformCount(root.transform, true);
-                        transformCountActive += GetTransformCount(root.transform, false);
+                        transformCountActive += GetTransformCount(root.transform, true);
+                        transformCount += GetTransformCount(root.transform, false);
                     }
                 }
 
                 ImGui.Text("Active Roots: " + rootCountActive);
-                ImGui.Text("Active Transforms: " + transformCount);
+                ImGui.Text("Active Transforms: " + transformCountActive);
 
                 ImGui.Text("All Roots:" + rootCount);
-                ImGui.Text("All Transforms: " + transformCountActive);
+                ImGui.Text("All Transforms: " + transformCount);
 
                 ImGui.TreePop();
             }
