@@ -203,9 +203,9 @@ namespace Garrato.UI
                 {
                     // Mouse delta since the previous frame; horizontal drag orbits around world
                     // up, vertical drag around the camera's own right axis.
-                    Vector2 pos = lastMousePosition - Vector3ToVector2(Input.mousePosition);
-                    float rotateX = -pos.x * dragRotationSensitivity;
-                    float rotateY = -pos.y * dragRotationSensitivity;
+                    Vector2 delta = lastMousePosition - Vector3ToVector2(Input.mousePosition);
+                    float rotateX = -delta.x * dragRotationSensitivity;
+                    float rotateY = -delta.y * dragRotationSensitivity;
 
                     if (spawnedCamera != null)
                     {

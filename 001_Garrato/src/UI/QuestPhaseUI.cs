@@ -86,11 +86,11 @@ namespace Garrato.UI
                 // still looked up by their position in the full list.
                 if (objective.type != QuestObjective.ObjectiveType.Hidden)
                 {
-                    GameObject quest = Instantiate(objectivePrefab);
-                    quest.transform.parent = objectiveList;
-                    quest.transform.localScale = Vector3.one;
+                    GameObject objectiveObject = Instantiate(objectivePrefab);
+                    objectiveObject.transform.parent = objectiveList;
+                    objectiveObject.transform.localScale = Vector3.one;
                     QuestState state = instance.GetObjectiveState(phase, phase.questObjectives.IndexOf(objective));
-                    quest.GetComponent<QuestObjectiveUI>().Init(index, objective, phase, state);
+                    objectiveObject.GetComponent<QuestObjectiveUI>().Init(index, objective, phase, state);
                     index++;
                 }
             }

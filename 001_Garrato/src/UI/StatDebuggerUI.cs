@@ -129,17 +129,17 @@ namespace Garrato.UI
                 }
             }
 
-            CharacterBase stats = PlayerCharacter.instance;
+            CharacterBase character = PlayerCharacter.instance;
             if(!playerFocused)
-                stats = npcFocused;
-            if(stats == null)
+                character = npcFocused;
+            if(character == null)
                 return;
 
-            var statList = GetStats(stats);
+            var statList = GetStats(character);
 
             // The text is rebuilt every frame while the panel is visible. A pair with an empty
             // name and an empty value renders as a blank spacer line.
-            debugText.text = $"<b><u>{stats.characterData.CharName}</u></b>\n";
+            debugText.text = $"<b><u>{character.characterData.CharName}</u></b>\n";
             foreach (var stat in statList)
             {
                 if (string.IsNullOrEmpty(stat.name) && string.IsNullOrEmpty(stat.value))
@@ -151,7 +151,7 @@ namespace Garrato.UI
                     debugText.text += $"\n<b>{stat.name}:</b> {stat.value}";
                 }
             }
-            stats.DrawRuntimeGizmos();
+            character.DrawRuntimeGizmos();
         }
 
         /// <summary>

@@ -966,8 +966,8 @@ namespace Garrato.UI.Debugging
             if (ImGuiNET.ImGui.Button("Spawn Pickup") && selectedItemData < allItemDataList.Length)
             {
                 Vector3 pos = CameraManager.CurrentCamera.transform.position + CameraManager.CurrentCamera.transform.forward * 2;
-                var temp = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(allItemDataList[selectedItemData]));
-                temp.transform.position = pos;
+                var pickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(allItemDataList[selectedItemData]));
+                pickup.transform.position = pos;
             }
 
             var character = PlayerCharacter.instance.PlayerLookat.currentLookAt as NonPlayerCharacter;
@@ -979,9 +979,9 @@ namespace Garrato.UI.Debugging
                 {
                     // Only the first stack that comes back is checked. If it is equipment, the NPC
                     // equips it right away.
-                    var temp = character.Inventory.AddItemData(allItemDataList[selectedItemData], spawnItemCount, false, true)[0] as EquipItem;
-                    if (temp != null)
-                        character.AIEquipItem(temp, false);
+                    var equipItem = character.Inventory.AddItemData(allItemDataList[selectedItemData], spawnItemCount, false, true)[0] as EquipItem;
+                    if (equipItem != null)
+                        character.AIEquipItem(equipItem, false);
                 }
             }
             if (ImGuiNET.ImGui.Button("Add to Inventory") && selectedItemData < allItemDataList.Length)
@@ -1000,26 +1000,26 @@ namespace Garrato.UI.Debugging
             var player = PlayerCharacter.instance;
             if (ImGuiNET.ImGui.Button("Switch To"))
             {
-                var itemdata = playerPresets[selectedPreset];
+                var preset = playerPresets[selectedPreset];
                 // This writes into the player's CharacterData, which is a shared asset, and the
                 // level is re-applied so that the new starting attributes take effect. The looks
                 // are then re-initialised for the preset's race, the forced face is cleared, and
                 // the clothing refresh is scheduled.
-                player.characterData.startingAttributes.Set(itemdata.startingAttributes.Value);
+                player.characterData.startingAttributes.Set(preset.startingAttributes.Value);
                 player.Stats.DebugModifyInitialLevel(player.Stats.Level);
-                player.characterData.ForceOverrideRace(itemdata.Race);
-                player.characterInstanceData.looks.Init(itemdata.Race);
+                player.characterData.ForceOverrideRace(preset.Race);
+                player.characterInstanceData.looks.Init(preset.Race);
                 player.characterInstanceData.looks.forcedFaceIndex = -1;
                 player.characterInstanceData.looks.CreateRandomState();
                 player.avatar.ScheduleRefreshClothing();
             }
             if (ImGuiNET.ImGui.Button("Switch To + Inventory"))
             {
-                var itemdata = playerPresets[selectedPreset];
-                player.characterData.startingAttributes.Set(itemdata.startingAttributes.Value);
+                var preset = playerPresets[selectedPreset];
+                player.characterData.startingAttributes.Set(preset.startingAttributes.Value);
                 player.Stats.DebugModifyInitialLevel(player.Stats.Level);
-                player.characterData.ForceOverrideRace(itemdata.Race);
-                player.characterInstanceData.looks.Init(itemdata.Race);
+                player.characterData.ForceOverrideRace(preset.Race);
+                player.characterInstanceData.looks.Init(preset.Race);
                 player.characterInstanceData.looks.forcedFaceIndex = -1;
                 player.characterInstanceData.looks.CreateRandomState();
                 player.avatar.ScheduleRefreshClothing();
@@ -1031,7 +1031,7 @@ namespace Garrato.UI.Debugging
                     if(item.Item.AllowRemoval())
                         player.Inventory.RemoveItemData(item.Item.itemData, item.Count, false, true);
                 }
-                player.Inventory.AddItems(itemdata.GenerateItemList(player.Stats.Level, player.characterInstanceData, true), false, true);
+                player.Inventory.AddItems(preset.GenerateItemList(player.Stats.Level, player.characterInstanceData, true), false, true);
                 player.AutoEquipInventory();
             }
             ImGuiNET.ImGui.Unindent();
