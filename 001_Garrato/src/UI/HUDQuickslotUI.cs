@@ -93,11 +93,11 @@ namespace Garrato.UI
 
             var equipment = PlayerCharacter.instance.QuickSlotController.GetShortcuts();
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < Item.QuickSlotController.shortcutCount; i++)
             {
                 //Slots are shown as 1..9 then 0, aligned with quickslot indexes
                 int finalIndex = i + 1;
-                if (finalIndex >= 10)
+                if (finalIndex >= Item.QuickSlotController.shortcutCount)
                     finalIndex = 0;
 
                 // With showAllSlots off, empty slots add a null entry so list positions still line
