@@ -231,11 +231,11 @@ namespace Garrato.UI
                     var count = stack.Count;
                     // Items already queued to leave are subtracted from the shown count and hidden
                     // once none remain; matching is by item reference.
-                    foreach (var stack2 in tradeRemovedItems.Stacks)
+                    foreach (var removedStack in tradeRemovedItems.Stacks)
                     {
-                        if (stack2.Item == stack.Item)
+                        if (removedStack.Item == stack.Item)
                         {
-                            count -= stack2.Count;
+                            count -= removedStack.Count;
                         }
                     }
 
