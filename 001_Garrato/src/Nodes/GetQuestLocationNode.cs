@@ -23,12 +23,12 @@ namespace Garrato.Nodes
         /// </summary>
         private Vector3 GetRotation()
         {
-            LocationQuestObject obj = locationRef?.GetObject<LocationQuestObject>(this);
+            LocationQuestObject location = locationRef?.GetObject<LocationQuestObject>(this);
 
-            if (obj == null || obj.enableRotation == false)
+            if (location == null || location.enableRotation == false)
                 return Vector3.one;
 
-            return obj.locationRotation;
+            return location.locationRotation;
         }
 
         /// <summary>
@@ -37,12 +37,12 @@ namespace Garrato.Nodes
         /// </summary>
         private WorldPosition GetWorldPosition()
         {
-            LocationQuestObject obj = locationRef?.GetObject<LocationQuestObject>(this);
+            LocationQuestObject location = locationRef?.GetObject<LocationQuestObject>(this);
 
-            if (obj == null)
+            if (location == null)
                 return default;
 
-            return new WorldPosition(obj.locationPosition, obj.locationMap);
+            return new WorldPosition(location.locationPosition, location.locationMap);
         }
     }
 }

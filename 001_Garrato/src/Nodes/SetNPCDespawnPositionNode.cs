@@ -35,19 +35,19 @@ namespace Garrato.Nodes
             // The record is cast straight to NPCRecord, so a character whose record is of another
             // type throws here.
             RecordSystem.NPCRecord npcRecord = (RecordSystem.NPCRecord)character.GetRecord(this);
-            Questing.LocationQuestObject obj = locationQuestObject.GetObject<Questing.LocationQuestObject>(this);
-            if (obj != null && npcRecord != null)
+            Questing.LocationQuestObject location = locationQuestObject.GetObject<Questing.LocationQuestObject>(this);
+            if (location != null && npcRecord != null)
             {
-                Vector3 pos = obj.locationPosition;
+                Vector3 pos = location.locationPosition;
                 // Picks a point inside a flat circle of the location's radius; the random 2D
                 // offset goes on the X and Z axes, leaving height unchanged.
                 if (teleportRandomInRadius)
                 {
-                    Vector2 offset = Random.insideUnitCircle * obj.radius;
+                    Vector2 offset = Random.insideUnitCircle * location.radius;
                     pos += new Vector3(offset.x, 0f, offset.y);
                 }
                 // The map is saved with the position so the teleport can target another map.
-                npcRecord.SetTeleportOnceDespawn(new WorldPosition(pos, obj.locationMap));
+                npcRecord.SetTeleportOnceDespawn(new WorldPosition(pos, location.locationMap));
             }
             output.Call(f);
         }

@@ -96,12 +96,12 @@ namespace Garrato.Questing
         /// </summary>
         public void OnQuestStart(QuestInstance questInstance)
         {
-            CharacterQuestObject obj = questInstance.questData.GetQuestObject(attachedObjectID) as
+            CharacterQuestObject characterObject = questInstance.questData.GetQuestObject(attachedObjectID) as
                 CharacterQuestObject;
 
-            if (obj != null)
+            if (characterObject != null)
             {
-                if (obj.CharacterRecordReference == null)
+                if (characterObject.CharacterRecordReference == null)
                 {
                     if (onSingleCharacterDeath == SingleCharacterDeath.failObjective)
                     {
@@ -117,7 +117,7 @@ namespace Garrato.Questing
                     return;
                 }
 
-                obj.OnCharacterDeath += OnAttachedCharacterDeath;
+                characterObject.OnCharacterDeath += OnAttachedCharacterDeath;
             }
         }
 
@@ -127,12 +127,12 @@ namespace Garrato.Questing
         /// </summary>
         public void OnQuestEnd(QuestInstance instance)
         {
-            CharacterQuestObject obj = instance.questData.GetQuestObject(attachedObjectID) as
+            CharacterQuestObject characterObject = instance.questData.GetQuestObject(attachedObjectID) as
                 CharacterQuestObject;
 
-            if (obj != null)
+            if (characterObject != null)
             {
-                obj.OnCharacterDeath -= OnAttachedCharacterDeath;
+                characterObject.OnCharacterDeath -= OnAttachedCharacterDeath;
             }
         }
 

@@ -196,13 +196,13 @@ namespace Garrato.Questing.Nodes
             AddPortRow(null, failed);
             AddPortRow(null, success);
 
-            var quest1 = quest.GetQuest(this);
+            var questData = quest.GetQuest(this);
             // Port IDs are phase IDs as strings, so phaseID 3 gives port ID "3". Begin finds the
             // current phase by that string, and port labels come from phaseName.
-            outputs = new FlowOutput[quest1.phases.Count];
-            for (int i = 0; i < quest1.phases.Count; i++)
+            outputs = new FlowOutput[questData.phases.Count];
+            for (int i = 0; i < questData.phases.Count; i++)
             {
-                var phase = quest1.phases[i];
+                var phase = questData.phases[i];
                 outputs[i] = AddFlowOutput(phase.phaseName, phase.phaseID.ToString());
                 AddPortRow(new PortRow { output = outputs[i] });
             }

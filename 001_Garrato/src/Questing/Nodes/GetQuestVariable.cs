@@ -97,12 +97,12 @@ namespace Garrato.Questing.Nodes
             var variable = variableRef.GetVariable(this);
             if (variable == null) return null;
 
-            var value1 = variableRef.GetQuest().GetInstance().GetVariable(variable.friendlyID);
-            if (value1 != null && value1.GetType() == typeof(bool))
+            var variableValue = variableRef.GetQuest().GetInstance().GetVariable(variable.friendlyID);
+            if (variableValue != null && variableValue.GetType() == typeof(bool))
             {
-                return (bool)value1 != invert;
+                return (bool)variableValue != invert;
             }
-            return value1;
+            return variableValue;
         }
     }
 }
