@@ -23,11 +23,11 @@ namespace Garrato.Nodes
         /// </summary>
         public override void OnGraphStarted()
         {
-            CharacterRecord character = this.character.GetRecord(this);
+            CharacterRecord record = this.character.GetRecord(this);
 
-            if (character != null)
+            if (record != null)
             {
-                character.OnCharacterDeath += OnDeath;
+                record.OnCharacterDeath += OnDeath;
             }
 
             base.OnGraphStarted();
@@ -35,11 +35,11 @@ namespace Garrato.Nodes
 
         public override void OnGraphStoped()
         {
-            CharacterRecord character = this.character.GetRecord(this);
+            CharacterRecord record = this.character.GetRecord(this);
 
-            if (character != null)
+            if (record != null)
             {
-                character.OnCharacterDeath -= OnDeath;
+                record.OnCharacterDeath -= OnDeath;
             }
 
             base.OnGraphStoped();

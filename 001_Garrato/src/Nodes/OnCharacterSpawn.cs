@@ -22,12 +22,12 @@ namespace Garrato.Nodes
         /// </summary>
         public override void OnGraphStarted()
         {
-            CharacterRecord character = this.character.GetRecord(this);
+            CharacterRecord record = this.character.GetRecord(this);
 
-            if (character != null)
+            if (record != null)
             {
-                character.OnSpawn += OnSpawn;
-                character.OnDespawn += OnDespawn;
+                record.OnSpawn += OnSpawn;
+                record.OnDespawn += OnDespawn;
             }
 
             base.OnGraphStarted();
@@ -35,12 +35,12 @@ namespace Garrato.Nodes
 
         public override void OnGraphStoped()
         {
-            CharacterRecord character = this.character.GetRecord(this);
+            CharacterRecord record = this.character.GetRecord(this);
 
-            if (character != null)
+            if (record != null)
             {
-                character.OnSpawn -= OnSpawn;
-                character.OnDespawn -= OnDespawn;
+                record.OnSpawn -= OnSpawn;
+                record.OnDespawn -= OnDespawn;
             }
 
             base.OnGraphStoped();

@@ -27,24 +27,24 @@ namespace Garrato.Nodes
         /// </summary>
         public override void OnGraphStarted()
         {
-            LocationQuestObject quest = locationObject.GetObject<LocationQuestObject>(this);
+            LocationQuestObject location = locationObject.GetObject<LocationQuestObject>(this);
 
-            if (quest == null || character.GetRecord(this) == null)
+            if (location == null || character.GetRecord(this) == null)
                 return;
 
-            quest.StartTracking(character.GetRecordReference(this), OnEnter, OnLeave, OnDiscover);
+            location.StartTracking(character.GetRecordReference(this), OnEnter, OnLeave, OnDiscover);
         }
 
         public override void OnGraphStoped()
         {
-            LocationQuestObject quest = locationObject.GetObject<LocationQuestObject>(this);
+            LocationQuestObject location = locationObject.GetObject<LocationQuestObject>(this);
 
-            if (quest == null || character.GetRecord(this) == null)
+            if (location == null || character.GetRecord(this) == null)
                 return;
 
             // Unsubscribes with the same record reference and the same handler methods used in
             // OnGraphStarted, so the matching subscription is removed.
-            quest.StopTracking(character.GetRecordReference(this), OnEnter, OnLeave, OnDiscover);
+            location.StopTracking(character.GetRecordReference(this), OnEnter, OnLeave, OnDiscover);
         }
 
         /// <summary>

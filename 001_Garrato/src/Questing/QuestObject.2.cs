@@ -97,9 +97,9 @@ namespace Garrato.Questing
 
             // Marker height is eye height scaled by the avatar's Y scale plus npcAboveHead. For
             // example, eye height 1.6 with scale 1.1 and offset 0.3 gives 2.06.
-            float eyeHeight = charRecord.StoredCharacterData.Race.eyeHeight.Get() * charRecord.StoredCharacterData.Race.avatarScale.Get().y + marker.npcAboveHead;
+            float markerHeight = charRecord.StoredCharacterData.Race.eyeHeight.Get() * charRecord.StoredCharacterData.Race.avatarScale.Get().y + marker.npcAboveHead;
 
-            marker.SetTarget(charRecord, new Vector3(0, eyeHeight, 0));
+            marker.SetTarget(charRecord, new Vector3(0, markerHeight, 0));
 
 
 

@@ -27,13 +27,13 @@ namespace Garrato.Questing.Nodes
         protected override bool OnCheck()
         {
             // This holds the quest data, not its runtime instance. An unset quest fails the check.
-            var instance = quest.GetQuest(this);
-            if (instance == null)
+            var questData = quest.GetQuest(this);
+            if (questData == null)
             {
                 return false;
             }
 
-            return instance.GetInstance().GetQuestState() == stage;
+            return questData.GetInstance().GetQuestState() == stage;
 
         }
 
