@@ -25,10 +25,10 @@ namespace Garrato.Nodes
         {
             targetCharacter.RegisterRecordPort("targetCharacter", this, "Target Character");
 
-            AddValueOutput<bool>("Passes", "", GetRelationship);
+            AddValueOutput<bool>("Passes", "", PassesCheck);
         }
 
-        bool GetRelationship()
+        bool PassesCheck()
         {
             Garrato.RecordSystem.CharacterRecord record = targetCharacter.GetRecord(this);
 

@@ -16,10 +16,10 @@ namespace Garrato.Nodes
 
         protected override void RegisterPorts()
         {
-            AddValueOutput<bool>("Value", "", HasInteractedWith);
+            AddValueOutput<bool>("Value", "", IsDead);
         }
 
-        bool HasInteractedWith()
+        bool IsDead()
         {
             Garrato.RecordSystem.CharacterRecord record = characterReference.GetRecord(this);
 

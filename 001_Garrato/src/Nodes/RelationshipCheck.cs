@@ -29,10 +29,10 @@ namespace Garrato.Nodes
             sourceCharacter.RegisterRecordPort("sourceCharacter", this, "Source Character");
             targetCharacter.RegisterRecordPort("targetCharacter", this, "Target Character");
 
-            AddValueOutput<bool>("Passes", "", GetRelationship);
+            AddValueOutput<bool>("Passes", "", PassesCheck);
         }
 
-        bool GetRelationship()
+        bool PassesCheck()
         {
             CharacterBase target = targetCharacter.GetCharacter(this);
             CharacterBase source = sourceCharacter.GetCharacter(this);

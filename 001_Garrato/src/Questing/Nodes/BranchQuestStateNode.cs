@@ -470,11 +470,11 @@ namespace Garrato.Questing.Nodes
 
         protected override void RegisterPorts()
         {
-            AddValueOutput<QuestState>("State", "", GetStage);
+            AddValueOutput<QuestState>("State", "", GetState);
         }
 
 
-        QuestState GetStage()
+        QuestState GetState()
         {
             var questData = quest.GetQuest(this);
             if (questData == null) return QuestState.unstarted;

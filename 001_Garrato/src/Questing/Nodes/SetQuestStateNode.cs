@@ -34,7 +34,7 @@ namespace Garrato.Questing.Nodes
 
         void Begin(Flow f)
         {
-            SetStage();
+            SetState();
             output.Call(f);
         }
 
@@ -42,7 +42,7 @@ namespace Garrato.Questing.Nodes
         /// An unresolved quest skips the change. The instance comes from QuestManager rather than
         /// from QuestData. Out fires in either case.
         /// </summary>
-        void SetStage()
+        void SetState()
         {
             QuestData questData = quest.GetQuest(this);
             if (questData == null)
