@@ -49,7 +49,7 @@ namespace Garrato.Nodes
             {
                 float currentValue = faction.GetVariable<float>(character, variableID);
                 // The stored value is combined with the input, e.g. Multiply of 2 with input 3 stores 6.
-                faction.SetVariable(character, variableID, (float)OperationTools.Operate((float)currentValue, (float)value, operation));
+                faction.SetVariable(character, variableID, OperationTools.Operate(currentValue, value, operation));
             }
             else
             {

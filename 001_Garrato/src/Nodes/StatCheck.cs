@@ -37,7 +37,7 @@ namespace Garrato.Nodes {
 
             if (npc != null)
             {
-                return ((NonPlayerCharacter)graph.agent).Stats.Level;
+                return npc.Stats.Level;
             } 
             else 
             {

@@ -83,7 +83,7 @@ namespace Garrato.Questing.Nodes
 			}
 			set
 			{
-				macro = (Macro)(object)value;
+				macro = (Macro)value;
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace Garrato.Questing.Nodes
 			}
 			set
 			{
-				_currentInstance = (FlowCanvas.Macros.Macro)(object)value;
+				_currentInstance = (FlowCanvas.Macros.Macro)value;
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace Garrato.Questing.Nodes
 		{
 			// The clone is made once. Later calls keep the first clone, and after it _macro points
 			// at the clone, so ports come from the instance and not the shared asset.
-			if ((UnityEngine.Object)this._currentInstance == (UnityEngine.Object)null && (UnityEngine.Object)this.macro != (UnityEngine.Object)null)
+			if (this._currentInstance == null && this.macro != null)
 			{
 				this._currentInstance = Graph.Clone(this.macro, base.graph);
 				this._macro = _currentInstance;
@@ -149,7 +149,7 @@ namespace Garrato.Questing.Nodes
 		void IUpdatable.Update()
 		{
 			// Only the clone is ticked, so nothing runs before MakeInstance has succeeded.
-			if ((UnityEngine.Object)_currentInstance != (UnityEngine.Object)null)
+			if (_currentInstance != null)
 			{
 				_currentInstance.UpdateGraph();
 			}

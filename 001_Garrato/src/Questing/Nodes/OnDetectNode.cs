@@ -20,7 +20,7 @@ namespace Garrato.Questing.Nodes
 		{
 			onDetectStart = AddFlowOutput("On Detect Start", "");
 			onDetectStop = AddFlowOutput("On Detect Stop", "");
-			AddValueOutput("Detector", "detector", () => currentCharacter as NonPlayerCharacter);
+			AddValueOutput("Detector", "detector", () => currentCharacter);
 		}
 
 		private void OnNPCDetectStart(CharacterBase character)
