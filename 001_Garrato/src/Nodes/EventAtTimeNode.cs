@@ -59,9 +59,7 @@ namespace Garrato.Nodes
         {
             while (true)
             {
-                var result = dateEvent.UpdateEvent(lastTriggerTime, TimeManager.Instance.currentDate);
-
-                if (result)
+                if (dateEvent.UpdateEvent(lastTriggerTime, TimeManager.Instance.currentDate))
                     yield break;
 
                 yield return new WaitForSeconds(1);

@@ -87,10 +87,7 @@ namespace Garrato.Nodes {
             levelProgression = Mathf.Clamp(levelProgression, 0.05f, 1.0f);
             
             int statCheckValue = Mathf.CeilToInt(baseValue * levelProgression / 5.0f) * 5;
-            int XP = Mathf.RoundToInt(statCheckValue  * 1.5f);
-
-
-            return XP;
+            return Mathf.RoundToInt(statCheckValue  * 1.5f);
         }
 
         public static float CalculateFailureReputation (int npcLevel) 

@@ -70,8 +70,7 @@ namespace Garrato.Nodes
             }
             else
             {
-                var record = character.GetRecord(this);
-                var npcRecord = record as NPCRecord;
+                var npcRecord = character.GetRecord(this) as NPCRecord;
 
                 // When neither a character nor an NPC record is found, Out is never called and the
                 // flow stops here.

@@ -23,8 +23,7 @@ namespace Garrato.Nodes
 
             AddValueOutput<float>("Real Time Range", ()=> 
             { 
-                float world = worldTimeRange.value;
-                return  world * (float)TimeManager.Instance.TimePerSecond; 
+                return  worldTimeRange.value * (float)TimeManager.Instance.TimePerSecond; 
             });
         }
     }
