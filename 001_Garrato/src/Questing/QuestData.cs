@@ -223,29 +223,29 @@ namespace Garrato.Questing
 
         public List<string> GetQuestObjectNames(Type type)
         {
-            List<string> return_ids = new List<string>();
+            List<string> return_names = new List<string>();
 
             for (int i = 0; i < objects.Count; i++)
             {
                 if (objects[i].GetType() == type)
                 {
-                    return_ids.Add(objects[i].objectName);
+                    return_names.Add(objects[i].objectName);
                 }
             }
 
-            return return_ids;
+            return return_names;
         }
 
         public List<string> GetQuestObjectNames()
         {
-            List<string> return_ids = new List<string>();
+            List<string> return_names = new List<string>();
 
             for (int i = 0; i < objects.Count; i++)
             {
-                return_ids.Add(objects[i].objectName);
+                return_names.Add(objects[i].objectName);
             }
 
-            return return_ids;
+            return return_names;
         }
 
         public QuestVariable GetQuestVariableByID(int id)
@@ -362,14 +362,14 @@ namespace Garrato.Questing
 
         public List<string> GetQuestEventNames()
         {
-            List<string> return_ids = new List<string>();
+            List<string> return_names = new List<string>();
 
             for (int i = 0; i < events.Count; i++)
             {
-                return_ids.Add(events[i].eventName);
+                return_names.Add(events[i].eventName);
             }
 
-            return return_ids;
+            return return_names;
         }
 
         /// <summary>
