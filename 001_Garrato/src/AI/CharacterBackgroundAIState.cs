@@ -58,21 +58,21 @@ namespace Garrato.AI
             {
                 return;
             }
-            bool flag = false;
+            bool isHostile = false;
             // Minus 3 is the hostility threshold used throughout this file; a relationship at or
             // below it counts as an enemy.
             if (base.Character.Relationships.CalculateRelationship(owner) <= -3f)
             {
-                flag = true;
+                isHostile = true;
             }
             else if (data is EnemyYellAIMessage enemyYellAIMessage && base.Character.Relationships.AreDirectAllies(enemyYellAIMessage.yeller) && enemyYellAIMessage.yeller.Relationships.CalculateRelationship(enemyYellAIMessage.attacker) < -5f)
             {
                 // Hearing an ally's yell lowers the attitude toward the attacker by 4 under the
                 // "yell" key, pulling a neutral 0 to -4, past the -3 threshold.
                 base.Character.Relationships.AddRelationshipMod(enemyYellAIMessage.attacker.Record, "yell", -4f);
-                flag = true;
+                isHostile = true;
             }
-            if (flag)
+            if (isHostile)
             {
                 base.Blackboard.SetValue("detected", value: true);
                 base.Blackboard.SetValue("detectedPosition", owner.transform.position);
@@ -174,11 +174,11 @@ namespace Garrato.AI
         private void ApplyBountyRelationship(CharacterBase sender, int bounty, float relationshipValue, int hashCode)
         {
             Faction faction = null;
-            foreach (Faction faction2 in base.Character.Relationships.Factions)
+            foreach (Faction ownFaction in base.Character.Relationships.Factions)
             {
-                if (faction2.enableBounty && !sender.Relationships.Factions.Contains(faction2))
+                if (ownFaction.enableBounty && !sender.Relationships.Factions.Contains(ownFaction))
                 {
-                    faction = faction2;
+                    faction = ownFaction;
                     break;
                 }
             }

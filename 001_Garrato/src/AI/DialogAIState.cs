@@ -20,9 +20,9 @@ namespace Garrato.AI
         {
             // "HeadLookAtMode" must already be on the blackboard; the idle state sets a default on
             // entry.
-            CharacterAvatar.LookAtMode value = Blackboard.GetValue<CharacterAvatar.LookAtMode>("HeadLookAtMode");
-            bool flag = Blackboard.ContainsVariable("CustomExpression");
-            if (flag)
+            CharacterAvatar.LookAtMode lookAtMode = Blackboard.GetValue<CharacterAvatar.LookAtMode>("HeadLookAtMode");
+            bool hasCustomExpression = Blackboard.ContainsVariable("CustomExpression");
+            if (hasCustomExpression)
             {
                 Character.avatar.SetExpression(Blackboard.GetValue<ExpressionAnimator.Expression>("CustomExpression"));
             }
@@ -31,32 +31,32 @@ namespace Garrato.AI
             {
                 // An active overrider supplies the look mode and also suppresses body rotation
                 // below.
-                value = (Character.Overrider?.DialogLookAtMode).GetValueOrDefault();
+                lookAtMode = (Character.Overrider?.DialogLookAtMode).GetValueOrDefault();
             }
             if (Blackboard.ContainsVariable("CustomLookAtTarget"))
             {
-                CharacterBase value2 = Blackboard.GetValue<CharacterBase>("CustomLookAtTarget");
-                if (value2 != null)
+                CharacterBase lookAtTarget = Blackboard.GetValue<CharacterBase>("CustomLookAtTarget");
+                if (lookAtTarget != null)
                 {
                     if (!isOverriding && (!Blackboard.ContainsVariable<bool>("DisableDialogRotation") || !Blackboard.GetValue<bool>("DisableDialogRotation")))
                     {
-                        CharacterAIUtility.TurnTowardsTarget(Character, value2.transform.position, dialogRotateSpeed, 0.1f);
+                        CharacterAIUtility.TurnTowardsTarget(Character, lookAtTarget.transform.position, dialogRotateSpeed, 0.1f);
                     }
-                    Character.SetHeadLookat(value, value2.EyePosition);
-                    if (!flag)
+                    Character.SetHeadLookat(lookAtMode, lookAtTarget.EyePosition);
+                    if (!hasCustomExpression)
                     {
-                        Character.avatar.SetExpression(GetExpressionWith(value2));
+                        Character.avatar.SetExpression(GetExpressionWith(lookAtTarget));
                     }
                 }
             }
             else
             {
-                Character.SetHeadLookat(value, PlayerCharacter.instance.EyePosition);
+                Character.SetHeadLookat(lookAtMode, PlayerCharacter.instance.EyePosition);
                 if (!isOverriding && (!Blackboard.ContainsVariable<bool>("DisableDialogRotation") || !Blackboard.GetValue<bool>("DisableDialogRotation")))
                 {
                     CharacterAIUtility.TurnTowardsTarget(Character, PlayerCharacter.instance.transform.position, dialogRotateSpeed, 0.1f);
                 }
-                if (!flag)
+                if (!hasCustomExpression)
                 {
                     Character.avatar.SetExpression(GetExpressionWith(PlayerCharacter.instance));
                 }
@@ -84,16 +84,16 @@ namespace Garrato.AI
         {
             // Above 2 is happy, above 0 pleasant, above -1 idle, otherwise dislike; e.g. 0 gives
             // idle and -1 gives dislike.
-            float num = Character.Relationships.CalculateRelationship(character);
-            if (num > 2f)
+            float relationship = Character.Relationships.CalculateRelationship(character);
+            if (relationship > 2f)
             {
                 return ExpressionAnimator.Expression.happy;
             }
-            if (num > 0f)
+            if (relationship > 0f)
             {
                 return ExpressionAnimator.Expression.pleasant;
             }
-            if (num > -1f)
+            if (relationship > -1f)
             {
                 return ExpressionAnimator.Expression.idle;
             }

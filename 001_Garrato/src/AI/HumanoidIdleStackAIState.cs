@@ -132,16 +132,16 @@ namespace Garrato.AI
 
         private ExpressionAnimator.Expression GetExpressionWith(CharacterBase character)
         {
-            float num = base.Character.Relationships.CalculateRelationship(character);
-            if (num > 2f)
+            float relationship = base.Character.Relationships.CalculateRelationship(character);
+            if (relationship > 2f)
             {
                 return ExpressionAnimator.Expression.happy;
             }
-            if (num > 0f)
+            if (relationship > 0f)
             {
                 return ExpressionAnimator.Expression.pleasant;
             }
-            if (num > -1f)
+            if (relationship > -1f)
             {
                 return ExpressionAnimator.Expression.idle;
             }
@@ -157,8 +157,8 @@ namespace Garrato.AI
             if (Time.time > checkGreetingDelayTime + greetingDelay)
             {
                 checkGreetingDelayTime = Time.time;
-                bool flag = Random.Range(0f, 1f) < greetingProbability && !Blackboard.GetValue<bool>("DisableGreeting") && CheckGreetPlayer();
-                if (flag && greetingPartner == null)
+                bool shouldGreet = Random.Range(0f, 1f) < greetingProbability && !Blackboard.GetValue<bool>("DisableGreeting") && CheckGreetPlayer();
+                if (shouldGreet && greetingPartner == null)
                 {
                     // A new greeting needs greetingRepeatDelay seconds since the last one, and
                     // dialog start also resets that clock.
@@ -167,7 +167,7 @@ namespace Garrato.AI
                         StartGreet(false);
                     }
                 }
-                else if (!flag && greetingPartner != null)
+                else if (!shouldGreet && greetingPartner != null)
                 {
                     StopGreet();
                 }
