@@ -74,9 +74,9 @@ namespace Garrato.Item
         /// </summary>
         Vector3 GetSpawnPoint()
         {
-            Vector3 vector = UnityEngine.Random.insideUnitSphere * spawnRadius;
-            vector.y = 0f;
-            return transform.position + vector;
+            Vector3 offset = UnityEngine.Random.insideUnitSphere * spawnRadius;
+            offset.y = 0f;
+            return transform.position + offset;
         }
 
         /// <summary>
@@ -116,21 +116,21 @@ namespace Garrato.Item
                 }
             }
             List<ItemPickup> pickups = new List<ItemPickup>();
-            foreach (KeyValuePair<ItemData, int> item2 in itemCounts)
+            foreach (KeyValuePair<ItemData, int> itemCount in itemCounts)
             {
                 // A stackable item becomes one pickup carrying the merged count. A non-stackable
                 // item becomes one pickup per unit.
-                if (item2.Key.stackable.Get())
+                if (itemCount.Key.stackable.Get())
                 {
-                    ItemPickup itemPickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(item2.Key), transform);
-                    itemPickup.count = item2.Value;
+                    ItemPickup itemPickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(itemCount.Key), transform);
+                    itemPickup.count = itemCount.Value;
                     pickups.Add(itemPickup);
                 }
                 else
                 {
-                    for (int i = 0; i < item2.Value; i++)
+                    for (int i = 0; i < itemCount.Value; i++)
                     {
-                        ItemPickup itemPickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(item2.Key), transform);
+                        ItemPickup itemPickup = BaseItem.SpawnPickupItem(ItemData.CreateItemInstance(itemCount.Key), transform);
                         pickups.Add(itemPickup);
                     }
                 }
@@ -145,9 +145,9 @@ namespace Garrato.Item
                 }
                 else
                 {
-                    foreach (BaseItem item3 in enchantedItem.CreateItemInstances())
+                    foreach (BaseItem item in enchantedItem.CreateItemInstances())
                     {
-                        ItemPickup itemPickup = BaseItem.SpawnPickupItem(item3, transform);
+                        ItemPickup itemPickup = BaseItem.SpawnPickupItem(item, transform);
                         pickups.Add(itemPickup);
                     }
                 }
@@ -160,12 +160,12 @@ namespace Garrato.Item
                 Rigidbody rigidbody = pickup.GetComponentInChildren<Rigidbody>();
                 if (rigidbody != null)
                 {
-                    Vector3 vector = (pickup.transform.position - transform.position).normalized;
+                    Vector3 outwardDirection = (pickup.transform.position - transform.position).normalized;
                     // VelocityChange ignores mass, so every pickup gets the same random speed
                     // range whatever it weighs.
                     rigidbody.AddForce(
                         new Vector3(0, UnityEngine.Random.Range(minUpwardsForce, maxUpwardsForce), 0) +
-                        vector * UnityEngine.Random.Range(minOutwardsForce, maxOutwardsForce),
+                        outwardDirection * UnityEngine.Random.Range(minOutwardsForce, maxOutwardsForce),
                         ForceMode.VelocityChange);
                 }
             }

@@ -147,7 +147,7 @@ namespace Garrato.Item
             if (itemData.moneyValue.Get() > 0)
                 return itemData.moneyValue.Get();
 
-            RPGBalanceSheet arb = RPGBalanceSheet.Instance;
+            RPGBalanceSheet balanceSheet = RPGBalanceSheet.Instance;
             float total = 0;
             foreach (var she in itemData.areaOfEffect.Get())
             {
@@ -155,7 +155,7 @@ namespace Garrato.Item
                 // which is truncated to an int for the sheet lookup.
                 float level = itemData.visualLevel?.Get() > 0 ? itemData.visualLevel.Get() : she.Level;
                 var multiplier = she.StatusEffect.itemMoneyCost;
-                total += arb.statusEffectMoneyCost.GetFloat((int)level) * multiplier;
+                total += balanceSheet.statusEffectMoneyCost.GetFloat((int)level) * multiplier;
             }
             float potionCostMultiplier = itemData.costMultiplier.Get();
             // Example: two effects costing 10 and 20 with multipliers 1 and 2 give 50; a cost
