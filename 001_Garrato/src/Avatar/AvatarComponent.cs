@@ -39,7 +39,7 @@ namespace Garrato.Avatar
         /// </summary>
         protected List<AttachedSkinnedMesh> attachedSkinnedMeshes;//made for cases where there needs to be multiple skinnedmeshrenderers
         private int skinnedMeshLayer;
-        private int colliderLayer = 17;
+        private int colliderLayer = GarratoGame.damagableLayer;
         public AvatarSlotMask mask { get; private set; }
         protected MaterialAtlas atlas;
         public Transform rootbone { get; private set; }

@@ -16,7 +16,7 @@ namespace Garrato.Item
         /// Reused buffer for area queries so a hit allocates nothing; at most 500 characters are
         /// considered per impact.
         /// </summary>
-        private CharacterBase[] characterBuffer = new CharacterBase[500];
+        private CharacterBase[] characterBuffer = new CharacterBase[GarratoGame.maxCharacters];
 
         /// <summary>
         /// Only drinking potions carry a quickslot cooldown; thrown potions return 0 and leave
