@@ -585,12 +585,12 @@ public static class CharacterAIUtility {
                 return;
             }
 
-            var listenDistance = moveBackDistanceMax;
+            var maxDistance = moveBackDistanceMax;
             if(toTarget.magnitude < moveBackDistanceDesire) {
-                listenDistance = Mathf.Max(moveBackDistanceMax, toTarget.magnitude);
+                maxDistance = Mathf.Max(moveBackDistanceMax, toTarget.magnitude);
             }
 
-            var distance = Random.Range(moveBackDistanceMin, listenDistance);
+            var distance = Random.Range(moveBackDistanceMin, maxDistance);
             // Moves directly away from the target, then checks that the target is still visible
             // from the new spot.
             var directionVector = -toTarget.normalized;

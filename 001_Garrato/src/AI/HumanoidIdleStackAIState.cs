@@ -194,29 +194,29 @@ namespace Garrato.AI
             {
                 return;
             }
-            CharacterAvatar.LookAtMode value = Blackboard.GetValue<CharacterAvatar.LookAtMode>("HeadLookAtMode");
-            base.Character.SetHeadLookat(value, greetingPartner.EyePosition);
+            CharacterAvatar.LookAtMode lookAtMode = Blackboard.GetValue<CharacterAvatar.LookAtMode>("HeadLookAtMode");
+            base.Character.SetHeadLookat(lookAtMode, greetingPartner.EyePosition);
         }
 
         private bool CheckGreetPlayer()
         {
-            CharacterBase instance = PlayerCharacter.instance;
-            if (instance == null)
+            CharacterBase player = PlayerCharacter.instance;
+            if (player == null)
             {
                 return false;
             }
-            if (Vector3.Distance(base.Character.transform.position, instance.Transform.position) > greetingRange)
+            if (Vector3.Distance(base.Character.transform.position, player.Transform.position) > greetingRange)
             {
                 return false;
             }
             // An unseen player is only skipped when crouching; a standing player in range is
             // greeted even out of sight.
-            if (!base.Character.sensorsController.CanSeeCharacterExpensive(instance, false, 0.2f) && instance.IsCrouching)
+            if (!base.Character.sensorsController.CanSeeCharacterExpensive(player, false, 0.2f) && player.IsCrouching)
             {
                 return false;
             }
             // Any negative relationship suppresses greeting; zero still greets.
-            if (base.Character.Relationships.CalculateRelationship(instance) < 0f)
+            if (base.Character.Relationships.CalculateRelationship(player) < 0f)
             {
                 return false;
             }
