@@ -211,7 +211,7 @@ namespace Garrato.AI
             {
                 ImGui.Spacing();
                 ImGui.Text("Current State: " + GraphInstance.currentStateName);
-                if (GraphInstance.currentState as AIStateNode is AIStateNode node)
+                if (GraphInstance.currentState is AIStateNode node)
                 {
                     ImGui.Indent();
                     node.InstancedState.DrawDearDebugger();

@@ -133,7 +133,7 @@ namespace Garrato.AI
         /// </summary>
         public bool IsInArea( Vector3 position, NonPlayerCharacter character )
         {
-            return this.IsInArea( position, ( (NPCRecord)(object)character.Record ).SpawnPoint.position, character.Record );
+            return this.IsInArea( position, ( (NPCRecord)character.Record ).SpawnPoint.position, character.Record );
         }
 
         public bool IsInArea( Vector3 position, Vector3 spawnPosition, CharacterRecord characterRecord )
