@@ -110,12 +110,10 @@ namespace Garrato.AI
         /// </summary>
         bool IsInWater()
         {
-            var hits = Physics.CheckSphere(
+            return Physics.CheckSphere(
                 Transform.position,
                 waterCheckRadius,
                 waterLayerMask);
-
-            return hits;
         }
 
         public override bool SamplePosition(Vector3 position, float maxPosition, out NavigatorHit hit)

@@ -353,8 +353,7 @@ public class RichAINavigator : Navigator
 				// InverseLerp clamps to 0..1, so the last frame lands exactly on link.second. The
 				// position is written before the time check so the final frame always snaps to the
 				// end.
-				Vector3 position = Vector3.Lerp(link.first.position, link.second.position, Mathf.InverseLerp(linearStartTime, linearStartTime + linearDuration, Time.time));
-				base.Transform.position = position;
+				base.Transform.position = Vector3.Lerp(link.first.position, link.second.position, Mathf.InverseLerp(linearStartTime, linearStartTime + linearDuration, Time.time));
 				if (Time.time >= linearStartTime + linearDuration)
 				{
 					break;
