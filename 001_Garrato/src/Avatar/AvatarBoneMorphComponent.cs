@@ -131,9 +131,9 @@ namespace Garrato.Avatar
         {
             if (scalings == null) return;
 
-            foreach (KeyValuePair<Transform, Vector3> dict in scalings)
+            foreach (KeyValuePair<Transform, Vector3> scaling in scalings)
             {
-                dict.Key.localScale = dict.Value;
+                scaling.Key.localScale = scaling.Value;
             }
         }
 
@@ -151,9 +151,9 @@ namespace Garrato.Avatar
 
             var result = GetScalings(looks, boneMorphRanges, bodyType, root);
 
-            foreach (KeyValuePair<Transform, Vector3> dict in result)
+            foreach (KeyValuePair<Transform, Vector3> scaling in result)
             {
-                dict.Key.localScale = dict.Value;
+                scaling.Key.localScale = scaling.Value;
             }
         }
     }

@@ -140,8 +140,8 @@ namespace Garrato.Avatar
                 {
                     // Reads the last frame of the source shape, which is the full-weight one when
                     // frames rise in weight. Stored indices are one-based, hence the -1.
-                    int i2 = meshes[i].GetBlendShapeFrameCount(shape.Value[i] - 1) - 1;
-                    meshes[i].GetBlendShapeFrameVertices(shape.Value[i] - 1, i2, tempDeltaVertices[i], tempDeltaNormals[i], tempDeltaTangents[i]);
+                    int lastFrameIndex = meshes[i].GetBlendShapeFrameCount(shape.Value[i] - 1) - 1;
+                    meshes[i].GetBlendShapeFrameVertices(shape.Value[i] - 1, lastFrameIndex, tempDeltaVertices[i], tempDeltaNormals[i], tempDeltaTangents[i]);
                 }
 
                 using (copyBlendVertsFrameMarker.Auto())

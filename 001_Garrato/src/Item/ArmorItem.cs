@@ -156,9 +156,9 @@ namespace Garrato.Item
             }
 
             var skillToUse = RPGBalanceSheet.Instance.armorRatingSkillAdd + skill * RPGBalanceSheet.Instance.armorRatingSkillMult;
-            var level = PassesMinimumStat(Character) ? 1
+            var penalty = PassesMinimumStat(Character) ? 1
                 : RPGBalanceSheet.Instance.armorRatingMinimumSkillMultiplier;
-            var defenseMeltMult = defenceStat * skillToUse * level * RPGBalanceSheet.Instance.armorRatingMultiplier;
+            var defenseMeltMult = defenceStat * skillToUse * penalty * RPGBalanceSheet.Instance.armorRatingMultiplier;
 
             return defenseMeltMult;
         }
