@@ -158,9 +158,7 @@ namespace Garrato.Item
             var skillToUse = RPGBalanceSheet.Instance.armorRatingSkillAdd + skill * RPGBalanceSheet.Instance.armorRatingSkillMult;
             var penalty = PassesMinimumStat(Character) ? 1
                 : RPGBalanceSheet.Instance.armorRatingMinimumSkillMultiplier;
-            var defenseMeltMult = defenceStat * skillToUse * penalty * RPGBalanceSheet.Instance.armorRatingMultiplier;
-
-            return defenseMeltMult;
+            return defenceStat * skillToUse * penalty * RPGBalanceSheet.Instance.armorRatingMultiplier;
         }
 
         public override List<ItemStatInfo> GetItemStatInfos()
