@@ -394,15 +394,15 @@ namespace Garrato.Item
 
 			ArrowItemData projectileData = GetProjItemInstance().itemData;
 
-			GameObject obj = UnityEngine.Object.Instantiate(projectileData.projectilePrefab.Get());
-			obj.transform.position = shootPosition;
-			obj.AddComponent<Rigidbody>();
+			GameObject projectileObject = UnityEngine.Object.Instantiate(projectileData.projectilePrefab.Get());
+			projectileObject.transform.position = shootPosition;
+			projectileObject.AddComponent<Rigidbody>();
 
-			Projectile projectile = obj.AddComponent<Projectile>();
+			Projectile projectile = projectileObject.AddComponent<Projectile>();
 			var shotSettings = (ProjectileSettings)SerializationUtility.CreateCopy(projectileData.projectileSettings.Get());
 			shotSettings.mass *= itemData.ammoMassMultiplier.Get();
 			projectile.settings = shotSettings;
-			var collider = obj.AddComponent<BoxCollider>();
+			var collider = projectileObject.AddComponent<BoxCollider>();
 			collider.isTrigger = true;
 
 			var projectileItem = GetProjItemInstance();

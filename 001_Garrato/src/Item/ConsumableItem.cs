@@ -50,8 +50,8 @@ namespace Garrato.Item
 					totalValue += rpgBalanceSheet.statusEffectMoneyCost.GetFloat((int)level) * cost;
 				}
 
-				float finalCost = itemData.costMultiplier.Get();
-                return Mathf.RoundToInt(totalValue * finalCost);
+				float costMultiplier = itemData.costMultiplier.Get();
+                return Mathf.RoundToInt(totalValue * costMultiplier);
             }
         }
 

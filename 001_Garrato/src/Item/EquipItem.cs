@@ -499,17 +499,17 @@ namespace Garrato.Item
 
         Dictionary<LeveledStatusEffect, string> IStatusEffectTooltipItem.GetStatusEffectTooltips() 
         {
-            Dictionary<LeveledStatusEffect, string> list = new Dictionary<LeveledStatusEffect, string>();
+            Dictionary<LeveledStatusEffect, string> tooltips = new Dictionary<LeveledStatusEffect, string>();
             foreach (EnchantmentState enchantmentState in enchantmentStates)
             {
                 foreach (var kvp in enchantmentState.data.GetStatusEffectTooltips(enchantmentState.level * GetEnchantmentLevel()))
                 {
                     // Dictionary.Add throws if two enchantments produce the same status effect
                     // key.
-                    list.Add(kvp.Key, kvp.Value);
+                    tooltips.Add(kvp.Key, kvp.Value);
                 }
             }
-            return list;
+            return tooltips;
         }
 
         List<(Sprite, Color, string)> ISimpleIconTooltipItem.GetSimpleIconTooltips()

@@ -303,7 +303,7 @@ namespace Garrato.Item
             // entry, no color is passed.
             var color = itemData.areaOfEffect.Get().Length>0 ? itemData.areaOfEffect.Get()[0]?.StatusEffect.Color : null;
 
-            GameObject obj = VisualEffectUtilities.SpawnAOEEffect(
+            GameObject effectObject = VisualEffectUtilities.SpawnAOEEffect(
                     prefab,
                     position,
                     setScale,
@@ -311,7 +311,7 @@ namespace Garrato.Item
                     Character,
                     color);
 
-            var myRB = obj.GetComponent<Rigidbody>();
+            var myRB = effectObject.GetComponent<Rigidbody>();
             var otherRB = projectile.GetComponent<Rigidbody>();
 
             // The effect inherits the projectile's velocity only when both have rigidbodies.
