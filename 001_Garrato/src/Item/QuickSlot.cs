@@ -30,13 +30,13 @@ namespace Garrato.Item
         /// </summary>
         public bool CanNPCQuickCast(BaseItem item)
         {
-            IQuickslotItem quickSlot = item as IQuickslotItem;
+            IQuickslotItem quickItem = item as IQuickslotItem;
             if(!npcQuickslotTimers.TryGetValue(item.itemData, out float lastTime))
             {
                 return true;
             }
 
-            return lastTime + quickSlot.GetTotalQuickUseCooldownDuration() <= UnityEngine.Time.time;
+            return lastTime + quickItem.GetTotalQuickUseCooldownDuration() <= UnityEngine.Time.time;
         }
 
         public void OnNPCQuickCast(BaseItem item)
