@@ -64,8 +64,7 @@ namespace Garrato.Item
 
         public override float GetAIValue(float level, CharacterBase owner = null)
         {
-            float value = 0;
-            return value;
+            return 0f;
         }
     }
 }
