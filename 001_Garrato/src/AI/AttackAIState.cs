@@ -384,7 +384,7 @@ namespace Garrato.AI
 			return debugString;
 		}
 
-		private void OnTargetChange(CharacterBase newCharacter)
+		private void OnTargetChange(CharacterBase oldTarget)
 		{
 			if (currentTarget == null) return;
 			

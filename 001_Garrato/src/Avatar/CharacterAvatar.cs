@@ -992,7 +992,7 @@ namespace Garrato.Avatar
 
             // With no rigidbodies this returns without changing any state. The ragdoll flag and
             // animators are left as they were.
-            bool enable = false;
+            bool hasRigidbodies = false;
 
             foreach(var rb in rbs)
             {
@@ -1005,10 +1005,10 @@ namespace Garrato.Avatar
                     col.isTrigger = false;
                 }
 
-                enable = true;
+                hasRigidbodies = true;
             }
 
-            if(!enable)
+            if(!hasRigidbodies)
             {
                 return;
             }
