@@ -26,11 +26,11 @@ public class BugReporter
         bugReport.description = description;
         bugReport.cameraPosition = CameraManager.CurrentCamera.transform.position;
         bugReport.cameraMapId = WorldManager.instance.currentMap.id;
-        string text = Application.persistentDataPath + "/player.log";
+        string logPath = Application.persistentDataPath + "/player.log";
         // If there is no log file, logDump stays null rather than empty.
-        if (File.Exists(text))
+        if (File.Exists(logPath))
         {
-            bugReport.logDump = File.ReadAllText(text);
+            bugReport.logDump = File.ReadAllText(logPath);
         }
 
         bugReport.imageData = ScreenCapture.CaptureScreenshotAsTexture();
@@ -40,8 +40,8 @@ public class BugReporter
         // CreateDirectory does nothing when the folder already exists, so repeated reports are
         // fine.
         Directory.CreateDirectory(directory);
-        string text2 = directory + "report_" + Guid.NewGuid();
-        File.WriteAllBytes(text2, bytes);
-        return (bugReport, text2);
+        string filePath = directory + "report_" + Guid.NewGuid();
+        File.WriteAllBytes(filePath, bytes);
+        return (bugReport, filePath);
     }
 }

@@ -99,7 +99,7 @@ namespace Garrato
 
             // Get list of enemies nearby sorted by distance
             List<CharacterBase> allEnemies = new List<CharacterBase>(attackingMeleeEnemies.Count + waitingMeleeEnemies.Count);
-            Dictionary<CharacterBase, int> allEnemiesWaitingTime;
+            Dictionary<CharacterBase, int> allEnemiesAttackerLimits;
             foreach (var meleeAttacker in attackingMeleeEnemies)
             {
                 if (meleeAttacker.Key == null) continue;
@@ -114,11 +114,11 @@ namespace Garrato
             // characters.
             allEnemies = allEnemies.OrderBy(x => Vector3.Distance(x.transform.position, transform.position)).ToList();
             // An enemy in both lists keeps its attacking limit.
-            allEnemiesWaitingTime = new Dictionary<CharacterBase, int>(attackingMeleeEnemies);
+            allEnemiesAttackerLimits = new Dictionary<CharacterBase, int>(attackingMeleeEnemies);
             foreach (var meleeAttacker in waitingMeleeEnemies)
             {
-                if (!allEnemiesWaitingTime.ContainsKey(meleeAttacker.Key))
-                    allEnemiesWaitingTime.Add(meleeAttacker.Key, meleeAttacker.Value);
+                if (!allEnemiesAttackerLimits.ContainsKey(meleeAttacker.Key))
+                    allEnemiesAttackerLimits.Add(meleeAttacker.Key, meleeAttacker.Value);
             }
 
             // Reset lists
@@ -129,17 +129,17 @@ namespace Garrato
             for (int i = 0; i < allEnemies.Count; i++)
             {
                 // Get attacker max per target
-                int startingWaitTime = allEnemiesWaitingTime[allEnemies[i]];
+                int attackerMaxPerTarget = allEnemiesAttackerLimits[allEnemies[i]];
 
                 // Check if we are within attacks per player
-                bool attackingSlotAvailable = i < startingWaitTime;
+                bool attackingSlotAvailable = i < attackerMaxPerTarget;
                 if (attackingSlotAvailable && !attackingMeleeEnemies.ContainsKey(allEnemies[i]))
                 {
-                    attackingMeleeEnemies.Add(allEnemies[i], startingWaitTime);
+                    attackingMeleeEnemies.Add(allEnemies[i], attackerMaxPerTarget);
                 }
                 else if (!waitingMeleeEnemies.ContainsKey(allEnemies[i]))
                 {
-                    waitingMeleeEnemies.Add(allEnemies[i], startingWaitTime);
+                    waitingMeleeEnemies.Add(allEnemies[i], attackerMaxPerTarget);
                 }
             }
         }

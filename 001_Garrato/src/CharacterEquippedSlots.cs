@@ -133,9 +133,9 @@ namespace Garrato
 
         public bool ContainsItem(EquipItem item)
         {
-            foreach (var item1 in slotList)
+            foreach (var itemSlot in slotList)
             {
-                if (item1.item == item)
+                if (itemSlot.item == item)
                 {
                     return true;
                 }
@@ -149,11 +149,11 @@ namespace Garrato
         public bool RemoveBaseItem(EquipItem item)
         {
             bool removed = false;
-            foreach (var item1 in slotList)
+            foreach (var itemSlot in slotList)
             {
-                if (item1.item == item)
+                if (itemSlot.item == item)
                 {
-                    item1.item = null;
+                    itemSlot.item = null;
                     removed = true;
                 }
             }
@@ -203,11 +203,11 @@ namespace Garrato
         public void RemoveItem(ItemSlotType slot)
         {
             BaseItem item = GetSlot(slot).item;
-            foreach (var item1 in slotList)
+            foreach (var itemSlot in slotList)
             {
-                if (item1.item == item)
+                if (itemSlot.item == item)
                 {
-                    item1.item = null;
+                    itemSlot.item = null;
                 }
             }
         }

@@ -318,13 +318,13 @@ namespace Garrato{
         {
             var radius = AISoundToRadius(strength);
 
-            var chars = GetCharactersInAreaNonAloc(aiCharBuffer, position, radius);
+            var count = GetCharactersInAreaNonAloc(aiCharBuffer, position, radius);
 
             DebugExtension.DebugCircle(position, Vector3.up, Color.black, radius);
 
             // The player can fall within the radius, but only NonPlayerCharacter entries get the
             // sound, and the owner is skipped.
-            for (int i = 0; i < chars; i++)
+            for (int i = 0; i < count; i++)
             {
                 // The NPC receives the raw strength, not the scaled radius.
                 if (owner != null && aiCharBuffer[i] == owner)

@@ -448,8 +448,8 @@ namespace Garrato
           bool remove = true;
           foreach (var otherFaction in factions)
           {
-            bool autoAdd2;
-            if (otherFaction.HasAutoAddFaction(autoAdd.faction, out autoAdd2))
+            bool removeOnRemoveSelf;
+            if (otherFaction.HasAutoAddFaction(autoAdd.faction, out removeOnRemoveSelf))
             {
               remove = false;
               break;

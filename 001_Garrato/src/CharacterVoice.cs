@@ -41,17 +41,17 @@ namespace Garrato
             if (!overrideCurrent && (voiceSource != null && !voiceSource.complete))
                 return false;
 
-            var voices2 = voices.GetVoiceClips(voice);
-            if (voices2 == null)
+            var clips = voices.GetVoiceClips(voice);
+            if (clips == null)
                 return false;
 
-            if (voices2.Count == 0)
+            if (clips.Count == 0)
                 return false;
 
             if (overrideCurrent)
                 SoundManager.StopPooledClip(voiceSource);
 
-            PlayVoice(voices2);
+            PlayVoice(clips);
 
             return true;
         }

@@ -45,11 +45,11 @@ namespace Garrato
 		/// </summary>
 		public Voice GetVoice(CharacterVoice voice)
 		{
-			foreach (Voice voice2 in voices)
+			foreach (Voice entry in voices)
 			{
-				if (voice2.voice == voice)
+				if (entry.voice == voice)
 				{
-					return voice2;
+					return entry;
 				}
 			}
 			return null;
@@ -57,11 +57,11 @@ namespace Garrato
 
 		public List<RaltadexAudioClip> GetVoiceClips(CharacterVoice voice)
 		{
-			foreach (Voice voice2 in voices)
+			foreach (Voice entry in voices)
 			{
-				if (voice2.voice == voice)
+				if (entry.voice == voice)
 				{
-					return voice2.clips;
+					return entry.clips;
 				}
 			}
 			return null;

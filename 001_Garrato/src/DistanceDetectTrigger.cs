@@ -47,8 +47,8 @@ namespace Garrato
 
         void UpdateTriggerCheck()
         {
-            var num = WorldSingleton<CharacterManager>.Instance.GetCharactersInAreaNonAloc(characterBuffer, transform.position, distance, true);
-            for (int i = 0; i < num; i++)
+            var count = WorldSingleton<CharacterManager>.Instance.GetCharactersInAreaNonAloc(characterBuffer, transform.position, distance, true);
+            for (int i = 0; i < count; i++)
             {
                 // target is never assigned here, so this skip only matches while both are null.
                 if (target == characterBuffer[i])

@@ -203,23 +203,23 @@ namespace Garrato
         /// </summary>
         public List<InterFactionRelationship> GetAllInterFactionRelationships()
         {
-            List<InterFactionRelationship> fac = new List<InterFactionRelationship>();
-            List<Faction> facc = new List<Faction>();
+            List<InterFactionRelationship> relationships = new List<InterFactionRelationship>();
+            List<Faction> modifiedFactions = new List<Faction>();
 
             foreach (var item in modifiedFactionRelationships)
             {
-                fac.Add(item.Value);
-                facc.Add(item.Key);
+                relationships.Add(item.Value);
+                modifiedFactions.Add(item.Key);
             }
 
             foreach (var item in interFactionRelationships)
             {
-                if (!facc.Contains(item.faction))
+                if (!modifiedFactions.Contains(item.faction))
                 {
-                    fac.Add(item);
+                    relationships.Add(item);
                 }
             }
-            return fac;
+            return relationships;
         }
 
         public int GetBounty(CharacterRecord record)
