@@ -65,11 +65,11 @@ namespace Garrato
             float trueRadius = effectRadius.GetValue(level);
             if (distance > trueRadius)
             {
-                float m_DistriToCompensate = distance - trueRadius;
-                if (m_DistriToCompensate < 1f)
-                    m_DistriToCompensate = 1f;
+                float excessDistance = distance - trueRadius;
+                if (excessDistance < 1f)
+                    excessDistance = 1f;
 
-                return distanceAICost.GetValue(level) * m_DistriToCompensate;
+                return distanceAICost.GetValue(level) * excessDistance;
             }
 
             return aiCost.GetValue(level);
@@ -119,11 +119,11 @@ namespace Garrato
                 // the strength is applied.
                 if (knockbackStrength.GetValue(Level) > 0 || knockbackHeight.GetValue(Level) > 0)
                 {
-                    Vector3 startPosition = character.transform.position - Owner.transform.position;
-                    startPosition.y = 0;
-                    startPosition.Normalize();
-                    startPosition.y = knockbackHeight.GetValue(Level);
-                    character.Navigator.Knockback(startPosition, knockbackStrength.GetValue(Level));
+                    Vector3 knockbackDirection = character.transform.position - Owner.transform.position;
+                    knockbackDirection.y = 0;
+                    knockbackDirection.Normalize();
+                    knockbackDirection.y = knockbackHeight.GetValue(Level);
+                    character.Navigator.Knockback(knockbackDirection, knockbackStrength.GetValue(Level));
                 }
                 // This plays once per affected character at the area centre, not at the character.
                 onTargetTriggerEffect.PlayEffect(position, Owner);

@@ -28,10 +28,10 @@ namespace Garrato
 
             // Centres the beam between the two ends and stretches local z to their distance; ends
             // 4 units apart give scale z 4.
-            Vector3 xy = (transformA.position + transformB.position) / 2;
-            float z = Vector3.Distance(transformA.position, transformB.position);
-            scaleTransform.position = xy;
-            scaleTransform.localScale = new Vector3(width, height, z);
+            Vector3 midpoint = (transformA.position + transformB.position) / 2;
+            float length = Vector3.Distance(transformA.position, transformB.position);
+            scaleTransform.position = midpoint;
+            scaleTransform.localScale = new Vector3(width, height, length);
             // LookRotation fails on a zero vector, so the previous rotation is kept when both ends
             // coincide.
             if (transformA.position != transformB.position)

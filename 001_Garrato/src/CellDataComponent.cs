@@ -35,13 +35,13 @@ namespace Garrato
 			if (cellData.map.mapSettings.allowEmptyCells)
 			{
 				// Half the cell size, used to offset from the corner to the cell centre.
-				float width = cellData.map.mapSettings.cellSize / 2;
-				float height = cellData.map.mapSettings.cellSize;
+				float halfCellSize = cellData.map.mapSettings.cellSize / 2;
+				float cellSize = cellData.map.mapSettings.cellSize;
 
 				// draw the procedural rect
 				Gizmos.color = Color.black;
 
-				Gizmos.DrawWireCube(cellData.GetWorldPosition() + new Vector3(width, cellData.map.mapSettings.waterOffset.y, width), new Vector3(height, 0, height));
+				Gizmos.DrawWireCube(cellData.GetWorldPosition() + new Vector3(halfCellSize, cellData.map.mapSettings.waterOffset.y, halfCellSize), new Vector3(cellSize, 0, cellSize));
 			}
 		}
 	}

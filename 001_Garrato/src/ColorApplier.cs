@@ -86,9 +86,9 @@ namespace Garrato
             if (applyTo == null || statusEffect == null)
                 return;
 
-            var colors = applyTo.GetComponentsInChildren<ColorApplier>();
-            foreach (var color in colors)
-                color.Apply(statusEffect);
+            var appliers = applyTo.GetComponentsInChildren<ColorApplier>();
+            foreach (var applier in appliers)
+                applier.Apply(statusEffect);
         }
 
         public static void Apply(AppliedColor color, GameObject applyTo)
@@ -96,8 +96,8 @@ namespace Garrato
             if (applyTo == null)
                 return;
 
-            var colors = applyTo.GetComponentsInChildren<ColorApplier>();
-            foreach (var applier in colors)
+            var appliers = applyTo.GetComponentsInChildren<ColorApplier>();
+            foreach (var applier in appliers)
                 applier.Apply(color);
         }
 

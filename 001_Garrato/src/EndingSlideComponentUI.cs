@@ -55,11 +55,11 @@ namespace Garrato {
                     yield return new WaitForSeconds(slide.slideTime);
 
                     //Fade Out
-                    float fade2 = 0;
-                    while(fade2 < 1) {
+                    float fadeOut = 0;
+                    while(fadeOut < 1) {
 
-                        slideShowImage.color = new Color(1,1,1,1-fade2);
-                        fade2 += Time.deltaTime * fadeSpeed;
+                        slideShowImage.color = new Color(1,1,1,1-fadeOut);
+                        fadeOut += Time.deltaTime * fadeSpeed;
                         yield return null;
                     }
 
