@@ -95,8 +95,8 @@ namespace Garrato
             }
             else
             {
-                GenerateNonRandomBoneMorphs();
                 GenerateNonRandomFaceMorphs();
+                GenerateNonRandomBoneMorphs();
             }
             
 
@@ -111,9 +111,9 @@ namespace Garrato
         }
 
         /// <summary>
-        /// Despite the name, this one zeroes the bone morphs.
+        /// Zeroes the bone morphs.
         /// </summary>
-        public void GenerateNonRandomFaceMorphs()
+        public void GenerateNonRandomBoneMorphs()
         {
             // Writes one entry per morph in the body type. Keys already in the dictionary that are
             // not in this list keep their old values.
@@ -126,9 +126,9 @@ namespace Garrato
         }
 
         /// <summary>
-        /// Despite the name, this one zeroes the face morphs.
+        /// Zeroes the face morphs.
         /// </summary>
-        public void GenerateNonRandomBoneMorphs()
+        public void GenerateNonRandomFaceMorphs()
         {
             var morphs = Race.bodySkin.Get().bodyType.FacialMorphList.facialMorphs;
 
@@ -184,8 +184,8 @@ namespace Garrato
             }
             else
             {
-                GenerateNonRandomBoneMorphs();
                 GenerateNonRandomFaceMorphs();
+                GenerateNonRandomBoneMorphs();
             }
 
             OnStateUpdate();
