@@ -253,8 +253,7 @@ namespace Garrato
 
             if (multiplyColor)
             {
-                var mult = new Color(oldColor.r * newColor.r, oldColor.g * newColor.g, oldColor.b * newColor.b, oldColor.a * newColor.a);
-                returnColor = mult;
+                returnColor = new Color(oldColor.r * newColor.r, oldColor.g * newColor.g, oldColor.b * newColor.b, oldColor.a * newColor.a);
             }
 
             if (!applyAlpha)

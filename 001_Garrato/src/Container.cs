@@ -300,8 +300,7 @@ public abstract class Container : MonoBehaviour, IInteractable, IComponentSaver,
     }
 
     public virtual InteractionData GetInteractionData(CharacterBase interactor) {
-        InteractionData data = new InteractionData();
-        return data;
+        return new InteractionData();
     }
 
     public virtual InteractionData GetAltInteractionData(CharacterBase interactor) {

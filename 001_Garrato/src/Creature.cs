@@ -76,12 +76,11 @@ namespace Garrato
                 }
 
                 // Health is a fraction of the maximum: 25 of 100 gives 0.25.
-                HealthbarUIData healthbarUIData = new HealthbarUIData()
+                return new HealthbarUIData()
                 {
                     health = health / creatureData.maxHealth.Get(),
                     name = creatureData.charName.Get()
                 };
-                return healthbarUIData;
             }
 
             /// <summary>

@@ -71,8 +71,7 @@ namespace Garrato
 
 		InteractionData IInteractable.GetAltInteractionData(CharacterBase interactor)
 		{
-			InteractionData data = new InteractionData();
-			return data;
+			return new InteractionData();
 		}
 
 		private void OnInteract(CharacterBase character)

@@ -52,9 +52,7 @@ namespace Garrato
 
         public virtual EffectState SaveState()
         {
-            EffectState state = new EffectState();
-            state = SaveState(state);
-            return state;
+            return SaveState(new EffectState());
         }
 
         /// <summary>
