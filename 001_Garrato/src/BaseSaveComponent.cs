@@ -72,16 +72,16 @@ namespace Garrato
         {
             List<ComponentState> saveData = new();
             
-            MonoBehaviour[] m = GetComponents<MonoBehaviour>();
+            MonoBehaviour[] behaviours = GetComponents<MonoBehaviour>();
 
-            foreach (MonoBehaviour x in m)
+            foreach (MonoBehaviour behaviour in behaviours)
             {
-                if (x is IComponentSaver)
+                if (behaviour is IComponentSaver)
                 {
-                    ComponentState state = (x as IComponentSaver).SaveState(reason);
+                    ComponentState state = (behaviour as IComponentSaver).SaveState(reason);
                     if (state != null)
                     {
-                        state.id = x.GetType().ToString();
+                        state.id = behaviour.GetType().ToString();
                         saveData.Add(state);
                     }
                 }
@@ -92,21 +92,21 @@ namespace Garrato
 
         protected void LoadComponents(List<ComponentState> componentData, SaveReason reason)
         {
-            MonoBehaviour[] m = GetComponents<MonoBehaviour>();
+            MonoBehaviour[] behaviours = GetComponents<MonoBehaviour>();
             
 
-            foreach (MonoBehaviour x in m)
+            foreach (MonoBehaviour behaviour in behaviours)
             {
                 // The first state whose id matches the type is used, so a second component of the
                 // same type gets the first one's data.
-                if (x is IComponentSaver)
+                if (behaviour is IComponentSaver)
                 {
-                    IComponentSaver y = (IComponentSaver)x;
+                    IComponentSaver saver = (IComponentSaver)behaviour;
                     foreach(ComponentState state in componentData)
                     {
-                        if (state != null && state.id == x.GetType().ToString())
+                        if (state != null && state.id == behaviour.GetType().ToString())
                         {
-                            y.LoadState(state, reason);
+                            saver.LoadState(state, reason);
                             break;
                         }
                     }

@@ -79,12 +79,12 @@ namespace Garrato
                                     // one still requires. Each pass clears the dependents and
                                     // frees the next layer, so dependency chains deeper than four
                                     // passes keep components.
-                                    Component[] c = toDelete.GetComponentsInChildren(typeof(Component));
-                                    foreach (Component co2 in c)
+                                    Component[] components = toDelete.GetComponentsInChildren(typeof(Component));
+                                    foreach (Component component in components)
                                     {
-                                        if (co2 != null && !(co2 is Transform))
+                                        if (component != null && !(component is Transform))
                                         {
-                                            DestroyImmediate(co2);
+                                            DestroyImmediate(component);
                                         }
                                     }
                                 }
