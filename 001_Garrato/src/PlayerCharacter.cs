@@ -290,8 +290,8 @@ namespace Garrato
 			// from the camera, so projectiles follow the crosshair rather than the hand's own
 			// direction.
 			Vector3 position = ((!leftHand) ? GetRightHand().position : GetLeftHand().position);
-			float num = Vector3.Distance(CameraManager.CurrentCamera.transform.position, position);
-			position = CameraManager.CurrentCamera.transform.position + num * CameraManager.CurrentCamera.transform.forward;
+			float handDistance = Vector3.Distance(CameraManager.CurrentCamera.transform.position, position);
+			position = CameraManager.CurrentCamera.transform.position + handDistance * CameraManager.CurrentCamera.transform.forward;
 			return position;
 		}
 
@@ -392,12 +392,12 @@ namespace Garrato
 			{
 				return base.transform.forward;
 			}
-			Vector3 eulerAngles = cameraController.currentCamera.transform.rotation.eulerAngles;
-			Vector3 eulerAngles2 = base.transform.rotation.eulerAngles;
+			Vector3 cameraAngles = cameraController.currentCamera.transform.rotation.eulerAngles;
+			Vector3 bodyAngles = base.transform.rotation.eulerAngles;
 			// Pitch and roll come from the camera and yaw from the body, so aiming up or down
 			// follows the view while the body heading sets the horizontal direction.
-			Quaternion quaternion = Quaternion.Euler(eulerAngles.x, eulerAngles2.y, eulerAngles.z);
-			return quaternion * Vector3.forward;
+			Quaternion aimRotation = Quaternion.Euler(cameraAngles.x, bodyAngles.y, cameraAngles.z);
+			return aimRotation * Vector3.forward;
 		}
 
 		public void OnControllerMouseDown(int mouse)
@@ -831,9 +831,9 @@ namespace Garrato
 				{
 					continue;
 				}
-				foreach (BaseItem item2 in stack.Items)
+				foreach (BaseItem stolenItem in stack.Items)
 				{
-					list.Add(item2);
+					list.Add(stolenItem);
 				}
 			}
 			foreach (BaseItem item in list)
@@ -845,25 +845,25 @@ namespace Garrato
 
 		public void FastTravel(Vector3 position, MapData map = null)
 		{
-			float num = Vector3.Distance(Transform.position, position);
+			float distance = Vector3.Distance(Transform.position, position);
 			// Game time added per unit of distance travelled, in days; 1440 units of distance
 			// advance the clock by 1440 * 0.0003472222 = 0.5 day. The clock is set before the
 			// teleport so the destination loads at the new hour.
-			float num2 = 0.0003472222f;
-			float num3 = TimeManager.Instance.GetTime() + num2 * num;
-			TimeManager.Instance.SetTime(num3);
+			float daysPerUnit = 0.0003472222f;
+			float newTime = TimeManager.Instance.GetTime() + daysPerUnit * distance;
+			TimeManager.Instance.SetTime(newTime);
 			TeleportFar(position, map, reloadNPCs: false);
 		}
 
 		public bool FastTravel(string locationID)
 		{
-			foreach (MapData map2 in WorldManager.instance.worldData.maps)
+			foreach (MapData map in WorldManager.instance.worldData.maps)
 			{
-				foreach (Location location in map2.locations)
+				foreach (Location location in map.locations)
 				{
 					if (!(location.locationID != locationID))
 					{
-						FastTravel(location.fastTravelPosition, map2);
+						FastTravel(location.fastTravelPosition, map);
 						return true;
 					}
 				}
@@ -1132,22 +1132,22 @@ namespace Garrato
 
 		public static PlayerCharacter SpawnPlayer(Vector3 position, Quaternion rotation, MapData map, CharacterData characterData, CharacterInstanceData instanceData = null)
 		{
-			GameObject obj = UnityEngine.Object.Instantiate(GarratoGame.instance.playerPrefab);
-			obj.transform.rotation = rotation;
-			obj.layer = GarratoGame.playerLayer;
-			PlayerCharacter component = obj.GetComponent<PlayerCharacter>();
+			GameObject playerObject = UnityEngine.Object.Instantiate(GarratoGame.instance.playerPrefab);
+			playerObject.transform.rotation = rotation;
+			playerObject.layer = GarratoGame.playerLayer;
+			PlayerCharacter player = playerObject.GetComponent<PlayerCharacter>();
 			if ((UnityEngine.Object)characterData != (UnityEngine.Object)null)
 			{
-				component.characterData = characterData;
+				player.characterData = characterData;
 			}
 			// Without instance data a blank one is created, so the character never has none.
-			component.characterInstanceData = instanceData ?? new CharacterInstanceData();
-			component.avatar.SetSkinnedMeshLayer(GarratoGame.playerLayer);
+			player.characterInstanceData = instanceData ?? new CharacterInstanceData();
+			player.avatar.SetSkinnedMeshLayer(GarratoGame.playerLayer);
 			// Init runs before TeleportFar so controllers and the camera exist when the position
 			// is applied.
-			component.Init();
-			component.TeleportFar(position, map);
-			return component;
+			player.Init();
+			player.TeleportFar(position, map);
+			return player;
 		}
 
 		public void OnEnableCamera()
