@@ -1107,7 +1107,7 @@ namespace Garrato
 				// The list is replaced, not edited, so the next pass compares against exactly this
 				// pass's result.
 				characters_los = list;
-				yield return new WaitForSeconds(1f);
+				yield return new WaitForSeconds(updateLOSCharactersDelay);
 			}
 		}
 
