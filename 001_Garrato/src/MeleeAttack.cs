@@ -318,7 +318,7 @@ namespace Garrato
                     return -1f;
                 }
             }
-            var weightScale = (float)bestMeleeItem.GetAIValue(true);
+            var weightScale = bestMeleeItem.GetAIValue(true);
 
             float dist = Vector3.Distance(target.transform.position, npc.transform.position);
             // Distance is clamped to at least 1 so very close targets do not drive cost toward

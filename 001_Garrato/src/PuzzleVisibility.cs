@@ -28,7 +28,7 @@ namespace Garrato
 
         ComponentState IComponentSaver.SaveState(SaveReason reason)
         {
-            return new ComponentState((bool)isEnabled);
+            return new ComponentState(isEnabled);
         }
 
         void IComponentSaver.LoadState(ComponentState saveData, SaveReason reason)
