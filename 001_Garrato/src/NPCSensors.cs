@@ -372,10 +372,10 @@ namespace Garrato
             Vector3 targetPos = target.transform.position;
             if (checkHeros)
             {
-                CharacterBase target2 = this.FindClosestHero(fleeDistance);
-                if (target2 != null)
+                CharacterBase closestHero = this.FindClosestHero(fleeDistance);
+                if (closestHero != null)
                 {
-                    return target2.Transform.position;
+                    return closestHero.Transform.position;
                 }
             }
             // The point lies fleeDistance + lookAhead from the threat along the line away from it;

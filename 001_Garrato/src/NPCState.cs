@@ -40,11 +40,11 @@ namespace Garrato
 
             // Spawns at the record's position. The record is assigned before LoadState so loading
             // can use it.
-            var char2 = NonPlayerCharacter.SpawnCharacter(record.transform.position, characterdata, this.instanceData, null, null);
+            var npc = NonPlayerCharacter.SpawnCharacter(record.transform.position, characterdata, this.instanceData, null, null);
 
-            char2.Record = record;
-            char2.LoadState(this, reason);
-            return char2.gameObject;
+            npc.Record = record;
+            npc.LoadState(this, reason);
+            return npc.gameObject;
         }
     }
 }

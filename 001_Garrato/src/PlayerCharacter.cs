@@ -906,9 +906,9 @@ namespace Garrato
 				// save.
 				foreach (CharacterBase character in WorldSingleton<CharacterManager>.Instance.GetCharacters())
 				{
-					NPCRecord nPCRecord = (NPCRecord)character.Record;
-					nPCRecord.Despawn();
-					nPCRecord.Spawn(SaveReason.Loading);
+					NPCRecord npcRecord = (NPCRecord)character.Record;
+					npcRecord.Despawn();
+					npcRecord.Spawn(SaveReason.Loading);
 				}
 			}
 			base.TeleportFar(position, map);

@@ -38,25 +38,25 @@ namespace Garrato
 		public static void PrintLog(string info)
 		{
 			if (!MonoBehaviourSingleton<GarratoMaster>.Instance.buildSettings.enableDebugTools) return;
-			string meelese = "";
+			string stepLines = "";
 			for (int i = 0; i < values.Count; i++)
 			{
 				if (float.IsNaN(values[i]))
 				{
-					meelese = meelese + stepnames[i] + "\n";
+					stepLines = stepLines + stepnames[i] + "\n";
 				}
 				else
 				{
 
-					meelese = meelese + values[i] + ": " + stepnames[i] + "\n";
+					stepLines = stepLines + values[i] + ": " + stepnames[i] + "\n";
 				}
 			}
 
 			// The last logged value is printed as the result. An empty log throws on the index
 			// here.
-			if(RPGBalance.Instance.enableRPGConsoleLogging) Debug.Log(string.Format("<color=green>RPG:</color> {0} = {1} \n\n", info, values[values.Count - 1]) + meelese);
+			if(RPGBalance.Instance.enableRPGConsoleLogging) Debug.Log(string.Format("<color=green>RPG:</color> {0} = {1} \n\n", info, values[values.Count - 1]) + stepLines);
 
-			OnLog?.Invoke(string.Format("<color=green>{0} = {1} </color>\n\n", info, values[values.Count - 1]) + meelese);
+			OnLog?.Invoke(string.Format("<color=green>{0} = {1} </color>\n\n", info, values[values.Count - 1]) + stepLines);
 			
 			// The log is cleared after printing, so every print starts a fresh list.
 			values = new List<float>();
