@@ -369,9 +369,9 @@ namespace Garrato
             int amount = 0;
             // check every cell in square around position
             int square = Mathf.CeilToInt(radius);
-            for (int x = (int)position.x - square; x < (int)position.x + square; x++)
+            for (int x = position.x - square; x < position.x + square; x++)
             {
-                for (int y = (int)position.y - square; y < (int)position.y + square; y++)
+                for (int y = position.y - square; y < position.y + square; y++)
                 {
                     int localX = x - gridOffset.x;
                     int localY = y - gridOffset.y;
