@@ -185,9 +185,9 @@ namespace Garrato
 
 		public void ForceSheathAllHandItems()
 		{
-			if (CurrentHandStateHandler != null && CurrentHandStateHandler is ItemHandStateHandler @object)
+			if (CurrentHandStateHandler != null && CurrentHandStateHandler is ItemHandStateHandler itemHandler)
 			{
-				@object.ForceSheath(null);
+				itemHandler.ForceSheath(null);
 			}
 		}
 
