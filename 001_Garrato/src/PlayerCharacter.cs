@@ -163,7 +163,7 @@ namespace Garrato
 				}
 				// Falls back to the stored record when no player has been spawned, for example in
 				// menus or before loading.
-				if ((UnityEngine.Object)instance == (UnityEngine.Object)null)
+				if (instance == null)
 				{
 					return GarratoGame.instance.playerRecordReference.GetRecord() as PlayerRecord;
 				}
@@ -263,7 +263,7 @@ namespace Garrato
 		public override void FixedUpdate()
 		{
 			base.FixedUpdate();
-			if ((UnityEngine.Object)currentController != (UnityEngine.Object)null)
+			if (currentController != null)
 			{
 				currentController.FixedUpdate();
 			}
@@ -338,7 +338,7 @@ namespace Garrato
 		public override void OnDamage(float damage, DamageContext context)
 		{
 			base.OnDamage(damage, context);
-			if (!Dead && (UnityEngine.Object)context.attacker != (UnityEngine.Object)null)
+			if (!Dead && context.attacker != null)
 			{
 				SetFocusedTarget(context.attacker);
 			}
@@ -402,7 +402,7 @@ namespace Garrato
 
 		public void OnControllerMouseDown(int mouse)
 		{
-			if (!IsSwimming && !IsOverriding && (UnityEngine.Object)CurrentHandStateHandler != (UnityEngine.Object)null)
+			if (!IsSwimming && !IsOverriding && CurrentHandStateHandler != null)
 			{
 				if (mouse == 0)
 				{
@@ -417,7 +417,7 @@ namespace Garrato
 
 		public void OnControllerMouseUp(int mouse)
 		{
-			if (!IsSwimming && !IsOverriding && (UnityEngine.Object)CurrentHandStateHandler != (UnityEngine.Object)null)
+			if (!IsSwimming && !IsOverriding && CurrentHandStateHandler != null)
 			{
 				if (mouse == 0)
 				{
@@ -471,7 +471,7 @@ namespace Garrato
 		public override void Init()
 		{
 			base.Init();
-			if ((UnityEngine.Object)navigatorAsset != (UnityEngine.Object)null)
+			if (navigatorAsset != null)
 			{
 				personalNavigator = UnityEngine.Object.Instantiate(navigatorAsset);
 				personalNavigator.Init(this, base.gameObject);
@@ -605,9 +605,9 @@ namespace Garrato
 		{
 			// Switching to the controller already active does nothing, so OnSwitch and ResetView
 			// are not repeated.
-			if (!((UnityEngine.Object)currentController == (UnityEngine.Object)controller))
+			if (!(currentController == controller))
 			{
-				if ((UnityEngine.Object)currentController != (UnityEngine.Object)null)
+				if (currentController != null)
 				{
 					currentController.OnSwitchOff();
 				}
@@ -649,7 +649,7 @@ namespace Garrato
 
 		public override void StartResting()
 		{
-			if ((UnityEngine.Object)CurrentItemHandStateHandler != (UnityEngine.Object)null)
+			if (CurrentItemHandStateHandler != null)
 			{
 				CurrentItemHandStateHandler.ForceSheath();
 			}
@@ -680,7 +680,7 @@ namespace Garrato
 		public override void OnStartSwimming()
 		{
 			base.OnStartSwimming();
-			if ((UnityEngine.Object)CurrentItemHandStateHandler != (UnityEngine.Object)null)
+			if (CurrentItemHandStateHandler != null)
 			{
 				CurrentItemHandStateHandler.ForceSheath();
 			}
@@ -705,7 +705,7 @@ namespace Garrato
 			// began.
 			if (IsClimbing)
 			{
-				if ((UnityEngine.Object)CurrentItemHandStateHandler != (UnityEngine.Object)null)
+				if (CurrentItemHandStateHandler != null)
 				{
 					CurrentItemHandStateHandler.ForceSheath();
 				}
@@ -887,10 +887,10 @@ namespace Garrato
 			// Moving to a different map switches the current map and teleports only after the
 			// streamer has loaded the target area; without a streamer no teleport happens at all
 			// here.
-			if ((UnityEngine.Object)map != (UnityEngine.Object)WorldManager.instance.currentMap && (UnityEngine.Object)map != (UnityEngine.Object)null)
+			if (map != WorldManager.instance.currentMap && map != null)
 			{
 				WorldManager.instance.currentMap = map;
-				if ((UnityEngine.Object)WorldStreamer.instance != (UnityEngine.Object)null)
+				if (WorldStreamer.instance != null)
 				{
 					WorldStreamer.instance.OverrideUpdateStreamer(position, delegate
 					{
@@ -913,7 +913,7 @@ namespace Garrato
 			}
 			base.TeleportFar(position, map);
 			// The load screen stays up while the streamer loads; otherwise it is hidden at once.
-			if ((UnityEngine.Object)WorldStreamer.instance == (UnityEngine.Object)null || !WorldStreamer.instance.UpdateStreamer())
+			if (WorldStreamer.instance == null || !WorldStreamer.instance.UpdateStreamer())
 			{
 				GarratoGame.instance.DisableLoadScreen();
 			}
@@ -928,7 +928,7 @@ namespace Garrato
 		{
 			// Sheathing toggles only when the hand is idle, not during sheathing, unsheathing or
 			// aiming.
-			if (!((UnityEngine.Object)CurrentItemHandStateHandler == (UnityEngine.Object)null) && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsSheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsUnsheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.Aiming)
+			if (!(CurrentItemHandStateHandler == null) && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsSheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.IsUnsheathing && CurrentItemHandStateHandler.state != ItemHandStateHandler.State.Aiming)
 			{
 				if (CurrentItemHandStateHandler.state == ItemHandStateHandler.State.Sheathed)
 				{
@@ -1064,7 +1064,7 @@ namespace Garrato
 		private void SetFocusedTarget(IDamagable target)
 		{
 			// Self-hits and targets without a health bar never take the HUD focus.
-			if ((UnityEngine.Object)(target as CharacterBase) != (UnityEngine.Object)this && target != null && target.GetHealthbarData() != null)
+			if ((target as CharacterBase) != this && target != null && target.GetHealthbarData() != null)
 			{
 				GameUI.hudLayer.enemyHealthbarUI.SetFocusedTarget(target);
 			}
@@ -1116,7 +1116,7 @@ namespace Garrato
 			Dead = false;
 			avatar.SetEyesOpen(isOpen: true);
 			// Revive creates a fresh navigator from the asset, as Init does.
-			if ((UnityEngine.Object)navigatorAsset != (UnityEngine.Object)null)
+			if (navigatorAsset != null)
 			{
 				personalNavigator = UnityEngine.Object.Instantiate(navigatorAsset);
 				personalNavigator.Init(this, base.gameObject);
@@ -1136,7 +1136,7 @@ namespace Garrato
 			playerObject.transform.rotation = rotation;
 			playerObject.layer = GarratoGame.playerLayer;
 			PlayerCharacter player = playerObject.GetComponent<PlayerCharacter>();
-			if ((UnityEngine.Object)characterData != (UnityEngine.Object)null)
+			if (characterData != null)
 			{
 				player.characterData = characterData;
 			}
