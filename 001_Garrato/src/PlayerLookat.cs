@@ -125,9 +125,9 @@ namespace Garrato
 			// third person.
 			float dist = Vector3.Distance(player.cameraController.CurrentCameraPivot.transform.position, origin) + lookAtDistance;
 
-			int num = Physics.RaycastNonAlloc(ray, lookAtHits, dist, mask);
+			int hitCount = Physics.RaycastNonAlloc(ray, lookAtHits, dist, mask);
 			
-			if (num == 0)
+			if (hitCount == 0)
 			{
 				if (isLookingAt)
 				{
@@ -150,7 +150,7 @@ namespace Garrato
 			float closestDistance = -1;
 
 			// loop through overlap hits to find the closest Lookat thats enabled
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < hitCount; i++)
 			{
 				RaycastHit hit = lookAtHits[i];
 				IInteractable component = hit.collider.gameObject.GetComponentInParent<IInteractable>();
