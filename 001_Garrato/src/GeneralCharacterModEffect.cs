@@ -132,8 +132,7 @@ namespace Garrato
                     // Multiply mode works per axis. For example, a gravity of (0,-9.8,0) times
                     // (1,0.5,1) gives (0,-4.9,0).
                     Vector3 val = value.GetValue(level);
-                    Vector3 org = input;
-                    return new Vector3(val.x * org.x, val.y * org.y, val.z * org.z);
+                    return new Vector3(val.x * input.x, val.y * input.y, val.z * input.z);
                 }
             }
         }
