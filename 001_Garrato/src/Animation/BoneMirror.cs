@@ -115,13 +115,13 @@ namespace Garrato.Animation
         /// </summary>
         string GetMirrorBoneName() // this isn't perfect but it works for most
         {
-            var suffix = gameObject.name.Remove(name.Length - 2, 2).ToLower();
+            var baseName = gameObject.name.Remove(name.Length - 2, 2).ToLower();
 
             if (name.ToLower().EndsWith(".l"))
-                return suffix + ".r";
+                return baseName + ".r";
 
             if (name.ToLower().EndsWith(".r"))
-                return suffix + ".l";
+                return baseName + ".l";
 
             return null;
         }

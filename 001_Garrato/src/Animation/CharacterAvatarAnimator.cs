@@ -660,8 +660,8 @@ namespace Garrato.Animation
             }
             // The clip's blend weight is passed on as the playback volume, so a half-blended clip
             // plays at half volume.
-            float delay = animEvent.animatorClipInfo.weight;
-            PlayAudio(asset, delay);
+            float volume = animEvent.animatorClipInfo.weight;
+            PlayAudio(asset, volume);
         }
 
         private void PlayAudio(RaltadexAudioAsset asset, float volume)
@@ -684,10 +684,10 @@ namespace Garrato.Animation
                 Debug.LogError("PlayAudioList function requires an RaltadexAudioClipList object as a parameter");
                 return;
             }
-            float delay = animEvent.animatorClipInfo.weight;
-            if (delay <= 0.05f)
+            float volume = animEvent.animatorClipInfo.weight;
+            if (volume <= 0.05f)
                 return;
-            SoundManager.PlayAudioAtPoint(asset.audioClips, transform.position, MixerGroup.sfx, delay);
+            SoundManager.PlayAudioAtPoint(asset.audioClips, transform.position, MixerGroup.sfx, volume);
         }
 
         private void OnAnimatorMove()

@@ -212,11 +212,11 @@ namespace Garrato.Animation
             if (GetControllerSelection().enableAimAngle && GetControllerSelection().highAimAngle != 0)
             {
                 float angle = Vector3.SignedAngle(character.GetAimDirection(), character.transform.forward, character.transform.right);
-                float maxInt = Mathf.Abs(GetControllerSelection().highAimAngle) + Mathf.Abs(GetControllerSelection().lowAimAngle);
+                float aimAngleSpan = Mathf.Abs(GetControllerSelection().highAimAngle) + Mathf.Abs(GetControllerSelection().lowAimAngle);
                 // Maps the angle onto the range from -|low| to |high|. For example, low -30 and
                 // high 60 give a span of 90, so an angle of 15 gives (15+30)/90 = 0.5. The value
                 // is not clamped.
-                float value = (angle + Mathf.Abs(GetControllerSelection().lowAimAngle))/maxInt;
+                float value = (angle + Mathf.Abs(GetControllerSelection().lowAimAngle))/aimAngleSpan;
                 
                 ControllerState.Playable.SetFloat("hand_vertical_aim", value);
             }

@@ -504,10 +504,10 @@ namespace Garrato.FoliageV2
 
       // A new Random is made for each placement, so the leaf colour value differs from one tree to
       // the next.
-      var seed = new System.Random();
+      var random = new System.Random();
       var instance = new TreeFoliageInstance(assetID);
       instance.UpdateTransform(position, rotation, scale, treeAssets[assetID]);
-      instance.SetLeafColor((float)seed.NextDouble(), colorVariation);
+      instance.SetLeafColor((float)random.NextDouble(), colorVariation);
 
       cell.foliageCellData.GetTreeInstanceList(assetID).Add(instance);
     }

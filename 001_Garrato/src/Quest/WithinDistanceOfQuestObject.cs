@@ -122,9 +122,9 @@ namespace Garrato.Quest
             if (objectModeB == LocationMode.Character)
             {
                 var charB = characterB.GetCharacter(this);
-                var charRecA = characterB.GetRecord(this);
+                var charRecB = characterB.GetRecord(this);
                 // Same fallback as side A: live character first, then the record's position.
-                Vector3? maybeCharPos = charB == null ? charRecA?.transform.position : charB.transform.position;
+                Vector3? maybeCharPos = charB == null ? charRecB?.transform.position : charB.transform.position;
                 if (maybeCharPos == null) return -1;
                 posB = maybeCharPos.Value;
             }

@@ -320,9 +320,9 @@ namespace Garrato.RecordSystem
         public override void LoadRecord(RecordState state)
         {
             base.LoadRecord(state);
-            CharacterRecordState characterState = (CharacterRecordState)state;
+            CharacterRecordState characterRecordState = (CharacterRecordState)state;
 
-            cachedState = characterState.characterState;
+            cachedState = characterRecordState.characterState;
             // Cleared so InstancedCharacterData rebuilds from the newly loaded state on next
             // access.
             instancedCharacterData = null;
@@ -333,7 +333,7 @@ namespace Garrato.RecordSystem
             }
             else if (StoredCharacterData == null && cachedState == null)
             {
-                instancedCharacterData = (CharacterData)ParameterizedObject.CreateInstanceFromState(characterState.unspawnedCharacterDataParameter);
+                instancedCharacterData = (CharacterData)ParameterizedObject.CreateInstanceFromState(characterRecordState.unspawnedCharacterDataParameter);
             }
         }
 

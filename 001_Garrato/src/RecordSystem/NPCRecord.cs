@@ -136,9 +136,9 @@ namespace Garrato.RecordSystem
         /// </summary>
         public void TrySpawn(WorldPosition oldPosition)
         {
-            var oldMap = oldPosition.map.GetClosestCellByGlobalPosition(oldPosition.position, false);
-            var newMap = transform.GetMapData().GetClosestCellByGlobalPosition(transform.position, false);
-            if (newMap != oldMap && WorldManager.instance.loadedCells.Contains(newMap))
+            var oldCell = oldPosition.map.GetClosestCellByGlobalPosition(oldPosition.position, false);
+            var newCell = transform.GetMapData().GetClosestCellByGlobalPosition(transform.position, false);
+            if (newCell != oldCell && WorldManager.instance.loadedCells.Contains(newCell))
             {
                 Spawn(SaveReason.Loading);
             }

@@ -32,8 +32,8 @@ namespace Garrato.Sky
                 {
                     return;
                 }
-                var main = particle.emission;
-                main.rateOverTime = num;
+                var emission = particle.emission;
+                emission.rateOverTime = num;
             }
         }
         #endregion VARIABLES   

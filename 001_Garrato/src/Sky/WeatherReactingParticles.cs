@@ -31,8 +31,8 @@ namespace Garrato.Sky
             /// </summary>
             public void Init()
             {
-                var main = particle.emission;
-                initialNum = main.rateOverTime.constant;
+                var emission = particle.emission;
+                initialNum = emission.rateOverTime.constant;
             }
 
             public void SetParticleTransition(float normalValue)
@@ -45,8 +45,8 @@ namespace Garrato.Sky
                 {
                     return;
                 }
-                var main = particle.emission;
-                main.rateOverTime = num;
+                var emission = particle.emission;
+                emission.rateOverTime = num;
             }
         }
         #endregion VARIABLES   

@@ -46,8 +46,8 @@ namespace Garrato.Utilities
 
             // Speed in units per second, e.g. 0.004 moved over a 0.02 step gives 0.2, above the
             // 0.1 default.
-            float timeDiff = diff.magnitude / Time.fixedDeltaTime;
-            bool  moving   = timeDiff > minimumVelocity;
+            float speed = diff.magnitude / Time.fixedDeltaTime;
+            bool  moving   = speed > minimumVelocity;
 
             audioSource.audioSource.volume = moving ? volume : 0;
 
