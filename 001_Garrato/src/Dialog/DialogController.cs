@@ -245,11 +245,11 @@ namespace Garrato.Dialog
                 }
             }
 
-            MultipleChoiceInfo info2 = new MultipleChoiceInfo(visibleStatementInfos, (index) =>
+            MultipleChoiceInfo choiceInfo = new MultipleChoiceInfo(visibleStatementInfos, (index) =>
             {
                 OnTopicSelect(index, nestedStatements);
             });
-            OnMultipleChoiceSet?.Invoke(info2);
+            OnMultipleChoiceSet?.Invoke(choiceInfo);
         }
 
         /// <summary>

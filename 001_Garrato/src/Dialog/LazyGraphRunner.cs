@@ -42,13 +42,13 @@ namespace Garrato.Dialog
         {
             get
             {
-                List<DialogFlowGraph> d = new List<DialogFlowGraph>();
+                List<DialogFlowGraph> dialogGraphs = new List<DialogFlowGraph>();
                 foreach (ObjectFlowGraph g in runningGraphs)
                 {
                     if ((g as DialogFlowGraph) != null)
-                        d.Add((DialogFlowGraph) g);
+                        dialogGraphs.Add((DialogFlowGraph) g);
                 }
-                return d;
+                return dialogGraphs;
             }
         }
         List<CharacterGraphContainer> runningGraphParents;
@@ -129,15 +129,15 @@ namespace Garrato.Dialog
             if (forceStartup)
                 ForceAllGraphsRunning(typeof(DialogFlowGraph));
 
-            List<Sprite> a = new List<Sprite>();
+            List<Sprite> icons = new List<Sprite>();
 
             foreach (ObjectFlowGraph g in runningGraphs)
                 if (g is DialogFlowGraph dg)
                     foreach (TopicFlowNode t in dg.GetOrderedTopics())
                         foreach (Statement s in ((ITopicNode) t).GetTopicStatements())
-                            if (s.icon != null && s.icon.showInNameInteraction && !a.Contains(s.icon.icon))
-                                a.Add(s.icon.icon);
-            return a;
+                            if (s.icon != null && s.icon.showInNameInteraction && !icons.Contains(s.icon.icon))
+                                icons.Add(s.icon.icon);
+            return icons;
         }
 
         /// <summary>
@@ -264,12 +264,12 @@ namespace Garrato.Dialog
         {
             // Matches are collected first, because RemoveGraphAsset changes runningGraphParents
             // and the list cannot change while it is being iterated.
-            List<CharacterGraphContainer> t = new List<CharacterGraphContainer>();
+            List<CharacterGraphContainer> matches = new List<CharacterGraphContainer>();
             foreach (CharacterGraphContainer c in runningGraphParents)
                 if (c.graph == graph)
-                    t.Add(c);
+                    matches.Add(c);
 
-            foreach (CharacterGraphContainer c in t)
+            foreach (CharacterGraphContainer c in matches)
             {
                 Debug.Log("Reloading Graph Instances for graph " + c.graph.name);
                 RemoveGraphAsset(c);

@@ -87,11 +87,11 @@ namespace Garrato.RecordSystem
         /// </summary>
         public List<T> GetRecords(Type filter = null)
         {
-            List<T> t = new List<T>();
+            List<T> records = new List<T>();
 
             if (subTables == null)
             {
-                return t;
+                return records;
             }
 
             foreach (SubRecordTable<T> subTable in subTables)
@@ -100,11 +100,11 @@ namespace Garrato.RecordSystem
                 {
                     if (filter != null && !(filter.IsAssignableFrom(kvp.Value.GetType()))) continue;
 
-                    t.Add(kvp.Value);
+                    records.Add(kvp.Value);
                 }
             }
 
-            return t;
+            return records;
         }
 
         /// <summary>
@@ -276,12 +276,12 @@ namespace Garrato.RecordSystem
                 {
                     // A Moved record starts as a copy of the authored original, with the saved
                     // state laid over it.
-                    T record2 = (T)storedRecord.Copy();
+                    T movedRecord = (T)storedRecord.Copy();
 
-                    if (record2 != null)
+                    if (movedRecord != null)
                     {
-                        record2.LoadRecord(record);
-                        AddRecord(record.id.id, record2, record.id.subtable);
+                        movedRecord.LoadRecord(record);
+                        AddRecord(record.id.id, movedRecord, record.id.subtable);
                     }
                 }
                 else

@@ -32,8 +32,8 @@ namespace Garrato.RecordSystem
 
                 // Ids are collected first and moved after the scan, so the sub-tables are not
                 // changed while they are being enumerated.
-                var srecordIdsToBeRemoved = new List<RecordID>();
-                var srecordIdsToBeAutoSpawned = new List<RecordID>();
+                var recordIdsToBeRemoved = new List<RecordID>();
+                var recordIdsToBeAutoSpawned = new List<RecordID>();
                 var instanceRecords = cell.recordTable.RecordTable;
                 
                 //make sure all the root instances belong in this cell
@@ -54,22 +54,22 @@ namespace Garrato.RecordSystem
                         if (cell != seemsOwnedByCell || cell.map.id != record.Value.transform.mapID)
                         {
                             //mark the record for moving
-                            srecordIdsToBeRemoved.Add(record.Value.id);
+                            recordIdsToBeRemoved.Add(record.Value.id);
 
                             if (record.Value.EnableAutoSpawning())
-                                srecordIdsToBeAutoSpawned.Add(record.Value.id);
+                                recordIdsToBeAutoSpawned.Add(record.Value.id);
                         }
                     }
                 }
 
-                foreach (var srecordId in srecordIdsToBeRemoved)
+                foreach (var recordId in recordIdsToBeRemoved)
                 {
                     // Moves happen per cell, so a record moved here can be seen again only through
                     // whatever cell it lands in.
-                    recordTable.UpdateRecordTablePosition(srecordId);
+                    recordTable.UpdateRecordTablePosition(recordId);
                 }
 
-                foreach (var srecordId in srecordIdsToBeAutoSpawned)
+                foreach (var recordId in recordIdsToBeAutoSpawned)
                 {
                 }
             }

@@ -122,16 +122,16 @@ namespace Garrato.Sky
         /// </summary>
         private void Update()
         {
-            float dts = EvaluateDaytimeVolume();
-            float nts = EvaluateNighttimeVolume();
+            float dayVolume = EvaluateDaytimeVolume();
+            float nightVolume = EvaluateNighttimeVolume();
 
             foreach (RaltadexAudioInstance instance in ambientSourcesDay)
             {
-                instance.SetVolume(dts);
+                instance.SetVolume(dayVolume);
             }
             foreach (RaltadexAudioInstance instance in ambientSourcesNight)
             {
-                instance.SetVolume(nts);
+                instance.SetVolume(nightVolume);
             }
         }
 

@@ -409,8 +409,8 @@ namespace Garrato.Sky
             // 90, so the vector is (0, 1, 0), straight up.
             float yawRad = (180 - WorldRotation.y) * Mathf.Deg2Rad;
             float pitchRad = WorldRotation.x * Mathf.Deg2Rad;
-            Vector4 vector = new Vector4(Mathf.Cos(pitchRad) * Mathf.Sin(yawRad), Mathf.Sin(pitchRad), Mathf.Cos(pitchRad) * Mathf.Cos(yawRad), 0);
-            internalMaterial.SetVector(GetShaderID("_SunVector"), vector);
+            Vector4 sunVector = new Vector4(Mathf.Cos(pitchRad) * Mathf.Sin(yawRad), Mathf.Sin(pitchRad), Mathf.Cos(pitchRad) * Mathf.Cos(yawRad), 0);
+            internalMaterial.SetVector(GetShaderID("_SunVector"), sunVector);
             internalMaterial.SetColor(GetShaderID("_SunColor"), WeatherManager.instance.GetSkyColor("sunColor"));
             internalMaterial.SetFloat(GetShaderID("_SunIntensity"), WeatherManager.instance.GetSkyFloat("sunSize"));
         }

@@ -42,12 +42,12 @@ namespace Garrato.Sky {
             if (Application.isPlaying) {
                 // Wind time and wave are accumulated rather than computed from clock time, so a
                 // change in speed alters the rate without making the shader phase jump.
-                float value = WeatherManager.instance.GetSkyFloat("windMultiplier") * Time.deltaTime * windSpeedMultiplier;
-                windTime += value;
+                float windTimeStep = WeatherManager.instance.GetSkyFloat("windMultiplier") * Time.deltaTime * windSpeedMultiplier;
+                windTime += windTimeStep;
                 Shader.SetGlobalFloat(windTimePropertyID, windTime);
 
-                float value2 = WeatherManager.instance.GetSkyFloat("windWaveMultiplier") * Time.deltaTime * windWaveMultiplier;
-                windWave += value2;
+                float windWaveStep = WeatherManager.instance.GetSkyFloat("windWaveMultiplier") * Time.deltaTime * windWaveMultiplier;
+                windWave += windWaveStep;
                 Shader.SetGlobalFloat(windWavePropertyID, windWave);
 
                 // Amount is set directly each frame rather than accumulated.
