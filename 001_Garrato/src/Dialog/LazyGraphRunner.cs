@@ -273,7 +273,7 @@ namespace Garrato.Dialog
             {
                 Debug.Log("Reloading Graph Instances for graph " + c.graph.name);
                 RemoveGraphAsset(c);
-                GraphPool.Instance.ClearPool((NodeCanvas.Framework.Graph)c.graph);
+                GraphPool.Instance.ClearPool(c.graph);
                 AddGraphAsset(c, c.tag);
             }
         }

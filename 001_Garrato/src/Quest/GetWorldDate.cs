@@ -18,7 +18,7 @@ namespace Garrato.Quest
         {
             // The date is cast to float, so large values may lose precision.
             AddValueOutput("World Date", "worlddate", () => { return (float)TimeManager.Instance.currentDate; });
-            AddValueOutput("World Time", "worldttime", () => { return (float)TimeManager.Instance.GetTime(); });
+            AddValueOutput("World Time", "worldttime", () => { return TimeManager.Instance.GetTime(); });
         }
     }
 }

@@ -244,7 +244,7 @@ namespace Garrato.RecordSystem
 
             if (recordTableAsset != null)
             {
-                InstanceRecord instanceRecord = (InstanceRecord)recordTableAsset.RecordTable.GetRecord(id, subtable);
+                InstanceRecord instanceRecord = recordTableAsset.RecordTable.GetRecord(id, subtable);
                 instanceRecord.Validate();
 
                 return true;
@@ -308,7 +308,7 @@ namespace Garrato.RecordSystem
                         continue;
                     }
 
-                    cellData.recordTable.RecordTable.LoadState((RecordTableState)allMapDatas[map.id][cellData.id]);
+                    cellData.recordTable.RecordTable.LoadState(allMapDatas[map.id][cellData.id]);
                 }
             }
         }

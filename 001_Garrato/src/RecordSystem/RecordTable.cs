@@ -183,7 +183,7 @@ namespace Garrato.RecordSystem
                 // Save the records.
                 foreach(KeyValuePair<string, T> kvp in subTable.GetRecords())
                 {
-                    Record record = (Record)kvp.Value;
+                    Record record = kvp.Value;
 
                     if (record.label == RecordLabel.None)
                     {
