@@ -239,8 +239,7 @@ namespace Garrato.Dialog
                 foreach (TimeRangeAsset trn in BuiltLookupTable.GetAssetsOfType<TimeRangeAsset>())
                     if (trn.friendlyName == timeName)
                     {
-                        bool b = trn.timeRange.Success();
-                        return b.ToString();
+                        return trn.timeRange.Success().ToString();
                     }
                 Debug.LogError("Could not find timerange asset " + timeName);
                 return "false";

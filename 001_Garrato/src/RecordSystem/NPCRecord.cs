@@ -166,9 +166,7 @@ namespace Garrato.RecordSystem
         /// </summary>
         public void SetTeleportOnceDespawn(WorldPosition teleportPoint)
         {
-            var realPBT = PointBeforeTeleport;
-
-            if (realPBT.IsNull)
+            if (PointBeforeTeleport.IsNull)
                 PointBeforeTeleport = new WorldPosition(transform.position, WorldManager.instance.loadedMap);
             else
                 Debug.LogError("You are trying to set the 'teleport once spawn' feature, but it's already set. Be sure to clear it first.");

@@ -12,8 +12,7 @@ namespace Garrato.Utility
 		{
 			text = GetComponent<TMP_Text>();
 			// Turns closing tags into style closers and opening tags into style tags.
-			string convert = Regex.Replace(Regex.Replace(text.text, "<\\/(.*?)>", "</style>"), "<(?!\\/)(.*?)>", "<style='$1'>");
-			text.text = convert;
+			text.text = Regex.Replace(Regex.Replace(text.text, "<\\/(.*?)>", "</style>"), "<(?!\\/)(.*?)>", "<style='$1'>");
 		}
 	}
 }
