@@ -346,7 +346,7 @@ namespace Garrato.Dialog
             {
                 if (dialogTreeInstances[i].blackboard != blackboard)
                 {
-                    if (!variable.name.EndsWith("*"))
+                    if (!variable.name.EndsWith(copyBlackboardSuffix))
                         dialogTreeInstances[i].blackboard.SetVariableValue(variable.name + copyBlackboardSuffix, variable.value);
                     else
                         dialogTreeInstances[i].blackboard.SetVariableValue(variable.name, variable.value);

@@ -381,7 +381,7 @@ namespace Garrato.Sky
             // gives 90 and time 0.75 gives 180.
             WorldRotation = new Vector3()
             {
-                x = (CurrentTime * 360) - 90,
+                x = (CurrentTime * 360) - k_RightAngle,
                 y = worldLongitude,
                 z = 0,
             };
