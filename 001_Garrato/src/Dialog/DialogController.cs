@@ -262,15 +262,15 @@ namespace Garrato.Dialog
             var statementInnerIndex = -1;
 
             int innerCounter = 0;
-            int arrayInnerCounter;
-            for (arrayInnerCounter = 0; arrayInnerCounter < nestedStatements.Count; arrayInnerCounter++)
+            int outerIndex;
+            for (outerIndex = 0; outerIndex < nestedStatements.Count; outerIndex++)
             {
-                innerCounter += nestedStatements[arrayInnerCounter].Count;
+                innerCounter += nestedStatements[outerIndex].Count;
 
                 if (index < innerCounter && statementOuterIndex == -1)
                 {
-                    statementOuterIndex = arrayInnerCounter;
-                    statementInnerIndex = nestedStatements[arrayInnerCounter].Count - (innerCounter - index);
+                    statementOuterIndex = outerIndex;
+                    statementInnerIndex = nestedStatements[outerIndex].Count - (innerCounter - index);
                 }
             }
 
