@@ -164,12 +164,12 @@ namespace Garrato
 
         public void UnscheduleTimeEvent(float time, Action action)
         {
-            (float, Action) item1 = scheduledTimeEvents.FirstOrDefault(a => a.Item2 == action && a.Item1 == time);
+            (float, Action) match = scheduledTimeEvents.FirstOrDefault(a => a.Item2 == action && a.Item1 == time);
             // If nothing matches, FirstOrDefault gives time 0, so an entry at time 0 can match
             // this check even when the action differs.
-            if (item1.Item1 == time)
+            if (match.Item1 == time)
             {
-                scheduledTimeEvents.Remove(item1);
+                scheduledTimeEvents.Remove(match);
             }
         }
 

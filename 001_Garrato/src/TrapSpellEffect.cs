@@ -77,13 +77,13 @@ namespace Garrato
         public override void OnHandAttack(bool isHardAttack)
         {
             Vector3 start = Owner.avatar.FindBoneFromList("righthand").position;
-            Vector3 dirity = Owner.GetAimDirection();
+            Vector3 direction = Owner.GetAimDirection();
 
             // Traps are placed only on static geometry within 3 units of the right hand along the
             // aim.
-            if (Physics.Raycast(start, dirity, out var hit, 3f, GarratoGame.GetStaticLayers()))
+            if (Physics.Raycast(start, direction, out var hit, 3f, GarratoGame.GetStaticLayers()))
             {
-                ForceCast(hit.point, dirity);
+                ForceCast(hit.point, direction);
             }
         }
     }

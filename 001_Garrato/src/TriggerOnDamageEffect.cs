@@ -147,15 +147,15 @@ namespace Garrato
                     dam = Mathf.Clamp(dam * damage, 0, this.maxDamage.GetValue(Level));
                 }
 
-                var context2 = new DamageContext(character, TargetCharacter, this.damageForm);
+                var newContext = new DamageContext(character, TargetCharacter, this.damageForm);
 
                 if (damagePoint)
                 {
-                    character.Stats.DamagePoint(dam, character.EyePosition, context2);
+                    character.Stats.DamagePoint(dam, character.EyePosition, newContext);
                 }
                 else
                 {
-                    character.Stats.Damage(dam, context2);
+                    character.Stats.Damage(dam, newContext);
                 }
             }
 

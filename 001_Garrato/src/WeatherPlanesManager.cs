@@ -89,35 +89,35 @@ namespace Garrato
 
             foreach (var i in colliders)
             {
-                var atA = owner.transform.position;
+                var ownerPosition = owner.transform.position;
 
                 GameObject g1 = new GameObject("Collision Plane");
                 g1.transform.parent = transform;
-                g1.transform.position = atA + i.Item1 + new Vector3(i.Item2.x, 0, 0);
+                g1.transform.position = ownerPosition + i.Item1 + new Vector3(i.Item2.x, 0, 0);
                 g1.transform.rotation = Quaternion.Euler(0, 0, 90);
 
                 GameObject g2 = new GameObject("Collision Plane");
                 g2.transform.parent = transform;
-                g2.transform.position = atA + i.Item1 + new Vector3(-i.Item2.x, 0, 0);
+                g2.transform.position = ownerPosition + i.Item1 + new Vector3(-i.Item2.x, 0, 0);
                 g2.transform.rotation = Quaternion.Euler(0, 0, -90);
 
                 GameObject g3 = new GameObject("Collision Plane");
                 g3.transform.parent = transform;
-                g3.transform.position = atA + i.Item1 + new Vector3(0, 0, i.Item2.y);
+                g3.transform.position = ownerPosition + i.Item1 + new Vector3(0, 0, i.Item2.y);
                 g3.transform.rotation = Quaternion.Euler(90, 0, 0);
 
                 GameObject g4 = new GameObject("Collision Plane");
                 g4.transform.parent = transform;
-                g4.transform.position = atA + i.Item1 + new Vector3(0, 0, -i.Item2.y);
+                g4.transform.position = ownerPosition + i.Item1 + new Vector3(0, 0, -i.Item2.y);
                 g4.transform.rotation = Quaternion.Euler(-90, 0, 0);
 
                 GameObject g5 = new GameObject("Collision Plane");
                 g5.transform.parent = transform;
-                g5.transform.position = atA + i.Item1 + new Vector3(0, i.Item2.z, 0);
+                g5.transform.position = ownerPosition + i.Item1 + new Vector3(0, i.Item2.z, 0);
 
                 GameObject g6 = new GameObject("Collision Plane");
                 g6.transform.parent = transform;
-                g6.transform.position = atA + i.Item1 + new Vector3(0, -i.Item2.z, 0);
+                g6.transform.position = ownerPosition + i.Item1 + new Vector3(0, -i.Item2.z, 0);
                 g6.transform.rotation = Quaternion.Euler(180, 0, 0);
                 
                 transforms.Add(g1.transform);
