@@ -21,8 +21,8 @@ namespace Garrato
 		/// </summary>
 		public static void AnalyzeSaveGame(string savePath, bool json)
 		{
-			var pauseGameAfter = GarratoGame.instance.isPaused;
-			if (!pauseGameAfter) GarratoGame.instance.PauseGame(true, true);
+			var wasPaused = GarratoGame.instance.isPaused;
+			if (!wasPaused) GarratoGame.instance.PauseGame(true, true);
 
 			SerializerInfo info;
 			info.method = null;
@@ -119,7 +119,7 @@ namespace Garrato
 
 			File.WriteAllBytes(savePath, data);
 
-			if (!pauseGameAfter) GarratoGame.instance.PauseGame(false, true);
+			if (!wasPaused) GarratoGame.instance.PauseGame(false, true);
 		}
 		private static string AnalyzeScene(string prefix, SceneState sceneState, ref SerializerInfo info)
 		{

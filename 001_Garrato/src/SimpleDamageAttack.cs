@@ -102,7 +102,7 @@ namespace Garrato
 
             // Both range checks are scaled by the race's aiScale. With targetDistance 3 and
             // aiScale 1.5, the NPC approaches until it is within 4.5.
-            bool dangerZone = distance > targetDistance * aiScale;
+            bool tooFar = distance > targetDistance * aiScale;
             
             bool tooClose = distance < minTargetDistance * aiScale;
 
@@ -119,7 +119,7 @@ namespace Garrato
             // Without allowMovementWhileAttacking, the NPC only chases before the attack has
             // started. Once it has started, the swing finishes in place even if the target moves
             // out of range.
-            if (dangerZone && (!hasStartedAttack || allowMovementWhileAttacking) && owner.Navigator != null)
+            if (tooFar && (!hasStartedAttack || allowMovementWhileAttacking) && owner.Navigator != null)
             {
                 MoveToTarget();
                 // If movement during the attack is allowed, chasing carries on and the attack

@@ -127,7 +127,7 @@ namespace Garrato
         private int duplicateSpawnedCount = 0;
         private float lastShotTime = 0f;
         private bool moveCloser = false;
-        private float moveBackTime;
+        private float moveCloserTime;
         private Vector3 initialImpulse;
         private Vector3 initialEnemyPosition;
         private Vector3 targetCharacterPosition;
@@ -152,7 +152,7 @@ namespace Garrato
             moveCloser = moveCloserChance > UnityEngine.Random.Range(0f, 1f);
             // The move-closer duration is fixed at Init, so with min 2 and max 4 the NPC pursues
             // for somewhere between 2 and 4 seconds after startTime.
-            moveBackTime = UnityEngine.Random.Range(moveCloserMinimumTime, moveCloserMaximumTime);
+            moveCloserTime = UnityEngine.Random.Range(moveCloserMinimumTime, moveCloserMaximumTime);
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace Garrato
             {
                 // Move-closer ends either when its timer runs out or when the NPC is already
                 // nearer than the minimum distance, whichever comes first.
-                if (startTime + moveBackTime < Time.time || dist < moveCloserMinimumDistanceFromTarget)
+                if (startTime + moveCloserTime < Time.time || dist < moveCloserMinimumDistanceFromTarget)
                     moveCloser = false;
             }
 
@@ -412,18 +412,18 @@ namespace Garrato
                 // height, so the shot cannot point anywhere the NPC is not facing.
                 if (restrainByLookDirection)
                 {
-                    Vector3 dir = targetCharacter.EyePosition;
+                    Vector3 targetPosition = targetCharacter.EyePosition;
                     if (aimAhead && targetCharacter.Navigator != null)
                     {
-                        float dist = Vector3.Distance(transform.position, dir);
-                        dir += targetCharacter.Navigator.Velocity * (dist / projectileSettings.speed) * aimAheadMultiplier;
+                        float dist = Vector3.Distance(transform.position, targetPosition);
+                        targetPosition += targetCharacter.Navigator.Velocity * (dist / projectileSettings.speed) * aimAheadMultiplier;
                     }
-                    dir.y = 0f;
-                    Vector3 targetDir = transform.position;
-                    targetDir.y = 0;
+                    targetPosition.y = 0f;
+                    Vector3 bonePosition = transform.position;
+                    bonePosition.y = 0;
                     // With the target 12 m away horizontally, the aim point is 12 m along
                     // owner.forward from the bone.
-                    initialEnemyPosition = transform.position + owner.transform.forward * Vector3.Distance(dir, targetDir);
+                    initialEnemyPosition = transform.position + owner.transform.forward * Vector3.Distance(targetPosition, bonePosition);
                     initialEnemyPosition.y = targetCharacter.EyePosition.y;
                 }
                 else
@@ -595,10 +595,10 @@ namespace Garrato
 
                 if (rotateTowardsTargetOnAttackPrefab)
                 {
-                    Vector3 targetDir = targetCharacter.EyePosition;
+                    Vector3 targetPosition = targetCharacter.EyePosition;
                     // Replaces the bone-based rotation with a look toward the target's eyes while
                     // keeping the same offset.
-                    spawn.transform.rotation = Quaternion.LookRotation(targetDir - spawnOnBone.transform.position) * Quaternion.Euler(spawnOnAttackRotationOffset);
+                    spawn.transform.rotation = Quaternion.LookRotation(targetPosition - spawnOnBone.transform.position) * Quaternion.Euler(spawnOnAttackRotationOffset);
                 }
 
                 if (attachOnAttackPrefab)

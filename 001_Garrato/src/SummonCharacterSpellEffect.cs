@@ -282,13 +282,13 @@ namespace Garrato
         private float GetScalingForCharacter(CharacterData characterData)
         {
             var avatarScale = characterData.Race.avatarScale.Get();
-            var rigBase = characterData.Race.bodySkin.Get().bodyType.rigBase.rigFBX.GetComponent<CharacterBoundsComponent>();
-            if (rigBase != null)
-                return rigBase.ParticleRadius * (avatarScale.x + (avatarScale.z / 2));
+            var bounds = characterData.Race.bodySkin.Get().bodyType.rigBase.rigFBX.GetComponent<CharacterBoundsComponent>();
+            if (bounds != null)
+                return bounds.ParticleRadius * (avatarScale.x + (avatarScale.z / 2));
             
-            rigBase = characterData.Race.characterPrefab.Get().GetComponent<CharacterBoundsComponent>();
-            if (rigBase != null)
-                return rigBase.ParticleRadius * (avatarScale.x + (avatarScale.z / 2));
+            bounds = characterData.Race.characterPrefab.Get().GetComponent<CharacterBoundsComponent>();
+            if (bounds != null)
+                return bounds.ParticleRadius * (avatarScale.x + (avatarScale.z / 2));
 
             return 1;
         }
