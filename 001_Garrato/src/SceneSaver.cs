@@ -196,7 +196,7 @@ namespace Garrato
                 // statics).
                 foreach (var stat in staticSaveComponents)
                 {
-                    var guid = (Guid)stat.guidComponent.Guid;
+                    var guid = stat.guidComponent.Guid;
                     var guidStr = guid.ToString();
                     if (data.saveData.id == guidStr )
                     {
@@ -406,7 +406,7 @@ namespace Garrato
                         
                         foreach (var stat in staticSaveComponents)
                         {
-                            var guid = (Guid)stat.guidComponent.Guid;
+                            var guid = stat.guidComponent.Guid;
                             var guidStr = guid.ToString();
                             if (obj.id == guidStr )
                             {
