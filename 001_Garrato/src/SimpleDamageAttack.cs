@@ -446,9 +446,7 @@ namespace Garrato
             Vector3 aimDirection = (owner.GetAimDirection() + owner.transform.TransformDirection(new Vector3(angle, 0, 0))).normalized;
             Vector3 shootPosition = owner.EyePosition;
             Debug.DrawRay(shootPosition, aimDirection * distance, Color.blue, 0.5f);
-            RaycastHit[] allHits = Physics.RaycastAll(shootPosition, aimDirection, distance, 1 << GarratoGame.npcLayer);
-
-            return allHits;
+            return Physics.RaycastAll(shootPosition, aimDirection, distance, 1 << GarratoGame.npcLayer);
         }
 
         protected override void OnAttackComplete()

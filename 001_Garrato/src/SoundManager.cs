@@ -162,8 +162,7 @@ namespace Garrato
             MixerGroup group = MixerGroup.sfx, float volume = 1f, bool loop = false, AudioSourceSettings settings = null)
         {
             if (clip == null || Instance == null) return null;
-            PooledAudioSource source = Instance.Play(clip, true, position, group, volume, loop, settings);
-            return source;
+            return Instance.Play(clip, true, position, group, volume, loop, settings);
         }
 
         /// <summary>
