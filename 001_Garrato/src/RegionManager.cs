@@ -284,7 +284,7 @@ namespace Garrato
             var go = new GameObject()
             {
                 name = " Region Volume (" + region.name + ")",
-                layer = 12
+                layer = GarratoGame.postProcessLayer
             };
 
             var volume = go.AddComponent<Volume>();
