@@ -29,7 +29,7 @@ namespace Garrato
 			// Note that High picks mediumImage and any other value picks highImage.
 			var currentEffect = GarratoSettings.currentGameSettings.retroEffect;
 
-			var imagePixelSize = currentEffect switch
+			var texture = currentEffect switch
 			{
 				GameSettings.PixelizeEffect.None => noneImage,
 				GameSettings.PixelizeEffect.Low => lowImage,
@@ -38,7 +38,7 @@ namespace Garrato
 
 			};
 
-			Image.texture = imagePixelSize;
+			Image.texture = texture;
 		}
 
 	}
