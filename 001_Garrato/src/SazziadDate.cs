@@ -17,7 +17,7 @@ public class SazziadDate
     public static string GetDayOfWeek(int day)
     {
         // Only six weekday names exist; any other index gives null.
-        if ((day >= 0) && (day < 6)) { return daysOfWeek[day]; }
+        if ((day >= 0) && (day < WorldDate.DaysPerWeek)) { return daysOfWeek[day]; }
         else { return null; }
 
     }
