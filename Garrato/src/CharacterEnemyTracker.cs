@@ -14,8 +14,8 @@ namespace Garrato
         /// Values are each enemy's allowed attackers per target, used as the attacker limit when
         /// sorting.
         /// </summary>
-        [NonSerialized] public Dictionary<CharacterBase, int> waitingMeleeEnemies = new Dictionary<CharacterBase, int>(); // starting wait time
-        [NonSerialized] public Dictionary<CharacterBase, int> attackingMeleeEnemies = new Dictionary<CharacterBase, int>(); // starting wait time
+        [NonSerialized] public Dictionary<CharacterBase, int> waitingMeleeEnemies = new Dictionary<CharacterBase, int>();
+        [NonSerialized] public Dictionary<CharacterBase, int> attackingMeleeEnemies = new Dictionary<CharacterBase, int>();
         [NonSerialized] public List<CharacterBase> investigatingEnemies = new List<CharacterBase>();
         [NonSerialized] public List<CharacterBase> awareEnemies = new List<CharacterBase>();
 
