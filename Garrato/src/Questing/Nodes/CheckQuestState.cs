@@ -26,7 +26,7 @@ namespace Garrato.Questing.Nodes
 
         protected override bool OnCheck()
         {
-            // This holds the quest data, not its runtime instance. An unset quest fails the check.
+            // An unset quest fails the check.
             var questData = quest.GetQuest(this);
             if (questData == null)
             {
