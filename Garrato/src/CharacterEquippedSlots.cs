@@ -100,18 +100,18 @@ namespace Garrato
         {
             CharacterEquippedSlots copyEquipSlot = new CharacterEquippedSlots();
             // Move leveled equipment into new list
-            foreach (var equipItem in slotList)
+            foreach (var itemSlot in slotList)
             {
-                var copySlot = copyEquipSlot.AddSlot(equipItem.slotType);
-                if (equipItem.item != null)
+                var copySlot = copyEquipSlot.AddSlot(itemSlot.slotType);
+                if (itemSlot.item != null)
                 {
                     if (newItems)
                     {
-                        copySlot.item = (EquipItem)ItemData.CreateItemInstance(equipItem.item.itemData, null);
+                        copySlot.item = (EquipItem)ItemData.CreateItemInstance(itemSlot.item.itemData, null);
                     }
                     else
                     {
-                        copySlot.item = equipItem.item;
+                        copySlot.item = itemSlot.item;
                     }
                 }
             }
