@@ -18,12 +18,14 @@ namespace Garrato
         
         private float value;
         private bool fadedParticles = false;
+        private MaterialPropertyBlock block;
         
         private NonPlayerCharacter npc;
 
         private void Start()
         {
             npc = GetComponentInParent<NonPlayerCharacter>();
+            block = new MaterialPropertyBlock();
             // Stretches the NPC's death wait so the body stays until the delay and animation
             // finish.
             npc.DeathWaitTime.RegisterMod(DeathWaitTime);
@@ -84,7 +86,6 @@ namespace Garrato
                 {
                     // The value keeps rising past 1 after the animation ends, and a zero
                     // animateTime divides by zero.
-                    var block = new MaterialPropertyBlock();
                     skinnedMesh.GetPropertyBlock(block);
                     block.SetFloat(shaderProperty, (value - delay) / animateTime);
                     skinnedMesh.SetPropertyBlock(block);
