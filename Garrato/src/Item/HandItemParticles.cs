@@ -48,13 +48,6 @@ namespace Garrato.Item
 
         private void Awake()
         {
-            CharacterBase character = GetComponentInParent<CharacterBase>();
-            // Only set when the component sits under a character; otherwise faceUp never rotates.
-            if (character != null)
-            {
-                characterAvatarTransform = character.avatar.transform;
-            }
-
             // followPointToFixScaling requires makeFollowPoint to be assigned, or this throws.
             if (followPointToFixScaling)
             {
@@ -91,7 +84,8 @@ namespace Garrato.Item
                 makeFollowPoint.transform.localScale = transform.localScale * scaleMultiplication;
             }
 
-            if (characterAvatarTransform == null)
+            // Only set once the component sits under a character; until then faceUp does not rotate.
+            if (characterAvatarTransform == null && faceUp != null)
             {
                 CharacterBase character = GetComponentInParent<CharacterBase>();
                 if (character != null)
