@@ -413,20 +413,17 @@ namespace Garrato
             // or directly when no record table exists.
             if (cell.recordTable != null)
             {
-                cell.recordTable.OnCellLoadScene(reason, () =>
-                {
-                    // The cell is registered as loaded before its state is restored, which is the
-                    // opposite order to scene cells.
-                    WorldManager.instance.AddCellToLoaded(cell, root);
-
-                    cell.map.LoadCellStateAsync(cell, reason, () =>
-                    {
-                        completed = true;
-                    });
-                });
+                cell.recordTable.OnCellLoadScene(reason, RegisterAndLoadState);
             }
             else
             {
+                RegisterAndLoadState();
+            }
+
+            void RegisterAndLoadState()
+            {
+                // The cell is registered as loaded before its state is restored, which is the
+                // opposite order to scene cells.
                 WorldManager.instance.AddCellToLoaded(cell, root);
 
                 cell.map.LoadCellStateAsync(cell, reason, () =>
