@@ -169,12 +169,7 @@ namespace Garrato.UI
             // rebuilt.
             if (currentColumns == null || currentColumns.Count != columns.Count)
             {
-                currentColumns = columns;
-                ClearColumns();
-                foreach (ItemCategory.CategoryColumn column in columns)
-                {
-                    CreateColumn(column);
-                }
+                RebuildColumns(columns);
             }
             else
             {
@@ -197,15 +192,20 @@ namespace Garrato.UI
                 }
                 else
                 {
-                    currentColumns = columns;
-                    ClearColumns();
-                    foreach (ItemCategory.CategoryColumn column in columns)
-                    {
-                        CreateColumn(column);
-                    }
+                    RebuildColumns(columns);
                 }
 
 
+            }
+        }
+
+        private void RebuildColumns(List<ItemCategory.CategoryColumn> columns)
+        {
+            currentColumns = columns;
+            ClearColumns();
+            foreach (ItemCategory.CategoryColumn column in columns)
+            {
+                CreateColumn(column);
             }
         }
 
