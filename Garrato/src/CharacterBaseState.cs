@@ -29,6 +29,7 @@ public class CharacterBaseState {
 	public int level;
 	public int money;
 	public int experiencePoints;
+	public int savedLevelUps;
 
 	public bool isSwimming;
 	public bool isCrouching;

@@ -285,6 +285,7 @@ namespace Garrato
             attributes.LoadState(state.attributesState);
             skills.LoadState(state.skillsState);
             this.experiencePoints = state.experiencePoints;
+            this.savedLevelUps = state.savedLevelUps;
             // The saved list is assigned by reference, not copied.
             this.traits = state.traits;
         }
@@ -303,6 +304,7 @@ namespace Garrato
             state.attributesState = attributes.SaveState();
             state.skillsState = skills.SaveState();
             state.experiencePoints = this.experiencePoints;
+            state.savedLevelUps = this.savedLevelUps;
             state.level = this.Level;
             state.traits = this.traits;
 

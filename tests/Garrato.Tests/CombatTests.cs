@@ -356,12 +356,19 @@ namespace Garrato.Tests
             Assert.Equal(1, stats.SavedLevelUps);
             Assert.Equal(level + 1, announced);
             Assert.Equal(level, stats.Level);
+            Program.Run("press F5");
+            PlayerLoop.Run(0.5f);
             int raised = 0;
             stats.OnLevelUp += l => raised = l;
             stats.SavedLevelUp();
             Assert.Equal(level + 1, stats.Level);
             Assert.Equal(level + 1, raised);
             Assert.Equal(0, stats.SavedLevelUps);
+            // The quicksave made before it was taken still holds the banked level-up.
+            GlobalSaveManager.Instance.LoadRecentFile(true, player.characterData.CharName);
+            PlayerLoop.Run(1f);
+            Assert.Equal(1, PlayerCharacter.instance.Stats.SavedLevelUps);
+            Assert.Equal(level, PlayerCharacter.instance.Stats.Level);
             NoErrors();
         }
 
