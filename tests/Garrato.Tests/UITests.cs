@@ -167,6 +167,14 @@ namespace Garrato.Tests
             Program.Run("press Escape");
             Assert.Equal(new LayerUI[] { gui.hudLayer }, gui.LayerStack);
             Assert.False(GarratoGame.instance.isPaused);
+            // A layer opened on a reset stack closes every layer that was open.
+            Program.Run("press Escape");
+            Program.Run("click Options");
+            gui.OpenLayer(gui.dialogPanel);
+            gui.OpenLayer(gui.hudLayer, true);
+            Assert.Equal(new LayerUI[] { gui.hudLayer }, gui.LayerStack);
+            Assert.False(gui.pausePanel.isOpen);
+            Assert.False(GarratoGame.instance.isPaused);
             Assert.Empty(errors);
         }
 

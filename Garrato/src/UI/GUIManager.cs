@@ -328,14 +328,14 @@ namespace Garrato.UI
         }
 
         /// <summary>
-        /// Each pass closes whatever is on top; the count shrinks as it goes, so the loop runs
-        /// about half as many times as there were layers before the list is replaced.
+        /// Each pass closes whatever is on top, once for every layer that was open, before the
+        /// list is replaced.
         /// </summary>
         private void ClearLayerStack(bool hidden = true)
         {
             if (layerStack.Count > 0)
             {
-                for (var i = 0; i < layerStack.Count; i++)
+                for (var i = layerStack.Count; i > 0; i--)
                 {
                     CloseLayerInternal(CurrentLayer, hidden);
                 }
