@@ -178,7 +178,7 @@ public abstract class Container : MonoBehaviour, IInteractable, IComponentSaver,
     #region Saveable
 
     public virtual void Init() {
-        containerLock.Initialize(lockSettings, level, transform);
+        containerLock.Initialize(lockSettings, level, transform, owner);
     }
 
     public virtual void CreateState() {

@@ -141,7 +141,7 @@ namespace Garrato
         {
             // The lock is set up before anything else, since the rest of the door reads
             // doorLock.locked.
-            doorLock.Initialize(lockSettings, level, transform);
+            doorLock.Initialize(lockSettings, level, transform, owner);
 
             var mesh = GetComponent<MeshRenderer>();
             if (mesh != null) {

@@ -20,7 +20,7 @@ namespace Garrato
 
     /// <summary>
     /// Lock state for a lockable object. Initialize must run before any Try method, because
-    /// settings, objectLevel and transform are only set there.
+    /// owner, settings, objectLevel and transform are only set there.
     /// </summary>
     [Serializable]
     public class Lock
@@ -71,8 +71,9 @@ namespace Garrato
             return objectLevel.GetValue(transform.position);
         }
 
-        public void Initialize(LockSettings settings, LevelValue objectLevel, Transform transform)
+        public void Initialize(LockSettings settings, LevelValue objectLevel, Transform transform, OwnedObject owner)
         {
+            this.owner = owner;
             this.settings = settings;
             this.objectLevel = objectLevel;
             this.transform = transform;

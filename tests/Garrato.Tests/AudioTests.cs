@@ -16,7 +16,7 @@ namespace Garrato.Tests
             lockedSound.clip = AudioClip.Create("locked", 44100, 1, 44100, false);
             LockSettings settings = new LockSettings { lockedSounds = new List<RaltadexAudioClip> { lockedSound } };
             Lock doorLock = new Lock { locked = true };
-            doorLock.Initialize(settings, null, null);
+            doorLock.Initialize(settings, null, null, null);
 
             Assert.False(doorLock.TryUnlock(null, "door"));
             Assert.Equal(1, SoundManager.Instance.GetActiveCount());

@@ -311,6 +311,9 @@ namespace Garrato.Tests
             player.OnContainerItem += (item, added, container, type, stolen) => stolenReports += stolen ? 1 : 0;
 
             Assert.True(loot.QuickLootIlligal);
+            // Its lock, set up as a loaded cell's chest, is the owner's too.
+            ((IComponentSaver)chest).Init();
+            Assert.True(chest.containerLock.IsIlligal(player));
             loot.OnItemSelectAction(loot.QuickLootInventory.Stacks[0]);
             Assert.All(player.Inventory.GetStack(coin).Items, item => Assert.True(item.isStolen));
             Assert.Equal(2, stolenReports);
