@@ -234,9 +234,9 @@ namespace Garrato
             {
                 return 0;
             }
-            // The integer Random.Range excludes its upper bound, so amountMax itself is never
-            // returned unless it equals amountMin.
-            return UnityEngine.Random.Range(amountMin, amountMax);
+            // The integer Random.Range excludes its upper bound, so one past amountMax lets
+            // amountMax itself be rolled.
+            return UnityEngine.Random.Range(amountMin, amountMax + 1);
         }
     }
 }

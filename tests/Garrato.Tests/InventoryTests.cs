@@ -1,3 +1,4 @@
+using System.Linq;
 using Garrato.Item;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -38,6 +39,15 @@ namespace Garrato.Tests
             Assert.Null(inventory.GetStack(arrow));
             Assert.Equal(2, inventory.Stacks.Count);
             Assert.Equal(3, changes);
+        }
+
+        [Fact]
+        public void ACharacterItemEntryGivesFromItsMinimumToItsMaximumAmount()
+        {
+            CharacterDataItem entry = new CharacterDataItem { amountMin = 1, amountMax = 2 };
+            int[] amounts = Enumerable.Range(0, 100).Select(_ => entry.GetAmount()).ToArray();
+            Assert.Contains(2, amounts);
+            Assert.All(amounts, amount => Assert.InRange(amount, 1, 2));
         }
     }
 }
