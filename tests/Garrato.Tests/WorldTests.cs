@@ -186,10 +186,15 @@ namespace Garrato.Tests
             record.AddOwnedVolume(farm);
             record.SetHome(farm);
 
-            // A new game plays on copies: moving one leaves the other where it was.
+            // A new game plays on copies: moving one or changing its looks leaves the other as it was.
+            record.CharacterInstanceData.looks.SetFacialMorphValue("jaw", 0.5f);
             var copy = (NPCRecord)record.Copy();
             copy.transform.position = new Vector3(9, 0, 9);
+            copy.CharacterInstanceData.looks.SetFacialMorphValue("jaw", 1f);
+            copy.CharacterInstanceData.looks.SetFacialMorphValue("brow", 1f);
             Assert.Equal(new Vector3(5, 0, 5), record.transform.position);
+            Assert.Equal(0.5f, record.CharacterInstanceData.looks.GetFacialMorphState("jaw").value);
+            Assert.Null(record.CharacterInstanceData.looks.GetFacialMorphState("brow"));
             Assert.Equal(farm, copy.GetHome());
 
             // Removing a volume before the home keeps the home; removing the home clears it.

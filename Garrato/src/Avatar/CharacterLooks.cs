@@ -151,9 +151,8 @@ namespace Garrato.Avatar
         }
         
         /// <summary>
-        /// The weightedFaces and morph lists are shared by reference, so changing one looks
-        /// object's morphs changes the other's too. faceOverride and forcedFaceIndex are not
-        /// copied.
+        /// The weightedFaces and morph lists are copied, so changing one looks object's morphs
+        /// leaves the other's as they are. faceOverride and forcedFaceIndex are not copied.
         /// </summary>
         public CharacterLooks CopyDataTo(CharacterLooks looks)
         {
@@ -169,10 +168,10 @@ namespace Garrato.Avatar
             looks.hairColor = hairColor;
             
             looks.bodySkinMaterial = bodySkinMaterial;
-            looks.weightedFaces = weightedFaces;
+            looks.weightedFaces = weightedFaces == null ? null : new List<int>(weightedFaces);
             
-            looks.facialMorphStates = facialMorphStates;
-            looks.boneMorphStates = boneMorphStates;
+            looks.facialMorphStates = facialMorphStates?.ConvertAll(m => new MorphState(m.name, m.value) { unbounded = m.unbounded });
+            looks.boneMorphStates = boneMorphStates?.ConvertAll(m => new MorphState(m.name, m.value) { unbounded = m.unbounded });
 
             return looks;
         }
