@@ -68,12 +68,12 @@ namespace Garrato
 
         public override void CreateState()
         {
-            CharMaxedStatValue stateStat = GetStat(TargetCharacter);
-            // Room left in the stat at creation, e.g. max 100 and current 70 gives 30; later gains
-            // are capped against this, not the live value.
-            maxDelta = stateStat.MaximumValue.Value - stateStat.Value;
             if (TargetCharacter != null)
             {
+                CharMaxedStatValue stateStat = GetStat(TargetCharacter);
+                // Room left in the stat at creation, e.g. max 100 and current 70 gives 30; later
+                // gains are capped against this, not the live value.
+                maxDelta = stateStat.MaximumValue.Value - stateStat.Value;
                 GetStat(TargetCharacter).FutureDelta.RegisterMod(GetFutureValueMod);
             }
         }
