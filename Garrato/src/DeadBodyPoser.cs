@@ -182,14 +182,14 @@ namespace Garrato
             }
 
             deadBody.SearchForOverlapMesh();
-            // At spawn, the race's death animation takes precedence. savedPose is used only when
-            // the race has none.
+            // As in the preview, the race's death animation is sampled first and a saved pose
+            // overrides it.
             if (characterData.Race.deathAnimation.Get() != null)
             {
                 var anim = characterData.Race.deathAnimation.Get();
                 anim.SampleAnimation(deadBody.avatar.characterRig.gameObject, anim.length);
             }
-            else if(savedPose != null)
+            if(savedPose != null)
             {
                 // The ragdoll is disabled first so physics does not move the applied pose.
                 deadBody.avatar.DisableRagdoll();

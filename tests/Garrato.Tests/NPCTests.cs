@@ -110,5 +110,27 @@ namespace Garrato.Tests
             Assert.Same(duel, GarratoGame.instance.gameUI.CurrentLayer);
             NoErrors();
         }
+
+        [Fact]
+        public void ACorpseSpawnsInItsSavedPoseWhereItsRaceHasADeathAnimation()
+        {
+            Play();
+            CharacterData data = GameContent.NewCharacterData(null);
+            GameContent.Param(data.Race.deathAnimation, new AnimationClip());
+            DeadBodyPoser poser = new GameObject("Corpse").AddComponent<DeadBodyPoser>();
+            poser.transform.position = new Vector3(50, 0, 55);
+            typeof(DeadBodyPoser).GetField("level", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(poser, new LevelValue(1));
+            poser.SetCharacterData(data, Garrato.Avatar.CharacterLooks.Gender.Male, Garrato.Avatar.CharacterLooks.CharacterAge.Adult);
+            // The designer raised its hand in the preview and saved the pose.
+            Quaternion raised = Quaternion.Euler(0, 0, 90);
+            Garrato.Avatar.AvatarComponent.FindDeepChild(poser.editorPoser.transform, "RightHand", true).localRotation = raised;
+            poser.savedPose = new Garrato.Avatar.AvatarPose();
+            poser.savedPose.SaveRig(poser.editorPoser);
+
+            // The cell's first load spawns it.
+            poser.CreateState();
+            DeadBodyContainer body = poser.GetComponentInChildren<DeadBodyContainer>();
+            Assert.Equal(0f, Quaternion.Angle(raised, body.avatar.FindBone("RightHand").localRotation), 1);
+        }
     }
 }
