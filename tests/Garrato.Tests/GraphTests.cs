@@ -1,6 +1,8 @@
 using FlowCanvas;
 using FlowCanvas.Nodes;
+using Garrato.AI;
 using Garrato.Nodes;
+using Garrato.Questing.Nodes;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -49,6 +51,24 @@ namespace Garrato.Tests
             Assert.Equal("first", RunBranch(true));
             // The second row has no link, so it passes once the first fails.
             Assert.Equal("second", RunBranch(false));
+        }
+
+        [Fact]
+        public void SetPackageDataGivesThePackageInstanceTheValuesOfItsEnabledPorts()
+        {
+            PlayerLoop.Reset();
+            ObjectFlowGraph graph = ScriptableObject.CreateInstance<ObjectFlowGraph>();
+            StartEvent start = graph.AddNode<StartEvent>();
+            SetPackageDataNode set = graph.AddNode<SetPackageDataNode>();
+            set.packageAsset = ScriptableObject.CreateInstance<FollowPackage>();
+            set.enabledDataIds.Add("followPosition");
+            FollowPackage package = ScriptableObject.CreateInstance<FollowPackage>();
+            set.SetInputValue<AIPackageAsset>("package_inst", package);
+            set.SetInputValue("inst_followPosition", new Vector3(1, 2, 3));
+            graph.ConnectPorts(start, "Once", set, "In");
+
+            graph.StartGraph(new GameObject("quest").transform, null);
+            Assert.Equal(new Vector3(1, 2, 3), package.InstanceData.followPosition);
         }
     }
 }

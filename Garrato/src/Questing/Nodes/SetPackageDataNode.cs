@@ -71,8 +71,8 @@ namespace Garrato.Questing.Nodes
 
         /// <summary>
         /// Needs both packageAsset and a connected package instance; if either is missing, nothing
-        /// is built. Otherwise a new data object of the asset's type is made and each enabled port
-        /// value is copied into the field of the same name.
+        /// is built. Otherwise a new data object of the asset's type is made, each enabled port
+        /// value is copied into the field of the same name, and the instance is given the object.
         /// </summary>
         void RuntimeSetValues()
         {
@@ -91,6 +91,8 @@ namespace Garrato.Questing.Nodes
             {
                 ReflectionCache.SetFieldValue(entry.Key, instanceData, entry.Value.value);
             }
+
+            package.InstanceData = (PackageInstanceData)instanceData;
         }
 
         void Begin(Flow f)
