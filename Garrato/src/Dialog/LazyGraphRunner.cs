@@ -238,16 +238,17 @@ namespace Garrato.Dialog
 
         /// <summary>
         /// Only started graphs are shut down here. A matching container that is still waiting to
-        /// start stays queued.
+        /// start stays queued. The started copy is found by its graph asset, as AddGraphAsset judges
+        /// duplicates, so the container that was added finds the copy stored for it.
         /// </summary>
         public void RemoveGraphAsset(CharacterGraphContainer graph)
         {
             if (graph.graph == null)
                 return;
-            if (runningGraphParents.Contains(graph))
+            int i = runningGraphParents.FindIndex(g => g.graph == graph.graph);
+            if (i >= 0)
             {
                 // The same index is removed from both parallel lists to keep them aligned.
-                int i = runningGraphParents.IndexOf(graph);
                 ShutdownInstance(runningGraphs[i]);
                 runningGraphParents.RemoveAt(i);
                 runningGraphs.RemoveAt(i);

@@ -72,7 +72,7 @@ namespace Garrato.Questing
                 return;
             if (dialogGraph.flowGraph == null)
                 return;
-            character.graphLazyRunner.AddGraphAsset(dialogGraph.flowGraph);
+            character.graphLazyRunner.RemoveGraphAsset(dialogGraph.flowGraph);
         }
 
         public virtual SceneMarkerData[] CreateMarkerInstances(SceneMarkerData marker, QuestData questData)
