@@ -43,7 +43,7 @@ namespace Garrato.Player
             Set(dialog, "objectContainer", Child<RectTransform>(dialog.gameObject, "Objects"));
             foreach (string sounds in new[] { "onOpenSounds", "onCloseCancelSounds", "onCloseSuccessSounds" })
                 Set(dialog, sounds, new List<RaltadexAudioClip>());
-            foreach (var (field, type) in new[] { ("labelPrefab", typeof(TMPro.TextMeshProUGUI)), ("dividerPrefab", typeof(Image)), ("sliderPrefab", typeof(Slider)), ("textInputPrefab", typeof(TMPro.TMP_InputField)), ("togglePrefab", typeof(Toggle)) })
+            foreach (var (field, type) in new[] { ("labelPrefab", typeof(TMPro.TextMeshProUGUI)), ("dividerPrefab", typeof(Image)), ("sliderPrefab", typeof(Slider)), ("textInputPrefab", typeof(TMPro.TMP_InputField)), ("togglePrefab", typeof(Toggle)), ("dropdownPrefab", typeof(TMPro.TMP_Dropdown)) })
                 Set(dialog, field, Prefabs.Build(field, p => { p.AddComponent<RectTransform>(); p.AddComponent(type); }));
             // It sits on the UI's canvas, and moves in front of the fader when asked to show over it.
             dialog.behindScreenTransform = root.transform;

@@ -362,6 +362,18 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void OkOnAMessageWithADropdownGivesItsChosenOption()
+        {
+            PlayUI();
+            List<object> values = null;
+            var options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("Low"), new TMP_Dropdown.OptionData("High") };
+            DialogMessageUI.OpenDialogMessage("Quality", "", new List<DialogMessageUI.DialogMessageObject> { new DialogMessageUI.DialogMessageDropdownObject { options = options, value = 1 } }, v => values = v);
+            Program.Run("click Ok");
+            Assert.Equal(new List<object> { 1 }, values);
+            NoErrors();
+        }
+
+        [Fact]
         public void ClickingASavedGameInTheSaveLayerOverwritesItOnlyAfterTheConfirm()
         {
             GameGUIManager gui = PlayUI();

@@ -36,6 +36,7 @@ namespace Garrato.UI
         [SerializeField] private GameObject sliderPrefab;
         [SerializeField] private GameObject textInputPrefab;
         [SerializeField] private GameObject togglePrefab;
+        [SerializeField] private GameObject dropdownPrefab;
 
         [Header("Fade Screen")]
         public Transform behindScreenTransform;
@@ -229,7 +230,7 @@ namespace Garrato.UI
             }
             else if (dialogObject is DialogMessageDropdownObject dropDownObject)
             {
-                var dropdown = Instantiate(textInputPrefab, objectContainer).GetComponent<TMP_Dropdown>();
+                var dropdown = Instantiate(dropdownPrefab, objectContainer).GetComponent<TMP_Dropdown>();
                 dialogObjects.Add(dropdown);
                 dropdown.options = dropDownObject.options;
                 dropdown.value = dropDownObject.value;
