@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Garrato.AI;
 using Garrato.Item;
+using Garrato.Nodes;
 using Garrato.Player;
+using Garrato.Questing;
 using Garrato.RecordSystem;
 using Garrato.UI;
 using UnityEngine;
@@ -131,6 +133,24 @@ namespace Garrato.Tests
             poser.CreateState();
             DeadBodyContainer body = poser.GetComponentInChildren<DeadBodyContainer>();
             Assert.Equal(0f, Quaternion.Angle(raised, body.avatar.FindBone("RightHand").localRotation), 1);
+        }
+
+        [Fact]
+        public void AQuestGroupsSpawnedNPCIsAmongItsSpawnedRecordsAndNotItsUnspawnedOnes()
+        {
+            NonPlayerCharacter npc = StartWithNPC(dataPath, null);
+            QuestData quest = ScriptableObject.CreateInstance<QuestData>();
+            var group = new CharacterGroupQuestObject(1);
+            group.characterRecords.Add(new QuestObject.CharacterRecordContainer { record = npc.Record.GetReference() });
+            quest.objects.Add(group);
+            var node = ScriptableObject.CreateInstance<ObjectFlowGraph>().AddNode<GetCharacterGroupCharacters>();
+            foreach (var (field, value) in new (string, object)[] { ("questAsset", quest), ("questObjectID", 1) })
+                typeof(QuestObjectGraphRef).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(node.characterGroupObject, value);
+            CharacterRecord[] Records(string output) => node.GetOutputPort<CharacterRecord[]>(output).GetValue();
+
+            Assert.Equal(new CharacterRecord[] { npc.Record }, Records("Spawned Character Records"));
+            Assert.Equal(new CharacterRecord[] { npc.Record }, Records("All Character Records"));
+            Assert.Empty(Records("Unspawned Character Records"));
         }
     }
 }

@@ -133,13 +133,13 @@ namespace Garrato.Nodes
                 }
             }
 
-            // Listed records are always appended whatever their spawn state, and in filter mode
-            // they are added after the scan results.
+            // Listed records are appended after the scan results; for the unspawned output only
+            // those that are not spawned.
             foreach (var characterContainer in group.characterRecords)
             {
                 NPCRecord r = characterContainer.record.GetRecord() as NPCRecord;
 
-                if (r == null)
+                if (r == null || (unspawned && r.SpawnedCharacter != null))
                     continue;
 
                 records.Add(r);
