@@ -1,4 +1,5 @@
 using System.Collections;
+using Garrato.Utility;
 using UnityEngine;
 
 namespace Garrato
@@ -12,6 +13,7 @@ namespace Garrato
         /// </summary>
         private float deactivateDistanceSquared = -1;
         private WaitForSeconds waitForSeconds;
+        private Coroutine slowUpdate;
 
         public float DeactivateDistanceSquared
         {
@@ -54,9 +56,14 @@ namespace Garrato
         {
             waitForSeconds = new WaitForSeconds(updateTime);
 
-            // The coroutine is started by name, so renaming SlowUpdate breaks it without a compile
-            // error.
-            StartCoroutine("SlowUpdate");
+            // The coroutine manager runs the check, so deactivating this object does not stop it
+            // and it can activate the object again; it is stopped when the object is destroyed.
+            slowUpdate = CoroutineManager.RunExternalCoroutine(SlowUpdate());
+        }
+
+        private void OnDestroy()
+        {
+            CoroutineManager.StopACoroutine(slowUpdate);
         }
 
         private IEnumerator SlowUpdate()
@@ -78,8 +85,6 @@ namespace Garrato
 
             if (dist > DeactivateDistanceSquared) 
             {
-                // Deactivating this object also stops its coroutine, so it cannot reactivate
-                // itself through this loop.
                 if (gameObject.activeInHierarchy)
                 {
                     gameObject.SetActive(false);

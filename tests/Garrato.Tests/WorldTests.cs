@@ -177,6 +177,22 @@ namespace Garrato.Tests
         }
 
         [Fact]
+        public void AnObjectFarFromTheCameraIsDeactivatedAndActivatedAgainOnceItIsNear()
+        {
+            Play();
+            Vector3 camera = CameraManager.CurrentCamera.transform.position;
+            GameObject far = new GameObject("Far");
+            far.transform.position = camera + new Vector3(0, 0, 30);
+            far.AddComponent<DistanceDeactivator>().DeactivateDistance = 20f;
+            PlayerLoop.Run(1.6f);
+            Assert.False(far.activeSelf);
+            far.transform.position = camera + new Vector3(0, 0, 10);
+            PlayerLoop.Run(0.6f);
+            Assert.True(far.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
         public void ARecordCopyMovesApartWithItsOwnOwnedVolumesWhoseHomeFollowsRemovals()
         {
             var record = new NPCRecord(null, new Vector3(5, 0, 5), "north");
