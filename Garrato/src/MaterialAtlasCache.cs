@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DomainReloadHelper.Attributes;
 using UnityEngine;
 
@@ -114,7 +115,9 @@ namespace Garrato {
             
             foreach (MaterialAtlas atlas in Instance.atlases)
             {
-                return atlas;
+                // An atlas serves only meshes whose materials it packed.
+                if (atlas.atlassedRects != null && mats.TrueForAll(mat => atlas.atlassedRects.Keys.Any(mesh => mesh.mat.Equals(mat))))
+                    return atlas;
             }
 
             return null;

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Garrato.Player;
+using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -33,6 +35,24 @@ namespace Garrato.Tests
             // The dead take no more damage.
             Assert.Equal(0f, stats.Damage(5, new DamageContext(player)));
             MessagingSystem.RemoveListener<CharacterDeathMessage>(onDeath);
+        }
+
+        [Fact]
+        public void TheAtlasCacheServesOnlyMeshesWhoseMaterialsAnAtlasPacked()
+        {
+            PlayerLoop.Reset();
+            AtlasMat skin = new AtlasMat { simpleMaterial = new Material(Shader.Find("Standard")) };
+            AtlasMat cloth = new AtlasMat { simpleMaterial = new Material(Shader.Find("Standard")) };
+            MaterialAtlas MakeAtlas(List<MaterialAtlas.AtlasMesh> meshes)
+            {
+                var atlas = new MaterialAtlas { overrideMaterial = new Material(Shader.Find("Standard")) };
+                atlas.Generate(meshes, false);
+                return atlas;
+            }
+            MaterialAtlas skinAtlas = MaterialAtlasCache.GetOrCreateAtlas(new List<MaterialAtlas.AtlasMesh> { new MaterialAtlas.AtlasMesh { mesh = new Mesh(), mat = skin } }, MakeAtlas);
+            MaterialAtlas clothAtlas = MaterialAtlasCache.GetOrCreateAtlas(new List<MaterialAtlas.AtlasMesh> { new MaterialAtlas.AtlasMesh { mesh = new Mesh(), mat = cloth } }, MakeAtlas);
+            Assert.NotSame(skinAtlas, clothAtlas);
+            Assert.Same(clothAtlas, MaterialAtlasCache.GetAtlas(new List<AtlasMat> { cloth }));
         }
     }
 }
