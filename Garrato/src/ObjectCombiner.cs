@@ -326,6 +326,16 @@ namespace Garrato
 				{
 					newCollider = rotObj.AddComponent<CapsuleCollider>();
 				}
+				else if (collider as MeshCollider != null)
+				{
+					// A mesh collider has no center, so its offset from the root goes on an object
+					// of its own under the rotation's object.
+					GameObject meshObj = new GameObject();
+					meshObj.transform.parent = rotObj.transform;
+					meshObj.transform.localPosition = collider.transform.position - gameObject.transform.position;
+					meshObj.transform.localRotation = Quaternion.identity;
+					newCollider = meshObj.AddComponent<MeshCollider>();
+				}
 				else
 				{
 					newCollider = rotObj.AddComponent<BoxCollider>();
@@ -364,6 +374,17 @@ namespace Garrato
 					nCollider.height = bCollider.height;
 					nCollider.radius = bCollider.radius;
 					nCollider.center = (bCollider.center + bCollider.transform.position) - gameObject.transform.position;
+					nCollider.isTrigger = bCollider.isTrigger;
+					nCollider.sharedMaterial = bCollider.sharedMaterial;
+				}
+
+				if (collider as MeshCollider != null)
+				{
+					var bCollider = (MeshCollider)collider;
+					var nCollider = (MeshCollider)newCollider;
+
+					nCollider.sharedMesh = bCollider.sharedMesh;
+					nCollider.convex = bCollider.convex;
 					nCollider.isTrigger = bCollider.isTrigger;
 					nCollider.sharedMaterial = bCollider.sharedMaterial;
 				}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Garrato.AI;
 using Garrato.Player;
 using Garrato.RecordSystem;
@@ -190,6 +191,28 @@ namespace Garrato.Tests
             PlayerLoop.Run(0.6f);
             Assert.True(far.activeSelf);
             NoErrors();
+        }
+
+        [Fact]
+        public void MergedCollisionKeepsAMeshColliderAsItsMeshAtItsOffsetFromTheRoot()
+        {
+            PlayerLoop.Reset();
+            GameObject rock = new GameObject("Rock");
+            rock.transform.position = new Vector3(2, 0, 0);
+            GameObject part = new GameObject("Part");
+            part.transform.SetParent(rock.transform, false);
+            part.transform.localPosition = new Vector3(3, 1, 0);
+            MeshCollider source = part.AddComponent<MeshCollider>();
+            source.sharedMesh = new Mesh();
+            source.convex = true;
+            ObjectCombiner combiner = rock.AddComponent<ObjectCombiner>();
+            combiner.mergeMeshes = false;
+
+            combiner.Generate(false);
+            MeshCollider merged = UnityEngine.Object.FindObjectsOfType<MeshCollider>().Single(c => c != source);
+            Assert.Same(source.sharedMesh, merged.sharedMesh);
+            Assert.True(merged.convex);
+            Assert.Equal(new Vector3(3, 1, 0), merged.transform.localPosition);
         }
 
         [Fact]
