@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.Design;
 using Unity.Jobs;
 using UnityEngine;
@@ -144,7 +145,6 @@ namespace Garrato
         }
 
         /// <summary>
-        /// The dictionary indexer throws for any entry that was not part of the last Generate call.
         /// The returned array follows the order of the list passed in.
         /// </summary>
         public Rect[] GetRects(List<AtlasMesh> meshes)
@@ -152,10 +152,19 @@ namespace Garrato
             Rect[] rects = new Rect[meshes.Count];
             for (int i = 0; i < meshes.Count; i++)
             {
-                rects[i] = atlassedRects[meshes[i]];
+                rects[i] = GetRect(meshes[i]);
             }
 
             return rects;
+        }
+
+        /// <summary>
+        /// An entry of the last Generate call has its own rect; another mesh, as a cached atlas is
+        /// asked for, gets the rect packed for its material.
+        /// </summary>
+        private Rect GetRect(AtlasMesh mesh)
+        {
+            return atlassedRects.TryGetValue(mesh, out Rect rect) ? rect : atlassedRects.First(entry => entry.Key.mat.Equals(mesh.mat)).Value;
         }
 
         public void ApplyMaterial(List<AtlasMesh> meshes)
@@ -179,7 +188,7 @@ namespace Garrato
 
                 // The lookup happens after the mesh field was reassigned, but the dictionary key
                 // is the AtlasMesh object itself.
-                ModifyUVs(atlasMesh.mesh, atlassedRects[meshes[i]]);
+                ModifyUVs(atlasMesh.mesh, GetRect(meshes[i]));
                 generatedAtlasMesh.modifiedMesh = atlasMesh.mesh;
                 cachedGeneratedMeshes.Add(generatedAtlasMesh);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Garrato.Player;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -38,7 +39,7 @@ namespace Garrato.Tests
         }
 
         [Fact]
-        public void TheAtlasCacheServesOnlyMeshesWhoseMaterialsAnAtlasPacked()
+        public void AnAtlasIsSharedOnlyByMeshesOfTheMaterialsItPackedWhichGetTheirRects()
         {
             PlayerLoop.Reset();
             AtlasMat skin = new AtlasMat { simpleMaterial = new Material(Shader.Find("Standard")) };
@@ -52,7 +53,10 @@ namespace Garrato.Tests
             MaterialAtlas skinAtlas = MaterialAtlasCache.GetOrCreateAtlas(new List<MaterialAtlas.AtlasMesh> { new MaterialAtlas.AtlasMesh { mesh = new Mesh(), mat = skin } }, MakeAtlas);
             MaterialAtlas clothAtlas = MaterialAtlasCache.GetOrCreateAtlas(new List<MaterialAtlas.AtlasMesh> { new MaterialAtlas.AtlasMesh { mesh = new Mesh(), mat = cloth } }, MakeAtlas);
             Assert.NotSame(skinAtlas, clothAtlas);
-            Assert.Same(clothAtlas, MaterialAtlasCache.GetAtlas(new List<AtlasMat> { cloth }));
+            // Another mesh of the same material, as a second avatar asks for it, gets the material's rect.
+            var otherCloth = new List<MaterialAtlas.AtlasMesh> { new MaterialAtlas.AtlasMesh { mesh = new Mesh(), mat = cloth } };
+            Assert.Same(clothAtlas, MaterialAtlasCache.GetOrCreateAtlas(otherCloth, MakeAtlas));
+            Assert.Equal(clothAtlas.atlassedRects.Values.Single(), clothAtlas.GetRects(otherCloth).Single());
         }
     }
 }
