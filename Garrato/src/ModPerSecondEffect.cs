@@ -74,7 +74,7 @@ namespace Garrato
                 // Room left in the stat at creation, e.g. max 100 and current 70 gives 30; later
                 // gains are capped against this, not the live value.
                 maxDelta = stateStat.MaximumValue.Value - stateStat.Value;
-                GetStat(TargetCharacter).FutureDelta.RegisterMod(GetFutureValueMod);
+                stateStat.FutureDelta.RegisterMod(GetFutureValueMod);
             }
         }
 
