@@ -174,10 +174,9 @@ namespace Garrato
 			byte[] serializedWorldState = new byte[serializedState.Length - head.length];
 			Array.Copy(serializedState, head.length, serializedWorldState, 0, serializedWorldState.Length);
 
-			serializedWorldState = Decompress(serializedWorldState);
-
 			try
 			{
+				serializedWorldState = Decompress(serializedWorldState);
 				var context = new DeserializationContext();
 				context.Config = new SerializationConfig();
 				context.StringReferenceResolver = new LookupTableRefResolver();

@@ -40,6 +40,8 @@ namespace Garrato.Tests
             Assert.Equal(1700000000, head.saveTime);
             Assert.Equal(4, head.screenshot.width);
             Assert.Equal(new FileInfo(Path.Combine(dataPath, "Saves", "backup_2.sav")).Length - 3, head.length);
+            // Its body is no compressed state: reading it gives nothing, so a load moves on to an older save.
+            Assert.Null(saves.ReadSaveFile("backup_2"));
 
             WriteSaveFile("old", 2);
             Assert.True(saves.GetSaveHead("old").oldVersion);
