@@ -106,11 +106,11 @@ namespace Garrato
         /// </summary>
         public float GetTotalDelta(CharacterBase character, float level, bool calculateDamage, bool calculateStats)
         {
-            float statMult = calculateStats ? GetStat(character).MaximumValue.Value * percentageValue.GetValue(level) : 1f;
+            float statMult = calculateStats ? GetStat(character).MaximumValue.Value * percentageValue.GetValue(level) : 0f;
             float value;
             // A negative sum is a drain, so the cap acts as a floor for it and as a ceiling for
             // gains.
-            if (statMult < 0f)
+            if (statMult + baseValue.GetValue(level) < 0f)
                 value = Mathf.Max(statMult + baseValue.GetValue(level), valueCap.GetValue(level));
             else
                 value = Mathf.Min(statMult + baseValue.GetValue(level), valueCap.GetValue(level));

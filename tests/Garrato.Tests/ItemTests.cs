@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Garrato.Item;
 using Garrato.Player;
+using Garrato.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -96,6 +97,13 @@ namespace Garrato.Tests
             health.Value = health.MaximumValue.Value - 50f;
             float start = health.Value;
             StatusEffectData regen = Effect("regeneration", Heal(10f, true));
+            // Hovering it previews its base value over its lifetime.
+            float preview = 0f;
+            Action<PlayerBarsUI.HoverModifyMaxedStatMessage> onHover = message => preview = message.delta;
+            MessagingSystem.AddLegacyListener(onHover);
+            regen.effects[0].OnInventoryHover(true, 1f, 2.5f);
+            MessagingSystem.RemoveLegacyListener(onHover);
+            Assert.Equal(25f, preview);
             StatusEffectInstance removed = null;
             player.OnStatusEffectRemove += instance => removed = instance;
 
@@ -108,6 +116,14 @@ namespace Garrato.Tests
             Assert.Null(player.GetCurrentStatusEffect(regen));
             Assert.Same(instance, removed);
             Assert.True(instance.isRemoved);
+
+            // A drain of 50 a second capped at 5 takes 5 a tick.
+            ModPerSecondEffect drain = Heal(-50f, false);
+            drain.valueCap = new LeveledFloat(-5f);
+            start = health.Value;
+            player.ApplyEffect(new LeveledStatusEffect(Effect("poison", drain), 1f, 1.5f));
+            PlayerLoop.Run(1.2f);
+            Assert.Equal(start - 10f, health.Value, 3);
         }
 
         [Fact]
