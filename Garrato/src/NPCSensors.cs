@@ -390,11 +390,10 @@ namespace Garrato
         {
             foreach (CharacterBase character in this.FindAllies(alertDistance))
             {
-                // Alerts are raised once per NPC ally found, but each call passes this NPC rather
-                // than the ally as alerter.
+                // Each NPC ally found is alerted, with this NPC as alerter.
                 if (character as NonPlayerCharacter != null)
                 {
-                    this.TriggerAlert(this.character, attacker);
+                    ((NonPlayerCharacter)character).sensorsController.TriggerAlert(this.character, attacker);
                 }
             }
         }
