@@ -7,7 +7,7 @@ namespace Garrato.AI
     public class FishNavigator : Navigator
     {
         public float waterCheckRadius = 0.3f;
-        public float speedMultiplier;
+        public float speedMultiplier = 1f;
         public float rotationSpeed;
         public float waterTopDistance = 0.5f;
         public LayerMask waterLayerMask;
