@@ -146,8 +146,10 @@ namespace Garrato
                 // day waits until the clock wraps past midnight.
                 if (GetTime() > scheduledTimeEvents[0].Item1)
                 {
-                    scheduledTimeEvents[0].Item2();
+                    // Taken off first: a callback that schedules an event re-sorts the list.
+                    Action action = scheduledTimeEvents[0].Item2;
                     scheduledTimeEvents.RemoveAt(0);
+                    action();
                     continue;
                 }
                 break;

@@ -15,14 +15,20 @@ namespace Garrato.Tests
             PlayerLoop.Reset();
             TimeManager time = new GameObject("time").AddComponent<TimeManager>();
             time.SetDate(new WorldDate(3.5));
-            bool fired = false;
-            time.ScheduleTimeEvent(0.5005f, () => fired = true);
+            int fired = 0;
+            bool scheduledByIt = false;
+            // Its callback schedules an event that is already due and sorts before it.
+            time.ScheduleTimeEvent(0.5005f, () =>
+            {
+                if (fired++ == 0) time.ScheduleTimeEvent(0.5001f, () => scheduledByIt = true);
+            });
 
             // One step a second, each 1/2880 of a day at 48 minutes a day.
             PlayerLoop.Run(1.1f);
-            Assert.False(fired);
+            Assert.Equal(0, fired);
             PlayerLoop.Run(1f);
-            Assert.True(fired);
+            Assert.Equal(1, fired);
+            Assert.True(scheduledByIt);
             Assert.Equal(3.5 + 2.0 / 2880, time.GetWorldDateFloat(), 6);
             Assert.Equal(3, (int)time.GetWorldDateFloat());
         }
