@@ -175,6 +175,12 @@ namespace Garrato.Tests
             Assert.Equal(new LayerUI[] { gui.hudLayer }, gui.LayerStack);
             Assert.False(gui.pausePanel.isOpen);
             Assert.False(GarratoGame.instance.isPaused);
+            // An animated layer shown again before its hide delay ends stays shown.
+            gui.hudLayer.enableAnimation = true;
+            gui.OpenLayer(gui.dialogPanel);
+            gui.CloseLayer(gui.dialogPanel);
+            PlayerLoop.Run(0.5f);
+            Assert.True(gui.hudLayer.gameObject.activeSelf);
             Assert.Empty(errors);
         }
 

@@ -390,6 +390,10 @@ namespace Garrato.UI
 
         protected void ShowLayer(LayerUI layer)
         {
+            // A hide still pending from when the layer was covered would deactivate it again.
+            if (closeAnimationCoroutines.Remove(layer, out Coroutine hide))
+                CoroutineManager.StopACoroutine(hide);
+
             layer.OnShow();
             layer.gameObject.SetActive(true);
 
