@@ -74,7 +74,7 @@ namespace Garrato.AI
             // once it reaches water again.
             if (!this.IsStopped && isInWater)
             {
-                rigidBody.MovePosition(Vector3.MoveTowards(Transform.position, targetPosition, Speed * Time.deltaTime));
+                rigidBody.MovePosition(Vector3.MoveTowards(Transform.position, targetPosition, base.Speed * Time.deltaTime));
 
                 // The look vector runs from fish to target and is flattened to the horizontal
                 // plane, so turning is yaw only.
